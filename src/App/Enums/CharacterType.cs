@@ -1,0 +1,6 @@
+public enum CharacterType
+{
+	Undefined = -1,
+	Cleric,
+	Enchantress
+}

@@ -1,0 +1,6 @@
+public enum ContentRelease
+{
+	Episode1,
+	Episode2, 
+	Episode3
+};

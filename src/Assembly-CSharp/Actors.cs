@@ -1,0 +1,8 @@
+using Game.Components;
+using UnityEngine;
+using Game;
+
+public class CreatureActor : Creature
+{
+
+}

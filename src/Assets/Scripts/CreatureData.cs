@@ -1,0 +1,13 @@
+using UnityEngine;
+using Newtonsoft.Json;
+using Game;
+
+
+public class CreatureData
+{
+    public int maxHealth = 10;
+    public int currentHealth = 10;
+
+    public int currentArmor;
+    public float currentFrost;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class Reset : PowerNode
+{
+    internal override void OnPowerNodeActivated()
+    {
+        foreach (PowerNode powerNode in targetPowerNodes)
+            powerNode.OnPowerNodeReset();
+    }
+}

@@ -1,0 +1,7 @@
+public class AutosaveTrigger : PowerNode
+{
+    internal override void OnPowerNodeActivated()
+    {
+        SaveGame.AutoSave();
+    }
+}

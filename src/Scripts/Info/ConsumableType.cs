@@ -1,0 +1,20 @@
+public enum ConsumableType {
+	none = -1,
+	health,
+	invisibility,
+	weaponPower,
+	invulnerability,
+	chicken,
+	scrollHellfire,
+	scrollProtection,
+	scrollBlink,
+	scrollFrostbreath,
+	scrollSpellhaste,
+	scroll5,
+	torch,
+	repulsion,
+	haste,
+	scrollHolyNova,
+	scrollArcaneShield,
+	last
+};

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class UnstableObject : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
