@@ -115,7 +115,8 @@ public enum ElementalEffect
     burn = 0,
     freeze = 1,
     poison = 2,
-    electricity = 3
+    electricity = 3,
+    impact = 4
 }
 
 public enum GameType
@@ -292,6 +293,7 @@ public enum WeaponType
 
 public enum WeatherType
 {
+    Null = -1,
     none = 0,
     rain,
     rainHeavy,

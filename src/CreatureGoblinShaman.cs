@@ -1,4 +1,4 @@
-using Game;
+using static Game;
 using UnityEngine;
 
 public class CreatureGoblinShaman : Creature
@@ -142,7 +142,7 @@ public class CreatureGoblinShaman : Creature
 	void SpawnFireRain()
 	{
 		Vector3 position = GameUtil.RandomPositionInRange(transform.position, 8f, 8f);
-		if (LiveData.CurrentDifficulty != Difficulty.Classic)
+		if (LiveData.CurrentDifficulty != Difficulty.Easy)
 		{
 			if (rainCount % 4 == 0)
 			{

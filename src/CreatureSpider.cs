@@ -385,7 +385,7 @@ public class CreatureSpider : Creature
             {
                 //if we can see the player, approach him from the side
                 var direction = TargetDirection;
-                var right = direction.RightVector();
+                var right = GameUtil.RightVector(direction);
                 Vector3 dir = Vector3.zero;
 
                 if (!TargetInRange(4))

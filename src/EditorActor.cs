@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TMPro;
-using Game;
+using static Game;
 
 public class EditorActor : EditorGameObject
 {

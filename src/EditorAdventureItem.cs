@@ -1,5 +1,5 @@
 using System;
-using Game;
+using static Game;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -23,7 +23,7 @@ public class EditorAdventureItem : MonoBehaviour, IPointerEnterHandler, IPointer
 
     private bool selected;
     private bool pointerOnObject;
-    private bool favorite;
+    protected bool favorite;
     
     public AmbientData AmbientInfo { get => ambientInfo; }
     public MapEditor.AdventureMeta Meta { get => meta; }
@@ -96,7 +96,7 @@ public class EditorAdventureItem : MonoBehaviour, IPointerEnterHandler, IPointer
         OnRightClick.AddListener(action);
     }
 
-    void _Setup(string name)
+    protected void _Setup(string name)
     {
         SetSelectorAlpha(0f);
         labelName.text = name;

@@ -1,9 +1,4 @@
 using ZENVOTRO;
-using Game_CSharp;
-using GOG.Galaxy.Api;
-using Michsky.MUIP;
-using modio;
-using Pixelplacement;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -116,10 +111,10 @@ public class Level : MonoBehaviour
 		}
 	}
 
-    internal static void LockAllGameplayInput(bool unlock)
+    internal static void LockAllGameplayInput(bool active)
     {
-        Player1.GetComponent<PlayerInput>().enabled = unlock;
-        instance.vehicleController.GetComponentInChildren<PlayerInput>().enabled = unlock;
+        Player1.GetComponent<PlayerInput>().enabled = active;
+        instance.vehicleController.GetComponentInChildren<PlayerInput>().enabled = active;
     }
 
     public static bool LevelFinished
@@ -207,8 +202,8 @@ public class Level : MonoBehaviour
 	private double bonusLevelCountdown = 0;
 	private bool levelFinished = false;
 	private uint treasureCollected = 0;
-	private LevelType levelType = LevelType.none;
-	private LevelSubType levelSubType = LevelSubType.none;
+	private LevelType levelType = LevelType.normal;
+	private LevelSubType levelSubType = LevelSubType.normal;
 	private bool levelReallyStarted = false;
 	private bool treasureGoblinSpawned = false;
 
@@ -408,7 +403,7 @@ public class Level : MonoBehaviour
 
 			foreach (var activator in levelLoader.LevelStartActivators)
 			{
-				if (!SaveGame.ChangedSaveables.Contains(activator))
+				if (!SaveGame.ChangedSaveables.Contains(activator as ISaveable))
 				{
 					activator.ActivatePowerNodes();
 				}
@@ -753,7 +748,7 @@ public class Level : MonoBehaviour
 		instance.secretAreasFound.Add(secretArea);
 	}
 
-	public static PlayerController GetPlayer(int playerId)
+	public static PlayerController GetPlayer(int playerId = 0)
 	{
 		if (instance == null)
 		{
@@ -793,11 +788,11 @@ public class Level : MonoBehaviour
 		instance.gameplayTime = time;
 	}
 
-	public static bool AnyCreatureInRange(Vector3 location, float range, Team team)
+	public static bool AnyCreatureInRange(Vector3 location, float range, Team team = Team.Any)
 	{
 		foreach (var creature in instance.creatures)
 		{
-			if (team != Team.None && creature.Team != team)
+			if (team != Team.Any && creature.Team != team)
 			{
 				continue;
 			}
@@ -812,12 +807,12 @@ public class Level : MonoBehaviour
 		return false;
 	}
 
-	public static List<Creature> GetCreaturesInRange(Vector3 location, float range, Team team)
+	public static List<Creature> GetCreaturesInRange(Vector3 location, float range, Team team = Team.Any)
 	{
 		List<Creature> result = null;
 		foreach (var creature in instance.creatures)
 		{
-			if(team != Team.None && creature.Team != team)
+			if(team != Team.Any && creature.Team != team)
 			{
 				continue;
 			}
@@ -1227,7 +1222,7 @@ public class Level : MonoBehaviour
 	
 	public void Input_OnControllsChanged(PlayerInput input)
 	{
-		Game.SetInputType(input.currentControlScheme == "Default" ? InputType.keyboard : InputType.xboxController);
+		Game.SetInputType(input.currentControlScheme == "Default" ? InputType.DEFAULT : InputType.GAMEPAD);
 	}
 
     public static void RegisterPickup(Pickup pickup)

@@ -1,6 +1,4 @@
-using Game.Components;
 using UnityEngine;
-using Game;
 
 public class CreatureActor : Creature
 {

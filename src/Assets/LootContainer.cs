@@ -43,7 +43,7 @@ public class LootContainer : Interactable, ISaveable
                 transform.position.x, 
                 transform.position.z, 
                 Mathf.RoundToInt(transform.position.y) + 3,
-                opened ? Minimap.PixelType.none : Minimap.PixelType.goldenLoot);
+                opened ? Minimap.PixelType.white : Minimap.PixelType.treasureChestGold);
 
             Level.AddGoldenChest();
         }
@@ -149,12 +149,12 @@ public class LootContainer : Interactable, ISaveable
                 {
                     if(useLootBlinkColor)
                     {
-                        Fader fader = creature.GetFader();
+                        CameraFader fader = creature.GetFader();
                         fader.Blink(container.items[0].blinkColor, false);
                     }
                     else
                     {
-                        Fader fader = creature.GetFader();
+                        CameraFader fader = creature.GetFader();
                         fader.Blink(blinkColor, false);
                     }
                 }

@@ -360,7 +360,7 @@ public class PlayerController : Creature
         velocity.x = Mathf.Lerp(velocity.x, moveValue.x, Time.deltaTime * acceleration);
         velocity.z = Mathf.Lerp(velocity.z, moveValue.z, Time.deltaTime * acceleration);
 
-        if (LevelLoader.header.levelSubType == (int)LevelSubType.bearstrafe)
+        if (LevelLoader.header.levelSubType == (int)LevelSubType.underwater)
         {
             velocity = Camera.main.transform.forward * axisMove.z + Camera.main.transform.right * axisMove.x;
         }
@@ -390,7 +390,7 @@ public class PlayerController : Creature
                     stepTimer += (runSpeed * Time.deltaTime) * (Walking ? 0.5f : 1);
                     if (stepTimer >= stepInterval)
                     {
-                        if (groundType == GroundType.__default)
+                        if (groundType == GroundType.normal)
                         {
                             stepAudioSource.clip = SoundPlayer.SoundBank.stepSounds[UnityEngine.Random.Range(0, SoundPlayer.SoundBank.stepSounds.Length)];
                             stepAudioSource.volume = 0.015f;
@@ -526,7 +526,7 @@ public class PlayerController : Creature
 
     public void SetPosition(Vector3 position)
     {
-        if (LevelLoader.header.levelSubType != (int)LevelSubType.bearstrafe)
+        if (LevelLoader.header.levelSubType != (int)LevelSubType.underwater)
             if (transform.parent == null)
                 if (controller.enabled)
                     position.y = Mathf.FloorToInt(position.y + 0.1f) + 0.05f;
@@ -1148,7 +1148,7 @@ public class PlayerController : Creature
         if (inventory.GetConsumable(this.selectedConsumable) == 0)
             return;
 
-        if (selectedConsumable == ConsumableType.potion && FullHealth)
+        if (selectedConsumable == ConsumableType.health && FullHealth)
         {
             Notification.Show("Health already full", Notification.Type.message, 1.5f);
             SoundPlayer.PlaySound(Game.Sounds.invalidUse, 1);
@@ -1335,7 +1335,7 @@ public class PlayerController : Creature
 
     protected override void OnGroundTypeSet()
     {
-        if (groundType == GroundType.__default)
+        if (groundType == GroundType.normal)
         {
             stepAudioSource.volume = 0.01f;
         }
@@ -1346,7 +1346,7 @@ public class PlayerController : Creature
 
         if (stepAudioSource.isPlaying)
         {
-            if (groundType == GroundType.__default)
+            if (groundType == GroundType.normal)
             {
                 stepAudioSource.clip = SoundPlayer.SoundBank.stepSounds[UnityEngine.Random.Range(0, SoundPlayer.SoundBank.stepSounds.Length)];
             }

@@ -537,8 +537,8 @@ public class CreatureBaron : Creature
                     decorTimer = 0;
                 }
 				GameObject go = Instantiate(iceSpike, pos, Quaternion.identity);
-				IceSpike iceSpike = go.GetComponent<IceSpike>();
-				iceSpike.Spawn();
+				IceSpike spike = go.GetComponent<IceSpike>();
+				spike.Spawn();
 			}
 
 			//Monitor the fakes

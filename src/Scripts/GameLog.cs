@@ -38,7 +38,7 @@ public class GameLog : MonoBehaviour
         }
     }
 
-    public static void Log(string text, Texture icon)
+    public static void Log(string text, Texture icon = null)
     {
         instance.ShowEntry(text, icon);
     }

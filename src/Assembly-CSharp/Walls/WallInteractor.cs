@@ -1,4 +1,3 @@
-using Game.Components;
 using Galaxy.Api;
 using UnityEngine;
 

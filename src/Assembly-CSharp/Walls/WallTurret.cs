@@ -1,4 +1,3 @@
-using Game;
 using UnityEngine;
 
 public class WallTurret : PowerNode, ISaveable
@@ -24,7 +23,7 @@ public class WallTurret : PowerNode, ISaveable
 
     void Update()
     {
-        if (Game.Game.Paused)
+        if (Game.Paused)
             return;
 
         timer -= Time.deltaTime;

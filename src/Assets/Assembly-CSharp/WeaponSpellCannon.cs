@@ -45,7 +45,7 @@ public class WeaponSpellCannon : Weapon
 			    var visualRailObject = Instantiate(visualRail, pos, Quaternion.identity);
 			    var rand = GameUtil.RandomDirecton3D();
 			    visualRailObject.GetComponent<Rail>().IgnoreDamage();
-			    visualRailObject.GetComponent<Rail>().Setup(pos, rand);
+			    visualRailObject.GetComponent<Rail>().Setup(pos, rand, 0);
 		    }
 		    
 		    liveProjectile = null;

@@ -31,7 +31,7 @@ public class DemoEndScreen : MonoBehaviour
         timer -= Time.unscaledDeltaTime;
         if(timer <= 0f)
         {
-            GameStateManager.LoadGameState(GameState.Type.mainMenu, prepareLevel: false);
+            GameStateManager.LoadGameState(GameState.Type.mainMenu);
             return;
         }
 

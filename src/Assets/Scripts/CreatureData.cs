@@ -1,6 +1,5 @@
 using UnityEngine;
 using Newtonsoft.Json;
-using Game;
 
 
 public class CreatureData

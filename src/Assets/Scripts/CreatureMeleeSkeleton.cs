@@ -1,4 +1,4 @@
-using Game;
+using static Game;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;

@@ -21,7 +21,7 @@ public class LootGlue : PowerNode
             GameWall floor = LevelLoader.GetWall(pos.y + 3 - 1, pos.x + 63, pos.z + 63);
 
 
-            if (floor && floor.type == GameWall.TileType.floor)
+            if (floor && floor.type == GameWall.Type.floor)
             {
                 pickup.transform.SetParent(floor.transform.parent);
             }

@@ -11,7 +11,7 @@ public class Sticker : PowerNode, ISaveable
 
         GameWall floor = LevelLoader.GetWall(pos.y + 3 - 1, pos.x + 63, pos.z + 63);
         
-        if (floor && floor.type == GameWall.TileType.floor)
+        if (floor && floor.type == GameWall.Type.floor)
         {
             Level.Player1.StickToTransform(floor.transform.parent);
         }

@@ -353,7 +353,7 @@ public class VehicleController : Creature
                 stepTimer += runSpeed * Time.deltaTime * (Walking ? 0.5f : 1f);
                 if (stepTimer >= stepInterval)
                 {
-                    if (groundType == GroundType.ground)
+                    if (groundType == GroundType.normal)
                     {
                         stepAudioSource.clip = SoundPlayer.SoundBank.stepSoundsRat[Random.Range(0, SoundPlayer.SoundBank.stepSoundsRat.Length)];
                         stepAudioSource.volume = 0.015f;

@@ -321,7 +321,7 @@ public static class ProfileManager
         ZENVOTRO.Achievements.OnStatChanged(type, (int)val, true);
     }
 
-    public static void IncreaseStat(StatisticType type, uint amount)
+    public static void IncreaseStat(StatisticType type, uint amount = 1)
     {
         if (LiveData.CurrentGameType != GameType.studioLevel && type != StatisticType.levelsFinishedUser)
             return;

@@ -337,7 +337,7 @@ public class Projectile : MonoBehaviour, IDynamicSaveable
             return "";
         }
 
-        return ((int)GamePrefabsList.prefabsID.WorldItem).ToString() + "=" +
+        return ((int)SaveGame.DynamicType.projectile).ToString() + "=" +
             Game.Defines.worldBank.GetSaveableID(prefabName) + "=" +
             SaveGame.Vector3ToString(transform.position, "*") + "=" +
             ((int)team).ToString() + "=" +

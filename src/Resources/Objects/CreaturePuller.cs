@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using Game;
+using static Game;
 
 public class CreaturePuller : Creature
 {
@@ -168,7 +168,7 @@ public class CreaturePuller : Creature
                 return;
             }
 
-            if (!Agent_SetDestination(targetCreature.LocalTransform.position, force:true))
+            if (!Agent_SetDestination(targetCreature.LocalTransform.position, true))
             {
                 SetState(State.idle);
                 return;
@@ -248,7 +248,7 @@ public class CreaturePuller : Creature
                 if (rootedTarget)
                 {
                     if(rootedTarget != player)
-                        rootedTarget.Damage(info.meleeDamage, transform.position, ElementalEffect.none, causedByPlayer: this, causedByProjectile: null);
+                        rootedTarget.Damage(info.meleeDamage, transform.position, ElementalEffect.none, true, null, this);
 
                     Attack();
                 }
@@ -336,7 +336,7 @@ public class CreaturePuller : Creature
         if (TargetInRange(info.attackRangeMelee + hitRangeOffset))
         {
             var damage = GameUtil.GetAdjustedDamage(MeleeDamage);
-            targetCreature.Damage(damage, LocalTransform.position, ElementalEffect.none, causedByPlayer: this, causedByProjectile: null, causedByCreature: this);
+            targetCreature.Damage(damage, LocalTransform.position, ElementalEffect.none, true, null, this);
         }
     }
 
@@ -424,7 +424,7 @@ public class CreaturePuller : Creature
     {
         targetCreature = creature;
 
-        if (agent && Agent_SetDestination(targetCreature.LocalTransform.position, force:true))
+        if (agent && Agent_SetDestination(targetCreature.LocalTransform.position, true))
         {
             RandomizePath(0.2f);
             SetState(State.follow);

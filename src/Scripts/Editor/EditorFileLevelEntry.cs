@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Game;
+using static Game;
 
 public class EditorFileLevelEntry : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {

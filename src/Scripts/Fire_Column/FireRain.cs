@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameUtils;
 
 public class FireRain : MonoBehaviour
 {
@@ -69,7 +68,7 @@ public class FireRain : MonoBehaviour
 		}
 		areaDamage.enabled = true;
 		areaTrigger.enabled = true;
-		Object.Instantiate(Game.Defines.areaOfDamagePrefab, vector + Vector3.down * 0.5f, Quaternion.identity).GetComponent<AreaDamage>().Setup(15);
+		Object.Instantiate(Game.Defines.areaOfDamagePrefab, vector + Vector3.down * 0.5f, Quaternion.identity).GetComponent<AreaDamage>().Setup(15, areaTrigger.radius);
 		Object.Destroy(base.gameObject, 2f);
 	}
 

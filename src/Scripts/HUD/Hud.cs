@@ -383,7 +383,7 @@ public class Hud : MonoBehaviour
         public int amount;
     }
     
-    public void SetHealthValue(int value, bool playAnimation)
+    public void SetHealthValue(int value, bool playAnimation = false)
     {
         labelHealth.SetText(value.ToString());
         bitLabelHealth.SetValue(value);
@@ -412,7 +412,7 @@ public class Hud : MonoBehaviour
         }
     }
 
-    public void SetArmorValue(int value, bool playAnimation)
+    public void SetArmorValue(int value, bool playAnimation = false)
     {
         labelArmor.SetText(value.ToString());
         bitLabelArmor.SetValue(value);

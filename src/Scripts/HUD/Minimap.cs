@@ -1,4 +1,3 @@
-using Game;
 using LevelEditorDefines;
 using System.Collections.Generic;
 using TMPro;
@@ -335,7 +334,7 @@ public class Minimap : MonoBehaviour
         minimapTexture[layer].Apply();
     }
 
-    public void SetTileAndApply(int x, int y, int layer, TileType tileType, int rotation)
+    public void SetTileAndApply(int x, int y, int layer, TileType tileType, int rotation = 0)
     {
         x += 64;
         y += 64;
@@ -369,7 +368,7 @@ public class Minimap : MonoBehaviour
         instance.minimapHiddenTexture[layer].Apply();
     }
 
-    public static void PaintTile(int x, int y, int layer, TileType tileType, int rotation)
+    public static void PaintTile(int x, int y, int layer, TileType tileType, int rotation = 0)
     {
         x += 64;
         y += 64;
@@ -388,7 +387,7 @@ public class Minimap : MonoBehaviour
     {
         instance.ClearTileCenter(x, y, layer);
     }
-    public static void SetMinimapTile(int x, int y, int layer, TileType tileType, int rotation)
+    public static void SetMinimapTile(int x, int y, int layer, TileType tileType, int rotation = 0)
     {
         instance.SetTileAndApply(x, y, layer, tileType, rotation);
     }

@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameUtils;
-using Utils;
 
 public class HauntedPainting : PowerNode, ISaveable
 {
@@ -114,7 +112,7 @@ public class HauntedPainting : PowerNode, ISaveable
 		SetActivationState(val[1] == "1");
 		base.enabled = val[2] == "1";
 		timer = (float)int.Parse(val[3]) / 100f;
-		destructible.SetHealth(int.Parse(val[4]), force: true);
+		destructible.SetHealth(int.Parse(val[4]), updateHealth: true);
 		meshAnimator.LoadSaveString(val[5]);
 		if (destructible.IsDestroyed())
 		{

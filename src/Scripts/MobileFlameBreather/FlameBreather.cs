@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using GameUtils;
-using Utils;
 
 public class FlameBreather : PowerNode, ISaveable
 {

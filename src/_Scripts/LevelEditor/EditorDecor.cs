@@ -61,7 +61,7 @@ public class EditorDecor : EditorGameObject
         {
             DecorInfo.ParamData paramData = info.paramData[param];
 
-            if (paramData.type == DecorInfo.ParamData.Type.meshTextureAtlasFrame)
+            if (paramData.type == DecorInfo.ParamData.Type.meshTextureAtlas)
             {
                 foreach (MeshTextureAtlas mta in meshAtlases)
                 {

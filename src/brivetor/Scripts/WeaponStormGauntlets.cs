@@ -1,7 +1,5 @@
-using Game;
 using UnityEngine;
 using System.Collections.Generic;
-using Nordevex.Extension;
 
 public class WeaponStormGauntlets : Weapon
 {
@@ -273,7 +271,7 @@ public class WeaponStormGauntlets : Weapon
                     {
                         targets.Add(creature);
                         targetLocks[targets.Count - 1].gameObject.SetActive(true);
-                        targetLocks[targets.Count - 1].GetChild(0).PlayBlinkAnimation(6f, 0.25f);
+                        TransformAnimator.PlayBlinkAnimation(targetLocks[targets.Count - 1].GetChild(0), 6f, 0.25f);
                         SoundPlayer.PlaySound(soundTarget, Random.Range(0.95f, 1.05f), 1f);
                     }
                 }

@@ -96,7 +96,7 @@ public class MainMenu : MonoBehaviour
 		Cursor.visible = true;
 		Cursor.lockState = CursorLockMode.None;
 
-		LiveData.SetGameType(GameType.mainMenu, LiveData.mainMenuFilename);
+		LiveData.SetGameType(GameType.mainMenu);
 		LiveData.SetDifficulty(Difficulty.Medium);
 		PlayerController.ClearPersistantInventory();
 		LiveData.travelingFromPreviousLevel = false;
@@ -567,6 +567,6 @@ public class MainMenu : MonoBehaviour
 
 	public void Input_OnControllsChanged(PlayerInput input)
 	{
-		Game.SetInputType(input.currentControlScheme == "Default" ? InputType.Keyboard : InputType.Controller);
+		Game.SetInputType(input.currentControlScheme == "Default" ? InputType.DEFAULT : InputType.GAMEPAD);
 	}
 }

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Game;
-using Visual;
 
 public class TouchHurt : Interactable
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Visual;
 
 public class UseDecor : Interactable, ISaveable
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Assertions;
 using TMPro;
-using Game;
+using static Game;
 using System;
 using UnityEngine.UI;
 

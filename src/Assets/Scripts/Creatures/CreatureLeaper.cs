@@ -1,6 +1,5 @@
 using System;
-using Game;
-using UI;
+using static Game;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Game.Spawning;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -60,7 +59,7 @@ public class EditorPickup : EditorGameObject
             ((int)difficultyLevel + 1).ToString() + ")";
         labelDifficulty.text = difficultyString;
         labelDifficulty.color = Game.Defines.colorDifficulty[(int)difficultyLevel];
-        labelDifficulty.gameObject.SetActive(newDifficulty != Difficulty.All);
+        labelDifficulty.gameObject.SetActive(newDifficulty != Difficulty.Easy);
     }
 
     private void Init()

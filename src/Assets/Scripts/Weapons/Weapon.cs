@@ -141,7 +141,7 @@ public class Weapon : MonoBehaviour
     {
         UpdateAmmoLabel(inventory);
 
-        if (info.type == WeaponType.magic)
+        if (info.type == WeaponType.mace)
         {
             if (inventory.GetAmmo(AmmoType.rawMana) > 0)
             {
@@ -180,7 +180,7 @@ public class Weapon : MonoBehaviour
 
     internal bool HasAmmo(Inventory inventory)
     {
-        if (info.type == WeaponType.magic)
+        if (info.type == WeaponType.mace)
         {
             return true;
         }

@@ -47,7 +47,7 @@ public class SecretArea : MonoBehaviour, ISaveable
 			CameraFader fader = component.GetFader();
 			if ((bool)fader)
 			{
-				fader.Blink(Color.white, fadeOut: false);
+				fader.Blink(Color.white, false);
 			}
 		}
 		SetFound();

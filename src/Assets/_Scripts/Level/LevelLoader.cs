@@ -6,6 +6,7 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using LevelEditorDefines;
 
 public class LevelLoader : MonoBehaviour {
     private enum LoadingState {
@@ -722,7 +723,7 @@ public class LevelLoader : MonoBehaviour {
                         l.Disable();
                     }
                 }
-                if (paramData.type == DecorInfo.ParamData.Type.textureAtlas) {
+                if (paramData.type == DecorInfo.ParamData.Type.meshTextureAtlas) {
                     MeshTextureAtlas[] textureAtlas = g.GetComponentsInChildren<MeshTextureAtlas>();
 
                     foreach (MeshTextureAtlas a in textureAtlas) {
@@ -1285,7 +1286,7 @@ public class LevelLoader : MonoBehaviour {
                     }
                     pScript.SetAmbientData(Game.Defines.worldBank.GetAmbientData(id));
                     if(actorData_.p1 > 0) {
-                        pScript.SetOrientation((actorData_.p1 == 1 ? Orientation.horizontal : Orientation.vertical));
+                        pScript.SetOrientation((actorData_.p1 == 1 ? Orientation.up : Orientation.down));
                     }
                     if (actorData_.p3 > 0) {
                         pScript.SetDisableWeather();
@@ -1423,7 +1424,7 @@ public class LevelLoader : MonoBehaviour {
                 GameWall.WaterType type = wall.LiquidType();
 
                 MeshFilter m = wall.GetComponent<MeshFilter>();
-                if (type == GameWall.WaterType.water) {
+                if (type == GameWall.WaterType.waterDark) {
                     waterMeshesBlue.Add(m);
                 } else if (type == GameWall.WaterType.waterLight) {
                     waterMeshesLight.Add(m);
@@ -1470,7 +1471,7 @@ public class LevelLoader : MonoBehaviour {
             minimap.GenerateMap();
         }
 
-        if (header.levelSubType == (int)LevelSubType.swamp) {
+        if (header.levelSubType == (int)LevelSubType.underwater) {
             Shader.EnableKeyword("UNDERWATER");
         } else {
             Shader.DisableKeyword("UNDERWATER");
@@ -1935,7 +1936,7 @@ public class LevelLoader : MonoBehaviour {
                     }
                 }
 
-                if (paramData.type == DecorInfo.ParamData.Type.textureAtlas) {
+                if (paramData.type == DecorInfo.ParamData.Type.meshTextureAtlas) {
                         MeshTextureAtlas[] textureAtlas = g.GetComponentsInChildren<MeshTextureAtlas>();
 
                     foreach (MeshTextureAtlas a in textureAtlas) {
@@ -2384,7 +2385,7 @@ public class LevelLoader : MonoBehaviour {
                     }
                     pScript.SetAmbientData(Game.Defines.worldBank.GetAmbientData(id));
                     if (actorData_.p1 > 0) {
-                        pScript.SetOrientation((actorData_.p1 == 1 ? Orientation.horizontal : Orientation.vertical));
+                        pScript.SetOrientation((actorData_.p1 == 1 ? Orientation.up : Orientation.down));
                     }
                     if (actorData_.p3 > 0) {
                         pScript.SetDisableWeather();
@@ -2506,7 +2507,7 @@ public class LevelLoader : MonoBehaviour {
                 GameWall.WaterType type = wall.LiquidType();
 
                 MeshFilter m = wall.GetComponent<MeshFilter>();
-                if (type == GameWall.WaterType.water) {
+                if (type == GameWall.WaterType.waterDark) {
                     waterMeshesBlue.Add(m);
                 } else if (type == GameWall.WaterType.waterLight) {
                     waterMeshesLight.Add(m);
@@ -2555,7 +2556,7 @@ public class LevelLoader : MonoBehaviour {
             minimap.GenerateMap();
         }
 
-        if (header.levelSubType == (int)LevelSubType.swamp) {
+        if (header.levelSubType == (int)LevelSubType.underwater) {
             Shader.EnableKeyword("UNDERWATER");
         } else {
             Shader.DisableKeyword("UNDERWATER");

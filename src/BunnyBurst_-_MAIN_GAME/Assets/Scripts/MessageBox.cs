@@ -54,7 +54,7 @@ public class MessageBox : Window
         instance.Show();
     }
 
-    public static void ShowConfirmation(string title, string message, UnityEngine.Events.UnityAction onConfirm, UnityEngine.Events.UnityAction onDecline)
+    public static void ShowConfirmation(string title, string message, UnityEngine.Events.UnityAction onConfirm, UnityEngine.Events.UnityAction onDecline = null)
     {
         instance.gameObject.SetActive(true);
         instance.labelTitle.text = title;

@@ -322,7 +322,7 @@ public class CreatureMeleeElite : Creature
 
     public void OnWeaponSwing()
     {
-        SoundPlayer.PlaySound(audioSource, SoundPlayer.SoundBank.weaponSwing);
+        SoundPlayer.PlaySound(audioSource, ref SoundPlayer.SoundBank.weaponSwing);
     }
 
     public void OnAttack()

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Game;
+using static Game;
 
 namespace DeveloperConsole
 {

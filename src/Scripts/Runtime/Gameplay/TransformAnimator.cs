@@ -140,7 +140,7 @@ public class TransformAnimator : MonoBehaviour
         return null;
     }
 
-    public static void PlayBlinkAnimation(Transform target, float speed, float extraScale)
+    public static void PlayBlinkAnimation(Transform target, float speed = 6f, float extraScale = 0.15f)
     {
         if (instance == null)
             return;

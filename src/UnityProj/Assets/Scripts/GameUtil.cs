@@ -685,7 +685,7 @@ public static class GameUtil
         return false;
     }
 
-    public static void DamageEverythingInDirection(Vector3 origin, Vector3 forward, float radius, float distance, float damage, float pushFactor, bool damagePlayer = false)
+    public static void DamageEverythingInDirection(Vector3 origin, Vector3 forward, float radius, float distance, float damage, float pushFactor = 0f, bool damagePlayer = false)
     {
         RaycastHit[] raycasts = Physics.SphereCastAll(origin, radius, forward, distance, Game.Defines.layers.objects);
         for (int i = 0; i < raycasts.Length; ++i)

@@ -1,3 +1,4 @@
+using static Game;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;

@@ -63,7 +63,7 @@ public class Shrine : Interactable, ISaveable
         {
             TutorialScreen.Show(info.spells[parameter]);
             SoundPlayer.PlaySound(soundActivate);
-            Hud.ShowSpell(parameter);
+            Hud.ShowSpell(parameter, true);
             Level.Player1.LearnSpell(parameter);
         }
 

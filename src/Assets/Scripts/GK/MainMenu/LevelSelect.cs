@@ -1,6 +1,5 @@
 using ZENVOTRO;
-using Game;
-using MapSystem;
+using static Game;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using TMPro;

@@ -97,7 +97,7 @@ public class EntitiesBank : ScriptableObject {
 
 		if(p.type == PickupType.consumable)
         {
-			if(LiveData.CurrentCharacterType == CharacterType.sister)
+			if(LiveData.CurrentCharacterType == CharacterType.Enchantress)
             {
 				if(p.consumableType == ConsumableType.repulsion)
                 {

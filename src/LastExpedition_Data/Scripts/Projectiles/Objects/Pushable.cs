@@ -67,7 +67,7 @@ public class Pushable : Interactable, ISaveable {
         }
         SoundPlayer.PlaySoundOnPosition(SoundPlayer.SoundBank.wallHit, transform.position, 0.75f);
 
-        Level.GetPlayer(0).minimap.SetTileAndApply(Mathf.RoundToInt(transform.position.x), Mathf.RoundToInt(transform.position.z), Mathf.FloorToInt(transform.position.y) + (int)Minimap.MapMode.small, Minimap.TileType.wall);
+        Level.GetPlayer(0).minimap.SetTileAndApply(Mathf.RoundToInt(transform.position.x), Mathf.RoundToInt(transform.position.z), Mathf.FloorToInt(transform.position.y) + 3, Minimap.TileType.wall);
         LocalNavMeshBuilder.Instance.CheckCollider(GetComponent<BoxCollider>());
     }
 
@@ -88,7 +88,7 @@ public class Pushable : Interactable, ISaveable {
             .SetParent(transform, true);
         SoundPlayer.PlaySound(SoundPlayer.SoundBank.wallPush, 0.75f, 1f);
         GameUtil.Blink(Color.white);
-        Level.GetPlayer(0).minimap.SetTileAndApply(Mathf.RoundToInt(transform.position.x), Mathf.RoundToInt(transform.position.z), Mathf.FloorToInt(transform.position.y) + (int)Minimap.MapMode.small, Minimap.TileType.hole);
+        Level.GetPlayer(0).minimap.SetTileAndApply(Mathf.RoundToInt(transform.position.x), Mathf.RoundToInt(transform.position.z), Mathf.FloorToInt(transform.position.y) + 3, Minimap.TileType.hole);
         ActivatePowerNodes();
         return true;
     }

@@ -12,8 +12,8 @@ public class Inventory {
     public bool[] specials = new bool[(int) SpecialType.last];
 
     public bool Map => specials[(int) SpecialType.map];
-    public bool SeersOrb => specials[(int) SpecialType.seers_orb];
-    public bool DivineTouch => specials[(int) SpecialType.divine_touch];
+    public bool SeersOrb => specials[(int) SpecialType.seersorb];
+    public bool DivineTouch => specials[(int) SpecialType.divineTouch];
     public bool DivinePowerFull => divinePower >= 100;
 
     public int health = 100;
@@ -162,7 +162,7 @@ public class Inventory {
         return keys[(int) type];
     }
 
-    public bool TryToTakeKey(KeyType type, int amount) {
+    public bool TryToTakeKey(KeyType type, int amount = 1) {
         if (keys[(int) type] >= amount) {
             keys[(int) type] -= amount;
             return true;
@@ -193,12 +193,12 @@ public class Inventory {
     }
 
     public void AddSeersOrb() {
-        specials[(int) SpecialType.seers_orb] = true;
+        specials[(int) SpecialType.seersorb] = true;
         Level.OnSeersOrbLooted();
     }
 
     public void LearnDivineTouch() {
-        specials[(int) SpecialType.divine_touch] = true;
+        specials[(int) SpecialType.divineTouch] = true;
     }
 
     public List<WeaponInfo> GetWeaponsWithAmmo() {
@@ -236,11 +236,11 @@ public class Inventory {
         }
 
         specials[(int) SpecialType.map] = inventory.specials[(int) SpecialType.map];
-        specials[(int) SpecialType.seers_orb] = inventory.specials[(int) SpecialType.seers_orb];
-        specials[(int) SpecialType.divine_touch] = inventory.specials[(int) SpecialType.divine_touch];
+        specials[(int) SpecialType.seersorb] = inventory.specials[(int) SpecialType.seersorb];
+        specials[(int) SpecialType.divineTouch] = inventory.specials[(int) SpecialType.divineTouch];
         GameProfile.Active.specials[(int) SpecialType.map] = inventory.specials[(int) SpecialType.map];
-        GameProfile.Active.specials[(int) SpecialType.seers_orb] = inventory.specials[(int) SpecialType.seers_orb];
-        GameProfile.Active.specials[(int) SpecialType.divine_touch] = inventory.specials[(int) SpecialType.divine_touch];
+        GameProfile.Active.specials[(int) SpecialType.seersorb] = inventory.specials[(int) SpecialType.seersorb];
+        GameProfile.Active.specials[(int) SpecialType.divineTouch] = inventory.specials[(int) SpecialType.divineTouch];
 
         divinePower = inventory.divinePower;
         GameProfile.Active.divinePower = inventory.divinePower;
@@ -255,8 +255,8 @@ public class Inventory {
 
         for (int i = 0; i < (int) ConsumableType.last; i++) inventory.consumablesFound[i] = consumablesFound[i];
         inventory.specials[(int) SpecialType.map] = specials[(int) SpecialType.map];
-        inventory.specials[(int) SpecialType.seers_orb] = specials[(int) SpecialType.seers_orb];
-        inventory.specials[(int) SpecialType.divine_touch] = specials[(int)SpecialType.divine_touch];
+        inventory.specials[(int) SpecialType.seersorb] = specials[(int) SpecialType.seersorb];
+        inventory.specials[(int) SpecialType.divineTouch] = specials[(int)SpecialType.divineTouch];
         inventory.divinePower = divinePower;
     }
 
@@ -340,7 +340,7 @@ public class Inventory {
 
     internal void TakeMap() {
         specials[(int) SpecialType.map] = false;
-        specials[(int) SpecialType.seers_orb] = false;
+        specials[(int) SpecialType.seersorb] = false;
     }
 
     public void AddDivinePower(int value) {

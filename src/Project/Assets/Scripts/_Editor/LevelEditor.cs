@@ -1,4 +1,4 @@
-using Game;
+using static Game;
 using MapEditor;
 using ModIO.UI;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static LevelEditorDefines;
+using LevelEditorDefines;
 
 public class LevelEditor : MonoBehaviour {
     static LevelEditor instance = null;
@@ -116,7 +116,7 @@ public class LevelEditor : MonoBehaviour {
     public static Texture2D ActiveAdventureCover {
         get {
             if(instance.activeAdventureCover == null) {
-                return Defines.customAdventureTexturePlaceholder;
+                return Game.Defines.customAdventureTexturePlaceholder;
             }
 
             return instance.activeAdventureCover;
@@ -207,8 +207,8 @@ public class LevelEditor : MonoBehaviour {
     internal FenceType fenceType = FenceType.flat;
     internal FenceType edgeType = FenceType.flat;
 
-    internal FloorType floorType = FloorType.regular;
-    internal FloorType ceilingType = FloorType.regular;
+    internal FloorType floorType = FloorType.full;
+    internal FloorType ceilingType = FloorType.full;
 
     internal bool insideUi = false;
 
@@ -370,7 +370,7 @@ public class LevelEditor : MonoBehaviour {
         ModIO.ModIOUnity.IsAuthenticated(OnModIoAuthenticationCheck);
 
         GameUtil.CheckForUserTileset(true);
-        atlasTileset.texture = Defines.materialTileset.mainTexture;
+        atlasTileset.texture = Game.Defines.materialTileset.mainTexture;
 
         for (int i = 0; i < copyData.Length; i++) {
             copyData[i] = new CopyData();
@@ -993,7 +993,7 @@ public class LevelEditor : MonoBehaviour {
     }
 
     GameObject GetFloorShapeFromFloorType(FloorType floorType) {
-        if(floorType == FloorType.regular) {
+        if(floorType == FloorType.full) {
             return shapeFloor;
         }
 
@@ -1021,7 +1021,7 @@ public class LevelEditor : MonoBehaviour {
     }
 
     GameObject GetCeilingShapeFromFloorType(FloorType floorType) {
-        if (floorType == FloorType.regular) {
+        if (floorType == FloorType.full) {
             return shapeCeiling;
         }
 
@@ -1708,7 +1708,7 @@ public class LevelEditor : MonoBehaviour {
 
         // select enemy/obj on ray trace
         if (!Input.GetMouseButton(0) || !objectSelected) {
-            var hits = Physics.RaycastAll(placementPointer.grid.PointOnGround + Vector3.up * 1.1f, Vector3.down, 1f, Defines.layers.editorObject);
+            var hits = Physics.RaycastAll(placementPointer.grid.PointOnGround + Vector3.up * 1.1f, Vector3.down, 1f, Game.Defines.layers.editorObject);
 
             int index = -1;
 
@@ -1851,20 +1851,20 @@ public class LevelEditor : MonoBehaviour {
             return;
         }
 
-        if (Defines.materialTileset.mainTexture == Defines.defaultTilesetTexture) {
-            Defines.materialTileset.mainTexture = LiveData.AdventureSelected.customTilesetTexture;
+        if (Game.Defines.materialTileset.mainTexture == Game.Defines.defaultTilesetTexture) {
+            Game.Defines.materialTileset.mainTexture = LiveData.AdventureSelected.customTilesetTexture;
         } else {
-            Defines.materialTileset.mainTexture = Defines.defaultTilesetTexture;
+            Game.Defines.materialTileset.mainTexture = Game.Defines.defaultTilesetTexture;
         }
 
-        instance.atlasTileset.texture = Defines.materialTileset.mainTexture;
+        instance.atlasTileset.texture = Game.Defines.materialTileset.mainTexture;
     }
 
     bool ValidateLevel() {
         bool playerFound = false;
 
         foreach (var item in listActors) {
-            if(item.info == Defines.entitiesBank.special.playerStart) {
+            if(item.info == Game.Defines.entitiesBank.special.playerStart) {
                 playerFound = true;
             }
         }
@@ -2069,16 +2069,16 @@ public class LevelEditor : MonoBehaviour {
         GameObject prefab = null;
 
         if (type == EditorGameObjectType.decorations) {
-            prefab = Defines.entitiesBank.GetDecorFromIndex(selectionId).prefabEditor;
+            prefab = Game.Defines.entitiesBank.GetDecorFromIndex(selectionId).prefabEditor;
 
         }else if (type == EditorGameObjectType.actors) {
-            prefab = Defines.entitiesBank.GetActorFromIndex(selectionId).prefabEditor;
+            prefab = Game.Defines.entitiesBank.GetActorFromIndex(selectionId).prefabEditor;
 
         } else if (type == EditorGameObjectType.pickups) {
-            prefab = Defines.entitiesBank.GetPickupFromIndex(selectionId).prefabEditor;
+            prefab = Game.Defines.entitiesBank.GetPickupFromIndex(selectionId).prefabEditor;
 
         } else if (type == EditorGameObjectType.enemies) {
-            prefab = Defines.entitiesBank.GetCreatureFromIndex(selectionId).prefabEditor;
+            prefab = Game.Defines.entitiesBank.GetCreatureFromIndex(selectionId).prefabEditor;
 
         }
 
@@ -2373,7 +2373,7 @@ public class LevelEditor : MonoBehaviour {
 
     internal static void ShowLoadMap() {
         instance.Command_OpenMap();
-        instance.atlasTileset.texture = Defines.materialTileset.mainTexture;
+        instance.atlasTileset.texture = Game.Defines.materialTileset.mainTexture;
     }
 
     void SetEdgeType(FenceType type) {
@@ -2748,7 +2748,7 @@ public class LevelEditor : MonoBehaviour {
         }
 
         foreach (var item in sm.decor) {
-            DecorInfo decorType = Defines.entitiesBank.GetDecorFromTypeId(item.tid);
+            DecorInfo decorType = Game.Defines.entitiesBank.GetDecorFromTypeId(item.tid);
 
             if (decorType == null) {
                 continue; // not found
@@ -2775,7 +2775,7 @@ public class LevelEditor : MonoBehaviour {
                 foreach (var cItem in sm.containers) {
                     if (cItem.tid == item.uid) {
                         foreach (var ciItem in cItem.cids) {
-                            editorDecoration.container.items.Add(Defines.entitiesBank.GetPickupFromTypeId(ciItem));
+                            editorDecoration.container.items.Add(Game.Defines.entitiesBank.GetPickupFromTypeId(ciItem));
                         }
                     }
                 }
@@ -2783,7 +2783,7 @@ public class LevelEditor : MonoBehaviour {
         }
 
         foreach (var item in sm.pickups) {
-            PickupInfo pickupInfo = Defines.entitiesBank.GetPickupFromTypeId(item.tid);
+            PickupInfo pickupInfo = Game.Defines.entitiesBank.GetPickupFromTypeId(item.tid);
 
             GameObject pickup = Instantiate(pickupInfo.prefabEditor, containers.pickups);
             pickup.transform.position = item.pos.ToVector3Detail() + offset;
@@ -2796,7 +2796,7 @@ public class LevelEditor : MonoBehaviour {
         List<SmLoadActorRef> loadActors = new List<SmLoadActorRef>();
 
         foreach (var item in sm.actors) {
-            ActorInfo actorType = Defines.entitiesBank.GetActorFromTypeId(item.tid);
+            ActorInfo actorType = Game.Defines.entitiesBank.GetActorFromTypeId(item.tid);
 
             GameObject actor = Instantiate(actorType.prefabEditor, containers.objects);
             actor.transform.position = item.pos.ToVector3Detail() + offset;
@@ -2813,7 +2813,7 @@ public class LevelEditor : MonoBehaviour {
 
             listActors.Add(editorActor);
 
-            if (actorType == Defines.entitiesBank.special.playerStart) {
+            if (actorType == Game.Defines.entitiesBank.special.playerStart) {
                 editorCamera.SetPosition(actor.transform.position);
             }
 
@@ -2825,7 +2825,7 @@ public class LevelEditor : MonoBehaviour {
         }
 
         foreach (var item in sm.enemies) {
-            CreatureInfo creatureType = Defines.entitiesBank.GetCreatureFromInfo(item.tid);
+            CreatureInfo creatureType = Game.Defines.entitiesBank.GetCreatureFromInfo(item.tid);
             if (creatureType == null) {
                 continue; // not found
             }
@@ -2958,7 +2958,7 @@ public class LevelEditor : MonoBehaviour {
         }
 
         foreach (var item in sm.decor) {
-            DecorInfo decorType = Defines.entitiesBank.GetDecorFromTypeId(item.tid);
+            DecorInfo decorType = Game.Defines.entitiesBank.GetDecorFromTypeId(item.tid);
 
             if (decorType == null) {
                 continue; // not found
@@ -2985,7 +2985,7 @@ public class LevelEditor : MonoBehaviour {
                 foreach (var cItem in sm.containers) {
                     if (cItem.tid == item.uid) {
                         foreach (var ciItem in cItem.cids) {
-                            editorDecoration.container.items.Add(Defines.entitiesBank.GetPickupFromTypeId(ciItem));
+                            editorDecoration.container.items.Add(Game.Defines.entitiesBank.GetPickupFromTypeId(ciItem));
                         }
                     }
                 }
@@ -2993,7 +2993,7 @@ public class LevelEditor : MonoBehaviour {
         }
 
         foreach (var item in sm.pickups) {
-            PickupInfo pickupInfo = Defines.entitiesBank.GetPickupFromTypeId(item.tid);
+            PickupInfo pickupInfo = Game.Defines.entitiesBank.GetPickupFromTypeId(item.tid);
 
             GameObject pickup = Instantiate(pickupInfo.prefabEditor, containers.pickups);
             pickup.transform.position = item.pos.ToVector3Detail() + offset;
@@ -3006,7 +3006,7 @@ public class LevelEditor : MonoBehaviour {
         List<LoadActorRef> loadActors = new List<LoadActorRef>();
 
         foreach (var item in sm.actors) {
-            ActorInfo actorType = Defines.entitiesBank.GetActorFromTypeId(item.tid);
+            ActorInfo actorType = Game.Defines.entitiesBank.GetActorFromTypeId(item.tid);
 
             GameObject actor = Instantiate(actorType.prefabEditor, containers.objects);
             actor.transform.position = item.pos.ToVector3Detail() + offset;
@@ -3023,7 +3023,7 @@ public class LevelEditor : MonoBehaviour {
 
             listActors.Add(editorActor);
 
-            if (actorType == Defines.entitiesBank.special.playerStart) {
+            if (actorType == Game.Defines.entitiesBank.special.playerStart) {
                 editorCamera.SetPosition(actor.transform.position);
             }
 
@@ -3035,7 +3035,7 @@ public class LevelEditor : MonoBehaviour {
         }
 
         foreach (var item in sm.enemies) {
-            CreatureInfo creatureType = Defines.entitiesBank.GetCreatureFromInfo(item.tid);
+            CreatureInfo creatureType = Game.Defines.entitiesBank.GetCreatureFromInfo(item.tid);
             if (creatureType == null) {
                 continue; // not found
             }
@@ -3174,7 +3174,7 @@ public class LevelEditor : MonoBehaviour {
         }
 
         foreach (var item in sm.decor) {
-            DecorInfo decorType = Defines.entitiesBank.GetDecorFromTypeId(item.tid);
+            DecorInfo decorType = Game.Defines.entitiesBank.GetDecorFromTypeId(item.tid);
 
             if (decorType == null) {
                 continue; // not found
@@ -3204,14 +3204,14 @@ public class LevelEditor : MonoBehaviour {
                     }
 
                     foreach (var ciItem in cItem.cids) {
-                        editorDecoration.container.items.Add(Defines.entitiesBank.GetPickupFromTypeId(ciItem));
+                        editorDecoration.container.items.Add(Game.Defines.entitiesBank.GetPickupFromTypeId(ciItem));
                     }
                 }
             }
         }
 
         foreach (var item in sm.pickups) {
-            PickupInfo pickupInfo = Defines.entitiesBank.GetPickupFromTypeId(item.tid);
+            PickupInfo pickupInfo = Game.Defines.entitiesBank.GetPickupFromTypeId(item.tid);
 
             GameObject pickup = Instantiate(pickupInfo.prefabEditor, containers.pickups);
             pickup.transform.position = item.pos.ToVector3Detail() + offset;
@@ -3223,7 +3223,7 @@ public class LevelEditor : MonoBehaviour {
         List<SmLoadActorRef> loadActors = new List<SmLoadActorRef>();
 
         foreach (var item in sm.actors) {
-            ActorInfo actorType = Defines.entitiesBank.GetActorFromTypeId(item.tid);
+            ActorInfo actorType = Game.Defines.entitiesBank.GetActorFromTypeId(item.tid);
 
             GameObject actor = Instantiate(actorType.prefabEditor, containers.objects);
             actor.transform.position = item.pos.ToVector3Detail() + offset;
@@ -3240,7 +3240,7 @@ public class LevelEditor : MonoBehaviour {
 
             listActors.Add(editorActor);
 
-            if (actorType == Defines.entitiesBank.special.playerStart) {
+            if (actorType == Game.Defines.entitiesBank.special.playerStart) {
                 editorCamera.SetPosition(actor.transform.position);
             }
 
@@ -3252,7 +3252,7 @@ public class LevelEditor : MonoBehaviour {
         }
 
         foreach (var item in sm.enemies) {
-            CreatureInfo creatureType = Defines.entitiesBank.GetCreatureFromInfo(item.tid);
+            CreatureInfo creatureType = Game.Defines.entitiesBank.GetCreatureFromInfo(item.tid);
             if (creatureType == null) {
                 continue; // not found
             }
@@ -3350,7 +3350,7 @@ public class LevelEditor : MonoBehaviour {
     }
 
     GameObject PlaceActor(int id, Vector3 pos) {
-        ActorInfo prefab = Defines.entitiesBank.GetActorFromTypeId(id);
+        ActorInfo prefab = Game.Defines.entitiesBank.GetActorFromTypeId(id);
         if (prefab == null) {
             return null;
         }
@@ -3366,7 +3366,7 @@ public class LevelEditor : MonoBehaviour {
     }
 
     GameObject PlacePickup(int id, Vector3 pos) {
-        PickupInfo prefab = Defines.entitiesBank.GetPickupFromTypeId(id);
+        PickupInfo prefab = Game.Defines.entitiesBank.GetPickupFromTypeId(id);
         if (prefab == null) {
             return null;
         }
@@ -3380,7 +3380,7 @@ public class LevelEditor : MonoBehaviour {
     }
 
     GameObject PlaceEnemy(int id, Vector3 pos) {
-        CreatureInfo prefab = Defines.entitiesBank.GetCreatureFromInfo(id);
+        CreatureInfo prefab = Game.Defines.entitiesBank.GetCreatureFromInfo(id);
         if (prefab == null) {
             return null;
         }
@@ -3394,7 +3394,7 @@ public class LevelEditor : MonoBehaviour {
     }
 
     GameObject PlaceDecor(int id, Vector3 pos) {
-        DecorInfo prefab = Defines.entitiesBank.GetDecorFromTypeId(id);
+        DecorInfo prefab = Game.Defines.entitiesBank.GetDecorFromTypeId(id);
         if (prefab == null) {
             return null;
         }
@@ -3413,7 +3413,7 @@ public class LevelEditor : MonoBehaviour {
         if (cell.wall.ID > 0) {
             PlaceBlock(offset, BlockType.wall).SetTileAllSides(cell.wall.ID);
         } else {
-            if (cell.wall.DoorType != Wulfordum.WizordumUtilData.door_type.None) {
+            if (cell.wall.DoorType != Wulfordum.DoorType.None) {
                 GameObject actor = PlaceActor(61, offset);
                 actor.transform.position = offset;
                 if (actor && grid[x - 1, y].wall.ID > 0 && grid[x + 1, y].wall.ID > 0) {

@@ -49,7 +49,7 @@ public class LightningCross : MonoBehaviour {
 	void Start() {
 		SetState(State.Intro);
 
-		SoundPlayer.PlaySoundOnPosition(soundStart, transform.position, .75f, dist: 10);
+		SoundPlayer.PlaySoundOnPosition(soundStart, transform.position, .75f, maxDistance: 10);
 
 		maxRotationSpeed *= GameUtil.GetGameplayDifficultyFactor();
 

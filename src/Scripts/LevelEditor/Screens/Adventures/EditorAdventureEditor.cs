@@ -280,7 +280,7 @@ namespace MapEditor
                 modId = new ModId(LevelEditor.ActiveAdventure.modIO_ID);
             }
 
-            EditorLoading.Show((modId.id == -1) ? EditorLoading.Type.uploading : EditorLoading.Type.updating);
+            EditorLoading.Show((modId.id == -1) ? EditorLoading.Type.create : EditorLoading.Type.update);
 
             //upload mod.io
             ModProfileDetails details = new ModProfileDetails();

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Game;
+using static Game;
 
 public class Pickup : PowerNode, ISaveable, IDynamicSaveable
 {

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
-using Game;
+using static Game;
 
 public class SettingsCheckbox : NavigationObject
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
-using Game;
 using TMPro;
 
 public class StoryScreen : MonoBehaviour
@@ -132,7 +131,7 @@ public class StoryScreen : MonoBehaviour
                 if (activeStoryPart == StoryPart.endingEp1)
                 {
                     //Back to start menu
-                    GameUtil.LoadGame_Main(playerIndex:0, gameState:GameManager.GameState.menu);
+                    GameStateManager.LoadGameState(GameState.Type.mainMenu);
                 }
                 else
                 {

@@ -6,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
-using static Game.Defines;
 using UI = UnityEngine.UI;
 
 public class Shop : MonoBehaviour
@@ -427,6 +426,6 @@ public class Shop : MonoBehaviour
 
     public void Input_OnControllsChanged(PlayerInput input)
     {
-        Game.SetInputType(input.currentControlScheme == "Default" ? InputType.Keyboard : InputType.Gamepad);
+        Game.SetInputType(input.currentControlScheme == "Default" ? InputType.DEFAULT : InputType.GAMEPAD);
     }
 }

@@ -50,7 +50,7 @@ public class Notification : MonoBehaviour {
         instance.SetState(State.HIDDEN);
     }
 
-    public static void Show(string text, Type type, float duration = 1.5f) {
+    public static void Show(string text, Type type = Type.message, float duration = 1.5f) {
         switch (type) {
             case Type.message:
                 instance.textLabel.color = instance.colorMessage;

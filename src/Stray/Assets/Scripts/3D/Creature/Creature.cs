@@ -357,7 +357,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		return true;
 	}
 
-	public void Damage(int amount, Vector3 origin, ElementalEffect elemental, bool showEffects = true, Projectile projectile = null, Creature attacker = null)
+	public void Damage(int amount, Vector3 origin, ElementalEffect elemental = ElementalEffect.none, bool showEffects = true, Projectile projectile = null, Creature attacker = null)
 	{
 		if (this.IsPlayer && Level.instance.vehicleController.isActiveAndEnabled)
 		{
@@ -423,7 +423,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 	}
 
-	public void Damage(int amount, Transform origin, Creature attacker)
+	public void Damage(int amount, Transform origin, Creature attacker = null)
 	{
 		if (!this.Alive)
 		{
@@ -456,7 +456,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 				return;
 			}
 		}
-		if (this.IsPlayer && LiveData.CurrentDifficulty == CreatureDifficulty.easy)
+		if (this.IsPlayer && LiveData.CurrentDifficulty == Difficulty.Easy)
 		{
 			amount -= (int)((float)amount * 0.6f);
 		}
@@ -470,7 +470,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			return;
 		}
 		this.lastDamageDirection = damageDirection;
-		this.SetAlarmed(@set: true);
+		this.SetAlarmed(value: true);
 		int num = amount / 2;
 		int num2 = amount / 2;
 		if (!this.Frozen && this.hurtSounds.Length != 0)
@@ -711,7 +711,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 	}
 
-	public void Heal(int amount, bool extraHealth)
+	public void Heal(int amount, bool extraHealth = false)
 	{
 		bool num = (!extraHealth && this.data.currentHealth < this.data.maxHealth) || (extraHealth && this.data.currentHealth < this.data.maxHealth + this.info.maxExtraHealth);
 		if (!extraHealth)
@@ -847,7 +847,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		return true;
 	}
 
-	public void LockInput(bool lockInput)
+	public void LockInput(bool lockInput = true)
 	{
 		this.inputLocked = lockInput;
 		this.OnInputLocked(lockInput);
@@ -894,12 +894,12 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 	{
 	}
 
-	public void SetAlarmed(bool set)
+	public void SetAlarmed(bool value = true)
 	{
-		if (this.alarmed != set)
+		if (this.alarmed != value)
 		{
-			this.alarmed = set;
-			if (set)
+			this.alarmed = value;
+			if (value)
 			{
 				SaveGame.FlagSaveable(this);
 				this.OnAlarmed();
@@ -1056,7 +1056,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 		if (this.Alarmed && this.FullHealth && Level.Player1.consumableInterface.Invisible && !this.info.canSeeInvisible)
 		{
-			this.SetAlarmed(set: false);
+			this.SetAlarmed(value: false);
 		}
 		if ((bool)this.mainMeshRenderer)
 		{
@@ -1139,7 +1139,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 	}
 
-	protected void SpawnFx_Damaged(Vector3 direction, Vector3 offset, float chanceForParticle = 1f)
+	protected void SpawnFx_Damaged(Vector3 direction, Vector3 offset = default, float chanceForParticle = 1f)
 	{
 		if (GameSettings.GoreAmount != 0 || this.Frozen)
 		{
@@ -1152,14 +1152,14 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 					ObjectsPool.Spawn_ParticleSmall(particleInfo, this.LocalTransform.position + Vector3.up * this.info.fxParticlesSpawnOffset.Random);
 				}
 			}
-			if (!this.Frozen && this.info.decalType != CreatureDecalType.none && GameUtil.Gore_SpawnDecal_Roll(this.GetHealthPercent()))
+			if (!this.Frozen && this.info.decalType != DecalType.none && GameUtil.Gore_SpawnDecal_Roll(this.GetHealthPercent()))
 			{
 				DecalManager.SpawnDecal(this.info.decalType, 2f, this.LocalTransform.position + Vector3.up * this.info.fxDecalSpawnOffset.Random, direction);
 			}
 		}
 	}
 
-	protected void SpawnFx_Killed(Vector3 offset)
+	protected void SpawnFx_Killed(Vector3 offset = default)
 	{
 		if (this.Frozen)
 		{
@@ -1171,7 +1171,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 	}
 
-	protected void SpawnFx_OnDeathAnimation(Vector3 offset)
+	protected void SpawnFx_OnDeathAnimation(Vector3 offset = default)
 	{
 		if (GameSettings.GoreAmount == 0)
 		{
@@ -1353,7 +1353,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		this.agent.isStopped = true;
 	}
 
-	protected bool Agent_SetDestination(Vector3 location, bool useOnlyFullPath = true)
+	protected bool Agent_SetDestination(Vector3 location, bool onlyFullPath = true)
 	{
 		if (!this.agent.isOnNavMesh)
 		{
@@ -1363,7 +1363,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			this.path = new NavMeshPath();
 		}
-		if (NavMesh.CalculatePath(base.transform.position, location, this.agent.areaMask, this.path) && (!useOnlyFullPath || this.path.status == NavMeshPathStatus.PathComplete))
+		if (NavMesh.CalculatePath(base.transform.position, location, this.agent.areaMask, this.path) && (!onlyFullPath || this.path.status == NavMeshPathStatus.PathComplete))
 		{
 			this.agent.SetPath(this.path);
 			return true;

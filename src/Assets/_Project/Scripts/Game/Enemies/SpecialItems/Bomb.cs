@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using static Game.Defines;
 
 public class Bomb : MonoBehaviour
 {
@@ -60,7 +59,7 @@ public class Bomb : MonoBehaviour
 
     void FixedUpdate()
     {
-        LayerMask mask = (int)layers.enemy;
+        LayerMask mask = (int)Game.Defines.layers.enemy;
         if (Physics.Raycast(transform.position, body.Direction, out var hit, body.Radius + 0.05f + body.Velocity.magnitude * Time.deltaTime, mask))
         {
             if(hit.collider.tag != "Player")

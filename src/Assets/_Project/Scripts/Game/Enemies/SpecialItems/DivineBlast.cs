@@ -1,5 +1,4 @@
 using UnityEngine;
-using static Game.Defines;
 using UI = UnityEngine.UI;
 
 public class DivineBlast : MonoBehaviour
@@ -56,7 +55,7 @@ public class DivineBlast : MonoBehaviour
         CameraShake.Shake(0.03f, 0.04f, 0.25f);
         Level.GetPlayer(0).fader.Blink(blinkColor, false);
 
-        LayerMask mask = (int)layers.objects;
+        LayerMask mask = (int)Game.Defines.layers.objects;
 
         var position =  ownerTransform.position + Vector3.up * 0.5f;
         float radius = 0.5f;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using static Game.Defines;
 
 public class MushroomHat : MonoBehaviour
 {

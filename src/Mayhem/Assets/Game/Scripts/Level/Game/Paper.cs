@@ -48,7 +48,7 @@ public class Paper : MonoBehaviour
         if (show)
         {
             labelText.text = data.Text;
-            imgPaper.sprite = data.Type == LoreData.LoreType.normal ? paperNormal : paperBloody;
+            imgPaper.sprite = data.Type == LoreData.PaperType.normal ? paperNormal : paperBloody;
 
             Hud.instance.Hide();
         }

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class InstanceManager
+{
+	public void Register(GameObject prefab, Vector3 position) { }
+	public void Generate() { }
+	public void Render() { }
+}

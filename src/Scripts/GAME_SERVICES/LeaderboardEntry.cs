@@ -1,0 +1,10 @@
+namespace ZENVOTRO
+{
+    public class LeaderboardEntry
+    {
+        public int GlobalRank;
+        public string User;
+        public int Score;
+        public bool IsMe;
+    }
+}

@@ -1,0 +1,110 @@
+// Stand-in for UnityEngine (AnimationModule): Animator parameters and the last played state kept as state (no clips are evaluated); StateMachineBehaviour.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+
+    public class AnimationClip : Object
+    {
+        public float length = 1f;
+        public float frameRate = 60f;
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        public AnimationClip[] animationClips = new AnimationClip[0];
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal int nameHash;
+        public int fullPathHash => nameHash;
+        public int shortNameHash => nameHash;
+        public float normalizedTime { get; internal set; }
+        public float length { get; internal set; }
+        public float speed { get; internal set; }
+        public bool loop => false;
+        public bool IsName(string name) => name != null && Animator.StringToHash(name) == nameHash;
+    }
+
+    public class Animator : Behaviour
+    {
+        public float speed = 1f;
+        public AnimatorUpdateMode updateMode;
+        public AnimatorCullingMode cullingMode;
+        public RuntimeAnimatorController runtimeAnimatorController;
+        public float playbackTime;
+
+        readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
+        readonly Dictionary<int, float> floats = new Dictionary<int, float>();
+        readonly Dictionary<int, int> ints = new Dictionary<int, int>();
+        readonly HashSet<int> triggers = new HashSet<int>();
+        int stateHash;
+        float stateStart, stateOffset;
+
+        static readonly Dictionary<string, int> hashes = new Dictionary<string, int>();
+        public static int StringToHash(string name)
+        {
+            lock (hashes)
+            {
+                if (hashes.TryGetValue(name, out int h)) return h;
+                uint x = 2166136261;
+                foreach (char ch in name) x = (x ^ ch) * 16777619;
+                return hashes[name] = (int)x;
+            }
+        }
+
+        float Clock => updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time;
+
+        // States have no clips here: each lasts one second of animator time.
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo
+        {
+            nameHash = stateHash,
+            length = 1f,
+            speed = speed,
+            normalizedTime = stateOffset + (Clock - stateStart) * speed,
+        };
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            bool same = stateNameHash == stateHash;
+            stateHash = stateNameHash;
+            if (float.IsNegativeInfinity(normalizedTime)) { if (!same) { stateStart = Clock; stateOffset = 0f; } }
+            else { stateStart = Clock; stateOffset = normalizedTime; }
+        }
+
+        public void StopPlayback() { }
+
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
+            => Play(stateName, layer, float.IsNegativeInfinity(normalizedTimeOffset) ? 0f : normalizedTimeOffset);
+
+        public void SetBool(string name, bool value) => bools[StringToHash(name)] = value;
+        public void SetBool(int id, bool value) => bools[id] = value;
+        public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out bool v) && v;
+        public bool GetBool(int id) => bools.TryGetValue(id, out bool v) && v;
+        public void SetFloat(string name, float value) => floats[StringToHash(name)] = value;
+        public void SetFloat(int id, float value) => floats[id] = value;
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) => floats[StringToHash(name)] = value;
+        public float GetFloat(string name) => floats.TryGetValue(StringToHash(name), out float v) ? v : 0f;
+        public float GetFloat(int id) => floats.TryGetValue(id, out float v) ? v : 0f;
+        public void SetInteger(string name, int value) => ints[StringToHash(name)] = value;
+        public void SetInteger(int id, int value) => ints[id] = value;
+        public int GetInteger(string name) => ints.TryGetValue(StringToHash(name), out int v) ? v : 0;
+        public int GetInteger(int id) => ints.TryGetValue(id, out int v) ? v : 0;
+        public void SetTrigger(string name) => triggers.Add(StringToHash(name));
+        public void SetTrigger(int id) => triggers.Add(id);
+        public void ResetTrigger(string name) => triggers.Remove(StringToHash(name));
+        public void ResetTrigger(int id) => triggers.Remove(id);
+    }
+
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
+}
