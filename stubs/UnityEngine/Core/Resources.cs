@@ -239,15 +239,25 @@ namespace UnityEngine
                     var ft = f.FieldType;
                     if (v == null) f.SetValue(target, v = Blank(ft, target as Component, f.Name, prefabRoot, depth));
                     else if (v is Object o && !o) f.SetValue(target, v = Blank(ft, target as Component, f.Name, prefabRoot, depth));
-                    if (v != null && !(v is Object) && !(v is string) && !ft.IsPrimitive && !ft.IsEnum)
-                    {
-                        if (v is IList list && UnityObjectElement(ft) == null) { foreach (var item in list) if (item != null && !item.GetType().IsPrimitive && !(item is string)) Fill(item, prefabRoot, depth + 1); }
-                        else if (!ft.IsValueType && ft.Assembly != engine) Fill(v, prefabRoot, depth + 1);
-                    }
+                    if (v == null || v is string || ft.IsPrimitive || ft.IsEnum || (v is Object && !(v is ScriptableObject && v.GetType().Assembly != engine))) continue;
+                    if (v is IList list) FillList(list, ft, target as Component, f.Name, prefabRoot, depth);
+                    else if (ft.Assembly != engine) { Fill(v, prefabRoot, depth + 1); if (ft.IsValueType) f.SetValue(target, v); }
                 }
         }
 
-        static Type UnityObjectElement(Type t) => UnitySerializationResolver.ElementType(t) is Type et && typeof(Object).IsAssignableFrom(et) ? et : null;
+        // Entries of lists and arrays: null asset entries (clips, textures...) get blanks, [Serializable] entries (structs written back) are filled.
+        static void FillList(IList list, Type ft, Component owner, string fieldName, GameObject prefabRoot, int depth)
+        {
+            var et = UnitySerializationResolver.ElementType(ft);
+            for (int i = 0; i < list.Count; i++)
+            {
+                var item = list[i];
+                if (item == null || (item is Object o && !o)) { if (et != null && typeof(Object).IsAssignableFrom(et) && !typeof(Component).IsAssignableFrom(et) && et != typeof(GameObject)) list[i] = BlankObject(et, owner, fieldName, prefabRoot, depth); continue; }
+                if (item is string || item.GetType().IsPrimitive || item.GetType().IsEnum || item.GetType().Assembly == engine || (item is Object && !(item is ScriptableObject))) continue;
+                Fill(item, prefabRoot, depth + 1);
+                if (item.GetType().IsValueType) list[i] = item;
+            }
+        }
 
         static object Blank(Type ft, Component owner, string fieldName, GameObject prefabRoot, int depth)
         {
