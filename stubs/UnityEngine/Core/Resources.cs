@@ -184,7 +184,7 @@ namespace UnityEngine
             try
             {
                 var serializer = JsonSerializer.Create(JsonSettings);
-                foreach (var (c, values) in pending) using (var r = values.CreateReader()) serializer.Populate(r, c);
+                foreach (var (c, values) in pending) if (!(c is Transform)) using (var r = values.CreateReader()) serializer.Populate(r, c);
             }
             finally { ObjectReferenceConverter.prefabRoot = null; }
             buildingTemplate = true;

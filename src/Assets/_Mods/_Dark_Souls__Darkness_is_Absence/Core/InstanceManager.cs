@@ -61,13 +61,13 @@ public class InstanceManager
 
 	public int BatchCount => batches.Count;
 
-	// hands each batch to the renderer; the draw call waits for Graphics.DrawMeshInstanced in the stand-in:
-	// Graphics.DrawMeshInstanced(batch.mesh, 0, batch.material, batch.matrices, batch.matrices.Length);
+	// hands each batch to the renderer
 	public void Render()
 	{
 		RenderedInstances = 0;
 		for (int i = 0; i < batches.Count; i++)
 		{
+			Graphics.DrawMeshInstanced(batches[i].mesh, 0, batches[i].material, batches[i].matrices, batches[i].matrices.Length);
 			RenderedInstances += batches[i].matrices.Length;
 		}
 	}

@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+
+// The host's input script, one command a line: key <KeyCode>, hold <KeyCode> <seconds>, click <button text or object name>,
+// type <text>, wait <seconds>, show, quit. Keys reach both the old Input class and the Input System actions.
+public class InputScript
+{
+    readonly TextWriter output;
+    readonly HashSet<string> heldPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+    public InputScript(TextWriter output) { this.output = output; }
+
+    // Runs one command; false when the script asks to quit.
+    public bool Execute(string line)
+    {
+        line = line.Trim();
+        if (line.Length == 0 || line.StartsWith("#")) return true;
+        int space = line.IndexOf(' ');
+        string command = (space < 0 ? line : line.Substring(0, space)).ToLowerInvariant();
+        string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+        switch (command)
+        {
+            case "key":
+                Press(ParseKey(arg), true);
+                PlayerLoopRunner.RunFrame();
+                Press(ParseKey(arg), false);
+                PlayerLoopRunner.RunFrame();
+                break;
+            case "hold":
+                var parts = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length != 2) throw new FormatException("hold <KeyCode> <seconds>");
+                Press(ParseKey(parts[0]), true);
+                PlayerLoopRunner.RunSeconds(ParseSeconds(parts[1]));
+                Press(ParseKey(parts[0]), false);
+                PlayerLoopRunner.RunFrame();
+                break;
+            case "click": Click(arg); PlayerLoopRunner.RunFrame(); break;
+            case "type": Type(arg); PlayerLoopRunner.RunFrame(); break;
+            case "wait": PlayerLoopRunner.RunSeconds(ParseSeconds(arg)); break;
+            case "show": Show(); break;
+            case "quit": return false;
+            default: output.WriteLine("Unknown command: " + line); break;
+        }
+        return !Application.QuitRequested;
+    }
+
+    static KeyCode ParseKey(string name)
+    {
+        if (Enum.TryParse(name, true, out KeyCode key)) return key;
+        return UnityEngine.Input.KeyFromName(name);
+    }
+
+    static float ParseSeconds(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+    // ---------- keys ----------
+
+    void Press(KeyCode key, bool down)
+    {
+        if (down) UnityEngine.Input.SimulateKeyDown(key); else UnityEngine.Input.SimulateKeyUp(key);
+        string path = ControlPath(key);
+        if (down) heldPaths.Add(path); else heldPaths.Remove(path);
+        foreach (var player in PlayerInput.all.ToArray())
+        {
+            if (!player || !player.isActiveAndEnabled || player.actions == null) continue;
+            foreach (var map in player.actions.actionMaps)
+                foreach (var action in map.actions)
+                    if (action.enabled) Route(action, path, down);
+        }
+    }
+
+    // A bound control changed: buttons start+perform on press and cancel on release; composites carry their vector.
+    void Route(InputAction action, string path, bool down)
+    {
+        var bindings = action.bindings;
+        for (int i = 0; i < bindings.Count; i++)
+        {
+            var b = bindings[i];
+            if (b.isComposite || !string.Equals(b.effectivePath, path, StringComparison.OrdinalIgnoreCase)) continue;
+            var control = ControlOf(path);
+            if (b.isPartOfComposite)
+            {
+                var v = CompositeValue(bindings, i);
+                if (v == Vector2.zero) Fire(action, InputActionPhase.Canceled, v, control);
+                else { if (!action.IsPressed()) Fire(action, InputActionPhase.Started, v, control); Fire(action, InputActionPhase.Performed, v, control); }
+            }
+            else if (down) { Fire(action, InputActionPhase.Started, 1f, control); Fire(action, InputActionPhase.Performed, 1f, control); }
+            else Fire(action, InputActionPhase.Canceled, 0f, control);
+            return;
+        }
+    }
+
+    // The 2D vector of the composite that binding i belongs to, from the parts held now.
+    Vector2 CompositeValue(IReadOnlyList<InputBinding> bindings, int i)
+    {
+        int start = i;
+        while (start > 0 && bindings[start].isPartOfComposite) start--;
+        var v = Vector2.zero;
+        for (int j = start + 1; j < bindings.Count && bindings[j].isPartOfComposite; j++)
+        {
+            if (!heldPaths.Contains(bindings[j].effectivePath ?? "")) continue;
+            switch ((bindings[j].name ?? "").ToLowerInvariant())
+            {
+                case "up": v.y += 1; break;
+                case "down": v.y -= 1; break;
+                case "left": v.x -= 1; break;
+                case "right": v.x += 1; break;
+                default: v.x += 1; break;
+            }
+        }
+        return v;
+    }
+
+    static InputControl ControlOf(string path)
+    {
+        int slash = path.IndexOf('/');
+        InputDevice device = path.StartsWith("<Mouse>") ? Mouse.current : (InputDevice)Keyboard.current;
+        return device[path.Substring(slash + 1)];
+    }
+
+    // The Unity Events of a PlayerInput: each handler method the action names, on the active components that have it.
+    static void Fire(InputAction action, InputActionPhase phase, object value, InputControl control)
+    {
+        if (!action.Trigger(phase, value, control)) return;
+        var context = new InputAction.CallbackContext(action, phase, value, control, Time.time);
+        foreach (var handler in action.handlers)
+            foreach (var mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+            {
+                if (!mb || !mb.isActiveAndEnabled) continue;
+                var m = mb.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(InputAction.CallbackContext) }, null);
+                if (m == null) continue;
+                try { m.Invoke(mb, new object[] { context }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
+    }
+
+    // "<Keyboard>/space", "<Keyboard>/leftShift", "<Mouse>/leftButton"... as the Input System names controls.
+    public static string ControlPath(KeyCode key)
+    {
+        switch (key)
+        {
+            case KeyCode.Mouse0: return "<Mouse>/leftButton";
+            case KeyCode.Mouse1: return "<Mouse>/rightButton";
+            case KeyCode.Mouse2: return "<Mouse>/middleButton";
+            case KeyCode.Mouse3: return "<Mouse>/backButton";
+            case KeyCode.Mouse4: return "<Mouse>/forwardButton";
+            case KeyCode.Return: return "<Keyboard>/enter";
+            case KeyCode.KeypadEnter: return "<Keyboard>/numpadEnter";
+            case KeyCode.LeftControl: return "<Keyboard>/leftCtrl";
+            case KeyCode.RightControl: return "<Keyboard>/rightCtrl";
+            case KeyCode.BackQuote: return "<Keyboard>/backquote";
+        }
+        string n = key.ToString();
+        if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return "<Keyboard>/" + (key - KeyCode.Alpha0);
+        if (key >= KeyCode.Keypad0 && key <= KeyCode.Keypad9) return "<Keyboard>/numpad" + (key - KeyCode.Keypad0);
+        return "<Keyboard>/" + char.ToLowerInvariant(n[0]) + n.Substring(1);
+    }
+
+    // ---------- pointer and text ----------
+
+    static readonly Regex Tags = new Regex("<[^>]*>");
+    static string Plain(string text) => Tags.Replace(text ?? "", "").Trim();
+
+    static IEnumerable<TMP_Text> VisibleTexts() =>
+        UnityEngine.Object.FindObjectsOfType<TMP_Text>().Where(t => t.isActiveAndEnabled && Plain(t.text).Length > 0);
+
+    static IEnumerable<UnityEngine.UI.Text> VisibleLegacyTexts() =>
+        UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && Plain(t.text).Length > 0);
+
+    void Click(string what)
+    {
+        GameObject target = null;
+        foreach (var t in VisibleTexts()) if (string.Equals(Plain(t.text), what, StringComparison.OrdinalIgnoreCase)) { target = t.gameObject; break; }
+        if (target == null)
+            foreach (var t in VisibleLegacyTexts()) if (string.Equals(Plain(t.text), what, StringComparison.OrdinalIgnoreCase)) { target = t.gameObject; break; }
+        if (target == null)
+            foreach (var tr in UnityEngine.Object.FindObjectsOfType<Transform>()) if (tr.gameObject.activeInHierarchy && tr.name == what) { target = tr.gameObject; break; }
+        if (target == null) { output.WriteLine("click: nothing named or labelled '" + what + "'"); return; }
+        var handler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+        if (handler == null) { output.WriteLine("click: '" + what + "' is not clickable"); return; }
+        var es = EventSystem.current;
+        ExecuteEvents.Execute(handler, new PointerEventData(es) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+    }
+
+    void Type(string text)
+    {
+        var fields = UnityEngine.Object.FindObjectsOfType<TMP_InputField>().Where(f => f.isActiveAndEnabled && f.interactable).ToList();
+        var field = fields.FirstOrDefault(f => f.isFocused) ?? fields.FirstOrDefault();
+        if (field == null) { output.WriteLine("type: no active input field"); return; }
+        field.HostType(text);
+        field.HostSubmit();
+    }
+
+    void Show()
+    {
+        output.WriteLine("[scene] " + SceneManager.GetActiveScene().name);
+        foreach (var t in VisibleTexts()) output.WriteLine("[text] " + t.gameObject.name + ": " + Plain(t.text).Replace("\n", " / "));
+        foreach (var t in VisibleLegacyTexts()) output.WriteLine("[text] " + t.gameObject.name + ": " + Plain(t.text).Replace("\n", " / "));
+    }
+}
