@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,20 +8,25 @@ public class HostTests
     [Fact]
     public void BootsFromTheSplashScreenToTheMainMenu()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "wiz-host-" + Guid.NewGuid().ToString("N"));
-        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-        PlayerLoopRunner.Reset();
+        string text = HostRun.Run("wait 2\nkey Space\nwait 3\nshow\nquit\n", out string dir);
 
-        var output = new StringWriter();
-        int code = Program.Run(new StringReader("wait 2\nkey Space\nwait 3\nshow\nquit\n"), output);
-        string text = output.ToString();
-
-        Assert.Equal(0, code);
+        Assert.StartsWith("0\n", text);
         foreach (var folder in new[] { "Saves", "Data", "Screenshots", "UserContent" })
             Assert.True(Directory.Exists(Path.Combine(dir, folder)), folder + " missing");
         Assert.Equal("Main Menu", SceneManager.GetActiveScene().name);
         Assert.Contains("[scene] Main Menu", text);
         Assert.Contains(Application.version + " (Early Access)", text);
         Assert.DoesNotContain("Exception", text);
+    }
+
+    [Fact]
+    public void SplashScreenSoundPlaysOnTheGeneralChannel()
+    {
+        string text = HostRun.Run("wait 1.5\n", out _); // the splash plays its ember sound after 1 s
+
+        Assert.DoesNotContain("Exception", text);
+        AudioSource general = GameState.currentState.audioSoundSource;
+        Assert.True(general.isPlaying);
+        Assert.False(GameState.currentState.audioUiSource.isPlaying);
     }
 }

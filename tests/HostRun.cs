@@ -1,0 +1,21 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+// Starts the program in-process, as a fresh start of the game would: new persistent data folder, empty engine,
+// Game not yet initialized (one process runs one game in Unity, a test run starts it several times).
+public static class HostRun
+{
+    public static string Run(string script, out string dataDir)
+    {
+        dataDir = Path.Combine(Path.GetTempPath(), "wiz-host-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataDir);
+        PlayerLoopRunner.Reset();
+        typeof(Game).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+
+        var output = new StringWriter();
+        int code = Program.Run(new StringReader(script), output);
+        return code + "\n" + output;
+    }
+}
