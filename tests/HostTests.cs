@@ -29,4 +29,21 @@ public class HostTests
         Assert.True(general.isPlaying);
         Assert.False(GameState.currentState.audioUiSource.isPlaying);
     }
+
+    [Fact]
+    public void MusicPlaysItsIntroThenLoopsAndRestoresASavedTrackTime()
+    {
+        HostRun.Run("wait 0.1\n", out _);
+
+        MusicPlayer.PlayMusic(1);
+        Assert.True(MusicPlayer.IntroPlaying);
+        PlayerLoopRunner.RunSeconds(1.25f); // the 1 s intro, then the loop
+        Assert.False(MusicPlayer.IntroPlaying);
+        Assert.InRange(MusicPlayer.CurrentTrackTime(), 0.15f, 0.35f);
+
+        MusicPlayer.PlayMusic(2);
+        MusicPlayer.SetCurrentTrackTime(0.5f); // a save game's music line skips the intro
+        Assert.False(MusicPlayer.IntroPlaying);
+        Assert.InRange(MusicPlayer.CurrentTrackTime(), 0.49f, 0.51f);
+    }
 }

@@ -49,4 +49,20 @@ public class ServicesTests
         Assert.Equal(1, me.GlobalRank);
         Assert.True(me.IsMe);
     }
+
+    [Fact]
+    public void StatAchievementUnlocksWhenItsGoalIsReachedInStudioLevels()
+    {
+        LaunchServices();
+
+        LiveData.SetGameType(GameType.customLevel);
+        ProfileManager.IncreaseStat(StatisticType.brokenObjects, 100); // custom levels do not count
+        Assert.False(ProfileManager.Achievements.IsAchieved("breaker"));
+
+        LiveData.SetGameType(GameType.studioLevel);
+        ProfileManager.IncreaseStat(StatisticType.brokenObjects, 99);
+        Assert.False(ProfileManager.Achievements.IsAchieved("breaker"));
+        ProfileManager.IncreaseStat(StatisticType.brokenObjects);
+        Assert.True(ProfileManager.Achievements.IsAchieved("breaker"));
+    }
 }
