@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine core): Color, Color32, ColorUtility, Gradient with real colour maths.
+// Stand-in for UnityEngine (Unity engine core): Color, Color32, ColorUtility with real colour maths.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -199,72 +199,6 @@ namespace UnityEngine
         {
             Color32 c = color;
             return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
-        }
-    }
-
-    public enum GradientMode { Blend = 0, Fixed = 1 }
-
-    [Serializable, JsonObject(MemberSerialization.Fields)]
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    [Serializable, JsonObject(MemberSerialization.Fields)]
-    public struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
-    [Serializable, JsonObject(MemberSerialization.OptIn)]
-    public class Gradient
-    {
-        [JsonProperty] public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        [JsonProperty] public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        [JsonProperty] public GradientMode mode { get; set; }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
-
-        public Color Evaluate(float time)
-        {
-            Color c = Color.white;
-            if (colorKeys != null && colorKeys.Length > 0)
-            {
-                var k = colorKeys;
-                if (time <= k[0].time) c = k[0].color;
-                else if (time >= k[k.Length - 1].time) c = k[k.Length - 1].color;
-                else
-                    for (int i = 1; i < k.Length; i++)
-                        if (time <= k[i].time)
-                        {
-                            if (mode == GradientMode.Fixed) { c = k[i].color; break; }
-                            float dt = k[i].time - k[i - 1].time;
-                            c = Color.LerpUnclamped(k[i - 1].color, k[i].color, dt > 0f ? (time - k[i - 1].time) / dt : 1f);
-                            break;
-                        }
-            }
-            float alpha = 1f;
-            if (alphaKeys != null && alphaKeys.Length > 0)
-            {
-                var k = alphaKeys;
-                if (time <= k[0].time) alpha = k[0].alpha;
-                else if (time >= k[k.Length - 1].time) alpha = k[k.Length - 1].alpha;
-                else
-                    for (int i = 1; i < k.Length; i++)
-                        if (time <= k[i].time)
-                        {
-                            if (mode == GradientMode.Fixed) { alpha = k[i].alpha; break; }
-                            float dt = k[i].time - k[i - 1].time;
-                            alpha = Mathf.LerpUnclamped(k[i - 1].alpha, k[i].alpha, dt > 0f ? (time - k[i - 1].time) / dt : 1f);
-                            break;
-                        }
-            }
-            c.a = alpha;
-            return c;
         }
     }
 }
