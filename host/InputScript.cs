@@ -12,7 +12,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 
 // The host's input script, one command a line: key <KeyCode>, hold <KeyCode> <seconds>, click <button text or object name>,
-// type <text>, wait <seconds>, show, quit. Keys reach both the old Input class and the Input System actions.
+// type <text>, mouse <x> <y>, wait <seconds>, show, quit. Keys reach both the old Input class and the Input System actions.
 public class InputScript
 {
     readonly TextWriter output;
@@ -46,6 +46,7 @@ public class InputScript
                 break;
             case "click": Click(arg); PlayerLoopRunner.RunFrame(); break;
             case "type": Type(arg); PlayerLoopRunner.RunFrame(); break;
+            case "mouse": MoveMouse(arg); PlayerLoopRunner.RunFrame(); break;
             case "wait": PlayerLoopRunner.RunSeconds(ParseSeconds(arg)); break;
             case "show": Show(); break;
             case "quit": return false;
@@ -187,8 +188,21 @@ public class InputScript
         if (target == null) { output.WriteLine("click: nothing named or labelled '" + what + "'"); return; }
         var handler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
         if (handler == null) { output.WriteLine("click: '" + what + "' is not clickable"); return; }
-        var es = EventSystem.current;
-        ExecuteEvents.Execute(handler, new PointerEventData(es) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+        // As the event system does for a pointer that comes over the object and clicks it: enter, down, up, click.
+        var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        var enter = ExecuteEvents.GetEventHandler<IPointerEnterHandler>(target);
+        if (enter != null) ExecuteEvents.Execute(enter, data, ExecuteEvents.pointerEnterHandler);
+        var press = ExecuteEvents.GetEventHandler<IPointerDownHandler>(target);
+        if (press != null) { ExecuteEvents.Execute(press, data, ExecuteEvents.pointerDownHandler); ExecuteEvents.Execute(press, data, ExecuteEvents.pointerUpHandler); }
+        ExecuteEvents.Execute(handler, data, ExecuteEvents.pointerClickHandler);
+    }
+
+    // The mouse pointer to screen pixel x y (origin bottom left) for the old Input class.
+    static void MoveMouse(string arg)
+    {
+        var xy = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (xy.Length != 2) throw new FormatException("mouse <x> <y>");
+        UnityEngine.Input.mousePosition = new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0f);
     }
 
     void Type(string text)

@@ -7,12 +7,14 @@ using UnityEngine;
 // Game not yet initialized (one process runs one game in Unity, a test run starts it several times).
 public static class HostRun
 {
-    public static string Run(string script, out string dataDir)
+    public static string Run(string script, out string dataDir, Action<string> prepareDataDir = null)
     {
         dataDir = Path.Combine(Path.GetTempPath(), "wiz-host-" + Guid.NewGuid().ToString("N"));
+        prepareDataDir?.Invoke(dataDir);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataDir);
         PlayerLoopRunner.Reset();
         typeof(Game).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+        typeof(LiveData).GetField("adventureSelected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
         var output = new StringWriter();
         int code = Program.Run(new StringReader(script), output);

@@ -158,7 +158,7 @@ public class GameWonScreen : MonoBehaviour
             if (LiveData.CustomAdventureLevelIdx < LiveData.AdventureSelected.mapsFiles.Count - 1)
             {
                 LiveData.CustomAdventureLevelIdx++;
-                GameUtil.LoadGame_Custom(LiveData.AdventureSelected.mapsFiles[LiveData.CustomAdventureLevelIdx], LiveData.AdventureSelected.path + "\\" + LiveData.AdventureSelected.mapsFiles[LiveData.CustomAdventureLevelIdx], LiveData.CustomLevelType);
+                GameUtil.LoadGame_Custom(LiveData.AdventureSelected.mapsFiles[LiveData.CustomAdventureLevelIdx], LiveData.AdventureSelected.path + "/" + LiveData.AdventureSelected.mapsFiles[LiveData.CustomAdventureLevelIdx], LiveData.CustomLevelType);
             }
             else
             {

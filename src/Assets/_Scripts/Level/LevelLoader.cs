@@ -230,7 +230,7 @@ public class LevelLoader : MonoBehaviour {
     }
 
     public void LoadUserMap(string fileName) {
-        string path = LiveData.AdventureSelected.path + "\\" + fileName + "." + GameDefines.mapExtension;
+        string path = LiveData.AdventureSelected.path + "/" + fileName + "." + GameDefines.mapExtension;
         _LoadMapStart(path);
     }
     public void LoadUserMap_FullPath(string path) {

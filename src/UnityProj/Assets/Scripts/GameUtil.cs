@@ -602,7 +602,7 @@ public static class GameUtil
                 return;
         }
 
-        string customTilesetPath = LiveData.AdventureSelected.path +  "\\tileset.png";
+        string customTilesetPath = LiveData.AdventureSelected.path +  "/tileset.png";
         if(File.Exists(customTilesetPath))
         {
             byte[] customTilesetData = File.ReadAllBytes(customTilesetPath);

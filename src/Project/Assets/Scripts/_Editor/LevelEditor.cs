@@ -2151,7 +2151,7 @@ public class LevelEditor : MonoBehaviour {
     public static bool LoadMap(string mapName, bool temporary = false) {
         instance.ClearMap();
 
-        string fullPath = ActiveAdventure.path + "\\" + mapName + "." + GameDefines.mapExtension;
+        string fullPath = ActiveAdventure.path + "/" + mapName + "." + GameDefines.mapExtension;
         bool res = instance._LoadMap(fullPath);
 
         if (res) {
@@ -2166,7 +2166,7 @@ public class LevelEditor : MonoBehaviour {
     }
 
     public static bool SaveMap(string mapName, bool temporary = false) {
-        string fullPath = ActiveAdventure.path + "\\" + mapName + "." + GameDefines.mapExtension;
+        string fullPath = ActiveAdventure.path + "/" + mapName + "." + GameDefines.mapExtension;
         bool res = instance._SaveMap(fullPath);
 
         if (res) {
@@ -2358,7 +2358,7 @@ public class LevelEditor : MonoBehaviour {
     public static GameObject DifficultyLabelPrefab { get => instance.difficultyLabel; }
 
     public static void SetAdventureCoverTexture(string path) {
-        path = path + "\\cover.png";
+        path = path + "/cover.png";
 
         if (File.Exists(path)) {
             var bytes = File.ReadAllBytes(path);

@@ -134,7 +134,7 @@ namespace MapEditor
                 return;
             };
 
-            StreamWriter writer = new StreamWriter(new DirectoryInfo(LevelEditor.ActiveAdventure.path).FullName + "\\adventure.def");
+            StreamWriter writer = new StreamWriter(new DirectoryInfo(LevelEditor.ActiveAdventure.path).FullName + "/adventure.def");
             writer.WriteLine(inputName.text + ":" + inputAuthor.text + ":" + selectorIcon.SelectedIndex.ToString() + ":" + LevelEditor.ActiveAdventure.modIO_ID.ToString());
 
             string fileNames = "";

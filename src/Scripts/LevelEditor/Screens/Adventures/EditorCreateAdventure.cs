@@ -60,13 +60,13 @@ namespace MapEditor
             DirectoryInfo info = new DirectoryInfo(path);
             string name = GetDirectoryFriendlyName();
 
-            if (Directory.Exists(path + "\\" + name)) {
+            if (Directory.Exists(path + "/" + name)) {
                 name = name + "-" + Random.Range(1, 9999).ToString();
             }
 
             DirectoryInfo directory = info.CreateSubdirectory(name);
 
-            StreamWriter writer = new StreamWriter(directory.FullName + "\\adventure.def");
+            StreamWriter writer = new StreamWriter(directory.FullName + "/adventure.def");
             writer.WriteLine(inputName.text + ":" + inputAuthor.text + ":" + selectorIcon.SelectedIndex.ToString() + ":" + "-1");
             writer.WriteLine(" ");
             writer.WriteLine(inputDescription.text);

@@ -89,7 +89,7 @@ public class CustomLevelBrowser : MenuSection
             if (levelEntries.Exists(x => x.meta.path == meta.path)) continue;
 
             var entry = Instantiate(prefabLevelEntry, levelsContainer).GetComponent<LevelEntry>();
-            entry.Setup(meta.name, meta.path + "\\" + meta.mapsFiles[0]);
+            entry.Setup(meta.name, meta.path + "/" + meta.mapsFiles[0]);
             entry.SetCustomLevelType(customLevelType);
             entry.meta = meta;
             levelEntries.Add(entry);

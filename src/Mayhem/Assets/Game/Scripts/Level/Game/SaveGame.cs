@@ -528,7 +528,7 @@ public static class SaveGame
 
                     LiveData.SelectAdventure(meta);
 
-                    path = meta.path + "\\";
+                    path = meta.path + "/";
                 }
                 else
                 {
@@ -537,7 +537,7 @@ public static class SaveGame
                         return;
 
                     LiveData.SelectAdventure(meta);
-                    path = meta.path + "\\";
+                    path = meta.path + "/";
 
                     if (!values[11].Contains(".map"))
                         values[11] += ".map";

@@ -1,0 +1,196 @@
+using MapEditor;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+// "Level Editor": the editor, its camera and grid, the pointer, the editor canvas (toolbar, panels, windows) and the adventure picker.
+public static partial class Scenes
+{
+    static void LevelEditorScene()
+    {
+        Common(GameState.Type.levelEditor, "Menu");
+
+        // Camera rig: EditorCamera turns its own node; the orthographic camera looks down on the grid (pitch 60°, turned 45°).
+        var rig = Root("Editor Camera").AddComponent<EditorCamera>();
+        var camGo = Child(rig.transform, "Main Camera", typeof(Camera));
+        camGo.tag = "MainCamera";
+        camGo.transform.localRotation = Quaternion.Euler(60f, 45f, 0f);
+        camGo.transform.localPosition = camGo.transform.localRotation * Vector3.back * 30f;
+        var camera = camGo.GetComponent<Camera>();
+        camera.orthographic = true;
+        rig.targetCamera = camera;
+        var freeRoam = Root("Free Roam Camera", typeof(Camera)).AddComponent<EditorFreeRoamCamera>();
+        freeRoam.gameObject.SetActive(false);
+
+        var pointer = Root("Placement Pointer").AddComponent<PlacementPointer>();
+        var grid = Root("Editor Grid", typeof(MeshRenderer)).AddComponent<EditorGrid>();
+        grid.editorCamera = camera;
+        grid.placementPointer = pointer;
+        pointer.grid = grid;
+        Root("Editor Animator").AddComponent<EditorAnimator>();
+
+        // The editor canvas: EditorUI (toolbar, layer markers, screen message) and the windows over it.
+        var canvas = Root("Canvas Editor", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup)).transform;
+        var ui = canvas.gameObject.AddComponent<EditorUI>();
+        ui.canvasGroup = canvas.GetComponent<CanvasGroup>();
+        ui.prefabLayerMarker = Resources.Load<GameObject>("Editor/Layer Marker");
+        ui.labelScreenMessage = Text(Child(canvas, "Screen Message", typeof(RectTransform)).transform, "Label Screen Message", "");
+
+        // Toolbar (its bars start before the editor, which uses them in its Start): the file commands, the edit-mode bar
+        // (keys 1–7 = navigation, walls, texturing, decor, objects, pickups, enemies) and the layers bar.
+        LevelEditor editor = null;
+        var toolbar = Child(canvas, "Toolbar", typeof(RectTransform)).transform;
+        var save = ToolbarButton(toolbar, "Button Save", () => editor.Command_SaveMap());
+        ToolbarButton(toolbar, "Button Save As", () => editor.Command_SaveMapAs());
+        ToolbarButton(toolbar, "Button Open", () => editor.Command_OpenMap());
+        ToolbarButton(toolbar, "Button New", () => editor.Command_NewMap());
+        var layersBar = Child(toolbar, "Layers Bar", typeof(RectTransform)).AddComponent<EditorSwitchButtonBar>();
+        var modes = Child(toolbar, "Mode Bar", typeof(RectTransform)).AddComponent<EditorSwitchButtonBar>();
+        foreach (LevelEditorDefines.EditMode mode in new[] { LevelEditorDefines.EditMode.navigation, LevelEditorDefines.EditMode.walls,
+            LevelEditorDefines.EditMode.texturing, LevelEditorDefines.EditMode.doodads, LevelEditorDefines.EditMode.objects,
+            LevelEditorDefines.EditMode.pickups, LevelEditorDefines.EditMode.enemies })
+        {
+            var button = Child(modes.transform, "Mode " + mode, typeof(RectTransform)).AddComponent<EditorSwitchModeButton>();
+            button.editMode = mode;
+            button.shortuctKey = KeyCode.Alpha1 + (int)mode;
+            button.OnClick = new UnityEngine.Events.UnityEvent();
+        }
+        editor = Root("Level Editor").AddComponent<LevelEditor>();
+        editor.buttonSave = save;
+        pointer.labelPosition = Text(canvas, "Label Position", "");
+        editor.lblLevelName = Text(canvas, "Label Level Name", "");
+        editor.lblID = Text(canvas, "Label ID", "");
+        editor.layersBar = layersBar;
+        editor.valueRange = new RangeFloat(0f, 1f);
+        editor.cameras = new[] { rig.transform, freeRoam.transform };
+        editor.shapeWall = Shape("Editor/Shape Wall", 24);
+        var minimap = Child(canvas, "Minimap", typeof(RectTransform), typeof(RawImage)).AddComponent<EditorMinimap>();
+        Set(minimap, "image", minimap.GetComponent<RawImage>());
+        editor.minimap = minimap;
+        editor.atlasTileset = Child(canvas, "Atlas Tileset", typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();
+        editor.objectPanel = Child(canvas, "Object Panel", typeof(RectTransform)).AddComponent<EditorObjectPanel>();
+        editor.objectPanel.entitiesBank = Resources.Load<EntitiesBank>("Entities Bank");
+        editor.objectPanel.prefabItem = Resources.Load<GameObject>("Editor/Object List Item");
+        editor.objectSelector = Root("Object Selector").AddComponent<EditorObjectSelector>();
+        editor.objectSelectorHover = Root("Object Selector Hover").AddComponent<EditorObjectSelector>();
+
+        var windows = Child(Root("Canvas Windows", typeof(RectTransform), typeof(Canvas)).transform, "Windows", typeof(RectTransform)).transform;
+        editor.messageBox = MessageBoxWindow(windows);
+        editor.levelSettings = LevelSettingsWindow(windows);
+        editor.browserSaveMap = FileBrowser(windows, "Save Map Browser", EditorFileBrowser.Type.save);
+        editor.browserLoadMap = FileBrowser(windows, "Load Map Browser", EditorFileBrowser.Type.open);
+        editor.textureBrowser = Section<EditorTextureBrowser>(windows, "Texture Browser", true);
+        editor.textureBrowser.prefabTileSelector = Resources.Load<GameObject>("Editor/Tile Selector");
+        editor.ambientSetter = Section<EditorAmbientSetter>(windows, "Ambient Setter", true);
+        editor.ambientSetter.prefabListItem = Resources.Load<GameObject>("Editor/Object List Item");
+        Label(editor.ambientSetter, "labelTitle", "Label Title");
+        Label(editor.ambientSetter, "labelViewDistance", "Label View Distance");
+        editor.ambientSetter.selectorWeather = Selector(editor.ambientSetter.transform, "Selector Weather");
+        Set(editor.levelSettings, "ambientSetter", editor.ambientSetter);
+        editor.windows = new Window[] { editor.messageBox, editor.browserSaveMap, editor.browserLoadMap, editor.textureBrowser, editor.ambientSetter,
+            editor.levelSettings };
+
+        // Adventure picker and the new-adventure form.
+        var select = Section<EditorAdventureSelect>(windows, "Adventure Select", true);
+        editor.adventureSelect = select;
+        var create = Section<EditorCreateAdventure>(windows, "Create Adventure", false);
+        Set(select, "listItemPrefab", Resources.Load<GameObject>("Editor/Adventure Item"));
+        var newItem = Child(select.transform, "Create New Adventure", typeof(RectTransform)).AddComponent<EditorAdventureItem>();
+        newItem.labelName = Text(newItem.transform, "Label", "Create New Adventure");
+        newItem.labelLevelsCount = Text(newItem.transform, "Label Levels Count", "");
+        newItem.OnClick.AddListener(() => create.Show(true));
+        Set(select, "createNewAdventureItem", newItem.gameObject);
+        UiButton(select.transform, "Open", select.Open);
+        Set(create, "inputName", Input(create.transform, "Input Name"));
+        Set(create, "inputAuthor", Input(create.transform, "Input Author"));
+        Set(create, "inputDescription", Input(create.transform, "Input Description"));
+        Set(create, "adventureSelect", select);
+        Set(create, "selectorIcon", Selector(create.transform, "Selector Icon"));
+        var createButton = UiButton(create.transform, "Create", create.OnConfirm);
+        Set(create, "buttonCreate", createButton.gameObject.AddComponent<ButtonEffect>());
+        Set(createButton.GetComponent<ButtonEffect>(), "uiButton", createButton);
+    }
+
+    // A block shape prefab; its mesh (a model asset, which the JSON data cannot hold) gets the model's UV count: 4 per side.
+    static GameObject Shape(string name, int uvCount)
+    {
+        var shape = Resources.Load<GameObject>(name);
+        var filter = shape.GetComponentInChildren<MeshFilter>(true);
+        if (filter.sharedMesh == null) filter.sharedMesh = new Mesh { name = name, uv = new Vector2[uvCount] };
+        return shape;
+    }
+
+    static EditorToolbarButton ToolbarButton(Transform parent, string name, UnityEngine.Events.UnityAction onClick)
+    {
+        var button = Child(parent, name, typeof(RectTransform)).AddComponent<EditorToolbarButton>();
+        button.OnClick = new UnityEngine.Events.UnityEvent();
+        button.OnClick.AddListener(onClick);
+        return button;
+    }
+
+    static EditorFileBrowser FileBrowser(Transform parent, string name, EditorFileBrowser.Type type)
+    {
+        var browser = Section<EditorFileBrowser>(parent, name, true);
+        Set(browser, "type", type);
+        Label(browser, "labelTitle", "Label Title");
+        Set(browser, "inputFileName", Input(browser.transform, "Input File Name"));
+        Set(browser, "fileEntryPrefab", Resources.Load<GameObject>("Editor/File Entry"));
+        Set(browser, "button", UiButton(browser.transform, type == EditorFileBrowser.Type.save ? "Save" : "Load", null));
+        return browser;
+    }
+
+    // Message box: title, message, and the yes / no buttons (each label sits on its button).
+    static MessageBox MessageBoxWindow(Transform parent)
+    {
+        var box = Section<MessageBox>(parent, "Message Box", true);
+        box.labelTitle = Text(box.transform, "Label Title", "");
+        box.labelMessage = Text(box.transform, "Label Message", "");
+        box.buttonYes = UiButton(box.transform, "Yes", null);
+        box.buttonNo = UiButton(box.transform, "No", null);
+        box.labelButtonPositive = box.buttonYes.GetComponentInChildren<TextMeshProUGUI>();
+        box.labelButtonNegative = box.buttonNo.GetComponentInChildren<TextMeshProUGUI>();
+        return box;
+    }
+
+    // Level settings: the map header's fields, each its own input or selector.
+    static EditorLevelSettings LevelSettingsWindow(Transform parent)
+    {
+        var settings = Section<EditorLevelSettings>(parent, "Level Settings", true);
+        foreach (var field in new[] { "labelLevelName", "labelAuthor", "labelDescription", "labelParTime" })
+            Set(settings, field, Input(settings.transform, "Input " + field.Substring(5)));
+        Label(settings, "labelAmbient", "Label Ambient");
+        foreach (var field in new[] { "selectorSkybox", "selectorWeather", "selectorMusic", "selectorAmbientSound", "selectorLevelType", "selectorLevelSubType" })
+            Set(settings, field, Selector(settings.transform, "Selector " + field.Substring(8)));
+        return settings;
+    }
+
+    // A value selector: its label, arrows and icon.
+    static EditorSelectorBar Selector(Transform parent, string name)
+    {
+        var bar = Child(parent, name, typeof(RectTransform)).AddComponent<EditorSelectorBar>();
+        Label(bar, "label", "Label");
+        Set(bar, "buttonLeft", UiButton(bar.transform, "<", null));
+        Set(bar, "buttonRight", UiButton(bar.transform, ">", null));
+        Set(bar, "icon", Child(bar.transform, "Icon", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+        return bar;
+    }
+
+    // A text label of its own for a serialized label field (left empty, it would get another object's label).
+    static void Label(Component owner, string field, string name) => Set(owner, field, Text(owner.transform, name, ""));
+
+    // A Unity UI button with its label and the method its onClick calls.
+    static Button UiButton(Transform parent, string label, UnityEngine.Events.UnityAction onClick)
+    {
+        var button = Child(parent, "Button " + label, typeof(RectTransform), typeof(Image)).AddComponent<Button>();
+        Text(button.transform, "Label", label);
+        if (onClick != null) button.onClick.AddListener(onClick);
+        return button;
+    }
+
+    static TMP_InputField Input(Transform parent, string name)
+    {
+        var field = Child(parent, name, typeof(RectTransform)).AddComponent<TMP_InputField>();
+        field.textComponent = Text(field.transform, "Text", "");
+        return field;
+    }
+}

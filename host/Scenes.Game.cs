@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Object = UnityEngine.Object;
+
+// The scenes that hold a level: the main menu's backdrop, "Game", "Shop"; and "Story".
+public static partial class Scenes
+{
+    static void GameScene()
+    {
+        Common(GameState.Type.game, "Menu");
+        LevelWorld(true);
+        PauseMenu();
+        // Screens hidden until the game shows them; the menu screens' main-menu references point at an unused, inactive one.
+        Object.FindObjectOfType<DemoEndScreen>().gameObject.SetActive(false);
+        Root("Main Menu (unused)").SetActive(false);
+        Object.FindObjectOfType<Hud>().demoEndScreen = Object.FindObjectOfType<DemoEndScreen>(true);
+    }
+
+    // The pause menu: its panel (hidden), buttons, settings with key bindings, save and load browsers, message box; the scene's
+    // menu input is its own.
+    static void PauseMenu()
+    {
+        var menu = Root("Game Menu", typeof(RectTransform)).AddComponent<GameMenu>();
+        var root = menu.root = Child(menu.transform, "Root", typeof(RectTransform)).GetComponent<RectTransform>();
+        root.gameObject.SetActive(false);
+        var main = menu.sectionMain = Child(root, "Section Main", typeof(RectTransform)).transform;
+        menu.btnResume = Button(main, "Resume", () => menu.Show(false));
+        menu.btnSaveGame = Button(main, "Save Game", menu.ShowSection_SaveGame);
+        menu.btnLoadGame = Button(main, "Load Game", menu.ShowSection_LoadGame);
+        menu.btnContinueFromLastSaveGame = Button(main, "Continue From Last Save", menu.OnContinueFromLastSave);
+        menu.btnContinueFromLastSaveGame.gameObject.SetActive(false);
+        menu.btnSettings = Button(main, "Settings", menu.ShowSection_Settings);
+        Button(main, "Restart Level", menu.OnRestartLevel);
+        Button(main, "Main Menu", menu.OnMainMenu);
+        menu.btnQuit = Button(main, "Quit", menu.OnQuitGame);
+        menu.btnLevelEditor = Button(main, "Back To Level Editor", menu.OnBackToLevelEditor);
+        menu.keys = Child(root, "Keys", typeof(RectTransform)).transform;
+        var settings = menu.sectionSettings = Section<MenuSettings>(root, "Section Settings", false);
+        Set(settings, "gameMenu", menu);
+        settings.keyBindings = KeyBindingsSection(settings);
+        menu.saveGameBrowser = SaveBrowser(root, menu, SaveGameBrowser.Type.save);
+        menu.loadGameBrowser = SaveBrowser(root, menu, SaveGameBrowser.Type.load);
+        menu.messageBox = Section<MessageBox>(root, "Message Box", false);
+        Set(menu, "menuInput", Object.FindObjectOfType<PlayerInput>());
+        NoButtonGroup(menu);
+        Widgets(menu);
+    }
+
+    // A save or load browser (hidden) with its slots: "Save Slot 1".. (a click on a slot saves to or loads from it).
+    static SaveGameBrowser SaveBrowser(Transform parent, GameMenu menu, SaveGameBrowser.Type type)
+    {
+        var browser = Section<SaveGameBrowser>(parent, type == SaveGameBrowser.Type.save ? "Save Game Browser" : "Load Game Browser", false);
+        Set(browser, "type", type);
+        Set(browser, "gameMenu", menu);
+        Set(browser, "window", browser.gameObject.AddComponent<Window>());
+        var slots = Child(browser.transform, "Saves", typeof(RectTransform)).GetComponent<RectTransform>();
+        Set(browser, "savesContainer", slots);
+        for (int i = 0; i < 8; i++)
+        {
+            var entry = Child(slots, "Save Slot " + (i + 1), typeof(RectTransform)).AddComponent<SaveGameEntry>();
+            Set(entry, "browser", browser);
+            Widgets(entry);
+        }
+        Widgets(browser);
+        return browser;
+    }
+
+    // Buttons that belong to no button group: a reference cannot be left empty here (the filling would share one group whose
+    // default is the first button, which then ignores clicks), so each has a group that never starts.
+    static void NoButtonGroup(Component owner)
+    {
+        var noGroup = Root("No Button Group (" + owner.name + ")");
+        noGroup.SetActive(false);
+        foreach (var button in owner.GetComponentsInChildren<MainMenuButton>(true)) Set(button, "buttonGroup", noGroup.AddComponent<ButtonGroup>());
+    }
+
+    static void ShopScene()
+    {
+        Common(GameState.Type.shop, "Menu");
+        LevelWorld(false, "Maps/Menu Backdrop");
+        Root("Shop", typeof(RectTransform)).AddComponent<Shop>();
+    }
+
+    static void StoryScene()
+    {
+        Common(GameState.Type.story, "Menu");
+        Root("Main Camera", typeof(Camera), typeof(CameraFader)).tag = "MainCamera";
+        var story = Root("Story", typeof(RectTransform), typeof(CanvasGroup)).AddComponent<StoryScreen>();
+        Set(story, "canvasGroup", story.GetComponent<CanvasGroup>());
+        Set(story, "labelTitle", Text(story.transform, "Label Title", ""));
+        Set(story, "txtPrologue", Text(story.transform, "Prologue", "The order's keep has fallen silent. Someone has to go in."));
+        Set(story, "txtEndingEp1", Text(story.transform, "Ending Episode 1", "The keep is quiet again, for now."));
+        Set(story, "txtEndingEp2", Text(story.transform, "Ending Episode 2", "The last gate closes behind you."));
+        var prompt = Text(story.transform, "Prompt", "Press any key");
+        prompt.gameObject.SetActive(false);
+        Set(story, "prompt", prompt);
+    }
+
+    // The main menu's backdrop map and the camera viewpoints the menu moves between.
+    static void MenuBackdrop(MainMenu menu)
+    {
+        LevelWorld(false, "Maps/Menu Backdrop");
+        NoButtonGroup(menu);
+        var looks = Root("Camera Looks").transform;
+        menu.lookDefault = Child(looks, "Look Default").transform;
+        menu.lookLeaderboards = Child(looks, "Look Leaderboards").transform;
+        menu.lookCustomLevel = Child(Root("Look Custom Level Pivot").transform, "Look Custom Level").transform;
+    }
+
+    // Level, its loader and the player (camera tagged MainCamera with its fader); maps = the backdrop maps Level.Start picks from.
+    static Level LevelWorld(bool game, params string[] maps)
+    {
+        var level = Root("Level").AddComponent<Level>();
+        level.levelToLoadOnStart = Array.ConvertAll(maps, m => Resources.Load<TextAsset>(m));
+        var loader = level.levelLoader = Root("Level Loader").AddComponent<LevelLoader>();
+        loader.level = level;
+        loader.containerWater = Root("-- Water --").transform;
+        // The merged meshes: one object per surface kind, each with the collider the merge gives its mesh.
+        foreach (var field in new[] { "meshFloor", "meshWalls", "meshCeiling", "meshWater", "meshWaterLight", "meshWaterSewage",
+            "meshWaterLava", "meshWaterBlood", "meshWaterGore", "meshFence" })
+            Set(loader, field, Child(loader.transform, field, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider)).GetComponent<MeshFilter>());
+
+        var player = Root("Player", typeof(CharacterController));
+        player.tag = "Player";
+        var controller = player.AddComponent<PlayerController>();
+        controller.controller = player.GetComponent<CharacterController>();
+        var holder = Child(player.transform, "Camera Holder").transform;
+        holder.localPosition = Vector3.up * 0.5f;
+        controller.cameraHolder = holder;
+        var camera = Child(holder, "Main Camera", typeof(Camera), typeof(AudioListener));
+        camera.tag = "MainCamera";
+        controller.fader = camera.AddComponent<CameraFader>();
+        var weapons = Child(holder, "Weapons").AddComponent<WeaponsInterface>();
+        controller.weapons = weapons;
+        weapons.weaponMace = Child(weapons.transform, "Mace").AddComponent<WeaponMace>();
+        Set(weapons.weaponMace, "info", Resources.Load<WeaponInfo>("Weapons/Mace"));
+        var input = player.AddComponent<PlayerInput>();
+        Set(input, "m_Actions", Resources.Load<InputActionAsset>(InputActions));
+        Set(input, "m_DefaultActionMap", "Player");
+        // The systems the player and the loader reach; a game scene adds its screens (their own references are blank-filled).
+        var systems = new List<Type> { typeof(Hud), typeof(Minimap), typeof(GameLog), typeof(Notification), typeof(Paper), typeof(CinematicHud),
+            typeof(DecalManager), typeof(ObjectsPool), typeof(ChunkManager), typeof(TilesAnimator), typeof(WeatherManager),
+            typeof(LocalNavMeshBuilder), typeof(PushManager), typeof(AudioSourcePool), typeof(Transitioner), typeof(VehicleController) };
+        if (game) systems.AddRange(new[] { typeof(GameWonScreen), typeof(BloodScreen), typeof(TutorialScreen),
+            typeof(DemoEndScreen), typeof(DivineBlast), typeof(FPSCounter) });
+        foreach (var type in systems) Widgets(Root(type.Name, typeof(RectTransform)).AddComponent(type));
+        var hud = Object.FindObjectOfType<Hud>();
+        for (int i = 0; i < hud.spellIcons.Length; i++)
+            Widgets(hud.spellIcons[i] = Child(hud.transform, "Spell Icon " + (i + 1), typeof(RectTransform)).AddComponent<SpellIcon>());
+        hud.bombIcon = Child(hud.transform, "Bomb Icon", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform;
+        hud.labelConsumable.transform.SetParent(Child(hud.transform, "Consumable Panel", typeof(RectTransform)).transform, false);
+        Set(Object.FindObjectOfType<GameLog>(), "gameLogEntryPrefab", Resources.Load<GameObject>("UI/Game Log Entry"));
+        foreach (var c in new Component[] { level, loader, controller, weapons, weapons.weaponMace }) Widgets(c);
+        return level;
+    }
+
+    // A screen's own widgets (canvas groups, images, labels, holders): children of its own, as its prefab holds them
+    // (left empty, the filling would hand it the scene's first object of that type, e.g. the menu's canvas group).
+    static void Widgets(Component owner)
+    {
+        for (var t = owner.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var ft = f.FieldType;
+                if (!typeof(Component).IsAssignableFrom(ft) || ft.Assembly != typeof(Component).Assembly || ft == typeof(Transform) || ft.IsAbstract
+                    || f.GetValue(owner) as Object || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+                var go = Child(owner.transform, f.Name, typeof(RectTransform));
+                f.SetValue(owner, ft == typeof(RectTransform) ? go.transform : go.AddComponent(ft));
+            }
+    }
+}
