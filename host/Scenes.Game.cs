@@ -13,10 +13,7 @@ public static partial class Scenes
         Common(GameState.Type.game, "Menu");
         LevelWorld(true);
         PauseMenu();
-        // Screens hidden until the game shows them; the menu screens' main-menu references point at an unused, inactive one.
-        Object.FindObjectOfType<DemoEndScreen>().gameObject.SetActive(false);
-        Root("Main Menu (unused)").SetActive(false);
-        Object.FindObjectOfType<Hud>().demoEndScreen = Object.FindObjectOfType<DemoEndScreen>(true);
+        Root("Main Menu (unused)").SetActive(false); // the menu screens' main-menu references point at an unused, inactive one
     }
 
     // The pause menu: its panel (hidden), buttons, settings with key bindings, save and load browsers, message box; the scene's
@@ -27,7 +24,10 @@ public static partial class Scenes
         var root = menu.root = Child(menu.transform, "Root", typeof(RectTransform)).GetComponent<RectTransform>();
         root.gameObject.SetActive(false);
         var main = menu.sectionMain = Child(root, "Section Main", typeof(RectTransform)).transform;
+        var navigation = main.gameObject.AddComponent<NavigationGroup>();
+        Set(navigation, "sectionOwner", menu);
         menu.btnResume = Button(main, "Resume", () => menu.Show(false));
+        Set(navigation, "firstSelected", menu.btnResume);
         menu.btnSaveGame = Button(main, "Save Game", menu.ShowSection_SaveGame);
         menu.btnLoadGame = Button(main, "Load Game", menu.ShowSection_LoadGame);
         menu.btnContinueFromLastSaveGame = Button(main, "Continue From Last Save", menu.OnContinueFromLastSave);
@@ -103,6 +103,7 @@ public static partial class Scenes
     static void MenuBackdrop(MainMenu menu)
     {
         LevelWorld(false, "Maps/Menu Backdrop");
+        Object.FindObjectOfType<Hud>().GetComponent<Canvas>().enabled = false; // the menu does not show the HUD canvas
         NoButtonGroup(menu);
         var looks = Root("Camera Looks").transform;
         menu.lookDefault = Child(looks, "Look Default").transform;
@@ -118,6 +119,8 @@ public static partial class Scenes
         var loader = level.levelLoader = Root("Level Loader").AddComponent<LevelLoader>();
         loader.level = level;
         loader.containerWater = Root("-- Water --").transform;
+        loader.shapeWall = Resources.Load<GameObject>("Shapes/Wall");
+        loader.shapeFloor = Resources.Load<GameObject>("Shapes/Floor");
         // The merged meshes: one object per surface kind, each with the collider the merge gives its mesh.
         foreach (var field in new[] { "meshFloor", "meshWalls", "meshCeiling", "meshWater", "meshWaterLight", "meshWaterSewage",
             "meshWaterLava", "meshWaterBlood", "meshWaterGore", "meshFence" })
@@ -143,14 +146,21 @@ public static partial class Scenes
         // The systems the player and the loader reach; a game scene adds its screens (their own references are blank-filled).
         var systems = new List<Type> { typeof(Hud), typeof(Minimap), typeof(GameLog), typeof(Notification), typeof(Paper), typeof(CinematicHud),
             typeof(DecalManager), typeof(ObjectsPool), typeof(ChunkManager), typeof(TilesAnimator), typeof(WeatherManager),
-            typeof(LocalNavMeshBuilder), typeof(PushManager), typeof(AudioSourcePool), typeof(Transitioner), typeof(VehicleController) };
-        if (game) systems.AddRange(new[] { typeof(GameWonScreen), typeof(BloodScreen), typeof(TutorialScreen),
-            typeof(DemoEndScreen), typeof(DivineBlast), typeof(FPSCounter) });
+            typeof(LocalNavMeshBuilder), typeof(PushManager), typeof(AudioSourcePool), typeof(Transitioner), typeof(VehicleController),
+            typeof(BloodScreen), typeof(TutorialScreen), typeof(DemoEndScreen), typeof(FPSCounter) };
+        if (game) systems.AddRange(new[] { typeof(GameWonScreen), typeof(DivineBlast) });
         foreach (var type in systems) Widgets(Root(type.Name, typeof(RectTransform)).AddComponent(type));
+        var cinematic = Object.FindObjectOfType<CinematicHud>();
+        Set(cinematic, "animator", Animation(cinematic.gameObject, "Level Intro", 3f, (1.5f, "OnLevelIntro_WeaponShow"), (2.5f, "OnCinematicEnd"), (3f, "OnReallyEnd")));
         var hud = Object.FindObjectOfType<Hud>();
+        hud.gameObject.AddComponent<Canvas>();
+        Object.FindObjectOfType<DemoEndScreen>().gameObject.SetActive(false); // shown when a demo ends
         for (int i = 0; i < hud.spellIcons.Length; i++)
             Widgets(hud.spellIcons[i] = Child(hud.transform, "Spell Icon " + (i + 1), typeof(RectTransform)).AddComponent<SpellIcon>());
         hud.bombIcon = Child(hud.transform, "Bomb Icon", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform;
+        var selector = hud.consumableSelector = Child(hud.transform, "Consumable Selector", typeof(RectTransform)).AddComponent<HudConsumableSelector>();
+        selector.iconPrefab = Resources.Load<GameObject>("UI/Consumable Icon");
+        Widgets(selector);
         hud.labelConsumable.transform.SetParent(Child(hud.transform, "Consumable Panel", typeof(RectTransform)).transform, false);
         Set(Object.FindObjectOfType<GameLog>(), "gameLogEntryPrefab", Resources.Load<GameObject>("UI/Game Log Entry"));
         foreach (var c in new Component[] { level, loader, controller, weapons, weapons.weaponMace }) Widgets(c);

@@ -20,6 +20,15 @@ public class HostTests
     }
 
     [Fact]
+    public void SplashScreenGoesOnToTheMainMenuAfterItsAnimation()
+    {
+        string text = HostRun.Run("wait 5\nshow\n", out _); // no key: the animation's OnApogee event ends the splash
+
+        Assert.Contains("[scene] Main Menu", text);
+        Assert.DoesNotContain("Exception", text);
+    }
+
+    [Fact]
     public void SplashScreenSoundPlaysOnTheGeneralChannel()
     {
         string text = HostRun.Run("wait 1.5\n", out _); // the splash plays its ember sound after 1 s

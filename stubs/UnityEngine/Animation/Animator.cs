@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine (AnimationModule): Animator parameters and the last played state kept as state (no clips are evaluated); StateMachineBehaviour.
+// Stand-in for UnityEngine (AnimationModule): Animator parameters and the played state kept as state; no curves are evaluated,
+// but a state's clip (the controller's clip of the state's name) sends its animation events; StateMachineBehaviour.
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +12,15 @@ namespace UnityEngine
     {
         public float length = 1f;
         public float frameRate = 60f;
+        public AnimationEvent[] events = new AnimationEvent[0];
+    }
+
+    [Serializable]
+    public class AnimationEvent
+    {
+        public float time;
+        public string functionName;
+        public string stringParameter;
     }
 
     public class RuntimeAnimatorController : Object
@@ -43,7 +53,7 @@ namespace UnityEngine
         readonly Dictionary<int, int> ints = new Dictionary<int, int>();
         readonly HashSet<int> triggers = new HashSet<int>();
         int stateHash;
-        float stateStart, stateOffset;
+        float stateStart, stateOffset, eventsDoneUntil;
 
         static readonly Dictionary<string, int> hashes = new Dictionary<string, int>();
         public static int StringToHash(string name)
@@ -59,22 +69,46 @@ namespace UnityEngine
 
         float Clock => updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time;
 
-        // States have no clips here: each lasts one second of animator time.
+        // The state's clip: the controller's clip of the state's name; a state without one lasts one second.
+        AnimationClip Clip
+        {
+            get
+            {
+                if (runtimeAnimatorController != null)
+                    foreach (var clip in runtimeAnimatorController.animationClips)
+                        if (clip != null && StringToHash(clip.name) == stateHash) return clip;
+                return null;
+            }
+        }
+        float Length => Clip != null && Clip.length > 0f ? Clip.length : 1f;
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo
         {
             nameHash = stateHash,
-            length = 1f,
+            length = Length,
             speed = speed,
-            normalizedTime = stateOffset + (Clock - stateStart) * speed,
+            normalizedTime = stateOffset + (Clock - stateStart) * speed / Length,
         };
+
+        // The clip's events whose time has been reached call the methods of that name on this object's scripts.
+        void Update()
+        {
+            var clip = Clip;
+            if (clip == null || clip.events == null) return;
+            float now = (stateOffset + (Clock - stateStart) * speed / Length) * Length;
+            foreach (var e in clip.events)
+                if (e.time > eventsDoneUntil - 1e-5f && e.time <= now)
+                    gameObject.SendMessage(e.functionName, e.stringParameter, SendMessageOptions.DontRequireReceiver);
+            eventsDoneUntil = Mathf.Max(eventsDoneUntil, now + 1e-5f);
+        }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             bool same = stateNameHash == stateHash;
             stateHash = stateNameHash;
-            if (float.IsNegativeInfinity(normalizedTime)) { if (!same) { stateStart = Clock; stateOffset = 0f; } }
-            else { stateStart = Clock; stateOffset = normalizedTime; }
+            if (float.IsNegativeInfinity(normalizedTime)) { if (!same) { stateStart = Clock; stateOffset = 0f; eventsDoneUntil = 0f; } }
+            else { stateStart = Clock; stateOffset = normalizedTime; eventsDoneUntil = normalizedTime * Length; }
         }
 
         public void StopPlayback() { }

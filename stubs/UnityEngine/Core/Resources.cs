@@ -272,6 +272,8 @@ namespace UnityEngine
         static Object BlankObject(Type ft, Component owner, string fieldName, GameObject prefabRoot, int depth)
         {
             if (ft.IsAbstract && ft != typeof(Component) && !typeof(Component).IsAssignableFrom(ft)) return null;
+            // A link to another object of the owner's own kind (navigation neighbours, chains) is left empty, as a scene leaves it.
+            if (owner != null && ft.IsInstanceOfType(owner)) return null;
             bool isComponent = typeof(Component).IsAssignableFrom(ft) || ft == typeof(GameObject);
             if (isComponent)
             {
