@@ -129,6 +129,7 @@ public class InputScript
     }
 
     // The Unity Events of a PlayerInput: each handler method the action names, on the active components that have it.
+    // "Type.Method" is a call wired to that component type: made even while it is disabled and, with no parameter, without the context.
     static void Fire(InputAction action, InputActionPhase phase, object value, InputControl control)
     {
         if (!action.Trigger(phase, value, control)) return;
@@ -136,10 +137,13 @@ public class InputScript
         foreach (var handler in action.handlers)
             foreach (var mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
             {
-                if (!mb || !mb.isActiveAndEnabled) continue;
-                var m = mb.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(InputAction.CallbackContext) }, null);
-                if (m == null) continue;
-                try { m.Invoke(mb, new object[] { context }); }
+                int dot = handler.LastIndexOf('.');
+                if (!mb || (dot < 0 ? !mb.isActiveAndEnabled : mb.GetType().Name != handler.Substring(0, dot))) continue;
+                var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+                var m = mb.GetType().GetMethod(handler.Substring(dot + 1), flags, null, new[] { typeof(InputAction.CallbackContext) }, null);
+                var m0 = m != null || dot < 0 ? null : mb.GetType().GetMethod(handler.Substring(dot + 1), flags, null, System.Type.EmptyTypes, null);
+                if (m == null && m0 == null) continue;
+                try { if (m != null) m.Invoke(mb, new object[] { context }); else m0.Invoke(mb, null); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             }
     }

@@ -44,6 +44,8 @@ public static partial class Scenes
         ToolbarButton(toolbar, "Button Save As", () => editor.Command_SaveMapAs());
         ToolbarButton(toolbar, "Button Open", () => editor.Command_OpenMap());
         ToolbarButton(toolbar, "Button New", () => editor.Command_NewMap());
+        ToolbarButton(toolbar, "Button Settings", () => editor.Command_Settings());
+        ToolbarButton(toolbar, "Button Test", () => editor.Command_TestLevel());
         var layersBar = Child(toolbar, "Layers Bar", typeof(RectTransform)).AddComponent<EditorSwitchButtonBar>();
         var modes = Child(toolbar, "Mode Bar", typeof(RectTransform)).AddComponent<EditorSwitchButtonBar>();
         foreach (LevelEditorDefines.EditMode mode in new[] { LevelEditorDefines.EditMode.navigation, LevelEditorDefines.EditMode.walls,
@@ -71,6 +73,14 @@ public static partial class Scenes
         editor.objectPanel = Child(canvas, "Object Panel", typeof(RectTransform)).AddComponent<EditorObjectPanel>();
         editor.objectPanel.entitiesBank = Resources.Load<EntitiesBank>("Entities Bank");
         editor.objectPanel.prefabItem = Resources.Load<GameObject>("Editor/Object List Item");
+        // Placed objects' containers (the view toggles show/hide them as nodes).
+        var placed = Root("- Objects -").transform;
+        editor.containers = new LevelEditor.Containers { decor = Child(placed, "Decor").transform, pickups = Child(placed, "Pickups").transform,
+            objects = Child(placed, "Actors").transform, enemies = Child(placed, "Enemies").transform };
+        editor.nodeDecor = editor.containers.decor;
+        editor.nodePickups = editor.containers.pickups;
+        editor.nodeActors = editor.containers.objects;
+        editor.nodeCreatures = editor.containers.enemies;
         editor.objectSelector = Root("Object Selector").AddComponent<EditorObjectSelector>();
         editor.objectSelectorHover = Root("Object Selector Hover").AddComponent<EditorObjectSelector>();
 
@@ -91,7 +101,7 @@ public static partial class Scenes
             editor.levelSettings };
 
         // Adventure picker and the new-adventure form.
-        var select = Section<EditorAdventureSelect>(windows, "Adventure Select", true);
+        var select = Section<EditorAdventureSelect>(windows, "Adventure Select", false);
         editor.adventureSelect = select;
         var create = Section<EditorCreateAdventure>(windows, "Create Adventure", false);
         Set(select, "listItemPrefab", Resources.Load<GameObject>("Editor/Adventure Item"));
@@ -101,14 +111,20 @@ public static partial class Scenes
         newItem.OnClick.AddListener(() => create.Show(true));
         Set(select, "createNewAdventureItem", newItem.gameObject);
         UiButton(select.transform, "Open", select.Open);
-        Set(create, "inputName", Input(create.transform, "Input Name"));
+        var inputName = Input(create.transform, "Input Name");
+        Set(create, "inputName", inputName);
         Set(create, "inputAuthor", Input(create.transform, "Input Author"));
         Set(create, "inputDescription", Input(create.transform, "Input Description"));
         Set(create, "adventureSelect", select);
         Set(create, "selectorIcon", Selector(create.transform, "Selector Icon"));
+        // Create is greyed out until a name is typed; its click makes the adventure and closes the picker.
         var createButton = UiButton(create.transform, "Create", create.OnConfirm);
+        createButton.onClick.AddListener(() => select.Show(false));
+        createButton.interactable = false;
+        createButton.image = createButton.GetComponent<Image>();
         Set(create, "buttonCreate", createButton.gameObject.AddComponent<ButtonEffect>());
         Set(createButton.GetComponent<ButtonEffect>(), "uiButton", createButton);
+        inputName.onValueChanged.AddListener(_ => create.OnNameLabelChanged());
     }
 
     // A block shape prefab; its mesh (a model asset, which the JSON data cannot hold) gets the model's UV count: 4 per side.
@@ -147,8 +163,13 @@ public static partial class Scenes
         box.labelMessage = Text(box.transform, "Label Message", "");
         box.buttonYes = UiButton(box.transform, "Yes", null);
         box.buttonNo = UiButton(box.transform, "No", null);
-        box.labelButtonPositive = box.buttonYes.GetComponentInChildren<TextMeshProUGUI>();
-        box.labelButtonNegative = box.buttonNo.GetComponentInChildren<TextMeshProUGUI>();
+        box.labelButtonPositive = box.buttonYes.GetComponentInChildren<TextMeshProUGUI>(true); // (true: the box may sit in a hidden menu)
+        box.labelButtonNegative = box.buttonNo.GetComponentInChildren<TextMeshProUGUI>(true);
+        // The menu-style buttons it also drives are unused here: hidden ones of its own (else it would rewire the scene's first button).
+        var unused = Child(box.transform, "Unused Menu Buttons");
+        unused.SetActive(false);
+        box.buttonPositive = unused.AddComponent<MainMenuButton>();
+        box.buttonNegative = Child(unused.transform, "Negative").AddComponent<MainMenuButton>();
         return box;
     }
 

@@ -11,7 +11,7 @@ public static partial class Scenes
     static void GameScene()
     {
         Common(GameState.Type.game, "Menu");
-        LevelWorld(true);
+        WonScreen(LevelWorld(true));
         PauseMenu();
         Root("Main Menu (unused)").SetActive(false); // the menu screens' main-menu references point at an unused, inactive one
     }
@@ -43,29 +43,10 @@ public static partial class Scenes
         settings.keyBindings = KeyBindingsSection(settings);
         menu.saveGameBrowser = SaveBrowser(root, menu, SaveGameBrowser.Type.save);
         menu.loadGameBrowser = SaveBrowser(root, menu, SaveGameBrowser.Type.load);
-        menu.messageBox = Section<MessageBox>(root, "Message Box", false);
-        Set(menu, "menuInput", Object.FindObjectOfType<PlayerInput>());
+        menu.messageBox = MessageBoxWindow(root);
+        Set(menu, "menuInput", Array.Find(Object.FindObjectsOfType<PlayerInput>(), p => p.name == "Input")); // the scene's, not the console's
         NoButtonGroup(menu);
         Widgets(menu);
-    }
-
-    // A save or load browser (hidden) with its slots: "Save Slot 1".. (a click on a slot saves to or loads from it).
-    static SaveGameBrowser SaveBrowser(Transform parent, GameMenu menu, SaveGameBrowser.Type type)
-    {
-        var browser = Section<SaveGameBrowser>(parent, type == SaveGameBrowser.Type.save ? "Save Game Browser" : "Load Game Browser", false);
-        Set(browser, "type", type);
-        Set(browser, "gameMenu", menu);
-        Set(browser, "window", browser.gameObject.AddComponent<Window>());
-        var slots = Child(browser.transform, "Saves", typeof(RectTransform)).GetComponent<RectTransform>();
-        Set(browser, "savesContainer", slots);
-        for (int i = 0; i < 8; i++)
-        {
-            var entry = Child(slots, "Save Slot " + (i + 1), typeof(RectTransform)).AddComponent<SaveGameEntry>();
-            Set(entry, "browser", browser);
-            Widgets(entry);
-        }
-        Widgets(browser);
-        return browser;
     }
 
     // Buttons that belong to no button group: a reference cannot be left empty here (the filling would share one group whose
@@ -81,7 +62,7 @@ public static partial class Scenes
     {
         Common(GameState.Type.shop, "Menu");
         LevelWorld(false, "Maps/Menu Backdrop");
-        Root("Shop", typeof(RectTransform)).AddComponent<Shop>();
+        ShopScreen();
     }
 
     static void StoryScene()
@@ -119,7 +100,7 @@ public static partial class Scenes
         var loader = level.levelLoader = Root("Level Loader").AddComponent<LevelLoader>();
         loader.level = level;
         loader.containerWater = Root("-- Water --").transform;
-        loader.shapeWall = Resources.Load<GameObject>("Shapes/Wall");
+        loader.shapeWall = Shape("Shapes/Wall", 24); // with its model's mesh (Scenes.Editor.cs), which SetTile reads
         loader.shapeFloor = Resources.Load<GameObject>("Shapes/Floor");
         // The merged meshes: one object per surface kind, each with the collider the merge gives its mesh.
         foreach (var field in new[] { "meshFloor", "meshWalls", "meshCeiling", "meshWater", "meshWaterLight", "meshWaterSewage",

@@ -1,57 +1,29 @@
-using System.Reflection;
-using DeveloperConsole;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
+// The developer console as a user uses it in a level: backquote opens it, a typed command runs and shows in its log.
 public class ConsoleTests
 {
-    static DeveloperConsoleBehaviour MakeConsole(params string[] words)
-    {
-        PlayerLoopRunner.Reset();
-        var go = new GameObject("Developer Console");
-        go.SetActive(false);
-        var console = go.AddComponent<DeveloperConsoleBehaviour>();
-        var commands = new ConsoleCommand[words.Length];
-        for (int i = 0; i < words.Length; i++)
-            commands[i] = Resources.Load<ConsoleCommand>("DeveloperConsole/" + words[i]);
-        void Set(string field, object value) =>
-            typeof(DeveloperConsoleBehaviour).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(console, value);
-        Set("prefix", "/");
-        Set("commands", commands);
-        Set("uiCanvas", new GameObject("Canvas"));
-        Set("inputField", new GameObject("Input").AddComponent<TMP_InputField>());
-        Set("textLog", new GameObject("Log").AddComponent<TextMeshProUGUI>());
-        go.SetActive(true);
-        return console;
-    }
+    const string ToFirstLevel = "wait 2\nkey Space\nwait 3\nclick New Game\nwait 1\nclick Select Level\nwait 1\nclick Normal\nclick Start\nwait 3\n"
+        + "key Return\nkey Return\nwait 8\n";
 
     [Fact]
-    public void WizgodCommandTogglesGodMode()
+    public void BackquoteOpensTheConsoleAndItsCommandsRun()
     {
-        var console = MakeConsole("wizgod");
         Cheats.godMode = false;
+        string text = HostRun.Run(ToFirstLevel + "show\nkey BackQuote\ntype /wizgod\ntype /giveall\ntype /nosuch\nshow\nkey BackQuote\nshow\n", out _);
+        string[] shows = text.Split("[scene] ");
 
-        console.ProcessCommand("/WIZGOD");
-
+        Assert.DoesNotContain("[text] Log:", shows[^3]); // hidden until the key
+        Assert.Contains("God Mode: ON", shows[^2]);
+        Assert.Contains("You get everything and more, Harry!", shows[^2]);
+        Assert.Contains("Invalid command - /nosuch", shows[^2]);
         Assert.True(Cheats.godMode);
-        Assert.Contains("God Mode: ON", GetLog(console));
+        Assert.All(Level.Player1.Inventory.keys, k => Assert.True(k > 0)); // giveall: every key
+        Assert.NotEmpty(Game.Defines.entitiesBank.weapons);
+        Assert.All(Game.Defines.entitiesBank.weapons, w => Assert.True(Level.Player1.Inventory.HasWeapon(w.type), w.type + " unlocked"));
+        Assert.DoesNotContain("[text] Log:", shows[^1]); // backquote again: closed
+        Assert.Equal(1f, Time.timeScale); // and the game runs again
+        Assert.DoesNotContain("Exception", text);
     }
-
-    [Fact]
-    public void UnknownWordOrMissingPrefixIsAnInvalidCommand()
-    {
-        var console = MakeConsole("wizgod");
-        Cheats.godMode = false;
-
-        console.ProcessCommand("wizgod");
-        console.ProcessCommand("/nosuchword");
-
-        Assert.False(Cheats.godMode);
-        Assert.Contains("Invalid command - wizgod", GetLog(console));
-        Assert.Contains("Invalid command - /nosuchword", GetLog(console));
-    }
-
-    static string GetLog(DeveloperConsoleBehaviour console) =>
-        ((TextMeshProUGUI)typeof(DeveloperConsoleBehaviour).GetField("textLog", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(console)).text;
 }

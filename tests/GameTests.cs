@@ -36,7 +36,7 @@ public class GameTests
         Assert.Equal("Game", SceneManager.GetActiveScene().name);
         Assert.Equal(new Vector2(1, 2), new Vector2(start.x, start.z)); // E1L1's player start
         Assert.Contains("[text] labelHealth: ", loaded);
-        Assert.Contains("[text] labelLevelName: The Outer Ward", loaded);
+        Assert.Contains("[text] labelMessage: • The Outer Ward •", loaded);
         Assert.True(moved.z > start.z + 0.5f, "W moves the player forward: " + start + " -> " + moved);
         string[] shows = text.Split("[scene] ");
         Assert.DoesNotContain("Label: Resume", shows[^3]);

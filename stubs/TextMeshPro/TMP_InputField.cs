@@ -77,7 +77,9 @@ namespace TMPro
             focused = this;
             isFocused = true;
             m_CaretPosition = m_Text.Length;
+            m_AllSelected = true; // as TMP's default onFocusSelectAll: the first key typed replaces the text
         }
+        bool m_AllSelected;
 
         public void DeactivateInputField(bool clearSelection = false)
         {
@@ -98,8 +100,9 @@ namespace TMPro
         public void HostType(string input)
         {
             if (readOnly || string.IsNullOrEmpty(input)) return;
-            string s = m_Text;
-            int caret = m_CaretPosition;
+            string s = m_AllSelected ? "" : m_Text;
+            int caret = m_AllSelected ? 0 : m_CaretPosition;
+            m_AllSelected = false;
             foreach (char ch in input)
             {
                 if (characterLimit > 0 && s.Length >= characterLimit) break;

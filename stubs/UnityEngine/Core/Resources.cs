@@ -124,9 +124,11 @@ namespace UnityEngine
                 cache.Remove(file);
                 var json = JToken.Parse(File.ReadAllText(file));
                 bool prefab = json is JObject o && (o["components"] != null || o["children"] != null);
-                if (prefab) asset = BuildPrefab((JObject)json);
-                else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) asset = LoadAsset(json, type);
-                else if (json is JObject jo && jo["$type"] != null && FindType((string)jo["$type"]) is Type st) asset = LoadAsset(json, st);
+                // Known before its fields are read, as assets that refer to each other (info <-> its prefab) need.
+                Action<Object> early = o => { o.name = Path.GetFileName(path); cache[file] = o; };
+                if (prefab) asset = BuildPrefab((JObject)json, early);
+                else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) asset = LoadAsset(json, type, early);
+                else if (json is JObject jo && jo["$type"] != null && FindType((string)jo["$type"]) is Type st) asset = LoadAsset(json, st, early);
                 else asset = new TextAsset(File.ReadAllBytes(file));
                 asset.name = Path.GetFileName(path);
                 cache[file] = asset;
@@ -159,9 +161,10 @@ namespace UnityEngine
             return null;
         }
 
-        static ScriptableObject LoadAsset(JToken json, Type type)
+        static ScriptableObject LoadAsset(JToken json, Type type, Action<Object> early)
         {
             var so = ScriptableObject.CreateUninitialized(type);
+            early(so);
             if (json is JObject o)
             {
                 o.Remove("$type");
@@ -173,20 +176,22 @@ namespace UnityEngine
         }
 
         // {"name", "active", "tag", "layer", "position", "rotation" (euler), "scale", "components": [{"type", "values"}], "children": [...]}
-        static GameObject BuildPrefab(JObject json)
+        static GameObject BuildPrefab(JObject json, Action<Object> early)
         {
             var pending = new List<(Component, JObject)>();
             GameObject root;
             buildingTemplate = true;
             try { root = BuildNode(json, pending); }
             finally { buildingTemplate = false; }
+            early(root);
+            var outer = ObjectReferenceConverter.prefabRoot;
             ObjectReferenceConverter.prefabRoot = root;
             try
             {
                 var serializer = JsonSerializer.Create(JsonSettings);
                 foreach (var (c, values) in pending) if (!(c is Transform)) using (var r = values.CreateReader()) serializer.Populate(r, c);
             }
-            finally { ObjectReferenceConverter.prefabRoot = null; }
+            finally { ObjectReferenceConverter.prefabRoot = outer; }
             buildingTemplate = true;
             try { foreach (var (c, _) in pending) SerializedFill.Fill(c, root); }
             finally { buildingTemplate = false; }
@@ -279,7 +284,11 @@ namespace UnityEngine
             {
                 bool plain = ft == typeof(GameObject) || ft == typeof(Transform), gameType = ft.Assembly != engine;
                 if (owner != null && !plain && owner.GetComponent(ft) is Component same) return same;
-                if (owner != null && prefabRoot == null && !plain && Object.FindObjectOfType(ft, true) is Object existing) return existing;
+                // UI widgets (labels, images, buttons, fields, canvas groups) belong to their screen: never another screen's.
+                bool widget = typeof(EventSystems.UIBehaviour).IsAssignableFrom(ft) && !typeof(EventSystems.EventSystem).IsAssignableFrom(ft) || ft == typeof(CanvasGroup);
+                if (owner != null && prefabRoot == null && !plain && !widget)
+                    foreach (var existing in Object.FindObjectsOfType(ft, true)) // a scene refers only to its own objects
+                        if (((Component)existing).gameObject.scene == owner.gameObject.scene) return existing;
                 if (gameType && prefabRoot != null) return prefabRoot.GetComponentInChildren(ft, true);
                 if (ft.IsAbstract || (gameType && depth >= 2)) return null;
                 bool template = Resources.buildingTemplate;
