@@ -45,6 +45,7 @@ public static partial class Scenes
         ToolbarButton(toolbar, "Button Open", () => editor.Command_OpenMap());
         ToolbarButton(toolbar, "Button New", () => editor.Command_NewMap());
         ToolbarButton(toolbar, "Button Settings", () => editor.Command_Settings());
+        ToolbarButton(toolbar, "Button Adventure", () => editor.Command_AdventureSettings());
         ToolbarButton(toolbar, "Button Test", () => editor.Command_TestLevel());
         var layersBar = Child(toolbar, "Layers Bar", typeof(RectTransform)).AddComponent<EditorSwitchButtonBar>();
         var modes = Child(toolbar, "Mode Bar", typeof(RectTransform)).AddComponent<EditorSwitchButtonBar>();
@@ -97,8 +98,10 @@ public static partial class Scenes
         Label(editor.ambientSetter, "labelViewDistance", "Label View Distance");
         editor.ambientSetter.selectorWeather = Selector(editor.ambientSetter.transform, "Selector Weather");
         Set(editor.levelSettings, "ambientSetter", editor.ambientSetter);
+        editor.adventureEditor = AdventureEditorWindow(windows);
+        ui.loading = EditorLoadingWindow(windows);
         editor.windows = new Window[] { editor.messageBox, editor.browserSaveMap, editor.browserLoadMap, editor.textureBrowser, editor.ambientSetter,
-            editor.levelSettings };
+            editor.levelSettings, editor.adventureEditor };
 
         // Adventure picker and the new-adventure form.
         var select = Section<EditorAdventureSelect>(windows, "Adventure Select", false);

@@ -41,6 +41,7 @@ public static partial class Scenes
             Set(row, "slider", Child(row.transform, "Slider", typeof(RectTransform), typeof(Slider)).GetComponent<Slider>());
             Set(row, "displayRange", new RangeFloat(0f, max));
             Set(row, "integralValue", integral);
+            Set(row, "showDecimalPoint", !integral && max <= 10f);
             Set(row, "tickValueChange", integral ? 1f / max : 0.1f);
             var onChanged = new UnityEvent();
             if (changed != null) onChanged.AddListener(changed);
@@ -97,6 +98,8 @@ public static partial class Scenes
         settings.toggleScore = Toggle("Show Score", settings.OnToggleScore);
         EndGroup();
         settings.sliderFOV = Slider("Field Of View", 1f);
+        Set(settings.sliderFOV, "displayRange", new RangeFloat(60f, 100f)); // degrees, as GameSettings.FovValues (Start sets them after the first label)
+        Set(settings.sliderFOV, "showDecimalPoint", false);
         settings.selectorResolution = Selector("Resolution", settings.OnResolutionChanged);
         settings.selectorWindowMode = Selector("Window Mode", settings.OnWindowModeChanged, "Windowed", "Fullscreen Window", "Exclusive Fullscreen");
         settings.toggleLighting = Toggle("Retro Lighting", settings.OnToggleLightingChanged);
@@ -193,7 +196,7 @@ public static partial class Scenes
     }
 
     // The menu's windows: the changelog with its text (Escape or Back closes it, the menu comes back on its hide event),
-    // and the welcome and demo-end messages (empty here: they hide on their first start).
+    // the welcome and demo-end messages (empty here: they hide on their first start), and the mod.io browser.
     static void MenuWindows(Transform parent, MainMenu menu)
     {
         menu.welcomeMessage = Section<Window>(parent, "Welcome Message", false);
@@ -207,5 +210,6 @@ public static partial class Scenes
         window.EventOnHide.AddListener(menu.ShowMenu);
         Button(window.transform, "Back", window.Hide);
         Widgets(window);
+        menu.browser = ModIoBrowser(parent);
     }
 }

@@ -138,4 +138,19 @@ public class EditorTests
         Assert.Contains("[text] Label Message: Do you really want to exit level editor?", text);
         Assert.DoesNotContain("Exception", text);
     }
+
+    [Fact]
+    public void AdventureSettingsUploadTheAdventureToModIo()
+    {
+        string text = RunInEditor("click Open\nwait 1\nkey Alpha2\nmouse 1100 700\nkey Mouse0\nwait 0.5\n" + SaveFirst +
+            "click Button Adventure\nwait 1\nclick Upload\nwait 1\nshow\nclick OK\nkey Escape\nwait 1\n", out string dir, "Quest");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] Label Success: Adventure 'Quest' successfully uploaded", text);
+        string upload = Assert.Single(Directory.GetDirectories(Path.Combine(dir, "modio", "uploads")));
+        Assert.True(File.Exists(Path.Combine(upload, "first.map")));
+        Assert.True(File.Exists(Path.Combine(upload, "adventure.def")));
+        Assert.Equal("Quest:Tester:0:" + Path.GetFileName(upload), File.ReadAllLines(Path.Combine(dir, "UserContent", "Quest", "adventure.def"))[0]);
+        Assert.False(UnityEngine.Object.FindObjectOfType<MapEditor.EditorAdventureEditor>(true).Visible); // Escape closed the window
+    }
 }

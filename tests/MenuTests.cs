@@ -69,4 +69,49 @@ public class MenuTests
         Assert.Equal("Crypt Run", LiveData.AdventureSelected.name);
         Assert.Equal(Difficulty.Hard, LiveData.CurrentDifficulty);
     }
+
+    [Fact]
+    public void SettingsRowsChangeWithTheArrowKeysAndAreKeptOnTheNextStart()
+    {
+        string text = HostRun.Run(ToMenu + "click Settings\nwait 0.5\nkey LeftArrow\n" + // weapon bobbing 1 -> 0.9
+            "click Video\nkey RightArrow\nkey DownArrow\nkey DownArrow\nkey LeftArrow\nkey UpArrow\nkey RightArrow\nshow\nclick Apply\n" + // FOV +0.1, windowed, next resolution
+            "click Audio\nkey DownArrow\nkey LeftArrow\nkey Escape\nwait 0.5\nquit\n", out string dir); // music 0.9 -> 0.8, leave
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] Label Value: 79", text); // 60 + 40 * 0.475
+        Assert.Contains("[text] Label Value: 2560x1440", text);
+        var prefs = JObject.Parse(File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
+        Assert.Equal(0.9f, (float)prefs["weaponBobbingFactor"], 3);
+        Assert.Equal(0.475f, (float)prefs["fov"], 3);
+        Assert.Equal(0.8f, (float)prefs["volumeMusic"], 3);
+        Assert.Equal(0, (int)prefs["windowMode"]);
+        Assert.Equal(4, (int)prefs["resolution"]);
+        HostRun.Run("wait 0.5\nquit\n", out _, next => { Directory.CreateDirectory(next); File.Copy(Path.Combine(dir, "PlayerPrefs.json"), Path.Combine(next, "PlayerPrefs.json")); });
+        Assert.Equal(2560, UnityEngine.Screen.width);
+        Assert.Equal(UnityEngine.FullScreenMode.Windowed, UnityEngine.Screen.fullScreenMode);
+    }
+
+    [Fact]
+    public void F12SavesAScreenshotOfTheScreensSize()
+    {
+        string text = HostRun.Run(ToMenu + "key F12\nwait 0.5\nquit\n", out string dir);
+
+        Assert.DoesNotContain("Exception", text);
+        string shot = Assert.Single(Directory.GetFiles(Path.Combine(dir, "Screenshots"), "screenshot-*.png"));
+        var image = new UnityEngine.Texture2D(2, 2);
+        Assert.True(UnityEngine.ImageConversion.LoadImage(image, File.ReadAllBytes(shot)));
+        Assert.Equal((UnityEngine.Screen.width, UnityEngine.Screen.height), (image.width, image.height));
+    }
+
+    [Fact]
+    public void BrowseModIoOpensTheBrowserAndClosingReturnsToTheMenu()
+    {
+        string text = HostRun.Run(ToMenu + "click Custom Adventures\nclick Browse mod.io\nwait 0.5\nshow\nclick Close\nwait 0.5\nshow\nquit\n", out _);
+
+        Assert.DoesNotContain("Exception", text);
+        int closed = text.LastIndexOf("[scene]");
+        Assert.DoesNotContain("[text] Label: Play Adventure", text.Substring(0, closed)); // the menu hidden while browsing
+        Assert.Contains("[text] Label: Play Adventure", text.Substring(closed));
+        Assert.False(ModIOBrowser.Browser.IsOpen);
+    }
 }

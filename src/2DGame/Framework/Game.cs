@@ -66,7 +66,8 @@ public static class Game
         SaveGame.RefreshMetaData();
         UserContentData.RefreshMetaData();
 
-        Shader.EnableKeyword("RETRO_LIGHT");
+        if (GameSettings.Lighting)
+            Shader.EnableKeyword("RETRO_LIGHT");
         Shader.DisableKeyword("TORCH_LIGHT");
 
         GameSettings.SetResolutionWindow();

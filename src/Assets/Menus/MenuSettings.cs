@@ -228,6 +228,7 @@ public class MenuSettings : MenuSection
         GameSettings.SetAutoSwitchToNewWeapon(toggleAutoswitchWeapons.isOn);
         GameSettings.SetAutoSwitchToNextWeaponWhenEmpty(toggleAutoswitchWeapons.isOn);
         GameSettings.SetCrosshair(selectorCrosshair.Selection);
+        GameSettings.SetLighting(toggleLighting.isOn);
 
         GameSettings.SetShowTime(toggleTime.isOn);
         GameSettings.SetShowScore(toggleScore.isOn);
@@ -280,6 +281,7 @@ public class MenuSettings : MenuSection
         int mode = selectorWindowMode.Selection;
 
         GameSettings.SetResolutionWindow(res, mode);
+        GameSettings.SetResolution(res);
         GameSettings.SetWindowMode(selectorWindowMode.Selection);
     }
 

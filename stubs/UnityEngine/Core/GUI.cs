@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine (Unity engine core): immediate-mode GUI, Gizmos and ScreenCapture (state only: nothing is drawn).
+using System;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -88,45 +90,15 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
-        // Writes a blank PNG of the screen's size (nothing is rendered).
+        // Writes a PNG of the screen's size, black and opaque (nothing is rendered); unlike Unity, at once rather than at the frame's end.
         public static void CaptureScreenshot(string filename) => CaptureScreenshot(filename, 1);
         public static void CaptureScreenshot(string filename, int superSize)
         {
-            var dir = Path.GetDirectoryName(Path.GetFullPath(filename));
-            Directory.CreateDirectory(dir);
-            File.WriteAllBytes(filename, BlankPng(Screen.width, Screen.height));
-        }
-        static byte[] BlankPng(int w, int h)
-        {
-            var raw = new byte[(w * 3 + 1) * h];
-            byte[] idat;
-            using (var ms = new MemoryStream())
-            {
-                using (var z = new System.IO.Compression.ZLibStream(ms, System.IO.Compression.CompressionLevel.Fastest, true)) z.Write(raw, 0, raw.Length);
-                idat = ms.ToArray();
-            }
-            using (var png = new MemoryStream())
-            {
-                png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-                var ihdr = new byte[13];
-                BE(ihdr, 0, w); BE(ihdr, 4, h); ihdr[8] = 8; ihdr[9] = 2;
-                Chunk(png, "IHDR", ihdr); Chunk(png, "IDAT", idat); Chunk(png, "IEND", new byte[0]);
-                return png.ToArray();
-            }
-        }
-        static void BE(byte[] b, int o, int v) { b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v; }
-        static void Chunk(Stream s, string type, byte[] data)
-        {
-            var head = new byte[8]; BE(head, 0, data.Length);
-            for (int i = 0; i < 4; i++) head[4 + i] = (byte)type[i];
-            s.Write(head, 0, 8); s.Write(data, 0, data.Length);
-            uint crc = 0xFFFFFFFF;
-            for (int i = 4; i < 8 + data.Length; i++)
-            {
-                crc ^= i < 8 ? head[i] : data[i - 8];
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            var c = new byte[4]; BE(c, 0, (int)~crc); s.Write(c, 0, 4);
+            int scale = Math.Max(1, superSize);
+            var shot = new Texture2D(Screen.width * scale, Screen.height * scale, TextureFormat.RGB24, false);
+            shot.SetPixels32(Enumerable.Repeat(new Color32(0, 0, 0, 255), shot.width * shot.height).ToArray());
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filename)));
+            File.WriteAllBytes(filename, shot.EncodeToPNG());
         }
     }
 }

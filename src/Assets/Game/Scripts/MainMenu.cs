@@ -295,7 +295,7 @@ public class MainMenu : MonoBehaviour
 		menuAnimator.enabled = true;
 		ChangeLook(LookType.start);
 		sectionMain.gameObject.SetActive(true);
-		sectionSettings.gameObject.SetActive(false);
+		sectionSettings.Show(false);
 		sectionLevel.gameObject.SetActive(false);
 		sectionDifficulty.gameObject.SetActive(false);
 		saveGameBrowser.gameObject.SetActive(false);

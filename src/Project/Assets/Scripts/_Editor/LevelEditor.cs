@@ -2177,6 +2177,7 @@ public class LevelEditor : MonoBehaviour {
             string newMapFileName = mapName + "." + GameDefines.mapExtension;
             if(ActiveAdventure.ContainsMap(newMapFileName) == false) {
                 ActiveAdventure.mapsFilesUnused.Add(newMapFileName);
+                ActiveAdventure.mapsCountAll++;
             }
         }
 
