@@ -136,6 +136,7 @@ public static partial class Scenes
         var hud = Object.FindObjectOfType<Hud>();
         hud.gameObject.AddComponent<Canvas>();
         Object.FindObjectOfType<DemoEndScreen>().gameObject.SetActive(false); // shown when a demo ends
+        PlayerForPlay(controller, weapons.weaponMace, hud);
         for (int i = 0; i < hud.spellIcons.Length; i++)
             Widgets(hud.spellIcons[i] = Child(hud.transform, "Spell Icon " + (i + 1), typeof(RectTransform)).AddComponent<SpellIcon>());
         hud.bombIcon = Child(hud.transform, "Bomb Icon", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform;

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+// What the level scenes hold for play: the mace's swing (its hand's animator raises the hit and the end of the cooldown),
+// the small particles' pool, the player's layer, which enemies look for, the HUD's pain indicators, and the ridden rat's
+// controller, off until the player rides (its object stays active: Level.LockAllGameplayInput reaches its PlayerInput).
+public static partial class Scenes
+{
+    static void PlayerForPlay(PlayerController controller, WeaponMace mace, Hud hud)
+    {
+        controller.gameObject.layer = 9; // "Player": Game Defines' layers.player
+        Object.FindObjectOfType<VehicleController>().enabled = false; // off until ridden: Creature.Damage passes hits to it when on
+        hud.painNodesRoot = Child(hud.transform, "Pain Indicators", typeof(RectTransform)).transform;
+        for (int i = 0; i < 4; i++) Child(hud.painNodesRoot, "Pain " + i, typeof(RectTransform), typeof(UnityEngine.UI.Image));
+        var pool = Object.FindObjectOfType<ObjectsPool>();
+        pool.prefabParticleSmall = Resources.Load<GameObject>("Objects/Particle Small");
+        pool.containerSmallParticles = Child(pool.transform, "Small Particles").transform;
+        pool.containers = Child(pool.transform, "Containers").transform;
+        Set(mace, "rightHandAnimator", Animation(mace.gameObject, "mace-swing", 0.5f, (0.2f, "OnFireAnimationEvent"), (0.45f, "ClearWeaponCooldown")));
+    }
+}
