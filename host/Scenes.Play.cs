@@ -15,6 +15,8 @@ public static partial class Scenes
         pool.prefabParticleSmall = Resources.Load<GameObject>("Objects/Particle Small");
         pool.containerSmallParticles = Child(pool.transform, "Small Particles").transform;
         pool.containers = Child(pool.transform, "Containers").transform;
-        Set(mace, "rightHandAnimator", Animation(mace.gameObject, "mace-swing", 0.5f, (0.2f, "OnFireAnimationEvent"), (0.45f, "ClearWeaponCooldown")));
+        var hand = Animation(mace.gameObject, "mace-swing", 0.5f, (0.2f, "OnFireAnimationEvent"), (0.45f, "ClearWeaponCooldown"));
+        hand.runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "mace-idle" }, hand.runtimeAnimatorController.animationClips[0] };
+        Set(mace, "rightHandAnimator", hand);
     }
 }

@@ -90,7 +90,8 @@ namespace UnityEngine
             normalizedTime = stateOffset + (Clock - stateStart) * speed / Length,
         };
 
-        // The clip's events whose time has been reached call the methods of that name on this object's scripts.
+        // The clip's events whose time has been reached call the methods of that name on this object's scripts; a clip that
+        // has ended goes back to the controller's first clip (its default state), as an exit-time transition would.
         void Update()
         {
             var clip = Clip;
@@ -100,6 +101,8 @@ namespace UnityEngine
                 if (e.time > eventsDoneUntil - 1e-5f && e.time <= now)
                     gameObject.SendMessage(e.functionName, e.stringParameter, SendMessageOptions.DontRequireReceiver);
             eventsDoneUntil = Mathf.Max(eventsDoneUntil, now + 1e-5f);
+            var first = runtimeAnimatorController.animationClips[0];
+            if (now >= Length && first != clip) Play(first.name);
         }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
