@@ -144,6 +144,9 @@ public static partial class Scenes
         selector.iconPrefab = Resources.Load<GameObject>("UI/Consumable Icon");
         Widgets(selector);
         hud.labelConsumable.transform.SetParent(Child(hud.transform, "Consumable Panel", typeof(RectTransform)).transform, false);
+        hud.actionPanel = Child(hud.transform, "Action Panel", typeof(RectTransform)).transform; // what can be used, shown by the player's aim
+        hud.labelActionKey.transform.SetParent(hud.actionPanel, false);
+        hud.labelActionName.transform.SetParent(hud.actionPanel, false);
         Set(Object.FindObjectOfType<GameLog>(), "gameLogEntryPrefab", Resources.Load<GameObject>("UI/Game Log Entry"));
         foreach (var c in new Component[] { level, loader, controller, weapons, weapons.weaponMace }) Widgets(c);
         return level;
