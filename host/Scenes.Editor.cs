@@ -20,6 +20,7 @@ public static partial class Scenes
         camera.orthographic = true;
         rig.targetCamera = camera;
         var freeRoam = Root("Free Roam Camera", typeof(Camera)).AddComponent<EditorFreeRoamCamera>();
+        freeRoam.tag = "MainCamera";
         freeRoam.gameObject.SetActive(false);
 
         var pointer = Root("Placement Pointer").AddComponent<PlacementPointer>();
@@ -27,13 +28,15 @@ public static partial class Scenes
         grid.editorCamera = camera;
         grid.placementPointer = pointer;
         pointer.grid = grid;
-        Root("Editor Animator").AddComponent<EditorAnimator>();
+        // A placed block or object grows from nothing to its size (a small overshoot).
+        Root("Editor Animator").AddComponent<EditorAnimator>().curveCreate = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.7f, 1.1f), new Keyframe(1f, 1f));
 
         // The editor canvas: EditorUI (toolbar, layer markers, screen message) and the windows over it.
         var canvas = Root("Canvas Editor", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup)).transform;
         var ui = canvas.gameObject.AddComponent<EditorUI>();
         ui.canvasGroup = canvas.GetComponent<CanvasGroup>();
         ui.prefabLayerMarker = Resources.Load<GameObject>("Editor/Layer Marker");
+        ui.layerMarkersCollection = Child(canvas, "Layer Markers", typeof(RectTransform)).GetComponent<RectTransform>();
         ui.labelScreenMessage = Text(Child(canvas, "Screen Message", typeof(RectTransform)).transform, "Label Screen Message", "");
 
         // Toolbar (its bars start before the editor, which uses them in its Start): the file commands, the edit-mode bar
@@ -47,7 +50,20 @@ public static partial class Scenes
         ToolbarButton(toolbar, "Button Settings", () => editor.Command_Settings());
         ToolbarButton(toolbar, "Button Adventure", () => editor.Command_AdventureSettings());
         ToolbarButton(toolbar, "Button Test", () => editor.Command_TestLevel());
+        ToolbarButton(toolbar, "Button Validate", () => editor.Command_ValidateLevel());
+        ToolbarButton(toolbar, "Button Clean Mode", () => editor.Command_ToggleCleanMode());
+        ToolbarButton(toolbar, "Button Theme", () => editor.OnThemeToggle());
+        ToolbarButton(toolbar, "Button Help", () => editor.ShowEditorHelpPrompt());
+        // The layers bar: the layer up / down / ground buttons (greyed out in the modes that stay on the ground layer).
         var layersBar = Child(toolbar, "Layers Bar", typeof(RectTransform)).AddComponent<EditorSwitchButtonBar>();
+        foreach (var (name, action) in new (string, UnityEngine.Events.UnityAction)[] { ("Layer Up", () => editor.MoveLayerUp()),
+            ("Layer Down", () => editor.MoveLayerDown()), ("Ground Layer", () => editor.MoveToGroundLayer()) })
+        {
+            var button = Child(layersBar.transform, name, typeof(RectTransform)).AddComponent<EditorSwitchModeButton>();
+            button.usePressedState = false;
+            button.OnClick = new UnityEngine.Events.UnityEvent();
+            button.OnClick.AddListener(action);
+        }
         var modes = Child(toolbar, "Mode Bar", typeof(RectTransform)).AddComponent<EditorSwitchButtonBar>();
         foreach (LevelEditorDefines.EditMode mode in new[] { LevelEditorDefines.EditMode.navigation, LevelEditorDefines.EditMode.walls,
             LevelEditorDefines.EditMode.texturing, LevelEditorDefines.EditMode.doodads, LevelEditorDefines.EditMode.objects,
@@ -58,7 +74,18 @@ public static partial class Scenes
             button.shortuctKey = KeyCode.Alpha1 + (int)mode;
             button.OnClick = new UnityEngine.Events.UnityEvent();
         }
+        // The block bar (shown in the walls mode): wall, floor, ceiling, fence (Shift+1–4).
+        var blockBar = Child(toolbar, "Block Bar", typeof(RectTransform)).AddComponent<EditorBlockBar>();
+        foreach (LevelEditorDefines.BlockType type in new[] { LevelEditorDefines.BlockType.wall, LevelEditorDefines.BlockType.floor,
+            LevelEditorDefines.BlockType.ceiling, LevelEditorDefines.BlockType.fence })
+        {
+            var button = Child(blockBar.transform, "Block " + type, typeof(RectTransform)).AddComponent<EditorSwitchBlockTypeButton>();
+            button.blockType = type;
+            button.shortuctKey = KeyCode.Alpha1 + blockBar.transform.childCount - 1;
+            button.OnClick = new UnityEngine.Events.UnityEvent();
+        }
         editor = Root("Level Editor").AddComponent<LevelEditor>();
+        editor.blockBar = blockBar;
         editor.buttonSave = save;
         pointer.labelPosition = Text(canvas, "Label Position", "");
         editor.lblLevelName = Text(canvas, "Label Level Name", "");
@@ -67,6 +94,9 @@ public static partial class Scenes
         editor.valueRange = new RangeFloat(0f, 1f);
         editor.cameras = new[] { rig.transform, freeRoam.transform };
         editor.shapeWall = Shape("Editor/Shape Wall", 24);
+        editor.shapeFloor = Shape("Editor/Shape Floor", 4);
+        editor.shapeCeiling = Shape("Editor/Shape Ceiling", 4);
+        editor.shapeFence = Shape("Editor/Shape Fence", 8);
         var minimap = Child(canvas, "Minimap", typeof(RectTransform), typeof(RawImage)).AddComponent<EditorMinimap>();
         Set(minimap, "image", minimap.GetComponent<RawImage>());
         editor.minimap = minimap;
@@ -82,6 +112,12 @@ public static partial class Scenes
         editor.nodePickups = editor.containers.pickups;
         editor.nodeActors = editor.containers.objects;
         editor.nodeCreatures = editor.containers.enemies;
+        // The selection filters (what the pointer may pick up), all on.
+        var filters = Child(canvas, "Filters", typeof(RectTransform)).transform;
+        editor.toggleDecor = FilterToggle(filters, "Toggle Decor");
+        editor.toggleActors = FilterToggle(filters, "Toggle Actors");
+        editor.togglePickups = FilterToggle(filters, "Toggle Pickups");
+        editor.toggleCreatures = FilterToggle(filters, "Toggle Creatures");
         editor.objectSelector = Root("Object Selector").AddComponent<EditorObjectSelector>();
         editor.objectSelectorHover = Root("Object Selector Hover").AddComponent<EditorObjectSelector>();
 
@@ -98,10 +134,33 @@ public static partial class Scenes
         Label(editor.ambientSetter, "labelViewDistance", "Label View Distance");
         editor.ambientSetter.selectorWeather = Selector(editor.ambientSetter.transform, "Selector Weather");
         Set(editor.levelSettings, "ambientSetter", editor.ambientSetter);
+        // The ambient page's two toggles (in a row of their own) and its save button.
+        var ambientToggles = Child(editor.ambientSetter.transform, "Toggles", typeof(RectTransform)).transform;
+        editor.ambientSetter.toggleWeather = Child(ambientToggles, "Toggle Weather", typeof(RectTransform)).AddComponent<Toggle>();
+        editor.ambientSetter.toggleAmbient = Child(ambientToggles, "Toggle Ambient Sound", typeof(RectTransform)).AddComponent<Toggle>();
+        UiButton(editor.ambientSetter.transform, "Confirm Ambient", () => { editor.ambientSetter.ConfirmSave(); editor.ambientSetter.Hide(); });
+        // The other context pages (Tab on a placed object): loot / spawner creature, custom message, combination.
+        editor.lootSetter = Section<EditorLootSetter>(windows, "Loot Setter", true);
+        Set(editor.lootSetter, "prefabListItem", Resources.Load<GameObject>("Editor/Object List Item"));
+        Label(editor.lootSetter, "labelTitle", "Label Loot Title");
+        Label(editor.lootSetter, "labelContent", "Label Loot Content");
+        UiButton(editor.lootSetter.transform, "Clear Loot", editor.lootSetter.ClearItems);
+        UiButton(editor.lootSetter.transform, "Close Loot", editor.lootSetter.Close);
+        editor.customMessage = Section<EditorCustomMessage>(windows, "Custom Message", true);
+        Set(editor.customMessage, "input", Input(editor.customMessage.transform, "Input Message"));
+        UiButton(editor.customMessage.transform, "Save Message", editor.customMessage.Save);
+        UiButton(editor.customMessage.transform, "Cancel Message", editor.customMessage.Cancel);
+        editor.combinationSetter = Section<EditorCombinationSetter>(windows, "Combination Setter", true);
+        var toggles = new Toggle[8];
+        for (int i = 0; i < toggles.Length; i++)
+            toggles[i] = Child(editor.combinationSetter.transform, "Toggle Switch " + (i + 1), typeof(RectTransform)).AddComponent<Toggle>();
+        Set(editor.combinationSetter, "toggles", toggles);
+        UiButton(editor.combinationSetter.transform, "Save Combination", editor.combinationSetter.Save);
+        UiButton(editor.combinationSetter.transform, "Cancel Combination", editor.combinationSetter.Cancel);
         editor.adventureEditor = AdventureEditorWindow(windows);
         ui.loading = EditorLoadingWindow(windows);
         editor.windows = new Window[] { editor.messageBox, editor.browserSaveMap, editor.browserLoadMap, editor.textureBrowser, editor.ambientSetter,
-            editor.levelSettings, editor.adventureEditor };
+            editor.levelSettings, editor.adventureEditor, editor.lootSetter, editor.customMessage, editor.combinationSetter };
 
         // Adventure picker and the new-adventure form.
         var select = Section<EditorAdventureSelect>(windows, "Adventure Select", false);
@@ -137,6 +196,13 @@ public static partial class Scenes
         var filter = shape.GetComponentInChildren<MeshFilter>(true);
         if (filter.sharedMesh == null) filter.sharedMesh = new Mesh { name = name, uv = new Vector2[uvCount] };
         return shape;
+    }
+
+    static Toggle FilterToggle(Transform parent, string name)
+    {
+        var toggle = Child(parent, name, typeof(RectTransform)).AddComponent<Toggle>();
+        toggle.isOn = true;
+        return toggle;
     }
 
     static EditorToolbarButton ToolbarButton(Transform parent, string name, UnityEngine.Events.UnityAction onClick)

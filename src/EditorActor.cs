@@ -262,6 +262,7 @@ public class EditorActor : EditorGameObject
                 }
 			}
 		}
+		param1 = Mathf.Clamp(parameter1, parameterRange.min, parameterRange.max);
 		
 		if (info.type == ActorType.lightBeam)
 		{
@@ -310,7 +311,6 @@ public class EditorActor : EditorGameObject
 			switchBody.localRotation = Quaternion.Euler(angles);
 		}
 
-		param1 = Mathf.Clamp(parameter1, parameterRange.min, parameterRange.max);
 		UpdateLabel();
 		UpdateVisuals();
 	}

@@ -77,7 +77,7 @@ public class EditorAmbientSetter : Window
         selectedItem = listItem;
         listItem.Select(true);
 
-        LevelEditor.OnAmbientSelected(selectedItem.AmbientInfo.id, toggleAmbient.isOn, toggleWeather.isOn);
+        LevelEditor.OnAmbientSelected(selectedItem.AmbientInfo.id, toggleWeather.isOn, toggleAmbient.isOn);
         
         if (activePassage)
         {
@@ -97,7 +97,7 @@ public class EditorAmbientSetter : Window
 
     public void ConfirmSave()
     {
-        LevelEditor.OnAmbientSelected(selectedItem.AmbientInfo.id, toggleAmbient.isOn, toggleWeather.isOn);
+        LevelEditor.OnAmbientSelected(selectedItem.AmbientInfo.id, toggleWeather.isOn, toggleAmbient.isOn);
 
         if (activePassage.info.type == ActorType.passage)
         {

@@ -1152,6 +1152,12 @@ public class LevelEditor : MonoBehaviour {
                     if (blockType == BlockType.liquid) {
                         worked = activeLayer.water.Remove(block);
                     }
+                    if (EditorUtil.IsFenceBlockType(blockType)) {
+                        worked = activeLayer.fences.Remove(block);
+                    }
+                    if (EditorUtil.IsEdgeBlockType(blockType)) {
+                        worked = activeLayer.edges.Remove(block);
+                    }
 
                     if (worked) {
                         Object.Destroy(block.transform.parent.gameObject);

@@ -157,17 +157,13 @@ namespace MapEditor
                 //then unused maps
                 if (unused.GetChild(i).gameObject.activeSelf) { //only save ACTIVE unused maps
                     string fileName = unused.GetChild(i).GetComponent<EditorFileLevelEntry>().FileName;
-                    fileNames += fileName;
-                    if (i < unused.childCount - 1) {
-                        fileNames += ":";
-                    }
                     LevelEditor.ActiveAdventure.mapsFilesUnused.Add(fileName);
                 }
             }
 
             writer.WriteLine(fileNames);
 
-            writer.WriteLine(inputDescription.text);
+            writer.Write(inputDescription.text);
             writer.Close();
         }
 
