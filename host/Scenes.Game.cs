@@ -12,13 +12,14 @@ public static partial class Scenes
     {
         Common(GameState.Type.game, "Menu");
         WonScreen(LevelWorld(true));
-        PauseMenu();
-        Root("Main Menu (unused)").SetActive(false); // the menu screens' main-menu references point at an unused, inactive one
+        var unusedMainMenu = Root("Main Menu (unused)"); // the menu screens' main-menu references point at an unused, inactive one
+        unusedMainMenu.SetActive(false);
+        PauseMenu(unusedMainMenu.AddComponent<MainMenu>());
     }
 
-    // The pause menu: its panel (hidden), buttons, settings with key bindings, save and load browsers, message box; the scene's
-    // menu input is its own.
-    static void PauseMenu()
+    // The pause menu: its panel (hidden), buttons, settings (the main menu's rows and key bindings), save and load browsers,
+    // message box; the scene's menu input is its own.
+    static void PauseMenu(MainMenu unusedMainMenu)
     {
         var menu = Root("Game Menu", typeof(RectTransform)).AddComponent<GameMenu>();
         var root = menu.root = Child(menu.transform, "Root", typeof(RectTransform)).GetComponent<RectTransform>();
@@ -38,9 +39,8 @@ public static partial class Scenes
         menu.btnQuit = Button(main, "Quit", menu.OnQuitGame);
         menu.btnLevelEditor = Button(main, "Back To Level Editor", menu.OnBackToLevelEditor);
         menu.keys = Child(root, "Keys", typeof(RectTransform)).transform;
-        var settings = menu.sectionSettings = Section<MenuSettings>(root, "Section Settings", false);
+        var settings = menu.sectionSettings = SettingsSection(root, unusedMainMenu);
         Set(settings, "gameMenu", menu);
-        settings.keyBindings = KeyBindingsSection(settings);
         menu.saveGameBrowser = SaveBrowser(root, menu, SaveGameBrowser.Type.save);
         menu.loadGameBrowser = SaveBrowser(root, menu, SaveGameBrowser.Type.load);
         menu.messageBox = MessageBoxWindow(root);

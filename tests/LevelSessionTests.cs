@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// A level session: settings from the pause menu, E1L2's exit, the minimap, death and its menu, a map's ambient and weather.
+public class LevelSessionTests
+{
+    const string ToFirstLevel = "wait 2\nkey Space\nwait 3\nclick New Game\nwait 1\nclick Select Level\nwait 1\nclick Normal\nclick Start\nwait 3\n"
+        + "key Return\nkey Return\nwait 8\n";
+
+    [Fact]
+    public void SettingsFromThePauseMenuKeepTheGameThenSaveAndFinishOpenTheShop()
+    {
+        string text = HostRun.Run(ToFirstLevel + "key Escape\nwait 1\nclick Settings\nwait 1\nkey LeftArrow\nshow\nclick Back\nwait 1\n"
+            + "click Save Game\nwait 1\nclick Save Slot 1\nwait 1\nhold W 3\nwait 8\nkey Mouse0\nwait 3\nshow\n", out string dir);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.Contains("[text] Label: Weapon Bobbing", shows[^2]); // the settings' rows, key bindings hidden
+        Assert.DoesNotContain("Label Description: Move Forward", shows[^2]);
+        Assert.Contains("[text] Label Value: 0.9", shows[^2]);
+        Assert.Equal(0.9f, GameSettings.WeaponBobbingFactor, 3);
+        Assert.Equal(11, File.ReadAllLines(Path.Combine(dir, "Saves", "game0.sav")).Length);
+        Assert.StartsWith("Shop", shows[^1]);
+        Assert.Equal("Shop", SceneManager.GetActiveScene().name);
+        Assert.DoesNotContain("Exception", text);
+    }
+}
