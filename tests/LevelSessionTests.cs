@@ -9,6 +9,7 @@ public class LevelSessionTests
 {
     const string ToFirstLevel = "wait 2\nkey Space\nwait 3\nclick New Game\nwait 1\nclick Select Level\nwait 1\nclick Normal\nclick Start\nwait 3\n"
         + "key Return\nkey Return\nwait 8\n";
+    const string ToSecondLevel = ToFirstLevel + "hold W 3\nwait 8\nkey Mouse0\nwait 3\nkey Escape\nwait 1\nclick Yes\nwait 8\n";
 
     [Fact]
     public void SettingsFromThePauseMenuKeepTheGameThenSaveAndFinishOpenTheShop()
@@ -24,6 +25,24 @@ public class LevelSessionTests
         Assert.Equal(11, File.ReadAllLines(Path.Combine(dir, "Saves", "game0.sav")).Length);
         Assert.StartsWith("Shop", shows[^1]);
         Assert.Equal("Shop", SceneManager.GetActiveScene().name);
+        Assert.DoesNotContain("Exception", text);
+    }
+
+    [Fact]
+    public void WalkingIntoTheSecondLevelsExitWinsTheEpisodeAndRecordsBothLevels()
+    {
+        string fight = "hold W 2\n" + string.Concat(System.Linq.Enumerable.Repeat("key Mouse0\nwait 1\n", 10)); // the rat bars the way
+        string text = HostRun.Run(ToSecondLevel + fight + "hold W 3\nwait 8\nshow\nkey Mouse0\nwait 5\nshow\n", out string dir);
+        string[] shows = text.Split("[scene] ");
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+        ProfileManager.Initialize();
+        var episode = ProfileManager.GameProgress.GetEpisodeProfile(0);
+
+        Assert.Contains("[text] labelLevelName: The Cellars", shows[^2]);
+        Assert.Contains("[text] labelStatus: Level Complete", shows[^2]);
+        Assert.Contains("[text] Kills Value: 1/1", shows[^2]);
+        Assert.StartsWith("Main Menu", shows[^1]);
+        Assert.True(episode.LevelFinished(0) && episode.LevelFinished(1));
         Assert.DoesNotContain("Exception", text);
     }
 }
