@@ -112,6 +112,9 @@ public static partial class Scenes
         editor.nodePickups = editor.containers.pickups;
         editor.nodeActors = editor.containers.objects;
         editor.nodeCreatures = editor.containers.enemies;
+        // The links between actors (a line from each trigger to its target).
+        editor.nodeLineConnectors = Child(placed, "Line Connectors").transform;
+        editor.lineConnection = Resources.Load<GameObject>("Editor/Line Connector");
         // The selection filters (what the pointer may pick up), all on.
         var filters = Child(canvas, "Filters", typeof(RectTransform)).transform;
         editor.toggleDecor = FilterToggle(filters, "Toggle Decor");

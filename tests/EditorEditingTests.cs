@@ -83,4 +83,28 @@ public class EditorEditingTests
 
         Assert.Equal(new[] { "Quest:Tester:0:-1", "b.map:a.map", "A test adventure" }, File.ReadAllLines(Path.Combine(dir, "UserContent", "Quest", "adventure.def")));
     }
+
+    [Fact]
+    public void ValidateWantsAnExitAndATriggerIsLinkedToItsTarget()
+    {
+        // Start only: Validate misses the exit. Two exits placed with parameter 1 (X before placing; the second gets it from the
+        // pointer, and shows its second label) and a player trigger: Validate passes; X over the trigger steps its parameter;
+        // the trigger picked, a right click on an exit links them.
+        string text = Edit("key Alpha5\nwait 0.5\nclick Player Start\nmouse 800 600\nkey Mouse0\nclick Button Validate\nwait 0.5\nshow\n" +
+            "key Escape\nwait 0.5\nclick Level End\nkey X\nmouse 1000 600\nkey Mouse0\nmouse 1200 600\nkey Mouse0\n" +
+            "click Player Trigger\nmouse 900 500\nkey Mouse0\nwait 0.5\nkey Alpha1\nwait 0.5\nclick Button Validate\nwait 0.5\nshow\n" +
+            "mouse 900 501\nwait 0.1\nkey X\nkey Mouse0\nmouse 1000 601\nwait 0.1\nkey Mouse1\nwait 0.3\n" + SaveFirst, out string dir);
+
+        Assert.Contains("[text] Label Title: Level Exit missing", text);
+        Assert.Contains("[text] Label Screen Message: No errors found, well done!", text);
+        var exits = UnityEngine.Object.FindObjectsOfType<EditorActor>().Where(a => a.info.type == ActorType.levelEnd && a.transform.parent != null
+            && a.transform.parent.name == "Decor").ToList();
+        Assert.Equal(2, exits.Count);
+        Assert.All(exits, e => Assert.True(e.transform.Find("Label 2").gameObject.activeSelf));
+        var map = Map(dir);
+        Assert.All(map.Where(l => l.StartsWith("a|18|")), l => Assert.Equal("1", l.Split('|')[8]));
+        var trigger = Assert.Single(map, l => l.StartsWith("a|2|")).Split('|');
+        Assert.Equal("1", trigger[8]);
+        Assert.Matches(@"^2\*0[BC]\*-100$", trigger[7]); // tgs: the exit's id, then the end of the actor targets
+    }
 }

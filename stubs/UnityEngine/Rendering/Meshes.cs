@@ -242,7 +242,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        Vector3[] points = new Vector3[0];
+        Vector3[] points = { Vector3.zero, Vector3.forward }; // a new line renderer has two points, as in Unity
         public bool useWorldSpace = true;
         public bool loop;
         public float startWidth = 1f, endWidth = 1f, widthMultiplier = 1f;
