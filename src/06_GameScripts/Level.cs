@@ -284,7 +284,7 @@ public class Level : MonoBehaviour
         }
         else if (LiveData.CurrentGameType == GameType.customLevel)
         {
-            string suffix = LiveData.CustomLevelType == CustomLevelType.modIo ? "" : ".map";
+            string suffix = LiveData.CustomLevelType == CustomLevelType.modIo || LiveData.LevelPathToLoad.EndsWith(".map") ? "" : ".map";
 			levelLoader.LoadUserMap_FullPath(LiveData.LevelPathToLoad + suffix);
 		}
 
@@ -999,6 +999,7 @@ public class Level : MonoBehaviour
 		if (LiveData.CurrentGameType == GameType.customLevel)
         {
 			ProfileManager.IncreaseStat(StatisticType.levelsFinishedUser, 1);
+			ProfileManager.SaveCustomLevelData(LiveData.AdventureSelected.name, data);
 		}
 		else if (LiveData.CurrentGameType == GameType.studioLevel)
 		{

@@ -71,6 +71,7 @@ public class CustomLevelBrowser : MenuSection
             UserContentData.AddModIoMeta(mod.directory);
 
         ListAdventures(GamePaths.PathUserContent, CustomLevelType.modIo);
+        ListAdventures(GamePaths.PathUserContent, CustomLevelType.local);
 
         itemHeight = prefabLevelEntry.GetComponent<RectTransform>().sizeDelta.y;
 
@@ -83,7 +84,7 @@ public class CustomLevelBrowser : MenuSection
     void ListAdventures(string path, CustomLevelType customLevelType)
     {
         // modio
-        foreach (var meta in UserContentData.modsIoMeta)
+        foreach (var meta in customLevelType == CustomLevelType.modIo ? UserContentData.modsIoMeta : UserContentData.adventuresMeta)
         {
             if (meta.mapsFiles.Count == 0) continue;
             if (levelEntries.Exists(x => x.meta.path == meta.path)) continue;

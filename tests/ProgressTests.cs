@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Progress between levels and starts: gold and upgrades kept, achievements, the secret and bonus levels, custom adventures.
+public class ProgressTests
+{
+    const string ToMainMenu = "wait 2\nkey Space\nwait 3\n";
+    const string ToFirstLevel = ToMainMenu + "click New Game\nwait 1\nclick Select Level\nwait 1\nclick Normal\nclick Start\nwait 3\n"
+        + "key Return\nkey Return\nwait 8\n";
+    const string WalkToTheEnd = "hold W 3\nwait 8\n"; // the end trigger lies two tiles ahead of the start
+    const string LeaveTheShop = "key Escape\nwait 1\nclick Yes\nwait 8\n";
+
+    // The profile as the game reads it back from the run's data folder.
+    static GameProgress SavedProfile(string dataDir)
+    {
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataDir);
+        ProfileManager.Initialize();
+        return ProfileManager.GameProgress;
+    }
+
+    static JObject Galaxy(string dataDir) => JObject.Parse(File.ReadAllText(Path.Combine(dataDir, "galaxy.json")));
+
+    static Action<string> CopyOf(string dataDir) => next => CopyFolder(dataDir, next);
+
+    static void CopyFolder(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (var f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+        foreach (var d in Directory.GetDirectories(from)) CopyFolder(d, Path.Combine(to, Path.GetFileName(d)));
+    }
+
+    [Fact]
+    public void GoldEarnedInTheFirstLevelIsSpentInTheShopAndTheRestKeptWithTheLevelsAchievement()
+    {
+        // the gold pile lies one tile left of the start; the shop's Heavy Mace costs 300
+        string text = HostRun.Run(ToFirstLevel + "hold A 0.6\nhold D 0.6\n" + WalkToTheEnd + "key Mouse0\nwait 3\nshow\nhold E 1.5\nshow\n" + LeaveTheShop, out string dir);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] Label Gold: 400", shows[^2]);
+        Assert.Contains("[text] Label Gold: 100", shows[^1]);
+        var profile = SavedProfile(dir);
+        Assert.Equal(100u, profile.Treasure);
+        Assert.True(profile.HasUpgrade("mace-upgrade"));
+        Assert.True(ProfileManager.Achievements.IsAchieved("outer-ward")); // E1L1's achievementId
+        Assert.Equal(1, ProfileManager.Achievements.GetValue("hoarder")); // one treasure of three picked up
+        Assert.False(ProfileManager.Achievements.IsAchieved("hoarder"));
+        var galaxy = Galaxy(dir);
+        Assert.NotNull(galaxy["achievements"]["outer-ward"]);
+        Assert.Null(galaxy["achievements"]["hoarder"]);
+        Assert.Equal(1, (int)galaxy["stats"]["bonusItems"]);
+        Assert.Equal(300, (int)galaxy["stats"]["treasurespent"]);
+
+        // the next start reads profile.dat back: the level page shows the gold left
+        text = HostRun.Run(ToMainMenu + "click New Game\nwait 1\nclick Select Level\nwait 1\nshow\nquit\n", out _, CopyOf(dir));
+        Assert.Contains("[text] labelGold: 100", text);
+        Assert.Equal(100u, ProfileManager.GameProgress.Treasure);
+        Assert.True(ProfileManager.GameProgress.HasUpgrade("mace-upgrade"));
+        Assert.True(ProfileManager.Achievements.IsAchieved("outer-ward"));
+    }
+
+    [Fact]
+    public void SecretExitLeadsToTheSecretLevelAndItsEndBackToTheEpisode()
+    {
+        string text = HostRun.Run(ToFirstLevel + "key BackQuote\ntype /finishlevel secret\nkey BackQuote\nwait 8\nkey Mouse0\nwait 3\n" + LeaveTheShop + "show\n"
+            + WalkToTheEnd + "key Mouse0\nwait 3\n" + LeaveTheShop + "show\n", out string dir);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelMessage: • The Hidden Vault •", shows[^2]);
+        Assert.Contains("[text] labelMessage: • The Cellars •", shows[^1]);
+        Assert.Equal(1, LiveData.ActiveLevelId);
+        var episode = SavedProfile(dir).GetEpisodeProfile(0);
+        Assert.True(episode.GetProgress(0).secretFinished);
+        Assert.True(episode.LevelFinished(100));
+    }
+
+    [Fact]
+    public void CollectingEveryPigletonLeadsToTheBonusLevel()
+    {
+        // the only pigleton lies one tile right of the start
+        string text = HostRun.Run(ToFirstLevel + "hold D 0.6\nhold A 0.6\n" + WalkToTheEnd + "key Mouse0\nwait 8\nshow\n", out _);
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelMessage: • The Pigsty •", text.Split("[scene] ")[^1]);
+        Assert.Equal(200, LiveData.ActiveLevelId);
+        Assert.Equal(LevelType.bonus, Level.LevelType);
+    }
+
+    [Fact]
+    public void LocalAdventurePlaysBothMapsRecordsItsBestAndItsSaveLoadsBack()
+    {
+        const string toBrowser = "click Custom Adventures\nclick Play Adventure\nwait 0.5\n";
+        const string saveToSlot1 = "hold S 0.5\nkey Escape\nwait 1\nclick Save Game\nwait 1\nclick Save Slot 1\nwait 1\n";
+        string text = HostRun.Run(ToMainMenu + toBrowser + "click Level Entry(Clone)\nclick Normal\nwait 8\n" + WalkToTheEnd + "key Mouse0\nwait 8\nshow\n"
+            + saveToSlot1 + WalkToTheEnd + "key Mouse0\nwait 5\n" + toBrowser + "show\nkey Escape\nwait 0.5\nkey Escape\nwait 0.5\n"
+            + "click Load Game\nwait 1\nclick Save Slot 1\nwait 1\nclick Yes\nwait 8\nquit\n", out string dir, dir =>
+        {
+            string adventure = Path.Combine(dir, "UserContent", "duo");
+            Directory.CreateDirectory(adventure);
+            File.WriteAllText(Path.Combine(adventure, "adventure.def"), "Duo:Tester:0:-1\nfirst.map:second.map\nTwo maps.\n");
+            string map = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Maps", "E1L1.txt"));
+            File.WriteAllText(Path.Combine(adventure, "first.map"), map);
+            File.WriteAllText(Path.Combine(adventure, "second.map"), map.Replace("The Outer Ward|", "Second Hall|"));
+        });
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelMessage: • Second Hall •", shows[^2]); // the second map after the first
+        var record = ProfileManager.GetCustomLevelData("Duo");
+        Assert.True(File.Exists(Path.Combine(dir, "Data", "customlevels.dat")));
+        Assert.InRange(record.bestTime, 1, 30);
+        Assert.Contains("[text] labelScore: " + record.bestScore, shows[^1]); // the browser shows the adventure's best
+        Assert.Contains("[text] labelTime: " + GameUtil.FormatTime(record.bestTime), shows[^1]);
+        Assert.Equal("Game", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name); // the save loaded back into the adventure
+        Assert.Equal("Second Hall", LevelLoader.header.title);
+        Assert.Equal(CustomLevelType.local, LiveData.CustomLevelType);
+        Assert.Equal("Duo", LiveData.AdventureSelected.name);
+    }
+}
