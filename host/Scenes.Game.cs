@@ -131,6 +131,7 @@ public static partial class Scenes
             typeof(BloodScreen), typeof(TutorialScreen), typeof(DemoEndScreen), typeof(FPSCounter) };
         if (game) systems.AddRange(new[] { typeof(GameWonScreen), typeof(DivineBlast) });
         foreach (var type in systems) Widgets(Root(type.Name, typeof(RectTransform)).AddComponent(type));
+        MinimapPanel(Object.FindObjectOfType<Minimap>());
         var cinematic = Object.FindObjectOfType<CinematicHud>();
         Set(cinematic, "animator", Animation(cinematic.gameObject, "Level Intro", 3f, (1.5f, "OnLevelIntro_WeaponShow"), (2.5f, "OnCinematicEnd"), (3f, "OnReallyEnd")));
         var hud = Object.FindObjectOfType<Hud>();
@@ -165,5 +166,46 @@ public static partial class Scenes
                 var go = Child(owner.transform, f.Name, typeof(RectTransform));
                 f.SetValue(owner, ft == typeof(RectTransform) ? go.transform : go.AddComponent(ft));
             }
+    }
+
+    // The minimap's panel (map layers, player marker, waypoints, counts): hidden in the scene, shown and hidden by its animator's
+    // "show" and "hide" clips (each holds its last frame); the sprite sheet its tiles are cut from (4×4 cells; the fog's base
+    // colour at (31, 0), the solid colour at (0, 31)); four waypoint markers, each with its "above" and "below" arrows.
+    static void MinimapPanel(Minimap minimap)
+    {
+        var panel = minimap.mapMain;
+        panel.gameObject.SetActive(false);
+        minimap.waypointsRoot = Child(panel, "Waypoints", typeof(RectTransform)).transform;
+        foreach (var widget in new Component[] { minimap.minimapImage, minimap.minimapHiddenImage, minimap.minimapFogImage, minimap.playerHolder,
+            minimap.labelSecrets, minimap.labelEnemies, minimap.labelLoot })
+            widget.transform.SetParent(panel, false);
+        minimap.imgPlayer.transform.SetParent(minimap.playerHolder, false);
+        var clips = new[] { new AnimationClip { name = "hide", length = 0.25f }, new AnimationClip { name = "show", length = 0.25f } };
+        for (int i = 0; i < 2; i++)
+        {
+            clips[i].wrapMode = WrapMode.ClampForever;
+            clips[i].SetCurve("mapMain", typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, i)));
+        }
+        minimap.animator = minimap.gameObject.AddComponent<Animator>();
+        minimap.animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = clips };
+        var sheet = minimap.minimapSprite = new Texture2D(32, 32) { name = "Minimap Sheet" };
+        sheet.SetPixel(31, 0, Color.black);
+        sheet.SetPixel(0, 31, Color.white);
+        Sprite Cell(int x, Color color)
+        {
+            for (int i = 0; i < 16; i++) sheet.SetPixel(x * 4 + i % 4, 4 + i / 4, color);
+            return Sprite.Create(sheet, new Rect(x * 4, 4, 4, 4), Vector2.zero);
+        }
+        minimap.sWall = Cell(0, Color.white);
+        minimap.sGround = Cell(1, Color.gray);
+        minimap.sExit = Cell(2, Color.green);
+        minimap.sSecret = Cell(3, Color.yellow);
+        for (int i = 0; i < 4; i++)
+        {
+            var waypoint = Child(minimap.waypointsRoot, "Waypoint " + (i + 1), typeof(RectTransform));
+            Child(waypoint.transform, "Above", typeof(RectTransform));
+            Child(waypoint.transform, "Below", typeof(RectTransform));
+            waypoint.SetActive(false);
+        }
     }
 }

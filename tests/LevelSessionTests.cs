@@ -45,4 +45,29 @@ public class LevelSessionTests
         Assert.True(episode.LevelFinished(0) && episode.LevelFinished(1));
         Assert.DoesNotContain("Exception", text);
     }
+
+    [Fact]
+    public void TabOpensTheMinimapWithTheExploredTilesPageUpSwitchesLayersAndTabClosesIt()
+    {
+        string text = HostRun.Run(ToFirstLevel + "show\nkey Tab\nwait 1\nshow\nkey PageUp\nwait 0.2\n", out _);
+        var minimap = UnityEngine.Object.FindObjectOfType<Minimap>();
+        var upperFog = (Texture2D)minimap.minimapFogImage.texture;
+        string closed = HostRun.Run(ToFirstLevel + "key Tab\nwait 1\nkey Tab\nwait 1\nshow\n", out _);
+        minimap = UnityEngine.Object.FindObjectOfType<Minimap>();
+        var fog = (Texture2D)minimap.minimapFogImage.texture;
+        var map = (Texture2D)minimap.minimapImage.texture;
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("labelEnemies", shows[^2]);
+        Assert.Contains("[text] labelEnemies: Enemies: 0/0", shows[^1]);
+        Assert.DoesNotContain("labelEnemies", closed.Split("[scene] ")[^1]);
+        // Tiles are 4×4 pixels, tile (0, 0) at (256, 256): the start (1, 2) and the floor ahead are explored, the far corner is not.
+        Assert.Equal(0f, fog.GetPixel(4 * 65 + 1, 4 * 66 + 1).a);
+        Assert.Equal(0f, fog.GetPixel(4 * 65 + 1, 4 * 69 + 1).a);
+        Assert.Equal(Color.black, fog.GetPixel(4 * 10, 4 * 10));
+        Assert.Equal(Color.white, map.GetPixel(4 * 63, 4 * 66)); // the wall at (-1, 2)
+        Assert.NotSame(fog, upperFog); // PageUp: the layer above, where nothing is explored
+        Assert.Equal(Color.black, upperFog.GetPixel(4 * 65 + 1, 4 * 66 + 1));
+        Assert.DoesNotContain("Exception", text + closed);
+    }
 }

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine (AnimationModule): Animator parameters and the played state kept as state; no curves are evaluated,
-// but a state's clip (the controller's clip of the state's name) sends its animation events; StateMachineBehaviour.
+// Stand-in for UnityEngine (AnimationModule): Animator parameters and the played state kept as state; a state's clip (the
+// controller's clip of the state's name) sends its animation events and sets the active state its curves give ("m_IsActive",
+// the only curves evaluated); StateMachineBehaviour.
 using System;
 using System.Collections.Generic;
 
@@ -13,6 +14,13 @@ namespace UnityEngine
         public float length = 1f;
         public float frameRate = 60f;
         public AnimationEvent[] events = new AnimationEvent[0];
+        public WrapMode wrapMode; // ClampForever: the state holds its last frame (no exit transition)
+        internal readonly List<(string path, AnimationCurve curve)> activeCurves = new List<(string, AnimationCurve)>();
+
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            if (type == typeof(GameObject) && propertyName == "m_IsActive") activeCurves.Add((relativePath, curve));
+        }
     }
 
     [Serializable]
@@ -90,19 +98,23 @@ namespace UnityEngine
             normalizedTime = stateOffset + (Clock - stateStart) * speed / Length,
         };
 
-        // The clip's events whose time has been reached call the methods of that name on this object's scripts; a clip that
-        // has ended goes back to the controller's first clip (its default state), as an exit-time transition would.
+        // The clip's events whose time has been reached call the methods of that name on this object's scripts; its active
+        // curves set their objects' active state; a clip that has ended goes back to the controller's first clip (its default
+        // state), as an exit-time transition would, unless it holds its last frame.
         void Update()
         {
             var clip = Clip;
-            if (clip == null || clip.events == null) return;
+            if (clip == null) return;
             float now = (stateOffset + (Clock - stateStart) * speed / Length) * Length;
+            foreach (var (path, curve) in clip.activeCurves)
+                if (transform.Find(path) is Transform target) target.gameObject.SetActive(curve.Evaluate(now) > 0.5f);
+            if (clip.events == null) return;
             foreach (var e in clip.events)
                 if (e.time > eventsDoneUntil - 1e-5f && e.time <= now)
                     gameObject.SendMessage(e.functionName, e.stringParameter, SendMessageOptions.DontRequireReceiver);
             eventsDoneUntil = Mathf.Max(eventsDoneUntil, now + 1e-5f);
             var first = runtimeAnimatorController.animationClips[0];
-            if (now >= Length && first != clip) Play(first.name);
+            if (now >= Length && first != clip && clip.wrapMode != WrapMode.ClampForever) Play(first.name);
         }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
