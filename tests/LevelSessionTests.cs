@@ -70,4 +70,21 @@ public class LevelSessionTests
         Assert.Equal(Color.black, upperFog.GetPixel(4 * 65 + 1, 4 * 66 + 1));
         Assert.DoesNotContain("Exception", text + closed);
     }
+
+    [Fact]
+    public void AfterDeathAnyKeyShowsTheDeathMenuAndContinueLoadsTheLastSave()
+    {
+        string text = HostRun.Run(ToFirstLevel + "hold S 0.5\nkey Escape\nwait 1\nclick Save Game\nwait 1\nclick Save Slot 1\nwait 1\n"
+            + "hold S 0.5\nkey BackQuote\ntype /player kill\nkey BackQuote\nwait 3\nshow\nkey Space\nwait 1\nshow\nclick Continue From Last Save\nwait 6\n", out string dir);
+        string[] shows = text.Split("[scene] ");
+        var v = File.ReadAllLines(Path.Combine(dir, "Saves", "game0.sav"))[5].Split('=')[0].Split(':'); // the position, in hundredths
+        var saved = new Vector3(int.Parse(v[0]), int.Parse(v[1]), int.Parse(v[2])) / 100f;
+
+        Assert.DoesNotContain("Continue From Last Save", shows[^2]);
+        Assert.Contains("[text] Label: Continue From Last Save", shows[^1]);
+        Assert.DoesNotContain("Label: Resume", shows[^1]);
+        Assert.True(Level.Player1.Alive);
+        Assert.True(Vector3.Distance(Level.Player1.transform.position, saved) < 0.05f, "back at the save: " + saved + " vs " + Level.Player1.transform.position);
+        Assert.DoesNotContain("Exception", text);
+    }
 }
