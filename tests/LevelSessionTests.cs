@@ -87,4 +87,33 @@ public class LevelSessionTests
         Assert.True(Vector3.Distance(Level.Player1.transform.position, saved) < 0.05f, "back at the save: " + saved + " vs " + Level.Player1.transform.position);
         Assert.DoesNotContain("Exception", text);
     }
+
+    [Fact]
+    public void AMapsHeaderAmbientWeatherAndAmbientSoundPlayAndTheSaveRecordsThem()
+    {
+        // header: skybox 0, music 2, ambient 1 (Cellar), weather 5 (snow), ambient sound 2; a 5×5 floor walled round
+        var map = new System.Text.StringBuilder("w\nSnow Cellar|x|Tester|0|2|1|5|2|180|0|0|2|\n");
+        for (int x = -3; x <= 3; x++)
+            for (int z = -3; z <= 3; z++) map.Append($"t|3|{(Math.Abs(x) == 3 || Math.Abs(z) == 3 ? 0 : 3)}|0|{x}|0|{z}|0||\n");
+        map.Append("a|1|start|0|0|0|0||0|0|0||0|\n");
+        string text = HostRun.Run("wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Normal\nwait 7\n"
+            + "key Escape\nwait 1\nclick Save Game\nwait 1\nclick Save Slot 1\nwait 1\n", out string dir, data =>
+            {
+                string mod = Path.Combine(data, "modio", "installed", "1");
+                Directory.CreateDirectory(mod);
+                File.WriteAllText(Path.Combine(mod, "adventure.def"), "Weather:Tester:0:1\nroom.map\nA test room.\n");
+                File.WriteAllText(Path.Combine(mod, "room.map"), map.ToString());
+            });
+        var ambientSource = GameState.currentState.audioAmbientSource;
+
+        Assert.Equal("Snow Cellar", LevelLoader.header.title);
+        Assert.Equal("Cellar", AmbientData.Current.displayName);
+        Assert.Equal(12f, RenderSettings.fogEndDistance);
+        Assert.Equal(WeatherType.snow, WeatherManager.Current);
+        Assert.True(UnityEngine.Object.FindObjectOfType<WeatherManager>().snowParticles.gameObject.activeSelf);
+        Assert.Same(Game.Sounds.GetAmbientSound(2).clip, ambientSource.clip);
+        Assert.True(ambientSource.isPlaying && ambientSource.loop);
+        Assert.Equal("1:0:0:5", File.ReadAllLines(Path.Combine(dir, "Saves", "game0.sav"))[2]); // ambient 1, sound and weather on, snow
+        Assert.DoesNotContain("Exception", text);
+    }
 }

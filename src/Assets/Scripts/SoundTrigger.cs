@@ -47,7 +47,7 @@ public class SoundTrigger : PowerNode, ISaveable
             }
             else
             {
-                SoundPlayer.PlaySound(sound.clip, sound.volume);
+                SoundPlayer.PlaySound(sound.clip, 1f, sound.volume);
             }
         }
     }
