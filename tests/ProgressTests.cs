@@ -62,7 +62,7 @@ public class ProgressTests
     }
 
     [Fact]
-    public void SecretExitLeadsToTheSecretLevelAndItsEndBackToTheEpisode()
+    public void SecretExitLeadsToTheSecretLevelWhoseEndFiresItsAchievementAndReturnsToTheEpisode()
     {
         string text = HostRun.Run(ToFirstLevel + "key BackQuote\ntype /finishlevel secret\nkey BackQuote\nwait 8\nkey Mouse0\nwait 3\n" + LeaveTheShop + "show\n"
             + WalkToTheEnd + "key Mouse0\nwait 3\n" + LeaveTheShop + "show\n", out string dir);
@@ -75,6 +75,8 @@ public class ProgressTests
         var episode = SavedProfile(dir).GetEpisodeProfile(0);
         Assert.True(episode.GetProgress(0).secretFinished);
         Assert.True(episode.LevelFinished(100));
+        Assert.True(ProfileManager.Achievements.IsAchieved("vault")); // the vault's exit trigger also fires its achievement actor
+        Assert.NotNull(Galaxy(dir)["achievements"]["vault"]);
     }
 
     [Fact]
