@@ -17,6 +17,7 @@ public class InputScript
 {
     readonly TextWriter output;
     readonly HashSet<string> heldPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+    readonly HashSet<string> rebound = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
     public InputScript(TextWriter output) { this.output = output; }
 
@@ -70,6 +71,8 @@ public class InputScript
         if (down) UnityEngine.Input.SimulateKeyDown(key); else UnityEngine.Input.SimulateKeyUp(key);
         string path = ControlPath(key);
         if (down) heldPaths.Add(path); else heldPaths.Remove(path);
+        // A waiting interactive rebinding takes the next key pressed (and its release), as the Input System's does.
+        if (down ? InputActionRebindingExtensions.RebindingOperation.Complete(path) && rebound.Add(path) : rebound.Remove(path)) return;
         foreach (var player in PlayerInput.all.ToArray())
         {
             if (!player || !player.isActiveAndEnabled || player.actions == null) continue;

@@ -12,7 +12,6 @@ public static partial class Scenes
         var settings = Section<MenuSettings>(parent, "Section Settings", false);
         Set(settings, "mainMenu", menu);
         settings.keyBindings = KeyBindingsSection(settings);
-        settings.keyBindings.gameObject.SetActive(false); // shown by its button
         var tabs = Child(settings.transform, "Tabs", typeof(RectTransform)).transform;
         string[] names = { "Gameplay", "Video", "Audio", "Input" };
         var groups = new Transform[4];
@@ -175,6 +174,7 @@ public static partial class Scenes
         Button(section.transform, "Normal", () => menu.OnDifficultySelectedCustom(1));
         Button(section.transform, "Hard", () => menu.OnDifficultySelectedCustom(2));
         Button(section.transform, "Back", menu.ShowSection_CustomLevelsRaw);
+        Column(section.transform);
         return section.transform;
     }
 

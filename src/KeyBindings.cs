@@ -123,7 +123,7 @@ public class KeyBindings : MenuSection
     public void CheckKeys()
     {
         if (keyBindings != null) return;
-        keyBindings = bindingsContainer.GetComponentsInChildren<KeyBinding>();
+        keyBindings = bindingsContainer.GetComponentsInChildren<KeyBinding>(true);
         foreach (var obj in keyBindings)
         {
             obj.LoadSavedKeybind();

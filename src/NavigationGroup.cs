@@ -96,13 +96,13 @@ public class NavigationGroup : MonoBehaviour
         if (!gameObject.activeSelf)
             return;
         
-        if (selection == null)
+        if (selection == null || !context.performed)
             return;
 
-        var moveValue = context.ReadValue<Vector2Int>();
+        var moveValue = context.ReadValue<Vector2>();
 
-        NavigateHorzontal(moveValue.x);
-        NavigateVertical(moveValue.y);
+        NavigateHorzontal(Mathf.RoundToInt(moveValue.x));
+        NavigateVertical(Mathf.RoundToInt(moveValue.y));
     }
 
     private void NavigateVertical(int value)

@@ -87,7 +87,7 @@ public class GameProgress
 
         public bool LevelFinished(int levelId)
         {
-            return levels.Exists(x => x.id == levelId);
+            return levels.Exists(x => x.id == levelId && x.finished);
         }
 
         public bool SecretLevelFinished ( int levelId )

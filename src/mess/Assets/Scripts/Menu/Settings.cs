@@ -72,13 +72,13 @@ public class SettingsSlider : NavigationObject
         get
         {
             var settingVal = displayRange.min + (displayRange.max - displayRange.min) * Value;
-            return (int)(settingVal * 10) / 10f;
+            return Mathf.Round(settingVal * 10) / 10f;
         }
     }
 
     public int IntergralRealValue
     {
-        get { return (int)(displayRange.min + (displayRange.max - displayRange.min) * Value); }
+        get { return Mathf.RoundToInt(displayRange.min + (displayRange.max - displayRange.min) * Value); }
     }
 
     void Start()
