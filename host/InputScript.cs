@@ -11,8 +11,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 
-// The host's input script, one command a line: key <KeyCode>, hold <KeyCode> <seconds>, click <button text or object name>,
-// type <text>, mouse <x> <y>, wait <seconds>, show, quit. Keys reach both the old Input class and the Input System actions.
+// The host's input script, one command a line: key <KeyCode>, hold <KeyCode> <seconds>, down <KeyCode>, up <KeyCode>,
+// click <button text or object name>[#n], type <text>, mouse <x> <y>, scroll <dy>, wait <seconds>, show, quit.
+// Keys, the wheel and mouse movement reach both the old Input class and the Input System actions.
 public class InputScript
 {
     readonly TextWriter output;
@@ -45,9 +46,12 @@ public class InputScript
                 Press(ParseKey(parts[0]), false);
                 PlayerLoopRunner.RunFrame();
                 break;
+            case "down": Press(ParseKey(arg), true); PlayerLoopRunner.RunFrame(); break;
+            case "up": Press(ParseKey(arg), false); PlayerLoopRunner.RunFrame(); break;
+            case "scroll": Scroll(ParseSeconds(arg)); break;
             case "click": Click(arg); PlayerLoopRunner.RunFrame(); break;
             case "type": Type(arg); PlayerLoopRunner.RunFrame(); break;
-            case "mouse": MoveMouse(arg); PlayerLoopRunner.RunFrame(); break;
+            case "mouse": MoveMouse(arg); break;
             case "wait": PlayerLoopRunner.RunSeconds(ParseSeconds(arg)); break;
             case "show": Show(); break;
             case "quit": return false;
@@ -69,7 +73,12 @@ public class InputScript
     void Press(KeyCode key, bool down)
     {
         if (down) UnityEngine.Input.SimulateKeyDown(key); else UnityEngine.Input.SimulateKeyUp(key);
-        string path = ControlPath(key);
+        Control(ControlPath(key), down, null);
+    }
+
+    // A control of the Input System changed (pressed or released, or a value such as the mouse delta): every enabled action bound to it hears it.
+    void Control(string path, bool down, object value)
+    {
         if (down) heldPaths.Add(path); else heldPaths.Remove(path);
         // A waiting interactive rebinding takes the next key pressed (and its release), as the Input System's does.
         if (down ? InputActionRebindingExtensions.RebindingOperation.Complete(path) && rebound.Add(path) : rebound.Remove(path)) return;
@@ -78,12 +87,12 @@ public class InputScript
             if (!player || !player.isActiveAndEnabled || player.actions == null) continue;
             foreach (var map in player.actions.actionMaps)
                 foreach (var action in map.actions)
-                    if (action.enabled) Route(action, path, down);
+                    if (action.enabled) Route(action, path, down, value);
         }
     }
 
     // A bound control changed: buttons start+perform on press and cancel on release; composites carry their vector.
-    void Route(InputAction action, string path, bool down)
+    void Route(InputAction action, string path, bool down, object value)
     {
         var bindings = action.bindings;
         for (int i = 0; i < bindings.Count; i++)
@@ -97,6 +106,7 @@ public class InputScript
                 if (v == Vector2.zero) Fire(action, InputActionPhase.Canceled, v, control);
                 else { if (!action.IsPressed()) Fire(action, InputActionPhase.Started, v, control); Fire(action, InputActionPhase.Performed, v, control); }
             }
+            else if (value != null) Fire(action, down ? InputActionPhase.Performed : InputActionPhase.Canceled, value, control);
             else if (down) { Fire(action, InputActionPhase.Started, 1f, control); Fire(action, InputActionPhase.Performed, 1f, control); }
             else Fire(action, InputActionPhase.Canceled, 0f, control);
             return;
@@ -184,32 +194,54 @@ public class InputScript
     static IEnumerable<UnityEngine.UI.Text> VisibleLegacyTexts() =>
         UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && Plain(t.text).Length > 0);
 
+    // "name#n": the n-th (from 1) of the objects that show or bear that name.
     void Click(string what)
     {
-        GameObject target = null;
-        foreach (var t in VisibleTexts()) if (string.Equals(Plain(t.text), what, StringComparison.OrdinalIgnoreCase)) { target = t.gameObject; break; }
-        if (target == null)
-            foreach (var t in VisibleLegacyTexts()) if (string.Equals(Plain(t.text), what, StringComparison.OrdinalIgnoreCase)) { target = t.gameObject; break; }
-        if (target == null)
-            foreach (var tr in UnityEngine.Object.FindObjectsOfType<Transform>()) if (tr.gameObject.activeInHierarchy && tr.name == what) { target = tr.gameObject; break; }
-        if (target == null) { output.WriteLine("click: nothing named or labelled '" + what + "'"); return; }
-        var handler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
-        if (handler == null) { output.WriteLine("click: '" + what + "' is not clickable"); return; }
+        int n = 1, hash = what.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(what.Substring(hash + 1), out int index) && index > 0) { n = index; what = what.Substring(0, hash); }
+        var matches = VisibleTexts().Where(t => string.Equals(Plain(t.text), what, StringComparison.OrdinalIgnoreCase)).Select(t => t.gameObject)
+            .Concat(VisibleLegacyTexts().Where(t => string.Equals(Plain(t.text), what, StringComparison.OrdinalIgnoreCase)).Select(t => t.gameObject))
+            .Concat(UnityEngine.Object.FindObjectsOfType<Transform>().Where(tr => tr.gameObject.activeInHierarchy && tr.name == what).Select(tr => tr.gameObject))
+            .Distinct().ToList();
+        if (matches.Count < n) { output.WriteLine("click: nothing named or labelled '" + what + "'" + (n > 1 ? " #" + n : "")); return; }
+        var target = matches[n - 1];
         // As the event system does for a pointer that comes over the object and clicks it: enter, down, up, click.
         var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
         var enter = ExecuteEvents.GetEventHandler<IPointerEnterHandler>(target);
         if (enter != null) ExecuteEvents.Execute(enter, data, ExecuteEvents.pointerEnterHandler);
+        var handler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+        if (handler == null) { output.WriteLine("click: '" + what + "' is not clickable"); return; }
         var press = ExecuteEvents.GetEventHandler<IPointerDownHandler>(target);
         if (press != null) { ExecuteEvents.Execute(press, data, ExecuteEvents.pointerDownHandler); ExecuteEvents.Execute(press, data, ExecuteEvents.pointerUpHandler); }
         ExecuteEvents.Execute(handler, data, ExecuteEvents.pointerClickHandler);
     }
 
-    // The mouse pointer to screen pixel x y (origin bottom left) for the old Input class.
-    static void MoveMouse(string arg)
+    // The mouse pointer to screen pixel x y (origin bottom left); for one frame its movement is the mouse axes (0.1 per pixel,
+    // as Unity's "Mouse X"/"Mouse Y") and the value of the actions bound to the mouse delta.
+    void MoveMouse(string arg)
     {
         var xy = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (xy.Length != 2) throw new FormatException("mouse <x> <y>");
-        UnityEngine.Input.mousePosition = new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0f);
+        var to = new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0f);
+        var delta = (Vector2)(to - UnityEngine.Input.mousePosition);
+        UnityEngine.Input.mousePosition = to;
+        UnityEngine.Input.SimulateAxis("Mouse X", delta.x * 0.1f);
+        UnityEngine.Input.SimulateAxis("Mouse Y", delta.y * 0.1f);
+        Control("<Mouse>/delta", true, delta);
+        PlayerLoopRunner.RunFrame();
+        Control("<Mouse>/delta", false, Vector2.zero);
+    }
+
+    // The mouse wheel turned by dy notches (up when positive): one frame of scroll delta, and the wheel's up/down buttons.
+    void Scroll(float dy)
+    {
+        UnityEngine.Input.SimulateMouseScroll(new Vector2(0f, dy));
+        UnityEngine.Input.SimulateAxis("Mouse ScrollWheel", dy * 0.1f);
+        string path = dy > 0 ? "<Mouse>/scroll/up" : "<Mouse>/scroll/down";
+        Control(path, true, null);
+        PlayerLoopRunner.RunFrame();
+        Control(path, false, null);
+        PlayerLoopRunner.RunFrame();
     }
 
     void Type(string text)
@@ -217,8 +249,8 @@ public class InputScript
         var fields = UnityEngine.Object.FindObjectsOfType<TMP_InputField>().Where(f => f.isActiveAndEnabled && f.interactable).ToList();
         var field = fields.FirstOrDefault(f => f.isFocused) ?? fields.FirstOrDefault();
         if (field == null) { output.WriteLine("type: no active input field"); return; }
-        field.HostType(text);
-        field.HostSubmit();
+        try { field.HostType(text); field.HostSubmit(); }
+        catch (Exception e) { Debug.LogException(e); } // the field's event handlers, as the event system calls them
     }
 
     void Show()

@@ -93,10 +93,10 @@ public static partial class Scenes
         editor.layersBar = layersBar;
         editor.valueRange = new RangeFloat(0f, 1f);
         editor.cameras = new[] { rig.transform, freeRoam.transform };
-        editor.shapeWall = Shape("Editor/Shape Wall", 24);
-        editor.shapeFloor = Shape("Editor/Shape Floor", 4);
-        editor.shapeCeiling = Shape("Editor/Shape Ceiling", 4);
-        editor.shapeFence = Shape("Editor/Shape Fence", 8);
+        editor.shapeWall = Shape("Editor/Shape Wall");
+        editor.shapeFloor = Shape("Editor/Shape Floor", 0f, 4);
+        editor.shapeCeiling = Shape("Editor/Shape Ceiling", 0f, 4);
+        editor.shapeFence = Shape("Editor/Shape Fence", 0f, 8);
         var minimap = Child(canvas, "Minimap", typeof(RectTransform), typeof(RawImage)).AddComponent<EditorMinimap>();
         Set(minimap, "image", minimap.GetComponent<RawImage>());
         editor.minimap = minimap;
@@ -192,12 +192,32 @@ public static partial class Scenes
         inputName.onValueChanged.AddListener(_ => create.OnNameLabelChanged());
     }
 
-    // A block shape prefab; its mesh (a model asset, which the JSON data cannot hold) gets the model's UV count: 4 per side.
-    static GameObject Shape(string name, int uvCount)
+    // A block shape prefab; its mesh (a model asset, which the JSON data cannot hold) is the model's box of one cell, 4 vertices
+    // and UVs per side (sides 0-3 around: +z, +x, -z, -x; 4 top, 5 bottom), centred on the block (a floor's box lies below it).
+    // The editor's flat shapes have models of another UV count (4 per side): a mesh with that many UVs.
+    static GameObject Shape(string name, float centerY = 0f, int uvCount = 24)
     {
         var shape = Resources.Load<GameObject>(name);
         var filter = shape.GetComponentInChildren<MeshFilter>(true);
-        if (filter.sharedMesh == null) filter.sharedMesh = new Mesh { name = name, uv = new Vector2[uvCount] };
+        if (filter.sharedMesh != null) return shape;
+        if (uvCount != 24) { filter.sharedMesh = new Mesh { name = name, uv = new Vector2[uvCount] }; return shape; }
+        var normals = new[] { Vector3.forward, Vector3.right, Vector3.back, Vector3.left, Vector3.up, Vector3.down };
+        var vertices = new Vector3[24];
+        var triangles = new int[36];
+        for (int side = 0; side < 6; side++)
+        {
+            Vector3 n = normals[side], up = side < 4 ? Vector3.up : Vector3.forward, right = Vector3.Cross(up, n);
+            Vector3 c = n * 0.5f + Vector3.up * centerY;
+            vertices[side * 4] = c + (right - up) * 0.5f; // bottom right, bottom left, up right, up left
+            vertices[side * 4 + 1] = c + (-right - up) * 0.5f;
+            vertices[side * 4 + 2] = c + (right + up) * 0.5f;
+            vertices[side * 4 + 3] = c + (-right + up) * 0.5f;
+            int[] quad = { 0, 1, 2, 2, 1, 3 };
+            for (int i = 0; i < 6; i++) triangles[side * 6 + i] = side * 4 + quad[i];
+        }
+        filter.sharedMesh = new Mesh { name = name, vertices = vertices, uv = new Vector2[24], triangles = triangles };
+        filter.sharedMesh.RecalculateNormals();
+        foreach (var collider in shape.GetComponentsInChildren<MeshCollider>(true)) collider.sharedMesh = filter.sharedMesh;
         return shape;
     }
 

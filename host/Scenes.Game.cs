@@ -49,13 +49,10 @@ public static partial class Scenes
         Widgets(menu);
     }
 
-    // Buttons that belong to no button group: a reference cannot be left empty here (the filling would share one group whose
-    // default is the first button, which then ignores clicks), so each has a group that never starts.
+    // Buttons that belong to no button group: the scene leaves their group empty.
     static void NoButtonGroup(Component owner)
     {
-        var noGroup = Root("No Button Group (" + owner.name + ")");
-        noGroup.SetActive(false);
-        foreach (var button in owner.GetComponentsInChildren<MainMenuButton>(true)) Set(button, "buttonGroup", noGroup.AddComponent<ButtonGroup>());
+        foreach (var button in owner.GetComponentsInChildren<MainMenuButton>(true)) SerializedFill.LeaveEmpty(button, "buttonGroup");
     }
 
     static void ShopScene()
@@ -100,8 +97,8 @@ public static partial class Scenes
         var loader = level.levelLoader = Root("Level Loader").AddComponent<LevelLoader>();
         loader.level = level;
         loader.containerWater = Root("-- Water --").transform;
-        loader.shapeWall = Shape("Shapes/Wall", 24); // with its model's mesh (Scenes.Editor.cs), which SetTile reads
-        loader.shapeFloor = Resources.Load<GameObject>("Shapes/Floor");
+        loader.shapeWall = Shape("Shapes/Wall"); // with its model's mesh (Scenes.Editor.cs), which SetTile reads and the merge joins
+        loader.shapeFloor = Shape("Shapes/Floor", -0.5f);
         // The merged meshes: one object per surface kind, each with the collider the merge gives its mesh.
         foreach (var field in new[] { "meshFloor", "meshWalls", "meshCeiling", "meshWater", "meshWaterLight", "meshWaterSewage",
             "meshWaterLava", "meshWaterBlood", "meshWaterGore", "meshFence" })
@@ -111,6 +108,10 @@ public static partial class Scenes
         player.tag = "Player";
         var controller = player.AddComponent<PlayerController>();
         controller.controller = player.GetComponent<CharacterController>();
+        // The player's body: feet just above its layer's floor, head under the ceiling of a one-cell-high room.
+        controller.controller.center = Vector3.up * 0.5f;
+        controller.controller.height = 0.9f;
+        controller.controller.radius = 0.3f;
         var holder = Child(player.transform, "Camera Holder").transform;
         holder.localPosition = Vector3.up * 0.5f;
         controller.cameraHolder = holder;

@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.EventSystems (Unity UI): EventSystem with selection state, event data, handler interfaces, ExecuteEvents.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -156,7 +157,9 @@ namespace UnityEngine.EventSystems
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
             var handlers = Handlers<T>(target);
-            foreach (var h in handlers) functor(h, eventData);
+            foreach (var h in handlers)
+                try { functor(h, eventData); }
+                catch (Exception e) { Debug.LogException(e); } // logged, and the event system goes on (as Unity)
             return handlers.Count > 0;
         }
 

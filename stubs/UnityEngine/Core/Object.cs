@@ -156,7 +156,7 @@ namespace UnityEngine
                 foreach (var item in (IList)v) nl.Add(CopyValue(item, et, map, shallow, depth + 1));
                 return nl;
             }
-            if (shallow || depth > 10 || !vt.IsDefined(typeof(SerializableAttribute)) || typeof(Delegate).IsAssignableFrom(vt)) return v;
+            if (shallow || depth > 10 || !(vt.IsDefined(typeof(SerializableAttribute)) || v is Events.UnityEventBase) || typeof(Delegate).IsAssignableFrom(vt)) return v;
             object copy = vt.IsValueType ? v : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);
             for (var t = vt; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
                 foreach (var f in t.GetFields(InstanceFields))

@@ -230,6 +230,11 @@ namespace UnityEngine
         static readonly Assembly engine = typeof(Object).Assembly;
         const int MaxDepth = 4;
 
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, HashSet<string>> leftEmpty = new System.Runtime.CompilerServices.ConditionalWeakTable<object, HashSet<string>>();
+
+        // A reference the scene leaves empty (as a scene file can): the filling skips it.
+        public static void LeaveEmpty(object target, string field) => leftEmpty.GetOrCreateValue(target).Add(field);
+
         // prefabRoot: filling inside a prefab (blank children go under the component's object); null: a scene or an asset.
         public static void Fill(object target, GameObject prefabRoot) => Fill(target, prefabRoot, 0);
 
@@ -242,6 +247,7 @@ namespace UnityEngine
                     if (!Object.IsSerialized(f)) continue;
                     var v = f.GetValue(target);
                     var ft = f.FieldType;
+                    if (v == null && leftEmpty.TryGetValue(target, out var empty) && empty.Contains(f.Name)) continue;
                     if (v == null) f.SetValue(target, v = Blank(ft, target as Component, f.Name, prefabRoot, depth));
                     else if (v is Object o && !o) f.SetValue(target, v = Blank(ft, target as Component, f.Name, prefabRoot, depth));
                     if (v == null || v is string || ft.IsPrimitive || ft.IsEnum || (v is Object && !(v is ScriptableObject && v.GetType().Assembly != engine))) continue;
