@@ -31,7 +31,8 @@ public class LevelSessionTests
     [Fact]
     public void WalkingIntoTheSecondLevelsExitWinsTheEpisodeAndRecordsBothLevels()
     {
-        string fight = "hold W 2\n" + string.Concat(System.Linq.Enumerable.Repeat("key Mouse0\nwait 1\n", 10)); // the rat bars the way
+        string fight = "key BackQuote\ntype /wizgod\nkey BackQuote\nhold W 2\n" // the rat bars the way and bites back
+            + string.Concat(System.Linq.Enumerable.Repeat("key Mouse0\nwait 0.5\n", 20));
         string text = HostRun.Run(ToSecondLevel + fight + "hold W 3\nwait 8\nshow\nkey Mouse0\nwait 5\nshow\n", out string dir);
         string[] shows = text.Split("[scene] ");
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
