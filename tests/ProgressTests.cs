@@ -53,12 +53,15 @@ public class ProgressTests
         Assert.Equal(1, (int)galaxy["stats"]["bonusItems"]);
         Assert.Equal(300, (int)galaxy["stats"]["treasurespent"]);
 
-        // the next start reads profile.dat back: the level page shows the gold left
-        text = HostRun.Run(ToMainMenu + "click New Game\nwait 1\nclick Select Level\nwait 1\nshow\nquit\n", out _, CopyOf(dir));
+        // the next start reads profile.dat back: the level page shows the gold left; the main menu sends the platform
+        // (here a new GOG store) the achievements of the profile
+        text = HostRun.Run(ToMainMenu + "click New Game\nwait 1\nclick Select Level\nwait 1\nshow\nquit\n", out string next,
+            d => { CopyOf(dir)(d); File.Delete(Path.Combine(d, "galaxy.json")); });
         Assert.Contains("[text] labelGold: 100", text);
         Assert.Equal(100u, ProfileManager.GameProgress.Treasure);
         Assert.True(ProfileManager.GameProgress.HasUpgrade("mace-upgrade"));
         Assert.True(ProfileManager.Achievements.IsAchieved("outer-ward"));
+        Assert.NotNull(Galaxy(next)["achievements"]["outer-ward"]);
     }
 
     [Fact]
