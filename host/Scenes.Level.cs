@@ -40,6 +40,10 @@ public static partial class Scenes
         start.OnClick.AddListener(() => menu.OnDifficultySelected((int)chosen));
         Set(book, "buttonBackDifficulty", Button(difficultySide, "Back", book.OnBackButton).transform);
         Column(difficultySide);
+        // Beside the difficulties while Time Run is chosen: the level's speed-run board, its top five.
+        var timeRunBoard = Child(difficultySide, "Time Run Board", typeof(RectTransform)).transform;
+        Set(book, "timeRunLeaderboards", timeRunBoard);
+        Set(book, "scoreEntries", System.Array.ConvertAll(new int[5], i => ScoreRow(timeRunBoard, "Time Run Score")));
         difficultySide.gameObject.SetActive(false); // the book opens on the level side
 
         // The menu's old level shortcuts: nothing reads or shows them, so they stay hidden.

@@ -129,21 +129,23 @@ public static partial class Scenes
         Set(board, "catLoading", Text(board.transform, "Loading", "Loading...").transform);
         var scores = Child(content, "Scores", typeof(RectTransform)).GetComponent<RectTransform>();
         Set(board, "scoreContainer", scores);
-        ScoreEntry Row(Transform rowParent, string name)
-        {
-            var row = Child(rowParent, name, typeof(RectTransform)).AddComponent<ScoreEntry>();
-            Set(row, "labelId", Text(row.transform, "Rank", ""));
-            Set(row, "labelName", Text(row.transform, "Name", ""));
-            Set(row, "labelScore", Text(row.transform, "Score", ""));
-            Set(row, "imgIcon", Child(row.transform, "Icon", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
-            return row;
-        }
-        for (int i = 0; i < 11; i++) Row(scores, "Score " + (i + 1));
-        Set(board, "yourEntry", Row(content, "Your Score"));
+        for (int i = 0; i < 11; i++) ScoreRow(scores, "Score " + (i + 1));
+        Set(board, "yourEntry", ScoreRow(content, "Your Score"));
         Button(board.transform, "Back", board.OnBackButton);
         Set(board, "scroller", Child(board.transform, "Scroller", typeof(RectTransform)).AddComponent<MenuScroller>());
         Widgets(board);
         return board;
+    }
+
+    // A leaderboard row: rank, name, score and medal icon.
+    static ScoreEntry ScoreRow(Transform rowParent, string name)
+    {
+        var row = Child(rowParent, name, typeof(RectTransform)).AddComponent<ScoreEntry>();
+        Set(row, "labelId", Text(row.transform, "Rank", ""));
+        Set(row, "labelName", Text(row.transform, "Name", ""));
+        Set(row, "labelScore", Text(row.transform, "Score", ""));
+        Set(row, "imgIcon", Child(row.transform, "Icon", typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+        return row;
     }
 
     // Custom adventures (installed mod.io adventures): a window listing one entry per adventure, its details, Back.

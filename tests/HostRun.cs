@@ -16,6 +16,7 @@ public static class HostRun
         typeof(Game).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         typeof(LiveData).GetField("adventureSelected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         typeof(ProfileManager).GetField("gameProgress", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new GameProgress());
+        UserContentData.modsIoMeta.Clear();
 
         var output = new StringWriter();
         int code = Program.Run(new StringReader(script), output);

@@ -32,6 +32,30 @@ public class ProgressTests
     }
 
     [Fact]
+    public void TimeRunOfTheFirstLevelGoesToItsSpeedRunBoardShownOnTheLevelPageOnTheNextStart()
+    {
+        // Time Run is offered for a finished level: the console marks E1L1 finished first
+        const string toTimeRun = "click New Game\nwait 1\nclick Select Level\nwait 1\nclick Time Run\nwait 0.5\n";
+        string text = HostRun.Run(ToMainMenu + "key BackQuote\ntype /profile unlock 1 1\nkey BackQuote\n" + toTimeRun + "click Start\nwait 8\n"
+            + WalkToTheEnd + "show\nkey Mouse0\nwait 4\nquit\n", out string dir);
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelStatus: Timed Run Finished", text.Split("[scene] ")[^1]);
+        Assert.Equal("Main Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name); // no shop after a time run
+        double best = SavedProfile(dir).GetLevelProfile(0, 0).bestTimeRun;
+        Assert.InRange(best, 1, 30);
+        Assert.True(ProfileManager.Achievements.IsAchieved("timed-run"));
+        int submitted = (int)Galaxy(dir)["leaderboards"]["sr-101"]["scores"].First.First;
+        Assert.Equal((int)(best * 100), submitted);
+
+        text = HostRun.Run(ToMainMenu + toTimeRun + "show\nquit\n", out _, CopyOf(dir));
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] Rank: 1", text);
+        Assert.Contains("[text] Name: " + ZENVOTRO.GameService.GetUserName(), text);
+        Assert.Contains("[text] Score: " + GameUtil.FormatTimeDetailed((uint)submitted), text);
+    }
+
+    [Fact]
     public void GoldEarnedInTheFirstLevelIsSpentInTheShopAndTheRestKeptWithTheLevelsAchievement()
     {
         // the gold pile lies one tile left of the start; the shop's Heavy Mace costs 300
