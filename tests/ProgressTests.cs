@@ -59,7 +59,7 @@ public class ProgressTests
     public void GoldEarnedInTheFirstLevelIsSpentInTheShopAndTheRestKeptWithTheLevelsAchievement()
     {
         // the gold pile lies one tile left of the start; the shop's Heavy Mace costs 300
-        string text = HostRun.Run(ToFirstLevel + "hold A 0.6\nhold D 0.6\n" + WalkToTheEnd + "key Mouse0\nwait 3\nshow\nhold E 1.5\nshow\n" + LeaveTheShop, out string dir);
+        string text = HostRun.Run(ToFirstLevel + "hold A 0.4\nhold D 0.4\n" + WalkToTheEnd + "key Mouse0\nwait 3\nshow\nhold E 1.5\nshow\n" + LeaveTheShop, out string dir);
         string[] shows = text.Split("[scene] ");
 
         Assert.DoesNotContain("Exception", text);
@@ -110,7 +110,7 @@ public class ProgressTests
     public void CollectingEveryPigletonLeadsToTheBonusLevel()
     {
         // the only pigleton lies one tile right of the start
-        string text = HostRun.Run(ToFirstLevel + "hold D 0.6\nhold A 0.6\n" + WalkToTheEnd + "key Mouse0\nwait 8\nshow\n", out _);
+        string text = HostRun.Run(ToFirstLevel + "hold D 0.4\nhold A 0.4\n" + WalkToTheEnd + "key Mouse0\nwait 8\nshow\n", out _);
 
         Assert.DoesNotContain("Exception", text);
         Assert.Contains("[text] labelMessage: • The Pigsty •", text.Split("[scene] ")[^1]);
