@@ -7,7 +7,7 @@ public static partial class Scenes
 {
     static void PlayerForPlay(PlayerController controller, WeaponMace mace, Hud hud)
     {
-        controller.gameObject.layer = 9; // "Player": Game Defines' layers.player
+        controller.gameObject.layer = LayerMask.NameToLayer("Creature"); // the player's layer (DC_God): Game Defines' layers.player
         Object.FindObjectOfType<VehicleController>().enabled = false; // off until ridden: Creature.Damage passes hits to it when on
         hud.painNodesRoot = Child(hud.transform, "Pain Indicators", typeof(RectTransform)).transform;
         for (int i = 0; i < 4; i++) Child(hud.painNodesRoot, "Pain " + i, typeof(RectTransform), typeof(UnityEngine.UI.Image));

@@ -12,7 +12,7 @@ namespace UnityEngine
         static readonly string[] layerNames =
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI",
-            "BlockPlayerPath", "Chunk", "Creature", "Player", "Enemy", "Wall", "Objects", "Interactor",
+            "BlockPlayerPath", "Chunk", "Player", "Creature", "Enemy", "Wall", "Objects", "Interactor",
             "EditorObject", "EditorTexture", "Decals", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "",
         };
 

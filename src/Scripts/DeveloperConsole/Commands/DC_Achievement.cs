@@ -28,6 +28,7 @@ namespace DeveloperConsole
             if (args[0] == "reset") 
             {
                 ProfileManager.ResetStatisticsAndAchievements();
+                return true;
             }
             
             // invalid command
