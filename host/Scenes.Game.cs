@@ -150,6 +150,7 @@ public static partial class Scenes
         hud.labelActionKey.transform.SetParent(hud.actionPanel, false);
         hud.labelActionName.transform.SetParent(hud.actionPanel, false);
         Set(Object.FindObjectOfType<GameLog>(), "gameLogEntryPrefab", Resources.Load<GameObject>("UI/Game Log Entry"));
+        Object.FindObjectOfType<AudioSourcePool>().audioSourcePrefab = Resources.Load<GameObject>("Objects/Audio Source"); // sounds played on a position
         foreach (var c in new Component[] { level, loader, controller, weapons, weapons.weaponMace }) Widgets(c);
         return level;
     }

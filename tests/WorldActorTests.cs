@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Xunit;
 
@@ -48,8 +49,55 @@ public class WorldActorTests
         Assert.Equal(4f, LevelLoader.LevelEndPos.z, 2);
     }
 
+    static string MoveTo(int x, int z) => Command($"/player move {x} {z}");
+
+    [Fact]
+    public void ASwitchOpensItsDoorAndTheGoldDoorOpensOnlyWithTheGoldKey()
+    {
+        // switch on the north wall -> door ahead of the start; behind each door a player trigger showing a message
+        string map = Room("a|26|sw|2|-200|0|500|1*door|0|0|0||0|", "a|19|door|0|0|0|200||0|0|0||0|",
+            "a|2|pt|0|0|0|300|1*through|0|0|0||0|", "a|37|through|0|400|0|400||0|0|0|Through the door|0|",
+            "a|119|gold|0|300|0|200||0|0|0||0|", "a|2|ptgold|0|300|0|300|1*past|0|0|0||0|", "a|37|past|0|400|0|-400||0|0|0|Past the gold door|0|");
+        string text = Play(map, MoveTo(0, 0) + "hold W 1.5\nshow\n" + MoveTo(-2, 4) + "key E\n" + MoveTo(0, 0) + "hold W 1.5\nshow\n" +
+            MoveTo(3, 1) + "hold W 0.5\nkey E\nwait 0.5\nshow\n" + Command("/give key gold") + "key E\nhold W 1.5\nshow\n", out _);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.DoesNotContain("Through the door", shows[^4]); // the closed door stops the player
+        Assert.Contains("[text] textLabel: Through the door", shows[^3]);
+        Assert.Contains("[text] textLabel: You need a ", shows[^2]); // the key's name
+        Assert.DoesNotContain("Past the gold door", shows[^2]);
+        Assert.Contains("[text] textLabel: Past the gold door", shows[^1]);
+    }
+
+    [Fact]
+    public void LogicChainsSecretsAutosaveMusicAndAmbientTriggersWork()
+    {
+        string map = Room(
+            "a|26|swa|2|-300|0|500|1*relay|0|0|0||0|", "a|50|relay|0|-400|0|400|1*delay|1|0|0||0|", "a|17|delay|0|-400|0|300|1*counter|4|0|0||0|",
+            "a|42|counter|0|-400|0|200|1*chain|0|0|0||0|", "a|37|chain|0|-400|0|100||0|0|0|Chain fired|0|", // switch -> relay -> delay 1.25 s -> counter -> message
+            "a|26|swb|2|300|0|500||0|0|0||0|", "a|41|combo|0|400|0|400|2*swb*solved|0|0|0|1|0|", "a|37|solved|0|400|0|300||0|0|0|Combination solved|0|",
+            "a|12|secret|0|-300|0|-300||0|0|0||0|", "a|2|ptsave|0|300|0|-300|1*save|0|0|0||0|", "a|43|save|0|400|0|-400||0|0|0||0|",
+            "a|64|music|0|0|0|-300||2|0|0||0|", "a|74|amb|0|-300|0|0||0|0|0|3>1>1|0|", "a|18|exit|2|0|0|500||0|0|0||0|");
+        string text = Play(map, MoveTo(-3, 4) + "key E\nshow\nwait 1.5\nshow\n" + MoveTo(3, 4) + "key E\nwait 0.5\nshow\n" + MoveTo(-3, -3) + "show\n" +
+            MoveTo(3, -3) + MoveTo(0, -3) + MoveTo(-3, 0) + "wait 1\n" + Command("/player move exit") + "key E\nwait 8\nshow\n", out string dir);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.DoesNotContain("Chain fired", shows[^5]);
+        Assert.Contains("[text] textLabel: Chain fired", shows[^4]);
+        Assert.Contains("[text] textLabel: Combination solved", shows[^3]);
+        Assert.Contains("[text] textLabel: Secret found!", shows[^2]);
+        Assert.Contains("[text] Secrets Value: 1/1", shows[^1]);
+        Assert.True(File.Exists(Path.Combine(dir, "Saves", "auto.sav")));
+        var music = typeof(MusicPlayer).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Assert.Equal(MusicPlayer.MusicLayer.combat, typeof(MusicPlayer).GetField("layer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(music));
+        Assert.Equal("Fog", AmbientData.Current.displayName);
+    }
+
     // One record of each placeable actor type (uid, type), as the editor would save it.
-    static readonly string[] EveryActor = { "a|2|pt|0|100|0|100||0|0|0||0|", "a|3|let|0|200|0|100||0|0|0||0|", "a|18|exit|2|0|0|500||0|0|0||0|" };
+    static readonly string[] EveryActor = new[] { 2, 3, 18, 26, 19, 119, 50, 17, 42, 41, 61, 12, 37, 43, 15, 48, 25, 64, 74, 52 }
+        .Select((uid, i) => $"a|{uid}|x{i}|0|{i % 8 * 100 - 400}|0|{i / 8 * 100 - 400}||0|0|0||0|").ToArray();
 
     [Fact]
     public void AMapHoldingEveryActorOpensInTheEditor()
