@@ -11,7 +11,7 @@ using Xunit;
 public class EditorEditingTests
 {
     // A fresh start with the adventure "Quest" (its data folder prepared), main menu → Level Editor → Open, then the script.
-    static string Edit(string script, out string dir, Action<string> prepare = null)
+    static string Edit(string script, out string dir, Action<string> prepare = null, string endScene = "Level Editor")
     {
         string text = HostRun.Run("wait 2\nkey Space\nwait 3\nclick Level Editor\nwait 3\nclick Open\nwait 1\n" + script, out dir, data =>
         {
@@ -19,7 +19,7 @@ public class EditorEditingTests
             File.WriteAllText(Path.Combine(data, "UserContent", "Quest", "adventure.def"), "Quest:Tester:0:-1\n \nA test adventure\n");
             prepare?.Invoke(data);
         });
-        Assert.Equal("Level Editor", SceneManager.GetActiveScene().name);
+        Assert.Equal(endScene, SceneManager.GetActiveScene().name);
         Assert.DoesNotContain("Exception", text);
         return text;
     }
@@ -32,73 +32,101 @@ public class EditorEditingTests
     const string SaveFirst = "click Button Save\nwait 1\nclick Input File Name\ntype first\nclick Save\nwait 1\n";
 
     [Fact]
-    public void APlacedObjectIsSelectedGivenADifficultyAndDeleted()
+    public void APlacedObjectIsSelectedMovedRotatedGivenADifficultyAndDeleted()
     {
-        // A rat and a player start; in navigation (1) Space steps the difficulty of the rat under the pointer; the start is picked and deleted.
+        // A rat and a player start; in navigation (1) Space steps the difficulty of the rat under the pointer, a drag moves it,
+        // Shift+E turns it; the start is picked and deleted.
         string text = Edit("key Alpha7\nwait 0.5\nclick Rat\nmouse 1000 600\nkey Mouse0\nkey Alpha5\nwait 0.5\nclick Player Start\n" +
             "mouse 800 600\nkey Mouse0\nwait 0.5\nkey Alpha1\nwait 0.5\nmouse 1000 601\nwait 0.1\nshow\nkey Space\n" +
+            "down Mouse0\nmouse 1100 650\nmouse 1200 700\nwait 0.1\nup Mouse0\ndown LeftShift\nkey E\nup LeftShift\n" +
             "mouse 800 601\nwait 0.1\nkey Mouse0\nkey Delete\nwait 0.5\n" + SaveFirst, out string dir);
 
         Assert.DoesNotContain("[text] Label ID: -1", text.Substring(text.IndexOf("[scene]"))); // the rat under the pointer shows its id
         var map = Map(dir);
         Assert.Empty(map.Where(l => l.StartsWith("a|")));
-        var rat = Assert.Single(map, l => l.StartsWith("e|3|")).Split('|');
+        var rat = Assert.Single(map, l => l.StartsWith("e|3|")).Split('|'); // e|tid|uid|rot|x|y|z|dif|param
         Assert.Equal(((int)Difficulty.Medium).ToString(), rat[7]); // placed as Easy, one step up
+        Assert.Equal("1", rat[3]);
+        Assert.True(int.Parse(rat[4]) >= 200, "dragged two tiles along x: " + rat[4]);
     }
 
     [Fact]
     public void TheToolbarValidatesHelpsSwitchesThemeCameraAndLayers()
     {
-        // F1 to the free-roam camera and back; Validate and Help answer in the message box; two layers up, one down, a wall there.
+        // F1 to the free-roam camera and back; Validate and Help answer in the message box; two layers up, one down, a wall
+        // there; Alt+Up shifts every layer up one; the second layer marker hides layer 5.
         string text = Edit("key F1\nwait 0.2\nkey F1\nwait 0.2\nclick Button Validate\nwait 0.5\nshow\nkey Escape\nwait 0.5\n" +
             "click Button Help\nwait 0.5\nshow\nclick No\nwait 0.5\nclick Button Theme\nclick Button Clean Mode\n" +
-            "click Layer Up\nclick Layer Up\nclick Layer Down\nkey Alpha2\nmouse 1100 700\nkey Mouse0\nwait 0.5\n" + SaveFirst, out string dir);
+            "click Layer Up\nclick Layer Up\nclick Layer Down\nkey Alpha2\nmouse 1100 700\nkey Mouse0\nwait 0.5\n" +
+            "down LeftAlt\nkey UpArrow\nup LeftAlt\nclick Toggle#2\nwait 0.2\n" + SaveFirst, out string dir);
 
         Assert.Contains("[text] Label Title: Player start missing", text);
         Assert.Contains("[text] Label Title: Visit Level Editor Guides?", text);
         Assert.Equal(1, PlayerPrefs.GetInt("editortheme", 0));
         Assert.Equal(1, Shader.GetGlobalInt("_CleanRender"));
-        Assert.Single(Map(dir), l => l.StartsWith("t|4|0|")); // a wall (type 0) on layer 4, one above the ground
+        Assert.Single(Map(dir), l => l.StartsWith("t|5|0|")); // a wall (type 0) placed on layer 4, shifted to 5
+        var layers = UnityEngine.Object.FindObjectOfType<LevelEditor>().transform.Find("- Layers -");
+        Assert.False(layers.Find("- Layer 5 -/- Walls 5 -").gameObject.activeSelf);
+        Assert.True(layers.Find("- Layer 4 -/- Walls 4 -").gameObject.activeSelf);
     }
 
     [Fact]
-    public void TheBlockBarPlacesFloorCeilingAndFence()
+    public void BlocksArePaintedWithAChosenTileAndFencesFilledAndErasedInAnArea()
     {
-        string text = Edit("key Alpha2\nwait 0.5\nclick Block floor\nmouse 1000 700\nkey Mouse0\nclick Block ceiling\nmouse 900 700\nkey Mouse0\n" +
-            "click Block fence\nmouse 800 700\nkey Mouse0\nwait 0.5\n" + SaveFirst, out string dir);
+        // Walls mode: a wall, a floor, a ceiling; V held over 4×4 tiles fills them with fences, Shift+V over the inner 2×2 erases those.
+        // Texturing (3): the tenth tile of the browser; Shift+click paints the wall's four sides, a click the floor and the ceiling.
+        string text = Edit("key Alpha2\nwait 0.5\nmouse 1100 700\nkey Mouse0\nclick Block floor\nmouse 1000 700\nkey Mouse0\n" +
+            "click Block fence\nmouse 900 600\nwait 0.1\ndown V\nmouse 1100 600\nmouse 1300 600\nwait 0.1\nkey Mouse0\nup V\n" +
+            "mouse 1000 600\nwait 0.1\ndown LeftShift\ndown V\nmouse 1200 600\nwait 0.1\nkey Mouse0\nup V\nup LeftShift\n" +
+            "click Block ceiling\nmouse 900 700\nkey Mouse0\nwait 0.5\nkey Alpha3\nwait 0.5\nkey Tab\nwait 0.5\nclick Tile Selector(Clone)#10\n" +
+            "key Tab\nwait 0.5\nmouse 1100 701\nwait 0.1\ndown LeftShift\nkey Mouse0\nup LeftShift\nmouse 1000 701\nwait 0.1\nkey Mouse0\n" +
+            "mouse 900 750\nwait 0.1\nkey Mouse0\nwait 0.5\n" + SaveFirst, out string dir);
 
-        var types = Map(dir).Where(l => l.StartsWith("t|3|")).Select(l => (GameWall.Type)int.Parse(l.Split('|')[2])).OrderBy(t => t);
-        Assert.Equal(new[] { GameWall.Type.fence, GameWall.Type.floor, GameWall.Type.ceiling }, types);
+        var blocks = Map(dir).Where(l => l.StartsWith("t|3|")).Select(l => l.Split('|')).ToList(); // t|layer|type|x|y|z|rot|tiles
+        string Tiles(GameWall.Type type) => Assert.Single(blocks, b => b[2] == ((int)type).ToString())[7];
+        Assert.StartsWith("6*9*9*9*9*", Tiles(GameWall.Type.wall));
+        Assert.StartsWith("6*9*", Tiles(GameWall.Type.floor));
+        Assert.StartsWith("6*9*", Tiles(GameWall.Type.ceiling));
+        var fences = blocks.Where(b => b[2] == ((int)GameWall.Type.fence).ToString()).Select(b => (int.Parse(b[3]), int.Parse(b[5]))).ToList();
+        Assert.Equal(12, fences.Count); // the 4×4 ring left
+        Assert.DoesNotContain((1, 0), fences);
     }
 
     [Fact]
-    public void AdventureSettingsKeepThePlayingOrderAndTheDescription()
+    public void TheMapOrderSetInTheAdventureSettingsIsTheOrderCustomAdventuresPlays()
     {
-        // Three maps, two of them in play (b then a); saving the settings keeps that line and the description as they were.
-        Edit("click Button Adventure\nwait 1\nclick Save Adventure\nwait 0.5\n", out string dir, data =>
+        // first, second in play and third unused; in the settings second moves up (its entry's menu: Up), saved; from the main
+        // menu Custom Adventures plays second first. The description keeps its one line.
+        string text = Edit("click Button Adventure\nwait 1\nclick second.map\nclick Up\nclick Save Adventure\nwait 0.5\nkey Escape\nwait 1\n" +
+            "key Escape\nwait 1\nclick Yes\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\n" +
+            "click Normal\nwait 8\nshow\n", out string dir, data =>
         {
-            foreach (var name in new[] { "a", "b", "c" }) File.WriteAllText(Path.Combine(data, "UserContent", "Quest", name + ".map"), "");
-            File.WriteAllText(Path.Combine(data, "UserContent", "Quest", "adventure.def"), "Quest:Tester:0:-1\nb.map:a.map\nA test adventure\n");
-        });
+            string quest = Path.Combine(data, "UserContent", "Quest"), map = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Maps", "E1L1.txt"));
+            File.WriteAllText(Path.Combine(quest, "first.map"), map);
+            File.WriteAllText(Path.Combine(quest, "second.map"), map.Replace("The Outer Ward|", "Second Hall|"));
+            File.WriteAllText(Path.Combine(quest, "third.map"), map);
+            File.WriteAllText(Path.Combine(quest, "adventure.def"), "Quest:Tester:0:-1\nfirst.map:second.map\nA test adventure\n");
+        }, "Game");
 
-        Assert.Equal(new[] { "Quest:Tester:0:-1", "b.map:a.map", "A test adventure" }, File.ReadAllLines(Path.Combine(dir, "UserContent", "Quest", "adventure.def")));
+        Assert.Equal(new[] { "Quest:Tester:0:-1", "second.map:first.map", "A test adventure" }, File.ReadAllLines(Path.Combine(dir, "UserContent", "Quest", "adventure.def")));
+        Assert.Contains("[text] labelMessage: • Second Hall •", text.Split("[scene] ")[^1]);
     }
 
     [Fact]
     public void ValidateWantsAnExitAndATriggerIsLinkedToItsTarget()
     {
-        // Start only: Validate misses the exit. Two exits placed with parameter 1 (X before placing; the second gets it from the
-        // pointer, and shows its second label) and a player trigger: Validate passes; X over the trigger steps its parameter;
-        // the trigger picked, a right click on an exit links them.
+        // Start only: Validate misses the exit. Two exits (X before placing the first: parameter 1) and a player trigger added:
+        // Validate passes. Navigation: Ctrl+C over the first exit and Ctrl+V over the second copy its parameter (the second label
+        // shows); X over the trigger steps its parameter; the trigger picked, a right click on an exit links them.
         string text = Edit("key Alpha5\nwait 0.5\nclick Player Start\nmouse 800 600\nkey Mouse0\nclick Button Validate\nwait 0.5\nshow\n" +
-            "key Escape\nwait 0.5\nclick Level End\nkey X\nmouse 1000 600\nkey Mouse0\nmouse 1200 600\nkey Mouse0\n" +
+            "key Escape\nwait 0.5\nclick Level End\nkey X\nmouse 1000 600\nkey Mouse0\nkey X\nmouse 1200 600\nkey Mouse0\n" +
             "click Player Trigger\nmouse 900 500\nkey Mouse0\nwait 0.5\nkey Alpha1\nwait 0.5\nclick Button Validate\nwait 0.5\nshow\n" +
+            "mouse 1000 601\nwait 0.1\ndown LeftControl\nkey C\nmouse 1200 601\nwait 0.1\nkey V\nup LeftControl\n" +
             "mouse 900 501\nwait 0.1\nkey X\nkey Mouse0\nmouse 1000 601\nwait 0.1\nkey Mouse1\nwait 0.3\n" + SaveFirst, out string dir);
 
         Assert.Contains("[text] Label Title: Level Exit missing", text);
         Assert.Contains("[text] Label Screen Message: No errors found, well done!", text);
-        var exits = UnityEngine.Object.FindObjectsOfType<EditorActor>().Where(a => a.info.type == ActorType.levelEnd && a.transform.parent != null
-            && a.transform.parent.name == "Decor").ToList();
+        var exits = UnityEngine.Object.FindObjectsOfType<EditorActor>().Where(a => a.info.type == ActorType.levelEnd && a.UniqueId != null).ToList();
         Assert.Equal(2, exits.Count);
         Assert.All(exits, e => Assert.True(e.transform.Find("Label 2").gameObject.activeSelf));
         var map = Map(dir);
@@ -106,5 +134,17 @@ public class EditorEditingTests
         var trigger = Assert.Single(map, l => l.StartsWith("a|2|")).Split('|');
         Assert.Equal("1", trigger[8]);
         Assert.Matches(@"^2\*0[BC]\*-100$", trigger[7]); // tgs: the exit's id, then the end of the actor targets
+    }
+
+    [Fact]
+    public void CtrlTTestPlaysFromThePointer()
+    {
+        Edit("key Alpha5\nwait 0.5\nclick Player Start\nmouse 800 600\nkey Mouse0\nwait 0.5\n" + SaveFirst +
+            "mouse 1000 600\nwait 0.1\ndown LeftControl\nkey T\nup LeftControl\nwait 5\n", out _, endScene: "Game");
+
+        var player = Level.GetPlayer(0).transform.position;
+        Assert.Equal(LiveData.editorTestPosition.x, player.x, 1);
+        Assert.Equal(LiveData.editorTestPosition.z, player.z, 1);
+        Assert.NotEqual(Vector3.down, LiveData.editorTestPosition);
     }
 }
