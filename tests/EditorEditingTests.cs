@@ -79,15 +79,15 @@ public class EditorEditingTests
             "click Block fence\nmouse 900 600\nwait 0.1\ndown V\nmouse 1100 600\nmouse 1300 600\nwait 0.1\nkey Mouse0\nup V\n" +
             "mouse 1000 600\nwait 0.1\ndown LeftShift\ndown V\nmouse 1200 600\nwait 0.1\nkey Mouse0\nup V\nup LeftShift\n" +
             "click Block ceiling\nmouse 900 700\nkey Mouse0\nwait 0.5\nkey Alpha3\nwait 0.5\nkey Tab\nwait 0.5\nclick Tile Selector(Clone)#10\n" +
-            "key Tab\nwait 0.5\nmouse 1100 701\nwait 0.1\ndown LeftShift\nkey Mouse0\nup LeftShift\nmouse 1000 701\nwait 0.1\nkey Mouse0\n" +
+            "key Tab\nwait 0.5\nmouse 1100 660\nwait 0.1\ndown LeftShift\nkey Mouse0\nup LeftShift\nmouse 1000 701\nwait 0.1\nkey Mouse0\n" +
             "mouse 900 750\nwait 0.1\nkey Mouse0\nwait 0.5\n" + SaveFirst, out string dir);
 
-        var blocks = Map(dir).Where(l => l.StartsWith("t|3|")).Select(l => l.Split('|')).ToList(); // t|layer|type|x|y|z|rot|tiles
-        string Tiles(GameWall.Type type) => Assert.Single(blocks, b => b[2] == ((int)type).ToString())[7];
+        var blocks = Map(dir).Where(l => l.StartsWith("t|3|")).Select(l => l.Split('|')).ToList(); // t|layer|type|param|x|y|z|rot|tiles
+        string Tiles(GameWall.Type type) => Assert.Single(blocks, b => b[2] == ((int)type).ToString())[8];
         Assert.StartsWith("6*9*9*9*9*", Tiles(GameWall.Type.wall));
         Assert.StartsWith("6*9*", Tiles(GameWall.Type.floor));
         Assert.StartsWith("6*9*", Tiles(GameWall.Type.ceiling));
-        var fences = blocks.Where(b => b[2] == ((int)GameWall.Type.fence).ToString()).Select(b => (int.Parse(b[3]), int.Parse(b[5]))).ToList();
+        var fences = blocks.Where(b => b[2] == ((int)GameWall.Type.fence).ToString()).Select(b => (int.Parse(b[4]), int.Parse(b[6]))).ToList();
         Assert.Equal(12, fences.Count); // the 4×4 ring left
         Assert.DoesNotContain((1, 0), fences);
     }

@@ -116,7 +116,8 @@ namespace UnityEngine
             {
                 bool engine = t.Assembly == engineAssembly;
                 foreach (var f in t.GetFields(InstanceFields))
-                    if (engine ? !f.IsInitOnly : IsSerialized(f)) f.SetValue(dst, CopyValue(f.GetValue(src), f.FieldType, map, engine, 0));
+                    if (engine ? !f.IsInitOnly : IsSerialized(f))
+                        f.SetValue(dst, CopyValue(f.GetValue(src), f.FieldType, map, engine && !typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType), 0)); // an event's saved calls are copied
             }
             dst.OnCloned(src);
         }
