@@ -104,6 +104,20 @@ public static partial class Scenes
             "meshWaterLava", "meshWaterBlood", "meshWaterGore", "meshFence" })
             Set(loader, field, Child(loader.transform, field, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider)).GetComponent<MeshFilter>());
 
+        // The systems the player and the loader reach, made before the player (the HUD starts first: its consumable selector makes its
+        // entries before the player selects one); a game scene adds its screens (their own references are blank-filled).
+        var systems = new List<Type> { typeof(Hud), typeof(Minimap), typeof(GameLog), typeof(Notification), typeof(Paper), typeof(CinematicHud),
+            typeof(DecalManager), typeof(ObjectsPool), typeof(ChunkManager), typeof(TilesAnimator), typeof(WeatherManager),
+            typeof(LocalNavMeshBuilder), typeof(PushManager), typeof(AudioSourcePool), typeof(Transitioner), typeof(VehicleController),
+            typeof(BloodScreen), typeof(TutorialScreen), typeof(DemoEndScreen), typeof(FPSCounter) };
+        if (game) systems.AddRange(new[] { typeof(GameWonScreen), typeof(DivineBlast) });
+        foreach (var type in systems) Widgets(Root(type.Name, typeof(RectTransform)).AddComponent(type));
+        MinimapPanel(Object.FindObjectOfType<Minimap>());
+        var hud = Object.FindObjectOfType<Hud>();
+        var selector = hud.consumableSelector = Child(hud.transform, "Consumable Selector", typeof(RectTransform)).AddComponent<HudConsumableSelector>();
+        selector.iconPrefab = Resources.Load<GameObject>("UI/Consumable Icon");
+        Widgets(selector);
+
         var player = Root("Player", typeof(CharacterController));
         player.tag = "Player";
         var controller = player.AddComponent<PlayerController>();
@@ -125,26 +139,15 @@ public static partial class Scenes
         var input = player.AddComponent<PlayerInput>();
         Set(input, "m_Actions", Resources.Load<InputActionAsset>(InputActions));
         Set(input, "m_DefaultActionMap", "Player");
-        // The systems the player and the loader reach; a game scene adds its screens (their own references are blank-filled).
-        var systems = new List<Type> { typeof(Hud), typeof(Minimap), typeof(GameLog), typeof(Notification), typeof(Paper), typeof(CinematicHud),
-            typeof(DecalManager), typeof(ObjectsPool), typeof(ChunkManager), typeof(TilesAnimator), typeof(WeatherManager),
-            typeof(LocalNavMeshBuilder), typeof(PushManager), typeof(AudioSourcePool), typeof(Transitioner), typeof(VehicleController),
-            typeof(BloodScreen), typeof(TutorialScreen), typeof(DemoEndScreen), typeof(FPSCounter) };
-        if (game) systems.AddRange(new[] { typeof(GameWonScreen), typeof(DivineBlast) });
-        foreach (var type in systems) Widgets(Root(type.Name, typeof(RectTransform)).AddComponent(type));
-        MinimapPanel(Object.FindObjectOfType<Minimap>());
         var cinematic = Object.FindObjectOfType<CinematicHud>();
         Set(cinematic, "animator", Animation(cinematic.gameObject, "Level Intro", 3f, (1.5f, "OnLevelIntro_WeaponShow"), (2.5f, "OnCinematicEnd"), (3f, "OnReallyEnd")));
-        var hud = Object.FindObjectOfType<Hud>();
         hud.gameObject.AddComponent<Canvas>();
         Object.FindObjectOfType<DemoEndScreen>().gameObject.SetActive(false); // shown when a demo ends
         PlayerForPlay(controller, weapons.weaponMace, hud);
+        Arsenal(controller, weapons, hud);
         for (int i = 0; i < hud.spellIcons.Length; i++)
             Widgets(hud.spellIcons[i] = Child(hud.transform, "Spell Icon " + (i + 1), typeof(RectTransform)).AddComponent<SpellIcon>());
         hud.bombIcon = Child(hud.transform, "Bomb Icon", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform;
-        var selector = hud.consumableSelector = Child(hud.transform, "Consumable Selector", typeof(RectTransform)).AddComponent<HudConsumableSelector>();
-        selector.iconPrefab = Resources.Load<GameObject>("UI/Consumable Icon");
-        Widgets(selector);
         hud.labelConsumable.transform.SetParent(Child(hud.transform, "Consumable Panel", typeof(RectTransform)).transform, false);
         hud.actionPanel = Child(hud.transform, "Action Panel", typeof(RectTransform)).transform; // what can be used, shown by the player's aim
         hud.labelActionKey.transform.SetParent(hud.actionPanel, false);

@@ -758,7 +758,7 @@ public class CreatureSpider : Creature
             {
                 int damage = GameUtil.GetAdjustedDamage(MeleeDamage);
 
-                targetCreature.Damage(damage, transform.position, ElementalEffect.none, this);
+                targetCreature.Damage(damage, transform.position, ElementalEffect.none, true, null, this);
             }
         }
         else

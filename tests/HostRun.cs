@@ -16,7 +16,10 @@ public static class HostRun
         typeof(Game).GetField("initialized", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         typeof(LiveData).GetField("adventureSelected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         typeof(ProfileManager).GetField("gameProgress", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new GameProgress());
-        UserContentData.modsIoMeta.Clear();
+        typeof(GameProfile).GetField("active", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        typeof(PlayerController).GetField("persistantInventory", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Inventory());
+        UserContentData.modsIoMeta.Clear(); // the adventures listed by the last start
+        UserContentData.adventuresMeta = null;
 
         var output = new StringWriter();
         int code = Program.Run(new StringReader(script), output);

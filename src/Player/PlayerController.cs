@@ -1543,6 +1543,8 @@ public class PlayerController : Creature
     }
     public void LearnAllSpells()
     {
+        for (int i = 0; i < spells.Length; i++)
+            LearnSpell(i);
     }
     bool blinking = false;
 

@@ -279,7 +279,7 @@ public class CreatureMeleeSkeleton : Creature
         if (TargetInRange(info.attackRangeMelee + hitRangeOffset))
         {
             int adjustedDamage = GameUtil.GetAdjustedDamage(MeleeDamage);
-            targetCreature.Damage(adjustedDamage, transform.position, ElementalEffect.none, this);
+            targetCreature.Damage(adjustedDamage, transform.position, ElementalEffect.none, true, null, this);
         }
     }
 

@@ -145,7 +145,7 @@ public class Projectile : MonoBehaviour, IDynamicSaveable
                     var creature = hit.collider.GetComponent<Creature>();
                     if(creature && team != creature.Team)
                     {
-                        creature.Damage(damage, transform.position, elementalEffect);
+                        creature.Damage(damage, transform.position, elementalEffect, true, this);
                     }
                 }
             }

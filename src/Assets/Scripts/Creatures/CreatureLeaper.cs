@@ -430,7 +430,7 @@ public class CreatureLeaper : Creature
         if (TargetInRange(info.attackRangeMelee, hitRangeOffset))
         {
             var adjustedDamage = GameUtil.GetAdjustedDamage(MeleeDamage);
-            targetCreature.Damage(adjustedDamage, transform.position, ElementalEffect.none, this);
+            targetCreature.Damage(adjustedDamage, transform.position, ElementalEffect.none, true, null, this);
         }
     }
 

@@ -330,7 +330,7 @@ public class CreatureMeleeElite : Creature
         if (TargetInRange(info.attackRangeMelee + hitRangeOffset))
         {
             int adjustedDamage = GameUtil.GetAdjustedDamage(MeleeDamage);
-            targetCreature.Damage(adjustedDamage, transform.position, ElementalEffect.none, this);
+            targetCreature.Damage(adjustedDamage, transform.position, ElementalEffect.none, true, null, this);
         }
     }
 

@@ -411,7 +411,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		this.DamageCreature(amount, damageDirection, showEffects, projectile, attacker);
 		if (this.info.canBeFrozen && this.Alive && !this.Frozen && elementalEffect == ElementalEffect.freeze)
 		{
-			this.data.currentFrost += (float)amount * projectile.elemenetalEffectFactor;
+			this.data.currentFrost += (float)amount * (projectile ? projectile.elemenetalEffectFactor : 1f);
 			if (this.data.currentFrost >= (float)(this.data.maxHealth / 3))
 			{
 				this.SetFrozen(@set: true);
@@ -436,7 +436,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			vector.y = origin.position.y;
 			damageDirection = (vector - origin.position).normalized;
 		}
-		this.DamageCreature(amount, damageDirection, attacker);
+		this.DamageCreature(amount, damageDirection, true, null, attacker);
 	}
 
 	protected void DamageCreature(int amount, Vector3 damageDirection, bool showEffects = true, Projectile projectile = null, Creature attacker = null)
@@ -450,7 +450,8 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			amount = GameUtil.AdjustDifficultyDamage(amount);
 			if (this.HasReflectiveShield)
 			{
-				PushManager.Push(attacker.transform, 1.5f, 3f, (attacker.transform.position - base.transform.position).normalized);
+				if ((bool)attacker)
+					PushManager.Push(attacker.transform, 1.5f, 3f, (attacker.transform.position - base.transform.position).normalized);
 				Level.Player1.fader.Blink(Color.white);
 				SoundPlayer.PlaySound(Game.Sounds.reflect, Random.Range(0.9f, 1.1f));
 				return;

@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 13, the player's arsenal: a map written into an installed adventure (a corridor, x -4..-2 and z -3..7, the player at its
+// north end facing south) and played from Custom Adventures, as a user does.
+public class ArsenalTests
+{
+    const string ToLevel = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Normal\nwait 6\n";
+
+    static string Play(string script, params string[] entities)
+    {
+        var map = new[] { "w", "Arsenal|A test map.|Tester|0|1|0|0|0|180|0|0|2|" }.ToList();
+        for (int z = -3; z < 8; z++)
+        {
+            for (int x = -4; x < -1; x++) map.Add($"t|3|3|0|{x}|0|{z}|0||");
+            map.Add($"t|3|0|0|-5|0|{z}|0||");
+            map.Add($"t|3|0|0|-1|0|{z}|0||");
+        }
+        for (int x = -4; x < -1; x++) { map.Add($"t|3|0|0|{x}|0|-4|0||"); map.Add($"t|3|0|0|{x}|0|8|0||"); }
+        map.Add("a|1|start|2|-300|0|700||0|0|0||0|");
+        map.AddRange(entities);
+        return HostRun.Run(ToLevel + script, out _, data =>
+        {
+            string mod = Path.Combine(data, "modio", "installed", "1");
+            Directory.CreateDirectory(mod);
+            File.WriteAllText(Path.Combine(mod, "adventure.def"), "Arsenal:Tester:0:1\narsenal.map\nA test adventure.\n");
+            File.WriteAllLines(Path.Combine(mod, "arsenal.map"), map);
+        });
+    }
+
+    // A pickup record: uid, at x -3 and the given z (tiles).
+    static string Pickup(int uid, float z) => $"l|{uid}|p{uid}-{z}|-300|0|{(int)(z * 100)}|0|";
+
+    static string Last(string text) => text.Substring(text.LastIndexOf("[scene]"));
+
+    [Fact]
+    public void GiveAllTeachesTheFourSpellsAndEachSpellKeyCastsIt()
+    {
+        string text = Play("key BackQuote\ntype /giveall\nkey BackQuote\nwait 0.5\nshow\nkey X\nkey C\nkey V\nkey B\nwait 0.5\nshow\n");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.All(Enumerable.Range(0, 4), i => Assert.True(Level.Player1.HasSpell(i)));
+        string[] shows = text.Split("[scene] ");
+        Assert.Equal(4, shows[^2].Split("labelCharges: 1").Length - 1);
+        Assert.Equal(4, shows[^1].Split("labelCharges: 0").Length - 1); // each spell spent its charge
+        Assert.Contains("[text] Effect weaponPower: ", shows[^1]); // Wizard's Wrath: the weapon power rune
+        Assert.True(Level.Player1.consumableInterface.WeaponPower);
+    }
+
+    [Fact]
+    public void WalkingOverThePickupsTakesEachKeyArmorHealthTreasureMapAndOrb()
+    {
+        int[] uids = { 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 15, 17, 18 };
+        string text = Play("show\nhold W 3\nwait 0.5\nshow\n", uids.Select((uid, i) => Pickup(uid, 6.5f - i * 0.4f)).ToArray());
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Pickup>()); // every one taken
+        var player = Level.Player1;
+        var hud = player.hud;
+        Assert.All(new[] { hud.keyBronze, hud.keySilver, hud.keyGold, hud.skullSilver, hud.skullGold, hud.keyTreasure }, key => Assert.True(key.gameObject.activeSelf));
+        Assert.All(Enumerable.Range(0, 6), k => Assert.True(player.Inventory.HasKey((KeyType)k)));
+        Assert.True(player.Inventory.Map && player.Inventory.SeersOrb);
+        Assert.Contains("[text] labelArmor: 20", Last(text)); // armor and extra armor
+        Assert.Contains("[text] labelGold: 460", Last(text)); // gold coins 10, the gold pile 400 and the chalice 50
+        Assert.Contains("[text] labelHealth: 20", Last(text)); // extra health above the maximum
+    }
+
+    [Fact]
+    public void TheEditorPlacesKeysConsumablesAndPickupsAndOpensTheMapAgain()
+    {
+        string[] names = { "Bronze Key", "Scroll of Hellfire", "Armor", "Seer's Orb" };
+        string place = string.Concat(names.Select((n, i) => $"click {n}\nmouse {700 + i * 100} 600\nkey Mouse0\nwait 0.5\n"));
+        string text = HostRun.Run("wait 2\nkey Space\nwait 3\nclick Level Editor\nwait 3\nclick Open\nwait 1\nkey Alpha6\nwait 0.5\n" + place +
+            "click Button Save\nwait 1\nclick Input File Name\ntype first\nclick Save\nwait 1\nclick Button New\nwait 0.5\nclick Button Open\nwait 1\n" +
+            "click first\nclick Load\nwait 1\n", out string dir, data =>
+        {
+            Directory.CreateDirectory(Path.Combine(data, "UserContent", "Quest"));
+            File.WriteAllText(Path.Combine(data, "UserContent", "Quest", "adventure.def"), "Quest:Tester:0:-1\n \nA test adventure\n");
+        });
+
+        Assert.DoesNotContain("Exception", text);
+        string[] lines = File.ReadAllLines(Path.Combine(dir, "UserContent", "Quest", "first.map"));
+        Assert.All(new[] { 6, 25, 18, 13 }, uid => Assert.Single(lines, l => l.StartsWith($"l|{uid}|")));
+        Assert.Equal(4 + 1, UnityEngine.Object.FindObjectsOfType<EditorPickup>().Length); // loaded again from the map, and the one under the pointer
+    }
+
+    [Fact]
+    public void EachConsumableIsPickedUpAndUsedWithQ()
+    {
+        // One per consumable type but chicken, scroll5 (no use) and health (refused at full health); each new kind picked is selected,
+        // each used up selects the next kind, so from the invisibility potion (picked last) each is used in turn.
+        int[] uids = Enumerable.Range(22, 14).Where(uid => uid != 24 && uid != 30).Append(21).ToArray();
+        string use = string.Concat(Enumerable.Repeat("key Q\nwait 0.2\n", uids.Length));
+        string text = Play("hold W 2.5\nwait 0.5\n" + use + "show\n", uids.Select((uid, i) => Pickup(uid, 6.5f - i * 0.4f)).ToArray());
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Pickup>());
+        var inventory = Level.Player1.Inventory;
+        Assert.All(uids, uid => Assert.Equal(0, inventory.GetConsumable(Game.Defines.entitiesBank.GetPickupFromTypeId(uid).consumableType)));
+        foreach (var effect in new[] { "divine", "invisibility", "weaponPower", "torch", "fireShield", "haste", "spellHaste", "arcaneShield" })
+            Assert.Contains("[text] Effect " + effect + ": ", Last(text));
+        Assert.True(Level.Player1.consumableInterface.Invisible && Level.Player1.consumableInterface.ArcaneShield);
+    }
+
+    [Fact]
+    public void TheLevelStartsAgainWithAConsumableStillSelected()
+    {
+        string text = Play("hold W 1\nwait 0.5\nkey Escape\nwait 1\nclick Restart Level\nwait 1\nclick Yes\nwait 6\nshow\n", Pickup(31, 6));
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Equal(ConsumableType.torch, GameProfile.SelectedConsumable); // the player selected it before the selector made its entries
+        Assert.Contains("Map Loaded...", text.Substring(text.IndexOf("Map Loaded...") + 1));
+    }
+}
