@@ -53,7 +53,7 @@ public class ArsenalTests
     [Fact]
     public void WalkingOverThePickupsTakesEachKeyArmorHealthTreasureMapAndOrb()
     {
-        int[] uids = { 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 15, 17, 18 };
+        int[] uids = { 2, 3, 4, 18, 5, 6, 7, 8, 9, 10, 11, 12, 13, 15, 17 }; // armor before extra armor: armor is refused above its maximum
         string text = Play("show\nhold W 3\nwait 0.5\nshow\n", uids.Select((uid, i) => Pickup(uid, 6.5f - i * 0.4f)).ToArray());
 
         Assert.DoesNotContain("Exception", text);
