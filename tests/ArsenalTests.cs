@@ -114,4 +114,19 @@ public class ArsenalTests
         Assert.Equal(ConsumableType.torch, GameProfile.SelectedConsumable); // the player selected it before the selector made its entries
         Assert.Contains("Map Loaded...", text.Substring(text.IndexOf("Map Loaded...") + 1));
     }
+
+    // God mode on, the weapon picked up one tile ahead (switched to as it is new), then the attack's script; a rat waits further on.
+    [Theory]
+    [InlineData(41, AmmoType.fireMana, "hold Mouse0 2\n")]
+    public void EachWeaponPickedUpFromTheFloorKillsARatAndSpendsItsAmmo(int pickup, AmmoType ammo, string attack)
+    {
+        string text = Play("key BackQuote\ntype /wizgod\nkey BackQuote\nhold W 0.4\nwait 1\n" + attack + "wait 0.5\nshow\n",
+            Pickup(pickup, 6), "e|3|rat|0|-300|0|-200|0|0|");
+
+        Assert.DoesNotContain("Exception", text);
+        var info = Game.Defines.entitiesBank.GetPickupFromTypeId(pickup);
+        Assert.Equal(info.weaponType, Level.Player1.ActiveWeapon.info.type);
+        Assert.InRange(Level.Player1.Inventory.GetAmmo(ammo), 0, info.amount - 1);
+        Assert.False(UnityEngine.Object.FindObjectOfType<CreatureMelee>().Alive);
+    }
 }
