@@ -8,6 +8,7 @@ public static partial class Scenes
     static void PlayerForPlay(PlayerController controller, WeaponMace mace, Hud hud)
     {
         controller.gameObject.layer = LayerMask.NameToLayer("Creature"); // the player's layer (DC_God): Game Defines' layers.player
+        for (int layer = 0; layer < 32; layer++) Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Chunk"), layer); // noclip's layer (DC_God) meets nothing
         Object.FindObjectOfType<VehicleController>().enabled = false; // off until ridden: Creature.Damage passes hits to it when on
         hud.painNodesRoot = Child(hud.transform, "Pain Indicators", typeof(RectTransform)).transform;
         for (int i = 0; i < 4; i++) Child(hud.painNodesRoot, "Pain " + i, typeof(RectTransform), typeof(UnityEngine.UI.Image));

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -12,6 +14,7 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
     const string ToFirstLevel = ToMainMenu + "click New Game\nwait 1\nclick Select Level\nwait 1\nclick Normal\nclick Start\nwait 3\n"
         + "key Return\nkey Return\nwait 8\n";
 
+    const string WalkBack = "key BackQuote\nhold S 2\nkey BackQuote\n"; // the console closed, two seconds backwards
     static string Typed(params string[] commands) => "type /" + string.Join("\ntype /", commands) + "\n";
     static string Console(params string[] commands) => "key BackQuote\n" + Typed(commands);
 
@@ -32,8 +35,9 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
         public Runs()
         {
             Cheats.godMode = Cheats.noclip = false;
-            play = HostRun.Run(ToFirstLevel + "show\n" + Console("fps", "hud") + "show\n" + Typed("hud weapon", "gameplaytime 125",
-                "wizclip", "wizclip", "info treasure", "log hello there", "optimize decorcount", "optimize decorskip 1", "optimize decorskipstep 4",
+            play = HostRun.Run(ToFirstLevel + "show\n" + Console("fps", "hud") + "show\n" + Typed("hud weapon", "player pos") + WalkBack
+                + Typed("player pos", "wizclip") + WalkBack + Typed("player pos", "wizclip", "gameplaytime 125", "info treasure", "log hello there",
+                "optimize decorcount", "optimize decorskip 1", "optimize decorskipstep 4",
                 "give pigletons", "give seerorb", "give divinetouch", "give map", "give score", "give key", "give key gold", "give key all",
                 "give weapon", "give weapon nosuch", "spawn creature", "spawn creature nosuch",
                 "player pos", "player loot", "player move 3 4", "player pos", "player move 3", "profile move 2 5", "player pos",
@@ -126,7 +130,11 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
     [Fact]
     public void WizclipTwiceLeavesThePlayerOnTheLayerCreaturesLookFor()
     {
-        Assert.Contains("/wizclip / Noclip: ON / /wizclip / Noclip: OFF", runs.playShows[3]);
+        // the wall behind the start stops the player at z -0.2; with noclip on it walks on through
+        Assert.Contains("/player pos / Player position: (1.00, 0.05, -0.20) / /wizclip", runs.playShows[3]);
+        var walked = Regex.Match(runs.playShows[3], @"/wizclip / Noclip: ON / /player pos / Player position: \(1\.00, 0\.05, (-[\d.]+)\) / /wizclip / Noclip: OFF");
+        Assert.True(walked.Success);
+        Assert.True(float.Parse(walked.Groups[1].Value, CultureInfo.InvariantCulture) < -1.5f);
         Assert.Equal(LayerMask.NameToLayer("Creature"), runs.layer);
         Assert.NotEqual(0, Game.Defines.layers.player & (1 << runs.layer));
     }

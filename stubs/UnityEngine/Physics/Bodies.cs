@@ -112,7 +112,8 @@ namespace UnityEngine
                 Bounds swept = new Bounds((lo + hi) * 0.5f, hi - lo);
                 var solids = new List<Collider>();
                 foreach (Collider c in Physics.LiveColliders())
-                    if (!c.isTrigger && c != this && !c.transform.IsChildOf(transform) && PhysicsMath.BoundsOverlap(swept, c.bounds)) solids.Add(c);
+                    if (!c.isTrigger && c != this && !c.transform.IsChildOf(transform) && PhysicsMath.BoundsOverlap(swept, c.bounds)
+                        && !Physics.GetIgnoreLayerCollision(gameObject.layer, c.gameObject.layer)) solids.Add(c);
                 int steps = Mathf.Clamp(Mathf.CeilToInt(len / Mathf.Max(0.01f, r * 0.5f)), 1, 64);
                 Vector3 step = motion / steps;
                 for (int i = 0; i < steps; i++)

@@ -44,6 +44,11 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers = true;
 
+        // The project's layer collision matrix (its Physics settings): pairs of layers that pass through each other.
+        static readonly bool[,] ignoredLayers = new bool[32, 32];
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) => ignoredLayers[layer1, layer2] = ignoredLayers[layer2, layer1] = ignore;
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignoredLayers[layer1, layer2];
+
         static Collider[] cache = new Collider[0];
         static int cacheFrame = -1, cacheCreated = -1;
 
