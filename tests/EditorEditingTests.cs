@@ -166,4 +166,28 @@ public class EditorEditingTests
         Assert.Equal("3>1>0", Assert.Single(map, l => l.StartsWith("a|74|")).Split('|')[11]); // ambient 3 (Fog) > weather on > sound off
         Assert.Equal("01000000", Assert.Single(map, l => l.StartsWith("a|41|")).Split('|')[11]);
     }
+
+    [Fact]
+    public void ASwitchLinkedToADoorInTheEditorOpensItInTestPlay()
+    {
+        // A floor with the player start at (0, -3) facing +z; a door, and a switch turned to face the start (Shift+E twice)
+        // two tiles ahead; the switch picked, a right click on the door links them; saved, test-played, pulled from the tile before.
+        string text = Edit("click Button Open\nwait 1\nclick room\nclick Load\nwait 1\nkey Alpha5\nwait 0.5\nclick Door\nmouse 1150 750\nkey Mouse0\n" +
+            "click Trigger Switch\ndown LeftShift\nkey E\nkey E\nup LeftShift\nmouse 815 675\nkey Mouse0\nwait 0.5\nkey Alpha1\nwait 0.5\n" +
+            "mouse 815 676\nwait 0.1\nkey Mouse0\nmouse 1150 751\nwait 0.1\nkey Mouse1\nwait 0.3\nclick Button Save\nwait 1\nclick Button Test\nwait 5\n" +
+            "key BackQuote\ntype /player move 0 -2\nkey BackQuote\nwait 0.5\nshow\nkey E\nwait 2\n", out string dir, data =>
+        {
+            var map = new System.Text.StringBuilder("w\nTest Room|x|Tester|0|1|0|0|0|180|0|0|2|\n");
+            for (int x = -5; x <= 5; x++)
+                for (int z = -5; z <= 5; z++) map.Append($"t|3|3|0|{x}|0|{z}|0||\n");
+            File.WriteAllText(Path.Combine(data, "UserContent", "Quest", "room.map"), map + "a|1|start|0|0|0|-300||0|0|0||0|\n");
+        }, "Game");
+
+        var map = Map(dir, "room");
+        string door = Assert.Single(map, l => l.StartsWith("a|19|")).Split('|')[2];
+        Assert.Equal("2*" + door + "*-100", Assert.Single(map, l => l.StartsWith("a|26|")).Split('|')[7]);
+        Assert.Contains("[text] labelActionName: Pull", text.Split("[scene] ")[^1]);
+        var state = typeof(Door).GetField("state", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UnityEngine.Object.FindObjectOfType<Door>());
+        Assert.Contains(state.ToString(), new[] { "opening", "opened" });
+    }
 }
