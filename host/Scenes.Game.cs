@@ -129,7 +129,7 @@ public static partial class Scenes
         var holder = Child(player.transform, "Camera Holder").transform;
         holder.localPosition = Vector3.up * 0.5f;
         controller.cameraHolder = holder;
-        var camera = Child(holder, "Main Camera", typeof(Camera), typeof(AudioListener));
+        var camera = Child(holder, "Main Camera", typeof(Camera), typeof(AudioListener), typeof(AudioSource));
         camera.tag = "MainCamera";
         controller.fader = camera.AddComponent<CameraFader>();
         var weapons = Child(holder, "Weapons").AddComponent<WeaponsInterface>();

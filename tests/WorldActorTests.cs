@@ -95,8 +95,32 @@ public class WorldActorTests
         Assert.Equal("Fog", AmbientData.Current.displayName);
     }
 
+    [Fact]
+    public void PassageAndTeleportMoveThePlayerSpikesHurtAndAShrineTeachesItsSpell()
+    {
+        // passage on the north wall -> passage on the south wall; teleport -> node; a player trigger and message where each leads;
+        // spikes; a shrine of spell 0
+        string map = Room("a|15|pa|2|-300|0|500|1*pb|0|0|0||0|", "a|15|pb|0|300|0|-500||0|0|0||0|", "a|2|out|0|300|0|-400|1*m1|0|0|0||0|",
+            "a|37|m1|0|400|0|400||0|0|0|Out of the passage|0|", "a|48|tp|0|300|0|200|1*nd|0|0|0||0|", "a|61|nd|0|-300|0|-200||0|0|0||0|",
+            "a|2|at|0|-300|0|-200|1*m2|0|0|0||0|", "a|37|m2|0|400|0|300||0|0|0|Teleported|0|",
+            "a|25|spk|0|0|0|-300||0|0|0||0|", "a|52|shr|0|0|0|300||0|0|0||0|");
+        string text = Play(map, MoveTo(-3, 4) + "show\nkey E\nwait 3\nshow\n" + MoveTo(3, 2) + "wait 1\nshow\n" +
+            MoveTo(0, 2) + "show\nkey E\nwait 1\nkey Mouse0\nwait 1\nshow\n" + MoveTo(0, -3) + "wait 4\nshow\n", out _);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelActionName: Enter", shows[^6]);
+        Assert.Contains("[text] textLabel: Out of the passage", shows[^5]);
+        Assert.Contains("[text] textLabel: Teleported", shows[^4]);
+        Assert.Contains("[text] labelActionName: Learn spell of ", shows[^3]);
+        Assert.DoesNotContain("labelActionName", shows[^2]); // the shrine is used
+        Assert.True(Level.Player1.HasSpell(0));
+        Assert.Contains("[text] labelHealth: 10", shows[^2]);
+        Assert.DoesNotContain("[text] labelHealth: 10", shows[^1]); // the spikes struck
+    }
+
     // One record of each placeable actor type (uid, type), as the editor would save it.
-    static readonly string[] EveryActor = new[] { 2, 3, 18, 26, 19, 119, 50, 17, 42, 41, 61, 12, 37, 43, 15, 48, 25, 64, 74, 52 }
+    static readonly string[] EveryActor = new[] { 2, 3, 18, 26, 19, 119, 50, 17, 42, 41, 61, 12, 37, 43, 15, 48, 25, 64, 74, 52, 24 }
         .Select((uid, i) => $"a|{uid}|x{i}|0|{i % 8 * 100 - 400}|0|{i / 8 * 100 - 400}||0|0|0||0|").ToArray();
 
     [Fact]

@@ -1630,6 +1630,9 @@ public class LevelLoader : MonoBehaviour {
                     if (m) {
                         Color c = Color.white * GetShadeValue(m.transform.position);
                         c.a = 1;
+                        MaterialPropertyBlock block = new MaterialPropertyBlock();
+                        block.SetColor("_Color", c);
+                        m.SetPropertyBlock(block);
                     }
                 }
             }

@@ -73,8 +73,8 @@ public class ChunkManager : MonoBehaviour
 		}
 		int num = (int)(position.x + 64f) / 8;
 		int num2 = (int)(position.z + 64f) / 8;
-		num = Mathf.Clamp(num, 0, 15);
-		num2 = Mathf.Clamp(num2, 0, 15);
+		num = Mathf.Clamp(num, 0, 16);
+		num2 = Mathf.Clamp(num2, 0, 16);
 		if (instance.chunksArray[num, num2] != null)
 		{
 			return instance.chunksArray[num, num2];
@@ -90,8 +90,8 @@ public class ChunkManager : MonoBehaviour
 		}
 		int num = (int)(target.transform.position.x + 64f) / 8;
 		int num2 = (int)(target.transform.position.z + 64f) / 8;
-		num = Mathf.Clamp(num, 0, 15);
-		num2 = Mathf.Clamp(num2, 0, 15);
+		num = Mathf.Clamp(num, 0, 16);
+		num2 = Mathf.Clamp(num2, 0, 16);
 		if (instance.chunksArray[num, num2] != null)
 		{
 			instance.chunksArray[num, num2].AddChild(target);
@@ -107,8 +107,8 @@ public class ChunkManager : MonoBehaviour
 		}
 		int num = (int)(target.transform.position.x + 64f) / 8;
 		int num2 = (int)(target.transform.position.z + 64f) / 8;
-		num = Mathf.Clamp(num, 0, 15);
-		num2 = Mathf.Clamp(num2, 0, 15);
+		num = Mathf.Clamp(num, 0, 16);
+		num2 = Mathf.Clamp(num2, 0, 16);
 		if (instance.chunksArray[num, num2] != null)
 		{
 			instance.chunksArray[num, num2].AddTransform(target);

@@ -91,6 +91,7 @@ public class Pickup : PowerNode, ISaveable, IDynamicSaveable
                 if (intervalTimer > 3f)
                 {
                     meshAtlasAnimator.PlayAnimation(intervalAnimation);
+                    intervalTimer = 0f;
                 }
             }
         }
