@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -21,9 +22,10 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
     // What the runs left: their output and the state each word is judged by, read right after its run.
     public class Runs
     {
-        public string play, finish, menu, menuNext;
-        public string[] playShows, finishShows;
-        public PlayerController player, finishPlayer;
+        public string play, room, menu, menuNext;
+        public string[] playShows, roomShows;
+        public PlayerController player, roomPlayer;
+        public WeaponType roomWeapon;
         public int layer;
         public bool hudOn, weaponsOn, godMode, skipDecor;
         public int skipDecorStep;
@@ -39,7 +41,7 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
                 + Typed("player pos", "wizclip") + WalkBack + Typed("player pos", "wizclip", "gameplaytime 125", "info treasure", "log hello there",
                 "optimize decorcount", "optimize decorskip 1", "optimize decorskipstep 4",
                 "give pigletons", "give seerorb", "give divinetouch", "give map", "give score", "give key", "give key gold", "give key all",
-                "give weapon", "give weapon nosuch", "spawn creature", "spawn creature nosuch",
+                "give weapon", "give weapon nosuch", "give weapon all", "spawn creature", "spawn creature nosuch",
                 "player pos", "player loot", "player move 3 4", "player pos", "player move 3", "profile move 2 5", "player pos",
                 "wizgod", "player kill") + "show\nkey BackQuote\nwait 1\n", out _);
             playShows = play.Split("[scene] ");
@@ -55,9 +57,12 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
             Game.Defines.skipDecorStep = 2;
             Cheats.godMode = Cheats.noclip = false;
 
-            finish = HostRun.Run(ToFirstLevel + Console("giveall", "player kill", "finishlevel") + "show\nkey BackQuote\nwait 4\nshow\n", out _);
-            finishShows = finish.Split("[scene] ");
-            finishPlayer = Level.Player1;
+            room = PlayRoom(Console("give weapon fireRings") + "key BackQuote\nkey Alpha3\nwait 1\nshow\n" + Console("giveall",
+                "player pos", "player move exit", "player pos", "player kill", "finishlevel") + "show\nkey BackQuote\nwait 4\nshow\n",
+                "a|18|exit|2|0|0|500||0|0|0||0|");
+            roomShows = room.Split("[scene] ");
+            roomPlayer = Level.Player1;
+            roomWeapon = roomPlayer.weapons.ActiveWeapon.info.type;
 
             menu = HostRun.Run(ToMainMenu + Console("profile unlockall", "profile forget spells", "profile forget upgrades",
                 "achievement achieve outer-ward") + "show\nquit\n", out string dir);
@@ -70,6 +75,24 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
                 out string nextDir, next => CopyFolder(dir, next));
             galaxyNext = Galaxy(nextDir);
             profileNext = SavedProfile(nextDir, out achievedNext);
+        }
+
+        // A 9×9 room walled round (tiles ±5), the player at its centre facing +z, and the given actors, played from Custom Adventures.
+        static string PlayRoom(string script, params string[] actors)
+        {
+            var map = new StringBuilder("w\nRoom|x|Tester|0|1|0|0|0|180|0|0|2|\n");
+            for (int x = -5; x <= 5; x++)
+                for (int z = -5; z <= 5; z++)
+                    map.Append($"t|3|{(Math.Abs(x) == 5 || Math.Abs(z) == 5 ? 0 : 3)}|0|{x}|0|{z}|0||\n");
+            map.Append("a|1|start|0|0|0|0||0|0|0||0|\n").AppendJoin("\n", actors);
+            return HostRun.Run(ToMainMenu + "click Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Normal\nwait 7\n"
+                + script, out _, data =>
+            {
+                string mod = Path.Combine(data, "modio", "installed", "1");
+                Directory.CreateDirectory(mod);
+                File.WriteAllText(Path.Combine(mod, "adventure.def"), "Room:Tester:0:1\nroom.map\nA test room.\n");
+                File.WriteAllText(Path.Combine(mod, "room.map"), map.ToString());
+            });
         }
 
         // The profile as the next start reads it from profile.dat.
@@ -97,8 +120,8 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
     [Fact]
     public void RunsTypeEveryCommandWithoutAnException()
     {
-        Assert.DoesNotContain("Exception", runs.play + runs.finish + runs.menu + runs.menuNext);
-        Assert.DoesNotContain("Invalid command", runs.play + runs.finish + runs.menu);
+        Assert.DoesNotContain("Exception", runs.play + runs.room + runs.menu + runs.menuNext);
+        Assert.DoesNotContain("Invalid command", runs.play + runs.room + runs.menu);
     }
 
     [Fact]
@@ -173,7 +196,12 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
         Assert.True(inventory.Map);
         Assert.Contains("/give score / /give key / Missing parameter - (what key?) / /give key gold / gold key added / /give key all / All Keys Given", log);
         Assert.Equal(new[] { 1, 1, 2, 1, 1, 1 }, inventory.keys);
-        Assert.Contains("/give weapon / Missing parameter - (what weapon?) / /give weapon nosuch / Invalid weapon - nosuch", log);
+        Assert.Contains("/give weapon / Missing parameter - (what weapon?) / /give weapon nosuch / Invalid weapon - nosuch / /give weapon all / All Weapons Given", log);
+        Assert.All(Game.Defines.entitiesBank.weapons, w => Assert.True(inventory.HasWeapon(w.type), w.type + " unlocked"));
+        // in the room: fire rings given, then chosen with their key (3), show their 50 charges
+        Assert.Contains("/give weapon fireRings / Fire Rings given", runs.roomShows[^2]);
+        Assert.Contains("[text] labelAmmo: 50", runs.roomShows[^3]);
+        Assert.Equal(WeaponType.fireRings, runs.roomWeapon);
     }
 
     [Fact]
@@ -190,24 +218,30 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
         Assert.Contains("/player loot / 0/1(0%)", log);
         Assert.Contains("/player move 3 4 / /player pos / Player position: (3.00, 0.05, 4.00)", log);
         Assert.Contains("/player move 3 / Invalid position - Command format: ' /player move x y) '", log);
-        Assert.Contains("Seppuku initiated", runs.finishShows[^2]);
-        Assert.False(runs.finishPlayer.Alive); // without god mode
+        Assert.Matches(@"/player pos / Player position: \(0\.00, 0\.05, 0\.00\) / /player move exit / Player moved to Exit Position / "
+            + @"/player pos / Player position: \(-?0\.00, 0\.05, 4\.00\)", runs.roomShows[^2]); // the tile before the exit on the north wall
+        Assert.Contains("/player kill / Seppuku initiated", runs.roomShows[^2]);
+        Assert.False(runs.roomPlayer.Alive); // without god mode
     }
 
     [Fact]
     public void GiveallGivesEveryWeaponConsumableAndSpell()
     {
-        Assert.Contains("You get everything and more, Harry!", runs.finishShows[^2]);
-        var inventory = runs.finishPlayer.Inventory;
+        Assert.Contains("You get everything and more, Harry!", runs.roomShows[^2]);
+        var inventory = runs.roomPlayer.Inventory;
         Assert.All(inventory.keys, k => Assert.Equal(1, k));
         Assert.All(Game.Defines.entitiesBank.weapons, w => Assert.True(inventory.HasWeapon(w.type), w.type + " unlocked"));
+        Assert.All(Array.FindAll(Game.Defines.entitiesBank.pickups, p => p.type == PickupType.consumable),
+            p => Assert.Equal(5, inventory.consumables[(int)p.consumableType]));
+        Assert.All(new[] { 0, 1, 2, 3 }, s => Assert.True(runs.roomPlayer.HasSpell(s)));
+        Assert.True(inventory.DivineTouch); // (the map it gave went with the level's end)
     }
 
     [Fact]
     public void FinishlevelEndsTheLevel()
     {
-        Assert.Contains("Level finished!", runs.finishShows[^2]);
-        Assert.Contains("[text] labelStatus: Level Complete", runs.finishShows[^1]);
+        Assert.Contains("Level finished!", runs.roomShows[^2]);
+        Assert.Contains("[text] labelStatus: Level Complete", runs.roomShows[^1]);
     }
 
     [Fact]
