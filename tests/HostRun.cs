@@ -20,6 +20,7 @@ public static class HostRun
         typeof(PlayerController).GetField("persistantInventory", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Inventory());
         UserContentData.modsIoMeta.Clear(); // the adventures listed by the last start
         UserContentData.adventuresMeta = null;
+        typeof(ProfileManager).GetField("stats", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new ProfileManager.Statistics());
 
         var output = new StringWriter();
         int code = Program.Run(new StringReader(script), output);
