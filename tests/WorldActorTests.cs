@@ -119,9 +119,37 @@ public class WorldActorTests
         Assert.DoesNotContain("[text] labelHealth: 10", shows[^1]); // the spikes struck
     }
 
+    [Fact]
+    public void ChestsDestructiblesSearchablesAndAFountainGiveWhatTheyHold()
+    {
+        // decor (d records) with contents (c records, gold coins = pickup 2); spikes to hurt the player before the fountain
+        string map = Room("d|1|barrel|0|-300|0|-300|0|", "d|2|crate|0|0|0|200|0|", "c|crate|1*2|", "d|3|chest|0|-200|0|200|0|", "c|chest|2*2*2|",
+            "d|4|gchest|0|200|0|200|0|", "c|gchest|1*2|", "d|5|sack|2|-200|0|-200|0|", "c|sack|1*2|", "d|6|well|0|200|0|-200|0|",
+            "a|25|spk|0|0|0|-400||0|0|0||0|");
+        string text = Play(map, "hold W 0.3\nkey Mouse0\nwait 1\nkey Mouse0\nwait 1\nkey Mouse0\nwait 1\nhold W 1\nshow\n" + // break the crate, walk over its coin
+            MoveTo(-2, 1) + "key E\nwait 0.5\nshow\n" + MoveTo(2, 1) + "key E\nwait 0.5\nshow\n" + Command("/give key treasure") + "key E\nwait 0.5\nshow\n" +
+            MoveTo(-2, -3) + "key E\nwait 1\nhold W 0.3\nshow\n" + MoveTo(0, -4) + "wait 4\n" + MoveTo(2, -3) + "show\nkey E\nwait 0.5\nshow\n", out _);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelGold: 10", shows[^7]); // the crate's loot
+        Assert.Contains("[text] labelGold: 30", shows[^6]); // the chest's two coins
+        Assert.Contains("[text] textLabel: You need a Treasure Key", shows[^5]);
+        Assert.Contains("[text] labelGold: 30", shows[^5]);
+        Assert.Contains("[text] labelGold: 40", shows[^4]); // the golden chest, with the key
+        Assert.Contains("[text] labelGold: 50", shows[^3]); // searched sack
+        int hurt = int.Parse(System.Text.RegularExpressions.Regex.Match(shows[^2], @"labelHealth: (\d+)").Groups[1].Value);
+        Assert.Contains("[text] labelHealth: " + (hurt + 3), shows[^1]); // a drink from the fountain
+        var shade = new UnityEngine.MaterialPropertyBlock(); // decor shaded on load (GAPS 6 #12)
+        UnityEngine.Object.FindObjectsOfType<UnityEngine.MeshRenderer>().First(m => m.transform.parent.name.StartsWith("Barrel")).GetPropertyBlock(shade);
+        Assert.NotEqual(default, shade.GetColor("_Color"));
+    }
+
     // One record of each placeable actor type (uid, type), as the editor would save it.
     static readonly string[] EveryActor = new[] { 2, 3, 18, 26, 19, 119, 50, 17, 42, 41, 61, 12, 37, 43, 15, 48, 25, 64, 74, 52, 24 }
         .Select((uid, i) => $"a|{uid}|x{i}|0|{i % 8 * 100 - 400}|0|{i / 8 * 100 - 400}||0|0|0||0|").ToArray();
+
+    static readonly string[] EveryDecor = Enumerable.Range(1, 6).Select(uid => $"d|{uid}|d{uid}|0|{uid * 100 - 300}|0|300|0|").ToArray();
 
     [Fact]
     public void AMapHoldingEveryActorOpensInTheEditor()
@@ -132,10 +160,11 @@ public class WorldActorTests
                 string adventure = Path.Combine(data, "UserContent", "Quest");
                 Directory.CreateDirectory(adventure);
                 File.WriteAllText(Path.Combine(adventure, "adventure.def"), "Quest:Tester:0:-1\n \nA test adventure\n");
-                File.WriteAllText(Path.Combine(adventure, "every.map"), "w\nEvery|x|Tester|0|1|0|0|0|180|0|0|2|\n" + string.Join("\n", EveryActor) + "\n");
+                File.WriteAllText(Path.Combine(adventure, "every.map"), "w\nEvery|x|Tester|0|1|0|0|0|180|0|0|2|\n" + string.Join("\n", EveryActor.Concat(EveryDecor)) + "\n");
             });
 
         Assert.DoesNotContain("Exception", text);
         Assert.Equal(EveryActor.Length, UnityEngine.Object.FindObjectsOfType<EditorActor>().Length);
+        Assert.Equal(EveryDecor.Length, UnityEngine.Object.FindObjectsOfType<EditorDecor>().Length);
     }
 }

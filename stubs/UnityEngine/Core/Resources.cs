@@ -248,6 +248,7 @@ namespace UnityEngine
                     var v = f.GetValue(target);
                     var ft = f.FieldType;
                     if (v == null && leftEmpty.TryGetValue(target, out var empty) && empty.Contains(f.Name)) continue;
+                    if (v == null && target is ScriptableObject && ft.IsInstanceOfType(target)) continue; // an asset's link to another of its kind (DecorInfo.replaceInfo) stays empty
                     if (v == null) f.SetValue(target, v = Blank(ft, target as Component, f.Name, prefabRoot, depth));
                     else if (v is Object o && !o) f.SetValue(target, v = Blank(ft, target as Component, f.Name, prefabRoot, depth));
                     if (v == null || v is string || ft.IsPrimitive || ft.IsEnum || (v is Object && !(v is ScriptableObject && v.GetType().Assembly != engine))) continue;
