@@ -137,11 +137,12 @@ public static partial class Scenes
         Label(editor.ambientSetter, "labelViewDistance", "Label View Distance");
         editor.ambientSetter.selectorWeather = Selector(editor.ambientSetter.transform, "Selector Weather");
         Set(editor.levelSettings, "ambientSetter", editor.ambientSetter);
-        // The ambient page's two toggles (in a row of their own) and its save button.
+        // The ambient page's two toggles (in a row of their own): a passage keeps them as they change.
         var ambientToggles = Child(editor.ambientSetter.transform, "Toggles", typeof(RectTransform)).transform;
         editor.ambientSetter.toggleWeather = Child(ambientToggles, "Toggle Weather", typeof(RectTransform)).AddComponent<Toggle>();
         editor.ambientSetter.toggleAmbient = Child(ambientToggles, "Toggle Ambient Sound", typeof(RectTransform)).AddComponent<Toggle>();
-        UiButton(editor.ambientSetter.transform, "Confirm Ambient", () => { editor.ambientSetter.ConfirmSave(); editor.ambientSetter.Hide(); });
+        editor.ambientSetter.toggleWeather.onValueChanged.AddListener(_ => editor.ambientSetter.OnToggleWeather());
+        editor.ambientSetter.toggleAmbient.onValueChanged.AddListener(_ => editor.ambientSetter.OnToggleAmbientSound());
         // The other context pages (Tab on a placed object): loot / spawner creature, custom message, combination.
         editor.lootSetter = Section<EditorLootSetter>(windows, "Loot Setter", true);
         Set(editor.lootSetter, "prefabListItem", Resources.Load<GameObject>("Editor/Object List Item"));
