@@ -21,6 +21,7 @@ public static class HostRun
         UserContentData.modsIoMeta.Clear(); // the adventures listed by the last start
         UserContentData.adventuresMeta = null;
         typeof(ProfileManager).GetField("stats", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new ProfileManager.Statistics());
+        Cheats.godMode = Cheats.noclip = false; // the console's cheats last only as long as the game runs
 
         var output = new StringWriter();
         int code = Program.Run(new StringReader(script), output);
