@@ -15,9 +15,31 @@ public static partial class Scenes
         consumables.fireShieldFxPrefab = Resources.Load<GameObject>("Objects/Fire Shield");
         consumables.arcaneShieldFxPrefab = Resources.Load<GameObject>("Objects/Arcane Shield");
         WeaponsAnimator(weapons);
-        var fireRings = weapons.weaponFireRings = Weapon<WeaponFireRings>(weapons, "Fire Rings");
+        var fireRings = weapons.weaponFireRings = Weapon<WeaponFireRings>(controller, weapons, "Fire Rings");
         foreach (var hand in new[] { "Left", "Right" })
             Set(fireRings, hand.ToLower() + "HandAnimator", Clips(fireRings.gameObject, Clip("idle", 1f), Clip("fire-" + hand.ToLower(), 0.3f, (0.25f, "ClearWeaponCooldown"))));
+        var striker = Weapon<WeaponSpellCannon>(controller, weapons, "Spell Striker");
+        weapons.weaponSpellCannon = striker;
+        striker.animator = Clips(striker.gameObject, Clip("idle", 1f), Clip("fire", 0.5f, (0.2f, "AnimationEvent_ReloadSound"), (0.45f, "AnimationEvent_OnReloadingEnd")),
+            Clip("alt", 0.6f, (0.55f, "AnimationEvent_OnReloadingEnd")));
+        striker.prefabProjectile = Resources.Load<GameObject>("Objects/Arcane Orb Projectile");
+        striker.visualRail = Resources.Load<GameObject>("Objects/Spell Striker Visual Rail");
+        var staff = Weapon<WeaponIceStaff>(controller, weapons, "Frostweaver");
+        weapons.weaponIceStaff = staff;
+        staff.animator = Clips(staff.gameObject, Clip("idle", 1f), Clip("fire", 1f), Clip("secondary", 0.6f, (0.3f, "OnShatter"), (0.55f, "OnSecondaryEnded")));
+        var pyroblast = Weapon<WeaponFireball>(controller, weapons, "Pyroblast");
+        weapons.weaponPyroblast = pyroblast;
+        Set(pyroblast, "weaponAnimator", Clips(pyroblast.gameObject, Clip("idle", 1f), Clip("fire", 0.6f, (0.15f, "ShootProjectile"), (0.3f, "Reload"), (0.6f, "OnCooldown")), // the cooldown ends with the clip
+            Clip("alt", 0.8f, (0.2f, "ShootAlternative"), (0.8f, "OnCooldown"))));
+        var gauntlets = Weapon<WeaponStormGauntlets>(controller, weapons, "Storm Gauntlets");
+        weapons.weaponStormGauntlets = gauntlets;
+        gauntlets.animator = Clips(gauntlets.gameObject, Clip("idle", 1f), Clip("alt-fire", 0.6f, (0.2f, "PlayCrackle"), (0.55f, "OnSecondaryEnded")));
+        var crossbow = Weapon<WeaponCrossbow>(controller, weapons, "Crossbow");
+        weapons.weaponCrossbow = crossbow;
+        crossbow.animator = Clips(crossbow.gameObject, Clip("idle", 1f), Clip("fire", 0.5f, (0.45f, "OnReloadEvent")));
+        var orb = weapons.weaponMagicOrb = Weapon<WeaponMagicOrb>(controller, weapons, "Magic Orb");
+        Set(orb, "animator", Clips(orb.gameObject, Clip("idle", 1f), Clip("throw", 0.6f, (0.25f, "AnimationEvent_OnThrow"), (0.55f, "AnimationEvent_OnThrowEnd"))));
+        Set(orb, "orbPrefab", Resources.Load<GameObject>("Objects/Magic Orb Bomb"));
         // One timer per effect, hidden until its effect starts; its label shows the seconds left.
         var effects = consumables.hudEffects = Child(hud.transform, "Active Effects", typeof(RectTransform)).AddComponent<HudActiveEffects>();
         Set(effects, "effectDefines", Array.ConvertAll((EffectType[])Enum.GetValues(typeof(EffectType)), type =>
@@ -34,11 +56,14 @@ public static partial class Scenes
             Clip("weapon-show", 0.3f, (0.3f, "OnWeaponShown")), Clip("weapon-hide", 0.3f)));
     }
 
-    // A weapon of the player's: its component under Weapons (put away until switched to) with its WeaponInfo.
-    static T Weapon<T>(WeaponsInterface weapons, string name) where T : Weapon
+    // A weapon of the player's: its component under Weapons (put away until switched to) with its WeaponInfo, its owner and the
+    // direction it fires in.
+    static T Weapon<T>(PlayerController player, WeaponsInterface weapons, string name) where T : Weapon
     {
         var weapon = Child(weapons.transform, name).AddComponent<T>();
         weapon.info = Resources.Load<WeaponInfo>("Weapons/" + name);
+        Set(weapon, "ownerTransform", player.transform);
+        Set(weapon, "directionTransform", player.fader.transform); // where the player looks
         weapon.gameObject.SetActive(false);
         Widgets(weapon);
         return weapon;

@@ -132,10 +132,11 @@ public static partial class Scenes
         var camera = Child(holder, "Main Camera", typeof(Camera), typeof(AudioListener), typeof(AudioSource));
         camera.tag = "MainCamera";
         controller.fader = camera.AddComponent<CameraFader>();
-        var weapons = Child(holder, "Weapons").AddComponent<WeaponsInterface>();
+        var weapons = Child(hud.transform, "Weapons", typeof(RectTransform)).AddComponent<WeaponsInterface>(); // the hands drawn on the HUD
         controller.weapons = weapons;
         weapons.weaponMace = Child(weapons.transform, "Mace").AddComponent<WeaponMace>();
         Set(weapons.weaponMace, "info", Resources.Load<WeaponInfo>("Weapons/Mace"));
+        Set(weapons.weaponMace, "directionTransform", camera.transform); // where the player looks
         var input = player.AddComponent<PlayerInput>();
         Set(input, "m_Actions", Resources.Load<InputActionAsset>(InputActions));
         Set(input, "m_DefaultActionMap", "Player");

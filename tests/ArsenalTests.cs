@@ -118,6 +118,13 @@ public class ArsenalTests
     // God mode on, the weapon picked up one tile ahead (switched to as it is new), then the attack's script; a rat waits further on.
     [Theory]
     [InlineData(41, AmmoType.fireMana, "hold Mouse0 2\n")]
+    [InlineData(41, AmmoType.fireMana, "hold Mouse1 3\n")] // the flames at close range
+    [InlineData(42, AmmoType.arcaneRock, "hold Mouse0 2\n")]
+    [InlineData(42, AmmoType.arcaneRock, "key Mouse1\nwait 1\n")] // the arcane orb
+    [InlineData(43, AmmoType.iceShards, "hold Mouse0 2\n")]
+    [InlineData(44, AmmoType.fireMana, "hold Mouse0 2\n")]
+    [InlineData(45, AmmoType.storm, "hold Mouse0 2\n")]
+    [InlineData(46, AmmoType.arrows, "hold Mouse0 2\n")]
     public void EachWeaponPickedUpFromTheFloorKillsARatAndSpendsItsAmmo(int pickup, AmmoType ammo, string attack)
     {
         string text = Play("key BackQuote\ntype /wizgod\nkey BackQuote\nhold W 0.4\nwait 1\n" + attack + "wait 0.5\nshow\n",

@@ -166,13 +166,13 @@ public class WeaponStormGauntlets : Weapon
             liquidHit = false;
             if (Physics.Raycast(origin, direction, out hit, distance, Game.Defines.layers.solidCollision))
             {
+                if (hit.collider.tag == "Water")
+                {
+                    liquidHit = true;
+                }
                 if (hit.collider.tag == "Enemy")
                 {
                     targetPoint = hit.point;
-                    if (hit.collider.tag == "Water")
-                    {
-                        liquidHit = true;
-                    }
 
                     hitFxParticles.transform.parent.position = hit.point;
                     hitFxParticles.transform.parent.forward = hit.normal;
@@ -246,7 +246,6 @@ public class WeaponStormGauntlets : Weapon
 
     public override void OnStopFiring()
     {
-        SetFiring(false);
         if (firing)
         {
             firing = false;
@@ -254,6 +253,7 @@ public class WeaponStormGauntlets : Weapon
             SetTarget_Creature(null);
             SetTarget_Dest(null);
         }
+        SetFiring(false);
     }
 
     void UpdateSecondary()

@@ -750,6 +750,12 @@ public static class SaveGame
             System.Array.Copy(val, 2, dVals, 0, dVals.Length);
 
             creature.SetDynamicLoadString(dVals);
+        }
+        else if (type == DynamicType.scorchlashOrb)
+        {
+            GameObject go = GameObject.Instantiate(Game.Defines.worldBank.GetSaveable(val[1]), StringToVector3(val[2]), Quaternion.identity);
+            ScorchlashOrb orb = go.GetComponent<ScorchlashOrb>();
+            orb.LoadObject_Dynamic(ref val);
         }else if (type == DynamicType.boulder)
         {
             GameObject go = GameObject.Instantiate(Game.Defines.worldBank.GetSaveable( val[1]));
