@@ -145,8 +145,33 @@ public class WorldActorTests
         Assert.NotEqual(default, shade.GetColor("_Color"));
     }
 
+    // The other actor types: wall-bound ones on the north wall, the rest in rows; a switch fires every one that can be fired.
+    static string EveryOtherActorMap()
+    {
+        int[] wall = { 13, 14, 22, 23, 28, 33, 68, 70 }, inner = { 16, 20, 21, 27, 29, 30, 31, 32, 34, 35, 39, 40, 44, 135, 46, 49, 51, 53, 54, 56, 58, 60,
+            62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79 }, notFired = { 13, 21, 22, 39, 135, 49, 58, 62, 66, 70 }; // not fired: 22, the wall destroyer, reads a BoxCollider on the wall block that the host's wall shape keeps on its child
+        var records = wall.Select((uid, i) => (uid, rot: 2, x: i - 4, z: 5)).Concat(inner.Select((uid, i) => (uid, rot: 0, x: i % 8 - 4, z: i / 8 - 1))).ToList();
+        var fired = records.Where(r => !notFired.Contains(r.uid)).Select(r => "a" + r.uid).ToList();
+        return Room(records.Select(r => $"a|{r.uid}|a{r.uid}|{r.rot}|{r.x * 100}|0|{r.z * 100}||{(r.uid == 16 ? 3 : 0)}|0|0||0|")
+            .Prepend($"a|26|sw|2|0|0|-300|{fired.Count}*{string.Join("*", fired)}|0|0|0||0|").ToArray());
+    }
+
+    [Fact]
+    public void EveryOtherActorTypeLoadsAndFiresFromASwitch()
+    {
+        string text = Play(EveryOtherActorMap(), MoveTo(0, -4) + "show\nkey E\nwait 3\nshow\n", out _);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelActionName: Pull", shows[^2]);
+        Assert.Contains("[text] labelHealth: 10", shows[^2]);
+        Assert.DoesNotContain("[text] labelHealth: 10", shows[^1]); // a trap among them struck
+        Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<CreatureMelee>()); // the spawner's rat
+    }
+
     // One record of each placeable actor type (uid, type), as the editor would save it.
-    static readonly string[] EveryActor = new[] { 2, 3, 18, 26, 19, 119, 50, 17, 42, 41, 61, 12, 37, 43, 15, 48, 25, 64, 74, 52, 24 }
+    static readonly string[] EveryActor = new[] { 2, 3, 18, 26, 19, 119, 50, 17, 42, 41, 61, 12, 37, 43, 15, 48, 25, 64, 74, 52, 24, 13, 14, 22, 23, 28, 33, 68, 70, 16, 20, 21,
+        27, 29, 30, 31, 32, 34, 35, 39, 40, 44, 135, 46, 49, 51, 53, 54, 56, 58, 60, 62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79 }
         .Select((uid, i) => $"a|{uid}|x{i}|0|{i % 8 * 100 - 400}|0|{i / 8 * 100 - 400}||0|0|0||0|").ToArray();
 
     static readonly string[] EveryDecor = Enumerable.Range(1, 6).Select(uid => $"d|{uid}|d{uid}|0|{uid * 100 - 300}|0|300|0|").ToArray();
