@@ -152,22 +152,26 @@ public class EditorEditingTests
     }
 
     [Fact]
-    public void TheContextPagesSetAMessageAnAmbientAndACombinationThatTheMapKeeps()
+    public void TheContextPagesSetAMessageAnAmbientACombinationAndLootThatTheMapKeeps()
     {
         // A message, an ambient trigger, a combination and two switches; in navigation Tab over each opens its page: the message
-        // typed, the ambient Fog with its sound off, the combination (linked to both switches) solved by the second switch.
+        // typed, the ambient Fog with its sound off, the combination (linked to both switches) solved by the second switch; a
+        // chest (decor, 4) gets a health potion and gold coins on its loot page.
         Edit("key Alpha5\nwait 0.5\nclick Message\nmouse 1000 600\nkey Mouse0\nclick Ambient Trigger\nmouse 1200 600\nkey Mouse0\n" +
             "click Combination\nmouse 800 600\nkey Mouse0\nclick Trigger Switch\nmouse 800 500\nkey Mouse0\nmouse 900 500\nkey Mouse0\nwait 0.5\n" +
             "key Alpha1\nwait 0.5\nmouse 1000 601\nwait 0.1\nkey Tab\nwait 0.5\nclick Input Message\ntype Hello there\nclick Save Message\nwait 0.5\n" +
             "mouse 1200 601\nwait 0.1\nkey Tab\nwait 0.5\nclick Toggle Ambient Sound\nclick Fog\nkey Escape\nwait 0.5\n" +
             "mouse 800 601\nwait 0.1\nkey Mouse0\nmouse 800 501\nwait 0.1\nkey Mouse1\nmouse 900 501\nwait 0.1\nkey Mouse1\n" +
             "mouse 700 700\nwait 0.1\nkey Mouse0\nmouse 800 601\nwait 0.1\nkey Tab\nwait 0.5\nclick Toggle Switch 2\nclick Save Combination\nwait 0.5\n" +
-            SaveFirst, out string dir);
+            "key Alpha4\nwait 0.5\nclick Chest\nmouse 1000 800\nkey Mouse0\nkey Alpha1\nwait 0.5\nmouse 1000 801\nwait 0.1\nkey Tab\nwait 0.5\n" +
+            "click Health Potion\nclick Gold Coins\nkey Escape\nwait 0.5\n" + SaveFirst, out string dir);
 
         var map = Map(dir); // a|tid|uid|rot|x|y|z|tgs|p1|p2|p3|val|d
         Assert.Equal("Hello there", Assert.Single(map, l => l.StartsWith("a|37|")).Split('|')[11]);
         Assert.Equal("3>1>0", Assert.Single(map, l => l.StartsWith("a|74|")).Split('|')[11]); // ambient 3 (Fog) > weather on > sound off
         Assert.Equal("01000000", Assert.Single(map, l => l.StartsWith("a|41|")).Split('|')[11]);
+        string chest = Assert.Single(map, l => l.StartsWith("d|3|")).Split('|')[2];
+        Assert.Equal($"c|{chest}|2*1*2|", Assert.Single(map, l => l.StartsWith("c|"))); // the chest's id, two items: pickups 1 and 2
     }
 
     [Fact]
