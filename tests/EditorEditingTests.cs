@@ -142,8 +142,12 @@ public class EditorEditingTests
     [Fact]
     public void CtrlTTestPlaysFromThePointer()
     {
-        Edit("key Alpha5\nwait 0.5\nclick Player Start\nmouse 800 600\nkey Mouse0\nwait 0.5\n" + SaveFirst +
+        // the objects panel (5) lists every actor of the bank
+        string text = Edit("key Alpha5\nwait 0.5\nshow\nclick Player Start\nmouse 800 600\nkey Mouse0\nwait 0.5\n" + SaveFirst +
             "mouse 1000 600\nwait 0.1\ndown LeftControl\nkey T\nup LeftControl\nwait 5\n", out _, endScene: "Game");
+
+        var bank = Resources.Load<EntitiesBank>("Entities Bank");
+        Assert.All(bank.actors.Where(a => a.available && !a.devOnly), a => Assert.Contains("[text] labelName: " + a.DisplayName + "\n", text));
 
         var player = Level.GetPlayer(0).transform.position;
         Assert.Equal(LiveData.editorTestPosition.x, player.x, 1);
