@@ -276,7 +276,6 @@ public class PlayerController : Creature
         }
 
         CheckForInteractable();
-        if (Time.frameCount % 60 == 0) Debug.Log("DBG target=" + interactableTarget + " pos=" + transform.position);
     }
     public Vector3 MovementValue
     {
