@@ -14,7 +14,17 @@ public static partial class Scenes
         consumables.prefScrollRingOfFireProjectile = Resources.Load<GameObject>("Objects/Hellfire Projectile");
         consumables.fireShieldFxPrefab = Resources.Load<GameObject>("Objects/Fire Shield");
         consumables.arcaneShieldFxPrefab = Resources.Load<GameObject>("Objects/Arcane Shield");
-        WeaponsAnimator(weapons);
+        var weaponsAnimator = WeaponsAnimator(weapons);
+        // The Divine Blast (game scene): the hands put away, the shot, the hands back.
+        var blast = Object.FindObjectOfType<DivineBlast>();
+        if (blast)
+        {
+            blast.weaponsAnimator = weaponsAnimator;
+            blast.animator = Clips(blast.gameObject, Clip("idle", 1f), Clip("shot", 0.8f, (0.3f, "OnShot"), (0.6f, "OnHidden"), (0.8f, "OnReallyHidden")));
+            blast.ownerTransform = controller.transform;
+            blast.directionTransform = controller.fader.transform;
+            blast.info = Resources.Load<UltimateAbilityInfo>("Entities/Divine Blast");
+        }
         var fireRings = weapons.weaponFireRings = Weapon<WeaponFireRings>(controller, weapons, "Fire Rings");
         foreach (var hand in new[] { "Left", "Right" })
             Set(fireRings, hand.ToLower() + "HandAnimator", Clips(fireRings.gameObject, Clip("idle", 1f), Clip("fire-" + hand.ToLower(), 0.3f, (0.25f, "ClearWeaponCooldown"))));
@@ -50,10 +60,12 @@ public static partial class Scenes
     }
 
     // The weapons' switch: the animator of Weapons, whose clips tell it when the next weapon is in hand and when the switch ended.
-    static void WeaponsAnimator(WeaponsInterface weapons)
+    static Animator WeaponsAnimator(WeaponsInterface weapons)
     {
-        Set(weapons, "weaponsAnimator", Clips(weapons.gameObject, Clip("weapon-idle", 1f), Clip("weapon-switch", 0.4f, (0.2f, "Event_OnWeaponSwitch"), (0.4f, "Event_OnWeaponSwitchEnd")),
-            Clip("weapon-show", 0.3f, (0.3f, "OnWeaponShown")), Clip("weapon-hide", 0.3f)));
+        var animator = Clips(weapons.gameObject, Clip("weapon-idle", 1f), Clip("weapon-switch", 0.4f, (0.2f, "Event_OnWeaponSwitch"), (0.4f, "Event_OnWeaponSwitchEnd")),
+            Clip("weapon-show", 0.3f, (0.3f, "OnWeaponShown")), Clip("weapon-hide", 0.3f));
+        Set(weapons, "weaponsAnimator", animator);
+        return animator;
     }
 
     // A weapon of the player's: its component under Weapons (put away until switched to) with its WeaponInfo, its owner and the

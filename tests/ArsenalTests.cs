@@ -136,4 +136,15 @@ public class ArsenalTests
         Assert.InRange(Level.Player1.Inventory.GetAmmo(ammo), 0, info.amount - 1);
         Assert.False(UnityEngine.Object.FindObjectOfType<CreatureMelee>().Alive);
     }
+
+    [Fact]
+    public void FourDivineShardsFillTheMeterAndTheDivineBlastKillsTheRat()
+    {
+        string text = Play("key BackQuote\ntype /wizgod\ntype /give divinetouch\nkey BackQuote\nkey Mouse2\nhold W 1.5\nwait 1\nshow\nkey Mouse2\nwait 1\nshow\n",
+            Pickup(16, 6.7f), Pickup(16, 6.5f), Pickup(16, 6.3f), Pickup(16, 6.1f), "e|3|rat|0|-300|0|200|0|0|");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.False(UnityEngine.Object.FindObjectOfType<CreatureMelee>().Alive);
+        Assert.Equal(0, Level.Player1.Inventory.divinePower); // full after the fourth shard (the first middle click did nothing), spent by the blast
+    }
 }
