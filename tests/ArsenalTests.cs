@@ -147,4 +147,20 @@ public class ArsenalTests
         Assert.False(UnityEngine.Object.FindObjectOfType<CreatureMelee>().Alive);
         Assert.Equal(0, Level.Player1.Inventory.divinePower); // full after the fourth shard (the first middle click did nothing), spent by the blast
     }
+
+    [Fact]
+    public void AmmoIsRefilledUpToItsMaximumAndTheWeaponKeysAndWheelSwitch()
+    {
+        // The fire rings (20 fire mana) and five fire mana (20 each): the fifth is left, the maximum (100) reached.
+        string text = Play("hold W 2\nwait 1\nkey Alpha1\nwait 1\nshow\nscroll 1\nwait 1\nshow\n",
+            new[] { Pickup(41, 6.5f) }.Concat(Enumerable.Range(0, 5).Select(i => Pickup(50, 6.2f - i * 0.3f))).ToArray());
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Equal(100, Level.Player1.Inventory.GetAmmo(AmmoType.fireMana));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Pickup>());
+        string[] shows = text.Split("[scene] ");
+        Assert.DoesNotContain("[text] labelAmmo: 100", shows[^2]); // key 1: the mace
+        Assert.Contains("[text] labelAmmo: 100", shows[^1]); // the wheel: the next weapon, the fire rings
+        Assert.Equal(WeaponType.fireRings, Level.Player1.ActiveWeapon.info.type);
+    }
 }
