@@ -153,11 +153,12 @@ public class WorldActorTests
         var records = wall.Select((uid, i) => (uid, rot: 2, x: i - 4, z: 5)).Concat(inner.Select((uid, i) => (uid, rot: 0, x: i % 8 - 4, z: i / 8 - 1))).ToList();
         var fired = records.Where(r => !notFired.Contains(r.uid)).Select(r => "a" + r.uid).ToList();
         return Room(records.Select(r => $"a|{r.uid}|a{r.uid}|{r.rot}|{r.x * 100}|0|{r.z * 100}||{(r.uid == 16 ? 3 : 0)}|0|0||0|")
-            .Prepend($"a|26|sw|2|0|0|-300|{fired.Count}*{string.Join("*", fired)}|0|0|0||0|").ToArray());
+            .Prepend($"a|26|sw|2|0|0|-300|{fired.Count}*{string.Join("*", fired)}|0|0|0||0|")
+            .Concat(Enumerable.Range(7, 5).Select(uid => $"d|{uid}|d{uid}|0|{uid * 100 - 1000}|0|400|0|")).ToArray()); // and the other decor kinds
     }
 
     [Fact]
-    public void EveryOtherActorTypeLoadsAndFiresFromASwitch()
+    public void EveryOtherActorTypeLoadsAndFiresFromASwitchBesideTheOtherDecorKinds()
     {
         string text = Play(EveryOtherActorMap(), MoveTo(0, -4) + "show\nkey E\nwait 3\nshow\n", out _);
         string[] shows = text.Split("[scene] ");
@@ -174,7 +175,7 @@ public class WorldActorTests
         27, 29, 30, 31, 32, 34, 35, 39, 40, 44, 135, 46, 49, 51, 53, 54, 56, 58, 60, 62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79 }
         .Select((uid, i) => $"a|{uid}|x{i}|0|{i % 8 * 100 - 400}|0|{i / 8 * 100 - 400}||0|0|0||0|").ToArray();
 
-    static readonly string[] EveryDecor = Enumerable.Range(1, 6).Select(uid => $"d|{uid}|d{uid}|0|{uid * 100 - 300}|0|300|0|").ToArray();
+    static readonly string[] EveryDecor = Enumerable.Range(1, 11).Select(uid => $"d|{uid}|d{uid}|0|{uid * 100 - 600}|0|300|0|").ToArray();
 
     [Fact]
     public void AMapHoldingEveryActorOpensInTheEditor()
