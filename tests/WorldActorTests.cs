@@ -125,21 +125,22 @@ public class WorldActorTests
         // decor (d records) with contents (c records, gold coins = pickup 2); spikes to hurt the player before the fountain
         string map = Room("d|1|barrel|0|-300|0|-300|0|", "d|2|crate|0|0|0|200|0|", "c|crate|1*2|", "d|3|chest|0|-200|0|200|0|", "c|chest|2*2*2|",
             "d|4|gchest|0|200|0|200|0|", "c|gchest|1*2|", "d|5|sack|2|-200|0|-200|0|", "c|sack|1*2|", "d|6|well|0|200|0|-200|0|",
-            "a|25|spk|0|0|0|-400||0|0|0||0|");
+            "a|25|spk|0|0|0|-400||0|0|0||0|", "a|20|orb|0|-400|0|0||0|0|0||0|");
         string text = Play(map, "hold W 0.3\nkey Mouse0\nwait 1\nkey Mouse0\nwait 1\nkey Mouse0\nwait 1\nhold W 1\nshow\n" + // break the crate, walk over its coin
             MoveTo(-2, 1) + "key E\nwait 0.5\nshow\n" + MoveTo(2, 1) + "key E\nwait 0.5\nshow\n" + Command("/give key treasure") + "key E\nwait 0.5\nshow\n" +
-            MoveTo(-2, -3) + "key E\nwait 1\nhold W 0.3\nshow\n" + MoveTo(0, -4) + "wait 4\n" + MoveTo(2, -3) + "show\nkey E\nwait 0.5\nshow\n", out _);
+            MoveTo(-2, -3) + "key E\nwait 1\nhold W 0.3\nshow\n" + MoveTo(0, -4) + "wait 4\n" + MoveTo(2, -3) + "show\nkey E\nwait 0.5\nshow\n" + MoveTo(-4, -1) + "key Mouse0\nwait 1\nshow\n", out _);
         string[] shows = text.Split("[scene] ");
 
         Assert.DoesNotContain("Exception", text);
-        Assert.Contains("[text] labelGold: 10", shows[^7]); // the crate's loot
-        Assert.Contains("[text] labelGold: 30", shows[^6]); // the chest's two coins
-        Assert.Contains("[text] textLabel: You need a Treasure Key", shows[^5]);
-        Assert.Contains("[text] labelGold: 30", shows[^5]);
-        Assert.Contains("[text] labelGold: 40", shows[^4]); // the golden chest, with the key
-        Assert.Contains("[text] labelGold: 50", shows[^3]); // searched sack
-        int hurt = int.Parse(System.Text.RegularExpressions.Regex.Match(shows[^2], @"labelHealth: (\d+)").Groups[1].Value);
-        Assert.Contains("[text] labelHealth: " + (hurt + 3), shows[^1]); // a drink from the fountain
+        Assert.Contains("[text] labelGold: 10", shows[^8]); // the crate's loot
+        Assert.Contains("[text] labelGold: 30", shows[^7]); // the chest's two coins
+        Assert.Contains("[text] textLabel: You need a Treasure Key", shows[^6]);
+        Assert.Contains("[text] labelGold: 30", shows[^6]);
+        Assert.Contains("[text] labelGold: 40", shows[^5]); // the golden chest, with the key
+        Assert.Contains("[text] labelGold: 50", shows[^4]); // searched sack
+        int hurt = int.Parse(System.Text.RegularExpressions.Regex.Match(shows[^3], @"labelHealth: (\d+)").Groups[1].Value);
+        Assert.Contains("[text] labelHealth: " + (hurt + 3), shows[^2]); // a drink from the fountain
+        Assert.Contains("[text] textLabel: Red Magic Barrier disabled", shows[^1]); // the magic field orb's Destructable.OnBroken, wired in its prefab
         var shade = new UnityEngine.MaterialPropertyBlock(); // decor shaded on load (GAPS 6 #12)
         UnityEngine.Object.FindObjectsOfType<UnityEngine.MeshRenderer>().First(m => m.transform.parent.name.StartsWith("Barrel")).GetPropertyBlock(shade);
         Assert.NotEqual(default, shade.GetColor("_Color"));
@@ -154,7 +155,8 @@ public class WorldActorTests
         var fired = records.Where(r => !notFired.Contains(r.uid)).Select(r => "a" + r.uid).ToList();
         return Room(records.Select(r => $"a|{r.uid}|a{r.uid}|{r.rot}|{r.x * 100}|0|{r.z * 100}||{(r.uid == 16 ? 3 : 0)}|0|0||0|")
             .Prepend($"a|26|sw|2|0|0|-300|{fired.Count}*{string.Join("*", fired)}|0|0|0||0|")
-            .Concat(Enumerable.Range(7, 5).Select(uid => $"d|{uid}|d{uid}|0|{uid * 100 - 1000}|0|400|0|")).ToArray()); // and the other decor kinds
+            .Concat(Enumerable.Range(7, 5).Select(uid => $"d|{uid}|d{uid}|0|{uid * 100 - 1000}|0|400|0|")) // and the other decor kinds
+            .ToArray());
     }
 
     [Fact]
