@@ -50,6 +50,7 @@ public static partial class Scenes
         var orb = weapons.weaponMagicOrb = Weapon<WeaponMagicOrb>(controller, weapons, "Magic Orb");
         Set(orb, "animator", Clips(orb.gameObject, Clip("idle", 1f), Clip("throw", 0.6f, (0.25f, "AnimationEvent_OnThrow"), (0.55f, "AnimationEvent_OnThrowEnd"))));
         Set(orb, "orbPrefab", Resources.Load<GameObject>("Objects/Magic Orb Bomb"));
+        Set(orb, "throwForce", new Vector3(0f, 2f, 6f));
         // One timer per effect, hidden until its effect starts; its label shows the seconds left.
         var effects = consumables.hudEffects = Child(hud.transform, "Active Effects", typeof(RectTransform)).AddComponent<HudActiveEffects>();
         Set(effects, "effectDefines", Array.ConvertAll((EffectType[])Enum.GetValues(typeof(EffectType)), type =>

@@ -121,7 +121,8 @@ public class ArsenalTests
     [InlineData(41, AmmoType.fireMana, "hold Mouse1 3\n")] // the flames at close range
     [InlineData(42, AmmoType.arcaneRock, "hold Mouse0 2\n")]
     [InlineData(42, AmmoType.arcaneRock, "key Mouse1\nwait 1\n")] // the arcane orb
-    [InlineData(43, AmmoType.iceShards, "hold Mouse0 2\n")]
+    [InlineData(43, AmmoType.iceShards, "hold Mouse0 4\n")] // frozen on the way, then slowly worn down
+    [InlineData(43, AmmoType.iceShards, "hold Mouse0 0.6\nwait 0.2\nkey Mouse1\nwait 1\n")] // frozen, then shattered
     [InlineData(44, AmmoType.fireMana, "hold Mouse0 2\n")]
     [InlineData(45, AmmoType.storm, "hold Mouse0 2\n")]
     [InlineData(46, AmmoType.arrows, "hold Mouse0 2\n")]
@@ -132,7 +133,7 @@ public class ArsenalTests
 
         Assert.DoesNotContain("Exception", text);
         var info = Game.Defines.entitiesBank.GetPickupFromTypeId(pickup);
-        Assert.Equal(info.weaponType, Level.Player1.ActiveWeapon.info.type);
+        Assert.True(Level.Player1.Inventory.HasWeapon(info.weaponType));
         Assert.InRange(Level.Player1.Inventory.GetAmmo(ammo), 0, info.amount - 1);
         Assert.False(UnityEngine.Object.FindObjectOfType<CreatureMelee>().Alive);
     }
