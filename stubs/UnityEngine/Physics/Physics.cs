@@ -81,6 +81,7 @@ namespace UnityEngine
             foreach (Collider c in LiveColliders())
             {
                 if (!Accept(c, layerMask, q)) continue;
+                if (!withStartOverlaps && !(c is MeshCollider) && c.OverlapsSphere(origin, radius)) continue; // a cast never hits a collider it starts in (as Unity)
                 if (c.Cast(origin, d, radius, maxDistance, out float t, out Vector3 n, out int tri))
                 {
                     Vector3 center = origin + d * t;

@@ -592,6 +592,15 @@ public class CreatureMeleeElite : Creature
         seekTimer.SetTime(int.Parse(val[idx + 5]) / 100.0f);
         cooldownTimer.SetTime(int.Parse(val[idx + 6]) / 100.0f);
 
+        foreach (string uid in val[idx + 7].Split('*', System.StringSplitOptions.RemoveEmptyEntries))
+        {
+            Creature creature = System.Array.Find(FindObjectsOfType<Creature>(), x => x.UID == uid);
+            if (creature && !buffedEnemies.Contains(creature))
+            {
+                buffedEnemies.Add(creature);
+            }
+        }
+
         meshAnimator.LoadSaveString(val[idx + 8]);
 
         if (state == State.ranged)
