@@ -12,14 +12,14 @@ public class EnemyTests
 
     static string Console(string command) => "key BackQuote\ntype " + command + "\nkey BackQuote\n";
 
-    // God mode off a moment after it spawns (show: the player hurt), on again while the mace kills it (show).
+    // God mode off a moment after it spawns (show: the player hurt), on again while the mace kills it; a step forward and
+    // back picks up its loot (show).
     static string Fight(string type, int swings) => Console("/spawn creature " + type) + "wait 0.3\n" + Console("/wizgod") + "wait 1\nshow\n"
-        + Console("/wizgod") + string.Concat(Enumerable.Repeat("key Mouse0\nwait 0.6\n", swings)) + "wait 1.5\nshow\n";
+        + Console("/wizgod") + string.Concat(Enumerable.Repeat("key Mouse0\nwait 0.6\n", swings)) + "wait 1.5\nhold W 0.4\nhold S 0.4\nshow\n";
 
     static void AssertFights(string[] types, int swings = 12)
     {
         string text = HostRun.Run(ToFirstLevel + Console("/wizgod") + "show\n" + string.Concat(types.Select(t => Fight(t, swings))), out _);
-        Cheats.godMode = false;
 
         Assert.DoesNotContain("Exception", text);
         int[] health = Regex.Matches(text, @"labelHealth: (-?\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
@@ -29,7 +29,9 @@ public class EnemyTests
         Assert.Equal(types.OrderBy(t => t), creatures.Select(c => c.info.type.ToString()).OrderBy(t => t));
         Assert.All(creatures, c => Assert.False(c.Alive, c.name + " killed by the mace, health " + c.CurrentHealth + " at " + c.transform.position + " state " + c.GetType().GetField("state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(c)));
         Assert.Equal(types.Length, Level.EnemiesKilled);
-        Assert.True(Object.FindObjectsOfType<Pickup>().Length + Level.TreasureCollected / 10 >= types.Length, "each drops its loot (gold, or picked up)");
+        int[] gold = Regex.Matches(text, @"labelGold: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        for (int i = 0; i < types.Length; i++)
+            Assert.True(gold[2 * i + 2] > gold[2 * i + 1], types[i] + " drops gold: " + string.Join(",", gold));
     }
 
     [Theory]

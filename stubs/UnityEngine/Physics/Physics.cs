@@ -81,7 +81,7 @@ namespace UnityEngine
             foreach (Collider c in LiveColliders())
             {
                 if (!Accept(c, layerMask, q)) continue;
-                if (!withStartOverlaps && !(c is MeshCollider) && c.OverlapsSphere(origin, radius)) continue; // a cast never hits a collider it starts in (as Unity)
+                if (!withStartOverlaps && (radius > 0f || c.isTrigger) && !(c is MeshCollider) && c.OverlapsSphere(origin, radius)) continue; // not a collider a cast starts in (as Unity), nor a trigger a ray starts in
                 if (c.Cast(origin, d, radius, maxDistance, out float t, out Vector3 n, out int tri))
                 {
                     Vector3 center = origin + d * t;
