@@ -1,25 +1,38 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Issue 14, enemies: each creature type spawned in E1L1 with the console sees the player, walks up, hurts it, is killed by
-// the mace and drops its loot; the kills count in the level's stats.
+// Issue 14, enemies: each creature type spawned with the console in a hall of a custom adventure sees the player, comes
+// near, hurts it, is killed by the mace and drops its loot; the kills count in the level's stats.
 public class EnemyTests
 {
-    const string ToFirstLevel = "wait 2\nkey Space\nwait 3\nclick New Game\nwait 1\nclick Select Level\nwait 1\nclick Easy\nclick Start\nwait 3\n"
-        + "key Return\nkey Return\nwait 8\n";
+    // A custom adventure of one open hall (x -4..4, z -2..14, walled round), the player at (0, 0) facing +z.
+    static void HallAdventure(string data)
+    {
+        var map = new System.Text.StringBuilder("w\nHall|x|Tester|0|1|0|0|0|120|0|0|2|\n");
+        for (int x = -5; x <= 5; x++)
+            for (int z = -3; z <= 15; z++) map.Append($"t|3|{(System.Math.Abs(x) == 5 || z == -3 || z == 15 ? 0 : 3)}|0|{x}|0|{z}|0||\n");
+        map.Append("a|1|start|0|0|0|0||0|0|0||0|\n");
+        string mod = Path.Combine(data, "modio", "installed", "1");
+        Directory.CreateDirectory(mod);
+        File.WriteAllText(Path.Combine(mod, "adventure.def"), "Hall:Tester:0:1\nhall.map\nA test hall.\n");
+        File.WriteAllText(Path.Combine(mod, "hall.map"), map.ToString());
+    }
+
+    const string ToHall = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Easy\nwait 7\n";
 
     static string Console(string command) => "key BackQuote\ntype " + command + "\nkey BackQuote\n";
 
     // God mode off a moment after it spawns (show: the player hurt), on again while the mace kills it; a step forward and
     // back picks up its loot (show).
-    static string Fight(string type, int swings) => Console("/spawn creature " + type) + "wait 0.3\n" + Console("/wizgod") + "wait 1\nshow\n"
+    static string Fight(string type, int swings) => Console("/spawn creature " + type) + "wait 0.3\n" + Console("/wizgod") + "wait 1.5\nshow\n"
         + Console("/wizgod") + string.Concat(Enumerable.Repeat("key Mouse0\nwait 0.6\n", swings)) + "wait 1.5\nhold W 0.4\nhold S 0.4\nshow\n";
 
     static void AssertFights(string[] types, int swings = 12)
     {
-        string text = HostRun.Run(ToFirstLevel + Console("/wizgod") + "show\n" + string.Concat(types.Select(t => Fight(t, swings))), out _);
+        string text = HostRun.Run(ToHall + Console("/wizgod") + "show\n" + string.Concat(types.Select(t => Fight(t, swings))), out _, HallAdventure);
 
         Assert.DoesNotContain("Exception", text);
         int[] health = Regex.Matches(text, @"labelHealth: (-?\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
@@ -27,7 +40,7 @@ public class EnemyTests
             Assert.True(health[2 * i + 1] < health[2 * i], types[i] + " hurts the player: " + string.Join(",", health));
         var creatures = Object.FindObjectsOfType<Creature>(true).Where(c => !(c is PlayerController) && !(c is VehicleController)).ToArray();
         Assert.Equal(types.OrderBy(t => t), creatures.Select(c => c.info.type.ToString()).OrderBy(t => t));
-        Assert.All(creatures, c => Assert.False(c.Alive, c.name + " killed by the mace, health " + c.CurrentHealth + " at " + c.transform.position + " state " + c.GetType().GetField("state", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(c)));
+        Assert.All(creatures, c => Assert.False(c.Alive, c.name + " killed by the mace, health " + c.CurrentHealth + " at " + c.transform.position));
         Assert.Equal(types.Length, Level.EnemiesKilled);
         int[] gold = Regex.Matches(text, @"labelGold: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
         for (int i = 0; i < types.Length; i++)
