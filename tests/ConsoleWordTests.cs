@@ -58,8 +58,8 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
             Cheats.godMode = Cheats.noclip = false;
 
             room = PlayRoom(Console("give weapon fireRings") + "key BackQuote\nkey Alpha3\nwait 1\nshow\n" + Console("giveall",
-                "player pos", "player move exit", "player pos", "player kill", "finishlevel") + "show\nkey BackQuote\nwait 4\nshow\n",
-                "a|18|exit|2|0|0|500||0|0|0||0|");
+                "player poi", "player pos", "player poi 0", "player pos", "player move exit", "player pos", "player kill", "finishlevel") + "show\nkey BackQuote\nwait 4\nshow\n",
+                "a|18|exit|2|0|0|500||0|0|0||0|", "a|135|poi0|0|-300|0|-300||0|0|0||0|", "a|135|poi1|0|300|0|-300||0|0|0||0|");
             roomShows = room.Split("[scene] ");
             roomPlayer = Level.Player1;
             roomWeapon = roomPlayer.weapons.ActiveWeapon.info.type;
@@ -218,8 +218,11 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
         Assert.Contains("/player loot / 0/1(0%)", log);
         Assert.Contains("/player move 3 4 / /player pos / Player position: (3.00, 0.05, 4.00)", log);
         Assert.Contains("/player move 3 / Invalid position - Command format: ' /player move x y) '", log);
-        Assert.Matches(@"/player pos / Player position: \(0\.00, 0\.05, 0\.00\) / /player move exit / Player moved to Exit Position / "
-            + @"/player pos / Player position: \(-?0\.00, 0\.05, 4\.00\)", runs.roomShows[^2]); // the tile before the exit on the north wall
+        // the room's two points of interest (x -3 and 3, z -3): poi goes to the next, poi n to the n-th
+        Assert.Contains("/player poi / Player moved to point of interest 1 / /player pos / Player position: (3.00, 0.05, -3.00) / "
+            + "/player poi 0 / Player moved to point of interest 0 / /player pos / Player position: (-3.00, 0.05, -3.00)", runs.roomShows[^2]);
+        Assert.Matches(@"/player move exit / Player moved to Exit Position / /player pos / Player position: \(-?0\.00, 0\.05, 4\.00\)",
+            runs.roomShows[^2]); // the tile before the exit on the north wall
         Assert.Contains("/player kill / Seppuku initiated", runs.roomShows[^2]);
         Assert.False(runs.roomPlayer.Alive); // without god mode
     }
