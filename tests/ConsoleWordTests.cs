@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 // Every word of the developer console with the arguments its code reads, typed as a user does (backquote, `type /...`).
@@ -26,6 +27,7 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
         public string[] playShows, roomShows;
         public PlayerController player, roomPlayer;
         public WeaponType roomWeapon;
+        public Creature spawned;
         public int layer;
         public bool hudOn, weaponsOn, godMode, skipDecor;
         public int skipDecorStep;
@@ -57,12 +59,13 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
             Game.Defines.skipDecorStep = 2;
             Cheats.godMode = Cheats.noclip = false;
 
-            room = PlayRoom(Console("give weapon fireRings") + "key BackQuote\nkey Alpha3\nwait 1\nshow\n" + Console("giveall",
+            room = PlayRoom(Console("give weapon fireRings") + "key BackQuote\nkey Alpha3\nwait 1\nshow\n" + Console("giveall", "spawn creature ogre",
                 "player poi", "player pos", "player poi 0", "player pos", "player move exit", "player pos", "player kill", "finishlevel") + "show\nkey BackQuote\nwait 4\nshow\n",
                 "a|18|exit|2|0|0|500||0|0|0||0|", "a|135|poi0|0|-300|0|-300||0|0|0||0|", "a|135|poi1|0|300|0|-300||0|0|0||0|");
             roomShows = room.Split("[scene] ");
             roomPlayer = Level.Player1;
             roomWeapon = roomPlayer.weapons.ActiveWeapon.info.type;
+            spawned = Array.Find(Object.FindObjectsOfType<Creature>(), c => c.info.type == CreatureType.ogre);
 
             menu = HostRun.Run(ToMainMenu + Console("profile unlockall", "profile forget spells", "profile forget upgrades",
                 "achievement achieve outer-ward") + "show\nquit\n", out string dir);
@@ -208,6 +211,8 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
     public void SpawnCreature()
     {
         Assert.Contains("/spawn creature / Missing parameter - (what creature?) / /spawn creature nosuch / Invalid weapon - nosuch", runs.playShows[3]);
+        Assert.Contains(" Ogre has spawned!", runs.roomShows[^2]);
+        Assert.NotNull(runs.spawned); // in the room, which had no creature
     }
 
     [Fact]
