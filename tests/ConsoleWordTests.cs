@@ -9,7 +9,8 @@ using Object = UnityEngine.Object;
 using Xunit;
 
 // Every word of the developer console with the arguments its code reads, typed as a user does (backquote, `type /...`).
-// The words share four runs (two in the first level, two in the main menu); each test reads its word's effects from them.
+// The words share four runs (the first level, a room of a custom adventure, the main menu and its next start); each test reads its
+// word's effects from them.
 public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
 {
     const string ToMainMenu = "wait 2\nkey Space\nwait 3\n";
@@ -38,7 +39,6 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
 
         public Runs()
         {
-            Cheats.godMode = Cheats.noclip = false;
             play = HostRun.Run(ToFirstLevel + "show\n" + Console("fps", "hud") + "show\n" + Typed("hud weapon", "player pos") + WalkBack
                 + Typed("player pos", "wizclip") + WalkBack + Typed("player pos", "wizclip", "gameplaytime 125", "info treasure", "log hello there",
                 "optimize decorcount", "optimize decorskip 1", "optimize decorskipstep 4",
@@ -57,10 +57,10 @@ public class ConsoleWordTests : IClassFixture<ConsoleWordTests.Runs>
             skipDecorStep = Game.Defines.skipDecorStep;
             Game.Defines.skipDecorOptimization = false; // the asset outlives the run here, not in the game
             Game.Defines.skipDecorStep = 2;
-            Cheats.godMode = Cheats.noclip = false;
 
             room = PlayRoom(Console("give weapon fireRings") + "key BackQuote\nkey Alpha3\nwait 1\nshow\n" + Console("giveall", "spawn creature ogre",
-                "player poi", "player pos", "player poi 0", "player pos", "player move exit", "player pos", "player kill", "finishlevel") + "show\nkey BackQuote\nwait 4\nshow\n",
+                "player poi", "player pos", "player poi 0", "player pos", "player move exit", "player pos", "player kill", "finishlevel")
+                + "show\nkey BackQuote\nwait 4\nshow\n",
                 "a|18|exit|2|0|0|500||0|0|0||0|", "a|135|poi0|0|-300|0|-300||0|0|0||0|", "a|135|poi1|0|300|0|-300||0|0|0||0|");
             roomShows = room.Split("[scene] ");
             roomPlayer = Level.Player1;
