@@ -52,4 +52,19 @@ public class EnemyTests
     [InlineData("undead", "skeletonSwordsman")]
     [InlineData("bogBeast", "spiderMelee")]
     public void MeleeCreaturesHurtThePlayerAndDieToTheMace(string first, string second) => AssertFights(new[] { first, second });
+
+    [Fact]
+    public void ConsoleSpawnsEveryCreatureTypeOfTheBankAndTheyRunTogether()
+    {
+        var types = Resources.Load<EntitiesBank>("Entities Bank").creatures.Select(c => c.type.ToString()).ToArray();
+        string text = HostRun.Run(ToHall + Console("/wizgod") + "key BackQuote\n" + string.Concat(types.Select(t => "type /spawn creature " + t + "\n"))
+            + "show\nkey BackQuote\nwait 4\nshow\n", out _, HallAdventure);
+
+        Assert.True(types.Length >= 21, "creature types in the bank: " + types.Length);
+        Assert.Equal(types.Length, Regex.Matches(text, " has spawned!").Count);
+        var spawned = Object.FindObjectsOfType<Creature>(true).Select(c => c.info.type.ToString()).ToArray();
+        Assert.All(types, t => Assert.Contains(t, spawned));
+        Assert.DoesNotContain("Invalid weapon", text);
+        Assert.DoesNotContain("Exception", text);
+    }
 }
