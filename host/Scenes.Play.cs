@@ -1,8 +1,8 @@
 using UnityEngine;
 
-// What the level scenes hold for play: the mace's swing (its hand's animator raises the hit and the end of the cooldown),
-// the small particles' pool, the player's layer, which enemies look for, the HUD's pain indicators, and the ridden rat's
-// controller, off until the player rides (its object stays active: Level.LockAllGameplayInput reaches its PlayerInput).
+// What the level scenes hold for play: the mace's swing (its hand's animator raises the hit and the end of the cooldown) and
+// its alternative attack, the small particles' pool, the player's layer, which enemies look for, the HUD's pain indicators, and
+// the ridden rat's controller, off until the player rides (its object stays active: Level.LockAllGameplayInput reaches its PlayerInput).
 public static partial class Scenes
 {
     static void PlayerForPlay(PlayerController controller, WeaponMace mace, Hud hud)
@@ -17,7 +17,11 @@ public static partial class Scenes
         pool.containerSmallParticles = Child(pool.transform, "Small Particles").transform;
         pool.containers = Child(pool.transform, "Containers").transform;
         var hand = Animation(mace.gameObject, "mace-swing", 0.5f, (0.2f, "OnFireAnimationEvent"), (0.45f, "ClearWeaponCooldown"));
-        hand.runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "mace-idle" }, hand.runtimeAnimatorController.animationClips[0] };
+        hand.runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "mace-idle" }, hand.runtimeAnimatorController.animationClips[0],
+            new AnimationClip { name = "mace-alt-charge", wrapMode = WrapMode.ClampForever }, Clip("mace-alt-swing", 0.5f, (0.2f, "OnAltFireAnimationEvent"), (0.45f, "OnAttackEnd")) };
+        // The alternative attack: raised while "alt" is held, swung once it is let go.
+        hand.runtimeAnimatorController.transitions = new[] { new AnimatorTransition { from = "mace-idle", to = "mace-alt-charge", parameter = "alt" },
+            new AnimatorTransition { from = "mace-alt-charge", to = "mace-alt-swing", parameter = "alt", value = 0 } };
         Set(mace, "rightHandAnimator", hand);
     }
 }

@@ -126,6 +126,7 @@ public class ArsenalTests
     [InlineData(44, AmmoType.fireMana, "hold Mouse0 2\n")]
     [InlineData(45, AmmoType.storm, "hold Mouse0 2\n")]
     [InlineData(46, AmmoType.arrows, "hold Mouse0 2\n")]
+    [InlineData(56, AmmoType.rawMana, "hold Mouse1 1.5\nwait 0.6\nhold Mouse1 0.2\nwait 0.6\nhold Mouse1 0.2\n")] // the mace's alternative attack (raised while held, swung when let go), three times
     public void EachWeaponPickedUpFromTheFloorKillsARatAndSpendsItsAmmo(int pickup, AmmoType ammo, string attack)
     {
         string text = Play("key BackQuote\ntype /wizgod\nkey BackQuote\nhold W 0.4\nwait 1\n" + attack + "wait 0.5\nshow\n",
@@ -133,7 +134,7 @@ public class ArsenalTests
 
         Assert.DoesNotContain("Exception", text);
         var info = Game.Defines.entitiesBank.GetPickupFromTypeId(pickup);
-        Assert.True(Level.Player1.Inventory.HasWeapon(info.weaponType));
+        Assert.True(info.type != PickupType.weapon || Level.Player1.Inventory.HasWeapon(info.weaponType)); // the mace's mana: ammo only
         Assert.InRange(Level.Player1.Inventory.GetAmmo(ammo), 0, info.amount - 1);
         Assert.False(UnityEngine.Object.FindObjectOfType<CreatureMelee>().Alive);
     }

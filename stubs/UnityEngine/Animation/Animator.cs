@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (AnimationModule): Animator parameters and the played state kept as state; a state's clip (the
 // controller's clip of the state's name) sends its animation events and sets the active state its curves give ("m_IsActive",
-// the only curves evaluated); StateMachineBehaviour.
+// the only curves evaluated); the controller's transitions taken when their parameter holds their value; StateMachineBehaviour.
 using System;
 using System.Collections.Generic;
 
@@ -34,6 +34,15 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public AnimationClip[] animationClips = new AnimationClip[0];
+        public AnimatorTransition[] transitions = new AnimatorTransition[0];
+    }
+
+    // A transition of the controller's state machine: from a state (any state when none) to another, once the parameter holds the
+    // value (a bool as 1 or 0, an int), or once the trigger of that name is set (the transition uses it up).
+    public class AnimatorTransition
+    {
+        public string from, to, parameter;
+        public int value = 1;
     }
 
     public struct AnimatorStateInfo
@@ -115,6 +124,23 @@ namespace UnityEngine
             eventsDoneUntil = Mathf.Max(eventsDoneUntil, now + 1e-5f);
             var first = runtimeAnimatorController.animationClips[0];
             if (now >= Length && first != clip && clip.wrapMode != WrapMode.ClampForever) Play(first.name);
+        }
+
+        // After the scripts' updates, as Unity evaluates the state machine: the first transition whose condition holds from the
+        // current state (before any is played, the default state: the first clip) plays its target state.
+        void LateUpdate()
+        {
+            if (runtimeAnimatorController == null || runtimeAnimatorController.transitions.Length == 0) return;
+            int current = stateHash == 0 ? StringToHash(runtimeAnimatorController.animationClips[0].name) : stateHash;
+            foreach (var t in runtimeAnimatorController.transitions)
+            {
+                int id = StringToHash(t.parameter);
+                if (t.from != null && StringToHash(t.from) != current || StringToHash(t.to) == current) continue;
+                int value = bools.TryGetValue(id, out bool b) ? (b ? 1 : 0) : ints.TryGetValue(id, out int n) ? n : 0;
+                if (!triggers.Remove(id) && value != t.value) continue;
+                Play(t.to);
+                return;
+            }
         }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(StringToHash(stateName), layer, normalizedTime);
