@@ -126,7 +126,11 @@ public class ArsenalTests
     [InlineData(44, AmmoType.fireMana, "hold Mouse0 2\n")]
     [InlineData(45, AmmoType.storm, "hold Mouse0 2\n")]
     [InlineData(46, AmmoType.arrows, "hold Mouse0 2\n")]
-    [InlineData(56, AmmoType.rawMana, "hold Mouse1 1.5\nwait 0.6\nhold Mouse1 0.2\nwait 0.6\nhold Mouse1 0.2\n")] // the mace's alternative attack (raised while held, swung when let go), three times
+    [InlineData(42, AmmoType.arcaneRock, "wait 1.5\nkey Mouse1\nkey Mouse1\nwait 0.6\nkey Mouse1\nkey Mouse1\nwait 0.6\nkey Mouse1\nkey Mouse1\nwait 0.6\n" +
+        "key Mouse1\nkey Mouse1\nwait 0.6\n")] // the arcane orb detonated as soon as shot, four times, the rat at hand
+    [InlineData(44, AmmoType.fireMana, "key Mouse1\nwait 2\n")] // the scorchlash orb falls and lashes the rat as it passes
+    // The mace's alternative attack (raised while held, swung when let go), three times.
+    [InlineData(56, AmmoType.rawMana, "hold Mouse1 1.5\nwait 0.6\nhold Mouse1 0.2\nwait 0.6\nhold Mouse1 0.2\n")]
     public void EachWeaponPickedUpFromTheFloorKillsARatAndSpendsItsAmmo(int pickup, AmmoType ammo, string attack)
     {
         string text = Play("key BackQuote\ntype /wizgod\nkey BackQuote\nhold W 0.4\nwait 1\n" + attack + "wait 0.5\nshow\n",
