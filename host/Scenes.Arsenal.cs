@@ -44,6 +44,17 @@ public static partial class Scenes
         var gauntlets = Weapon<WeaponStormGauntlets>(controller, weapons, "Storm Gauntlets");
         weapons.weaponStormGauntlets = gauntlets;
         gauntlets.animator = Clips(gauntlets.gameObject, Clip("idle", 1f), Clip("alt-fire", 0.6f, (0.2f, "PlayCrackle"), (0.55f, "OnSecondaryEnded")));
+        // Its alternative attack: a marker (hidden until its creature is targeted) per creature it can link, the link itself, and what
+        // the aim picks creatures on (walls in the way).
+        gauntlets.rootTargetLockers = Child(gauntlets.transform, "Target Lockers").transform;
+        for (int i = 0; i < 4; i++)
+        {
+            var locker = Child(gauntlets.rootTargetLockers, "Target Locker " + (i + 1));
+            Child(locker.transform, "Blink"); // blinks as its creature is targeted
+            locker.SetActive(false);
+        }
+        gauntlets.prefabLink = Resources.Load<GameObject>("Objects/Lightning Link");
+        gauntlets.maskTargetCheck = Game.Defines.layers.objects | Game.Defines.layers.solidCollision;
         var crossbow = Weapon<WeaponCrossbow>(controller, weapons, "Crossbow");
         weapons.weaponCrossbow = crossbow;
         crossbow.animator = Clips(crossbow.gameObject, Clip("idle", 1f), Clip("fire", 0.5f, (0.45f, "OnReloadEvent")));
