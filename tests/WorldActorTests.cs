@@ -103,9 +103,9 @@ public class WorldActorTests
         string map = Room("a|15|pa|2|-300|0|500|1*pb|0|0|0||0|", "a|15|pb|0|300|0|-500||0|0|0||0|", "a|2|out|0|300|0|-400|1*m1|0|0|0||0|",
             "a|37|m1|0|400|0|400||0|0|0|Out of the passage|0|", "a|48|tp|0|300|0|200|1*nd|0|0|0||0|", "a|61|nd|0|-300|0|-200||0|0|0||0|",
             "a|2|at|0|-300|0|-200|1*m2|0|0|0||0|", "a|37|m2|0|400|0|300||0|0|0|Teleported|0|",
-            "a|25|spk|0|0|0|-300||0|0|0||0|", "a|52|shr|0|0|0|300||0|0|0||0|");
+            "a|25|spk|0|0|0|-300||0|0|0||0|", "a|52|shr|0|0|0|300||0|0|0||0|", "a|24|tur|1|-500|0|-100||0|0|0||0|"); // a turret on the west wall shooting along z -1
         string text = Play(map, MoveTo(-3, 4) + "show\nkey E\nwait 3\nshow\n" + MoveTo(3, 2) + "wait 1\nshow\n" +
-            MoveTo(0, 2) + "show\nkey E\nwait 1\nkey Mouse0\nwait 1\nshow\n" + MoveTo(0, -3) + "wait 4\nshow\n", out _);
+            MoveTo(0, 2) + "show\nkey E\nwait 1\nkey Mouse0\nwait 1\nshow\n" + MoveTo(0, -3) + "wait 4\nshow\n" + MoveTo(-3, -1) + "wait 1.2\n", out _);
         string[] shows = text.Split("[scene] ");
 
         Assert.DoesNotContain("Exception", text);
@@ -117,6 +117,8 @@ public class WorldActorTests
         Assert.True(Level.Player1.HasSpell(0));
         Assert.Contains("[text] labelHealth: 10", shows[^2]);
         Assert.DoesNotContain("[text] labelHealth: 10", shows[^1]); // the spikes struck
+        int spiked = int.Parse(System.Text.RegularExpressions.Regex.Match(shows[^1], @"labelHealth: (\d+)").Groups[1].Value);
+        Assert.True(Level.Player1.CurrentHealth < spiked, "the turret's bolts struck: " + spiked + " -> " + Level.Player1.CurrentHealth);
     }
 
     [Fact]

@@ -117,6 +117,7 @@ namespace UnityEngine.AI
         public float speed = 3.5f;
         public float angularSpeed = 120f;
         public float stoppingDistance;
+        public float radius = 0.5f;
         public int areaMask = NavMesh.AllAreas;
         public bool updatePosition = true;
         public bool updateRotation = true;
@@ -162,6 +163,15 @@ namespace UnityEngine.AI
             return true;
         }
 
+        // The navmesh ends at the level's fixed solid colliders (walls, doors, props): a straight walk stops before one.
+        static bool Blocked(Vector3 pos, Vector3 dir, float distance)
+        {
+            foreach (RaycastHit hit in Physics.RaycastAll(pos + Vector3.up * 0.5f, dir, distance, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+                if (hit.collider.attachedRigidbody == null && hit.collider.GetComponentInParent<NavMeshAgent>() == null
+                    && hit.collider.GetComponentInParent<CharacterController>() == null) return true;
+            return false;
+        }
+
         // Called once a frame by the frame loop (Unity moves agents itself): a straight walk at `speed`.
         public void Update()
         {
@@ -178,6 +188,7 @@ namespace UnityEngine.AI
             }
             float step = Mathf.Min(speed * dt, dist - Mathf.Min(stoppingDistance, dist));
             Vector3 dir = to / dist;
+            if (Blocked(pos, dir, step + radius)) { velocity = Vector3.zero; hasPath = false; current.ClearCorners(); return; }
             velocity = dt > 0f ? dir * (step / dt) : Vector3.zero;
             if (updatePosition) transform.position = pos + dir * step;
             Vector3 flat = new Vector3(dir.x, 0f, dir.z);
