@@ -152,7 +152,7 @@ public class WorldActorTests
     static string EveryOtherActorMap()
     {
         int[] wall = { 13, 14, 22, 23, 28, 33, 68, 70 }, inner = { 16, 20, 21, 27, 29, 30, 31, 32, 34, 35, 39, 40, 44, 135, 46, 49, 51, 53, 54, 56, 58, 60,
-            62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79 }, notFired = { 13, 21, 22, 39, 135, 49, 58, 62, 66, 70 }; // not fired: 22, the wall destroyer, reads a BoxCollider on the wall block that the host's wall shape keeps on its child
+            62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79 }, notFired = { 13, 21, 39, 135, 49, 58, 62, 66, 70 };
         var records = wall.Select((uid, i) => (uid, rot: 2, x: i - 4, z: 5)).Concat(inner.Select((uid, i) => (uid, rot: 0, x: i % 8 - 4, z: i / 8 - 1))).ToList();
         var fired = records.Where(r => !notFired.Contains(r.uid)).Select(r => "a" + r.uid).ToList();
         return Room(records.Select(r => $"a|{r.uid}|a{r.uid}|{r.rot}|{r.x * 100}|0|{r.z * 100}||{(r.uid == 16 ? 3 : 0)}|0|0||0|")
@@ -172,6 +172,11 @@ public class WorldActorTests
         Assert.Contains("[text] labelHealth: 10", shows[^2]);
         Assert.DoesNotContain("[text] labelHealth: 10", shows[^1]); // a trap among them struck
         Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<CreatureMelee>()); // the spawner's rat
+        // the wall destroyer, opener, riser and mover on the north wall (x -2..1): the first wall gone, the others moved off their cell
+        var walls = UnityEngine.Object.FindObjectsOfType<GameWall>(true).Where(w => w.type == GameWall.Type.wall).Select(w => w.transform.parent).Where(b => b.position.x > -2.5f && b.position.x < 1.5f
+            && b.position.z > 3.5f).ToDictionary(b => (int)Math.Round(b.position.x) + 2 - (b.gameObject.activeInHierarchy ? 0 : 10));
+        Assert.Equal(new[] { -10, 1, 2, 3 }, walls.Keys.OrderBy(k => k));
+        Assert.True(walls[1].position.y < 0 && walls[2].position.y > 1 && walls[3].position.z < 4.9f, string.Join(" ", walls.Values.Select(b => b.position)));
     }
 
     // One record of each placeable actor type (uid, type), as the editor would save it.

@@ -37,6 +37,8 @@ namespace UnityEngine
             if (!typeof(Object).IsAssignableFrom(objectType) && !objectType.IsDefined(typeof(SerializableAttribute)))
                 foreach (var p in objectType.GetProperties(BindingFlags.Instance | BindingFlags.Public))
                     if (p.CanWrite && p.GetIndexParameters().Length == 0 && !list.Exists(m => m.Name == p.Name)) list.Add(p);
+            foreach (var p in objectType.GetProperties(BindingFlags.Instance | BindingFlags.Public)) // a stand-in's state kept in properties (AnimationCurve.keys)
+                if (p.IsDefined(typeof(JsonPropertyAttribute)) && !list.Exists(m => m.Name == p.Name)) list.Add(p);
             return list;
         }
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
