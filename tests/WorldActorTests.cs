@@ -152,7 +152,7 @@ public class WorldActorTests
     static string EveryOtherActorMap()
     {
         int[] wall = { 13, 14, 22, 23, 28, 33, 68, 70 }, inner = { 16, 20, 21, 27, 29, 30, 31, 32, 34, 35, 39, 40, 44, 135, 46, 49, 51, 53, 54, 56, 58, 60,
-            62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79 }, notFired = { 13, 21, 39, 135, 49, 58, 62, 66, 70 };
+            62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79, 47, 57 }, notFired = { 13, 21, 39, 135, 49, 58, 62, 66, 70, 57 };
         var records = wall.Select((uid, i) => (uid, rot: 2, x: i - 4, z: 5)).Concat(inner.Select((uid, i) => (uid, rot: 0, x: i % 8 - 4, z: i / 8 - 1))).ToList();
         var fired = records.Where(r => !notFired.Contains(r.uid)).Select(r => "a" + r.uid).ToList();
         return Room(records.Select(r => $"a|{r.uid}|a{r.uid}|{r.rot}|{r.x * 100}|0|{r.z * 100}||{(r.uid == 16 ? 3 : 0)}|0|0||0|")
@@ -172,6 +172,8 @@ public class WorldActorTests
         Assert.Contains("[text] labelHealth: 10", shows[^2]);
         Assert.DoesNotContain("[text] labelHealth: 10", shows[^1]); // a trap among them struck
         Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<CreatureMelee>()); // the spawner's rat
+        var goblin = UnityEngine.Object.FindObjectOfType<CreatureTreasureGoblin>(); // the treasure goblin spawn's, out of the ground and running
+        Assert.True((goblin.transform.position - new UnityEngine.Vector3(-1, 0, 3)).magnitude > 0.5f, "the goblin at " + goblin.transform.position);
         // the wall destroyer, opener, riser and mover on the north wall (x -2..1): the first wall gone, the others moved off their cell
         var walls = UnityEngine.Object.FindObjectsOfType<GameWall>(true).Where(w => w.type == GameWall.Type.wall).Select(w => w.transform.parent).Where(b => b.position.x > -2.5f && b.position.x < 1.5f
             && b.position.z > 3.5f).ToDictionary(b => (int)Math.Round(b.position.x) + 2 - (b.gameObject.activeInHierarchy ? 0 : 10));
@@ -181,7 +183,7 @@ public class WorldActorTests
 
     // One record of each placeable actor type (uid, type), as the editor would save it.
     static readonly string[] EveryActor = new[] { 2, 3, 18, 26, 19, 119, 50, 17, 42, 41, 61, 12, 37, 43, 15, 48, 25, 64, 74, 52, 24, 13, 14, 22, 23, 28, 33, 68, 70, 16, 20, 21,
-        27, 29, 30, 31, 32, 34, 35, 39, 40, 44, 135, 46, 49, 51, 53, 54, 56, 58, 60, 62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79 }
+        27, 29, 30, 31, 32, 34, 35, 39, 40, 44, 135, 46, 49, 51, 53, 54, 56, 58, 60, 62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79, 47, 57 }
         .Select((uid, i) => $"a|{uid}|x{i}|0|{i % 8 * 100 - 400}|0|{i / 8 * 100 - 400}||0|0|0||0|").ToArray();
 
     static readonly string[] EveryDecor = Enumerable.Range(1, 11).Select(uid => $"d|{uid}|d{uid}|0|{uid * 100 - 600}|0|300|0|").ToArray();
@@ -201,5 +203,23 @@ public class WorldActorTests
         Assert.DoesNotContain("Exception", text);
         Assert.Equal(EveryActor.Length, UnityEngine.Object.FindObjectsOfType<EditorActor>().Length);
         Assert.Equal(EveryDecor.Length, UnityEngine.Object.FindObjectsOfType<EditorDecor>().Length);
+    }
+
+    [Fact]
+    public void ALoreScrollShowsItsTextAndTheTreasureGoblinSpawnedBehindDropsItsTreasureWhenKilled()
+    {
+        // ahead four divine shards and lore scroll 1; behind, the goblin's spawn (a trigger) and its spawn point (a node)
+        string map = Room("l|16|s1|0|0|30|0|", "l|16|s2|0|0|50|0|", "l|16|s3|0|0|70|0|", "l|16|s4|0|0|90|0|", "a|57|lore|0|0|0|140||1|0|0||0|",
+            "a|47|spawn|0|0|0|-200|1*point|0|0|0||0|", "a|61|point|0|0|0|-100||0|0|0||0|");
+        string text = Play(map, Command("/give divinetouch") + "hold W 1\nshow\nkey E\nwait 0.5\n" + MoveTo(0, -2) + "key Mouse2\nwait 1\nhold W 0.5\nshow\n", out _);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelText: They broke through. Whoever finds this: do not go below.", shows[^2]);
+        Assert.False(UnityEngine.Object.FindObjectOfType<Paper>().Shown); // put away with E
+        var goblin = UnityEngine.Object.FindObjectOfType<CreatureTreasureGoblin>();
+        Assert.False(goblin.Alive); // the divine blast struck it as it taunted at its spawn point
+        Assert.Equal(-1f, goblin.transform.position.z, 1);
+        Assert.Contains("[text] labelGold: 20", shows[^1]); // its two coins
     }
 }
