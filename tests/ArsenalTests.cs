@@ -152,7 +152,8 @@ public class ArsenalTests
 
         Assert.DoesNotContain("Exception", text);
         Assert.False(UnityEngine.Object.FindObjectOfType<CreatureMelee>().Alive);
-        Assert.Equal(0, Level.Player1.Inventory.divinePower); // full after the fourth shard (the first middle click did nothing), spent by the blast
+        Assert.False(Level.Player1.Inventory.DivinePowerFull); // full after the fourth shard (the first middle click did nothing), spent by the blast
+        // (the rat may drop a shard of its own within the player's reach)
     }
 
     [Fact]
