@@ -131,17 +131,20 @@ public class ArsenalTests
     [InlineData(44, AmmoType.fireMana, "key Mouse1\nwait 2\n")] // the scorchlash orb falls and lashes the rat as it passes
     // The mace's alternative attack (raised while held, swung when let go), three times.
     [InlineData(56, AmmoType.rawMana, "hold Mouse1 1.5\nwait 0.6\nhold Mouse1 0.2\nwait 0.6\nhold Mouse1 0.2\n")]
-    [InlineData(45, AmmoType.storm, "hold Mouse1 1\nwait 1\n", 2)] // both rats targeted as they come, then linked
-    public void EachWeaponPickedUpFromTheFloorKillsARatAndSpendsItsAmmo(int pickup, AmmoType ammo, string attack, int rats = 1)
+    // Two rats, each targeted as the aim sweeps across the corridor, then linked.
+    [InlineData(45, AmmoType.storm, "down Mouse1\nhold A 0.3\nhold D 0.6\nup Mouse1\nwait 1\n", "e|3|rat2|0|-230|0|-200|0|0|")]
+    // The magic orb thrown (quick action) with the Rune of Power used: it falls behind the rat, whose share of the blast is doubled.
+    [InlineData(49, AmmoType.magicOrbs, "key Q\nwait 0.3\nkey G\nwait 3\n", "l|22|rune|-300|0|570|0|")]
+    public void EachWeaponPickedUpFromTheFloorKillsARatAndSpendsItsAmmo(int pickup, AmmoType ammo, string attack, string more = null)
     {
         string text = Play("key BackQuote\ntype /wizgod\nkey BackQuote\nhold W 0.4\nwait 1\n" + attack + "wait 0.5\nshow\n",
-            Enumerable.Range(0, rats).Select(i => $"e|3|rat{i}|0|{-300 + i * 70}|0|-200|0|0|").Prepend(Pickup(pickup, 6)).ToArray());
+            new[] { Pickup(pickup, 6), "e|3|rat|0|-300|0|-200|0|0|", more }.Where(e => e != null).ToArray());
 
         Assert.DoesNotContain("Exception", text);
         var info = Game.Defines.entitiesBank.GetPickupFromTypeId(pickup);
         Assert.True(info.type != PickupType.weapon || Level.Player1.Inventory.HasWeapon(info.weaponType)); // the mace's mana: ammo only
         Assert.InRange(Level.Player1.Inventory.GetAmmo(ammo), 0, info.amount - 1);
-        Assert.Equal(rats, UnityEngine.Object.FindObjectsOfType<CreatureMelee>().Count(rat => !rat.Alive));
+        Assert.All(UnityEngine.Object.FindObjectsOfType<CreatureMelee>(), rat => Assert.False(rat.Alive));
     }
 
     [Fact]
