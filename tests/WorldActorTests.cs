@@ -149,9 +149,10 @@ public class WorldActorTests
     }
 
     // The other actor types: wall-bound ones on the north wall, the rest in rows; a switch fires every one that can be fired.
+    // (The dopefish, 56, which swallows the player, is in WorldCreatureTests.)
     static string EveryOtherActorMap()
     {
-        int[] wall = { 13, 14, 22, 23, 28, 33, 68, 70 }, inner = { 16, 20, 21, 27, 29, 30, 31, 32, 34, 35, 39, 40, 44, 135, 46, 49, 51, 53, 54, 56, 58, 60,
+        int[] wall = { 13, 14, 22, 23, 28, 33, 68, 70 }, inner = { 16, 20, 21, 27, 29, 30, 31, 32, 34, 35, 39, 40, 44, 135, 46, 49, 51, 53, 54, 58, 60,
             62, 63, 65, 66, 67, 69, 71, 72, 75, 76, 77, 78, 79, 47, 57 }, notFired = { 13, 21, 39, 135, 49, 58, 62, 66, 70, 57 };
         var records = wall.Select((uid, i) => (uid, rot: 2, x: i - 4, z: 5)).Concat(inner.Select((uid, i) => (uid, rot: 0, x: i % 8 - 4, z: i / 8 - 1))).ToList();
         var fired = records.Where(r => !notFired.Contains(r.uid)).Select(r => "a" + r.uid).ToList();

@@ -108,12 +108,13 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); CollectInChildren(results, includeInactive, false); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Array.FindAll(GetComponentsInChildren<Component>(includeInactive), type.IsInstanceOfType);
 
-        bool CollectInChildren<T>(List<T> results, bool includeInactive, bool first)
+        // The object called on is always searched (as Unity's); its children only when active, unless includeInactive.
+        bool CollectInChildren<T>(List<T> results, bool includeInactive, bool first, bool self = true)
         {
-            if (!includeInactive && !activeInHierarchy) return false;
+            if (!self && !includeInactive && !activeInHierarchy) return false;
             foreach (var c in components) if (c is T t) { results.Add(t); if (first) return true; }
             foreach (var child in transformValue.children)
-                if (child.gameObject.CollectInChildren(results, includeInactive, first) && first) return true;
+                if (child.gameObject.CollectInChildren(results, includeInactive, first, false) && first) return true;
             return false;
         }
 

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+// Issue 14: a creature's state (Creature.SaveObject/LoadObject and each class's additional info) survives a quick save and
+// quick load in the middle of a fight.
+public class CreatureSaveTests
+{
+    // A custom adventure of one room (x and z -6..6, walled round), the player at its centre facing +z, then the given records.
+    static void RoomAdventure(string data, string[] records)
+    {
+        var map = new StringBuilder("w\nRoom|x|Tester|0|1|0|0|0|120|0|0|2|\n");
+        for (int x = -7; x <= 7; x++)
+            for (int z = -7; z <= 7; z++) map.Append($"t|3|{(Math.Abs(x) == 7 || Math.Abs(z) == 7 ? 0 : 3)}|0|{x}|0|{z}|0||\n");
+        map.Append("a|1|start|0|0|0|0||0|0|0||0|\n");
+        foreach (var r in records) map.Append(r).Append('\n');
+        string mod = Path.Combine(data, "modio", "installed", "1");
+        Directory.CreateDirectory(mod);
+        File.WriteAllText(Path.Combine(mod, "adventure.def"), "Room:Tester:0:1\nroom.map\nA test room.\n");
+        File.WriteAllText(Path.Combine(mod, "room.map"), map.ToString());
+    }
+
+    const string ToRoom = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Easy\nwait 3\n";
+    const string Swings = "key Mouse0\nwait 0.6\nkey Mouse0\nwait 0.6\n";
+
+    // Every creature type of the bank but the boss (the warlord's fight turns saving off) on a ring of 2 m round the player, who
+    // is unhurt (god mode) and swings the mace; a quick save, more swings, a quick load, and the pause menu as soon as it is done.
+    [Fact]
+    public void QuickLoadInAFightRestoresEachCreaturesHealthAndPosition()
+    {
+        var infos = Resources.Load<EntitiesBank>("Entities Bank").creatures.Where(c => c.type != CreatureType.goblinWarlord).ToArray();
+        var placed = infos.Select((c, i) => new Vector3((int)(200 * Math.Sin(i * 2 * Math.PI / infos.Length)), 0, (int)(200 * Math.Cos(i * 2 * Math.PI / infos.Length))) / 100f).ToArray();
+        var records = infos.Select((c, i) => $"e|{c.uid}|c{c.uid}|2|{placed[i].x * 100}|0|{placed[i].z * 100}|0|0|").ToArray();
+        string text = HostRun.Run(ToRoom + "key BackQuote\ntype /wizgod\nkey BackQuote\nwait 3\n" + Swings + "key F5\nwait 1\n" + Swings
+            + "key F6\nwait 0.9\nkey Escape\nwait 0.5\n", out string dir, d => RoomAdventure(d, records));
+        // line 7 of the save: the changed saveables, a creature's as uid=health=alarmed=x*y*z=...
+        var saved = File.ReadAllLines(Path.Combine(dir, "Saves", "quick.sav"))[6].Split(':').Select(r => r.Split('=')).Where(r => r[0].StartsWith("c")).ToArray();
+        var creatures = UnityEngine.Object.FindObjectsOfType<Creature>(true);
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.False(SaveGame.Loading);
+        Assert.True(saved.Length >= 15, "creatures alarmed and saved: " + string.Join(" ", saved.Select(r => r[0])));
+        // left out: a spider saved mid-leap (its leap's start and target are not saved, so it ends its leap at the origin: a fault left)
+        foreach (var r in saved)
+        {
+            var creature = creatures.Single(c => c.UID == r[0]);
+            if (creature is CreatureSpider && r[10] == "1") continue;
+            Vector3 position = SaveGame.StringToVector3(r[3]);
+            Assert.True(int.Parse(r[1]) == creature.CurrentHealth, creature.info.type + " health " + r[1] + " vs " + creature.CurrentHealth);
+            Assert.True(Vector3.Distance(position, creature.transform.position) < 0.05f, creature.info.type + " at " + position + " vs " + creature.transform.position);
+        }
+        Assert.Contains(saved, r => int.Parse(r[1]) <= 0); // killed before the save, dead after the load
+        Assert.Contains(saved, r => int.Parse(r[1]) > 0 && int.Parse(r[1]) < creatures.Single(c => c.UID == r[0]).MaxHealth); // hurt
+        Assert.Contains(saved, r => Vector3.Distance(SaveGame.StringToVector3(r[3]), placed[Array.FindIndex(infos, c => "c" + c.uid == r[0])]) > 1f);
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+// Issue 14, the world's own creatures: the enslaved rat the player frees and rides (VehicleController), the crow, the dopefish.
+public class WorldCreatureTests
+{
+    const string ToLevel = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Normal\nwait 7\n";
+
+    // A 9×9 floor walled round at ±5 (tiles), the player start at the centre facing +z, then the given records.
+    static string Play(string script, out string dir, params string[] records)
+    {
+        var map = new StringBuilder("w\nTest Room|x|Tester|0|1|0|0|0|180|0|0|2|\n");
+        for (int x = -5; x <= 5; x++)
+            for (int z = -5; z <= 5; z++)
+                map.Append(Math.Abs(x) == 5 || Math.Abs(z) == 5 ? $"t|3|0|0|{x}|0|{z}|0||\n" : $"t|3|3|0|{x}|0|{z}|0||\n");
+        map.Append("a|1|start|0|0|0|0||0|0|0||0|\n");
+        foreach (string record in records) map.Append(record).Append('\n');
+        return HostRun.Run(ToLevel + script, out dir, data =>
+        {
+            string mod = Path.Combine(data, "modio", "installed", "1");
+            Directory.CreateDirectory(mod);
+            File.WriteAllText(Path.Combine(mod, "adventure.def"), "Creatures:Tester:0:1\nroom.map\nA test room.\n");
+            File.WriteAllText(Path.Combine(mod, "room.map"), map.ToString());
+        });
+    }
+
+    [Fact]
+    public void TheEnslavedRatIsFreedRiddenForwardAndLeft()
+    {
+        // the rat on the tile ahead: E frees it, E mounts it, it bites, W rides it on, E gets off behind it
+        // and two crows (decor 9): one beside the start flies off from the player at once and is gone, one in a far corner stays
+        string text = Play("key E\nwait 0.5\nshow\nkey E\nwait 1.5\nshow\nkey Mouse0\nhold W 1\nkey E\nwait 2\nshow\n", out _, "a|63|rat|0|0|0|100||0|0|0||0|",
+            "d|9|crow1|0|-150|0|0|0|", "d|9|crow2|0|400|0|-400|0|");
+        string[] shows = text.Split("[scene] ");
+        var rat = UnityEngine.Object.FindObjectOfType<EnslavedRat>();
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelActionName: Mount", shows[^3]);
+        Assert.DoesNotContain("labelActionName", shows[^2]); // riding: the player is off, the rat's controller on
+        Assert.Contains("[text] labelActionName: Mount", shows[^1]);
+        Assert.True(rat.transform.position.z > 3f, "the ridden rat carried the player on: " + rat.transform.position);
+        Assert.True(Level.Player1.gameObject.activeSelf && !Level.VehicleController.gameObject.activeSelf);
+        Assert.True(Vector3.Distance(Level.Player1.transform.position, rat.transform.position) < 1f, "got off beside it: " + Level.Player1.transform.position);
+        Assert.True(Assert.Single(UnityEngine.Object.FindObjectsOfType<Crow>()).transform.position.x > 3f); // the far one
+    }
+
+    // The dopefish (actor 56) ahead sees the player, swims up and swallows the player (the player off, the camera its own).
+    [Fact]
+    public void TheDopefishSwimsUpAndSwallowsThePlayer()
+    {
+        string text = Play("wait 3\n", out _, "a|56|fish|2|0|0|400||0|0|0||0|");
+
+        Assert.DoesNotContain("Exception", text);
+        var fish = UnityEngine.Object.FindObjectOfType<Dopefish>();
+        Assert.False(Level.Player1.gameObject.activeSelf);
+        Assert.Equal(fish.transform, Camera.main.transform.parent);
+        Assert.True(fish.transform.position.z < 3f, "it swam up: " + fish.transform.position);
+    }
+}
