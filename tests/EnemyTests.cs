@@ -67,4 +67,46 @@ public class EnemyTests
         Assert.DoesNotContain("Invalid weapon", text);
         Assert.DoesNotContain("Exception", text);
     }
+    // Ranged creatures, each placed in its own walled corridor (x = 3, 6, 9..., z -1..6) of a custom adventure, 3 tiles from its
+    // mouth: the player, healed by a potion and moved to each corridor's mouth facing it, is hurt by its shots (god mode off 3 s),
+    // then walks in swinging the mace (its wide alternative swing, with the mana /giveall gives) and walks the corridor over its loot.
+    static System.Action<string> Corridors(string[] types) => data =>
+    {
+        var map = new System.Text.StringBuilder("w\nCorridors|x|Tester|0|1|0|0|0|120|0|0|2|\n");
+        for (int x = -1; x <= 3 * types.Length + 1; x++)
+            for (int z = -2; z <= 7; z++) map.Append($"t|3|{(x % 3 == 0 && x >= 0 && z >= -1 && z <= 6 ? 3 : 0)}|0|{x}|0|{z}|0||\n");
+        map.Append("a|1|start|0|0|0|0||0|0|0||0|\n"); // in a corridor of its own, with a health potion for each fight
+        for (int i = 0; i < types.Length; i++) map.Append($"l|1|h{i}|0|0|{200 * i + 200}|0|\n");
+        for (int i = 0; i < types.Length; i++)
+            map.Append($"e|{(int)System.Enum.Parse<CreatureType>(types[i])}|c{i}|2|{300 * i + 300}|0|400|0|0|\n");
+        string mod = Path.Combine(data, "modio", "installed", "1");
+        Directory.CreateDirectory(mod);
+        File.WriteAllText(Path.Combine(mod, "adventure.def"), "Hall:Tester:0:1\nhall.map\nA test hall.\n");
+        File.WriteAllText(Path.Combine(mod, "hall.map"), map.ToString());
+    };
+
+    static string Corridor(int i) => Console($"/player move 0 {2 * i + 2}") + Console($"/player move {3 * i + 3} 1") + "wait 0.3\n"
+        + Console("/wizgod") + "wait 3\nshow\n" + Console("/wizgod")
+        + string.Concat(Enumerable.Repeat("hold W 0.2\nhold Mouse1 0.5\nwait 0.6\n", 6)) + Console($"/player move {3 * i + 3} 1") + "hold W 1.5\nshow\n";
+
+    [Theory]
+    [InlineData("goblinCaster", "skeletonArcher")]
+    [InlineData("eyeOfChaos", "tentacle")]
+    public void RangedCreaturesPlacedInAMapShootThePlayerAndDieToTheMace(params string[] types)
+    {
+        string text = HostRun.Run(ToHall + Console("/wizgod") + Console("/giveall") + "show\n" + string.Concat(types.Select((t, i) => Corridor(i))), out _, Corridors(types));
+
+        Assert.DoesNotContain("Exception", text);
+        int[] health = Regex.Matches(text, @"labelHealth: (-?\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        int[] gold = Regex.Matches(text, @"labelGold: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        var creatures = Object.FindObjectsOfType<Creature>(true).Where(c => !(c is PlayerController) && !(c is VehicleController)).ToArray();
+        string state = string.Join(", ", creatures.Select(c => c.name + " " + c.CurrentHealth + " " + c.transform.position))
+            + "; health " + string.Join(",", health) + "; gold " + string.Join(",", gold);
+        for (int i = 0; i < types.Length; i++)
+        {
+            Assert.True(health[2 * i + 1] < health[0], types[i] + " hurts the player: " + state); // healed to full before each
+            Assert.True(gold[2 * i + 2] > gold[2 * i + 1], types[i] + " dies and drops gold: " + state);
+        }
+        Assert.Equal(types.Length, Level.EnemiesKilled);
+    }
 }
