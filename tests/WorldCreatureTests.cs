@@ -48,6 +48,16 @@ public class WorldCreatureTests
         Assert.True(Assert.Single(UnityEngine.Object.FindObjectsOfType<Crow>()).transform.position.x > 3f); // the far one
     }
 
+    [Fact]
+    public void TheRiddenRatLeapsForward()
+    {
+        // mounted, the right button held charges the leap, let go it leaps up to 3 m on
+        string text = Play("key E\nkey E\nwait 1.5\ndown Mouse1\nwait 0.7\nup Mouse1\nwait 1\nkey E\nwait 2\n", out _, "a|63|rat|0|0|0|100||0|0|0||0|");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.True(UnityEngine.Object.FindObjectOfType<EnslavedRat>().transform.position.z > 3f);
+    }
+
     // The dopefish (actor 56) ahead sees the player, swims up and swallows the player (the player off, the camera its own).
     [Fact]
     public void TheDopefishSwimsUpAndSwallowsThePlayer()
