@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine.AI (AIModule) and Unity.AI.Navigation: a NavMeshAgent that walks straight to its destination; straight-line NavMesh queries; build data kept as plain state.
+// Stand-in for UnityEngine.AI (AIModule) and Unity.AI.Navigation: paths go straight where no static solid collider is in the way, else
+// round it over a grid of one-unit cells (a partial path to the nearest cell reached when the target cannot be); a NavMeshAgent walks
+// its path's corners; build data kept as plain state.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -74,9 +76,62 @@ namespace UnityEngine.AI
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            path.points = new[] { sourcePosition, targetPosition };
             path.status = NavMeshPathStatus.PathComplete;
+            if (!Blocked(sourcePosition, targetPosition)) { path.points = new[] { sourcePosition, targetPosition }; return true; }
+            // A* over the cells round the source (8 neighbours, a few hundred cells; a step is open when no static solid lies between the centres).
+            float y = sourcePosition.y;
+            Vector3 Center(Vector2Int c) => new Vector3(c.x, y, c.y);
+            Vector2Int start = new Vector2Int(Mathf.RoundToInt(sourcePosition.x), Mathf.RoundToInt(sourcePosition.z));
+            Vector2Int goal = new Vector2Int(Mathf.RoundToInt(targetPosition.x), Mathf.RoundToInt(targetPosition.z));
+            var from = new Dictionary<Vector2Int, Vector2Int> { [start] = start };
+            var cost = new Dictionary<Vector2Int, float> { [start] = 0f };
+            var open = new List<Vector2Int> { start };
+            Vector2Int best = start;
+            while (open.Count > 0 && cost.Count < 600)
+            {
+                open.Sort((a, b) => (cost[a] + Vector2Int.Distance(a, goal)).CompareTo(cost[b] + Vector2Int.Distance(b, goal)));
+                Vector2Int cell = open[0];
+                open.RemoveAt(0);
+                if (Vector2Int.Distance(cell, goal) < Vector2Int.Distance(best, goal)) best = cell;
+                if (cell == goal) break;
+                for (int dx = -1; dx <= 1; dx++)
+                    for (int dz = -1; dz <= 1; dz++)
+                    {
+                        Vector2Int next = new Vector2Int(cell.x + dx, cell.y + dz);
+                        float c = cost[cell] + Mathf.Sqrt(dx * dx + dz * dz);
+                        if ((dx == 0 && dz == 0) || (cost.TryGetValue(next, out float old) && old <= c) || Blocked(Center(cell), Center(next))) continue;
+                        cost[next] = c; from[next] = cell;
+                        if (!open.Contains(next)) open.Add(next);
+                    }
+            }
+            var cells = new List<Vector3>();
+            for (Vector2Int c = best; c != start; c = from[c]) cells.Insert(0, Center(c));
+            bool reached = best == goal && !Blocked(Center(goal), targetPosition);
+            if (reached) cells.Add(targetPosition);
+            else path.status = NavMeshPathStatus.PathPartial;
+            // Corners: from each corner, the farthest cell seen in a straight line.
+            var corners = new List<Vector3> { sourcePosition };
+            for (int i = -1; i < cells.Count - 1;)
+            {
+                int j = cells.Count - 1;
+                while (j > i + 1 && Blocked(i < 0 ? sourcePosition : cells[i], cells[j])) j--;
+                corners.Add(cells[j]);
+                i = j;
+            }
+            path.points = corners.ToArray();
             return true;
+        }
+
+        // A static solid (not under an agent, a character controller or a rigidbody; not a trigger) between two points, half a unit over them.
+        internal static bool Blocked(Vector3 a, Vector3 b)
+        {
+            Vector3 d = b - a;
+            float length = d.magnitude;
+            if (length < 1e-4f) return false;
+            foreach (RaycastHit hit in Physics.RaycastAll(a + Vector3.up * 0.5f, d / length, length, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+                if (hit.collider.GetComponentInParent<NavMeshAgent>() == null && hit.collider.GetComponentInParent<CharacterController>() == null
+                    && hit.collider.attachedRigidbody == null) return true;
+            return false;
         }
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
@@ -125,12 +180,22 @@ namespace UnityEngine.AI
         public Vector3 velocity { get; set; }
 
         readonly NavMeshPath current = new NavMeshPath();
-        Vector3 target;
+        int corner;
+        Vector3 target => current.points[current.points.Length - 1];
 
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy;
         public bool hasPath { get; private set; }
         public NavMeshPathStatus pathStatus => hasPath ? current.status : NavMeshPathStatus.PathComplete;
-        public float remainingDistance => hasPath ? Vector3.Distance(transform.position, target) : 0f;
+        public float remainingDistance
+        {
+            get
+            {
+                if (!hasPath) return 0f;
+                float d = Vector3.Distance(transform.position, current.points[corner]);
+                for (int i = corner + 1; i < current.points.Length; i++) d += Vector3.Distance(current.points[i - 1], current.points[i]);
+                return d;
+            }
+        }
 
         public NavMeshPath path
         {
@@ -148,7 +213,7 @@ namespace UnityEngine.AI
         {
             if (!isOnNavMesh) return false;
             NavMesh.CalculatePath(transform.position, target, areaMask, current);
-            this.target = target;
+            corner = 1;
             hasPath = true;
             return true;
         }
@@ -158,37 +223,39 @@ namespace UnityEngine.AI
             if (!isOnNavMesh || path == null || path.points.Length == 0) return false;
             current.points = path.corners;
             current.status = path.status;
-            target = current.points[current.points.Length - 1];
+            corner = current.points.Length > 1 ? 1 : 0;
             hasPath = true;
             return true;
         }
 
-        // The navmesh ends at the level's fixed solid colliders (walls, doors, props): a straight walk stops before one.
-        static bool Blocked(Vector3 pos, Vector3 dir, float distance)
+        // A disabled agent leaves the navigation mesh: its path is dropped and it is no longer stopped.
+        void OnDisable()
         {
-            foreach (RaycastHit hit in Physics.RaycastAll(pos + Vector3.up * 0.5f, dir, distance, Physics.AllLayers, QueryTriggerInteraction.Ignore))
-                if (hit.collider.attachedRigidbody == null && hit.collider.GetComponentInParent<NavMeshAgent>() == null
-                    && hit.collider.GetComponentInParent<CharacterController>() == null) return true;
-            return false;
+            hasPath = isStopped = false;
+            current.ClearCorners();
         }
 
-        // Called once a frame by the frame loop (Unity moves agents itself): a straight walk at `speed`.
+        // Called once a frame by the frame loop (Unity moves agents itself): a walk at `speed` from corner to corner of the path,
+        // stopping `stoppingDistance` short of its end.
         public void Update()
         {
             if (!isOnNavMesh || !hasPath || isStopped) { velocity = Vector3.zero; return; }
             float dt = Time.deltaTime;
             Vector3 pos = transform.position;
-            Vector3 to = target - pos;
-            float dist = to.magnitude;
-            if (dist <= Mathf.Max(stoppingDistance, 0.001f))
+            while (corner < current.points.Length - 1 && Vector3.Distance(pos, current.points[corner]) <= 0.001f) corner++;
+            float remaining = remainingDistance;
+            if (remaining <= Mathf.Max(stoppingDistance, 0.001f))
             {
                 velocity = Vector3.zero;
-                if (dist <= 0.001f) { hasPath = false; current.ClearCorners(); }
+                if (remaining <= 0.001f) { hasPath = false; current.ClearCorners(); }
                 return;
             }
-            float step = Mathf.Min(speed * dt, dist - Mathf.Min(stoppingDistance, dist));
+            Vector3 to = current.points[corner] - pos;
+            float dist = to.magnitude;
+            float step = Mathf.Min(speed * dt, dist, remaining - Mathf.Min(stoppingDistance, remaining));
             Vector3 dir = to / dist;
-            if (Blocked(pos, dir, step + radius)) { velocity = Vector3.zero; hasPath = false; current.ClearCorners(); return; }
+            // The navmesh ends at the level's fixed solid colliders (walls, doors, props): a walk stops before one.
+            if (NavMesh.Blocked(pos, pos + dir * (step + radius))) { velocity = Vector3.zero; hasPath = false; current.ClearCorners(); return; }
             velocity = dt > 0f ? dir * (step / dt) : Vector3.zero;
             if (updatePosition) transform.position = pos + dir * step;
             Vector3 flat = new Vector3(dir.x, 0f, dir.z);
