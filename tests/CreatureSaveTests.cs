@@ -26,12 +26,12 @@ public class CreatureSaveTests
     const string ToRoom = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Easy\nwait 3\n";
     const string Swings = "key Mouse0\nwait 0.6\nkey Mouse0\nwait 0.6\n";
 
-    // Every creature type of the bank but the boss (the warlord's fight turns saving off) on a ring of 2 m round the player, who
+    // Every creature type of the bank but the warlord and the baron (their fights turn saving off) on a ring of 2 m round the player, who
     // is unhurt (god mode) and swings the mace; a quick save, more swings, a quick load, and the pause menu as soon as it is done.
     [Fact]
     public void QuickLoadInAFightRestoresEachCreaturesHealthAndPosition()
     {
-        var infos = Resources.Load<EntitiesBank>("Entities Bank").creatures.Where(c => c.type != CreatureType.goblinWarlord).ToArray();
+        var infos = Resources.Load<EntitiesBank>("Entities Bank").creatures.Where(c => c.type != CreatureType.goblinWarlord && c.type != CreatureType.baron).ToArray();
         var placed = infos.Select((c, i) => new Vector3((int)(200 * Math.Sin(i * 2 * Math.PI / infos.Length)), 0, (int)(200 * Math.Cos(i * 2 * Math.PI / infos.Length))) / 100f).ToArray();
         var records = infos.Select((c, i) => $"e|{c.uid}|c{c.uid}|2|{placed[i].x * 100}|0|{placed[i].z * 100}|0|0|").ToArray();
         string text = HostRun.Run(ToRoom + "key BackQuote\ntype /wizgod\nkey BackQuote\nwait 3\n" + Swings + "key F5\nwait 1\n" + Swings
