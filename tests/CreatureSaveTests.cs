@@ -33,15 +33,18 @@ public class CreatureSaveTests
     {
         var infos = Resources.Load<EntitiesBank>("Entities Bank").creatures.Where(c => c.type != CreatureType.goblinWarlord && c.type != CreatureType.baron).ToArray();
         var placed = infos.Select((c, i) => new Vector3((int)(200 * Math.Sin(i * 2 * Math.PI / infos.Length)), 0, (int)(200 * Math.Cos(i * 2 * Math.PI / infos.Length))) / 100f).ToArray();
-        var records = infos.Select((c, i) => $"e|{c.uid}|c{c.uid}|2|{placed[i].x * 100}|0|{placed[i].z * 100}|0|0|").ToArray();
+        var records = infos.Select((c, i) => $"e|{c.uid}|c{c.uid}|2|{placed[i].x * 100}|0|{placed[i].z * 100}|0|0|")
+            .Append("d|9|crow|0|0|0|-120|0|").ToArray(); // a crow the player scares off at once: saved as flown, it is gone after the load
         string text = HostRun.Run(ToRoom + "key BackQuote\ntype /wizgod\nkey BackQuote\nwait 3\n" + Swings + "key F5\nwait 1\n" + Swings
             + "key F6\nwait 0.9\nkey Escape\nwait 0.5\n", out string dir, d => RoomAdventure(d, records));
         // line 7 of the save: the changed saveables, a creature's as uid=health=alarmed=x*y*z=...
-        var saved = File.ReadAllLines(Path.Combine(dir, "Saves", "quick.sav"))[6].Split(':').Select(r => r.Split('=')).Where(r => r[0].StartsWith("c")).ToArray();
+        var saved = File.ReadAllLines(Path.Combine(dir, "Saves", "quick.sav"))[6].Split(':').Select(r => r.Split('='))
+            .Where(r => infos.Any(c => "c" + c.uid == r[0])).ToArray();
         var creatures = UnityEngine.Object.FindObjectsOfType<Creature>(true);
 
         Assert.DoesNotContain("Exception", text);
         Assert.False(SaveGame.Loading);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Crow>());
         Assert.True(saved.Length >= 15, "creatures alarmed and saved: " + string.Join(" ", saved.Select(r => r[0])));
         // left out: a spider saved mid-leap (its leap's start and target are not saved, so it ends its leap at the origin: a fault left)
         foreach (var r in saved)
