@@ -94,6 +94,7 @@ public class EnemyTests
     [InlineData("eyeOfChaos", "tentacle")]
     public void RangedCreaturesPlacedInAMapShootThePlayerAndDieToTheMace(params string[] types)
     {
+        Random.InitState(1); // the fights the same each run (a creature may otherwise slip behind the player)
         string text = HostRun.Run(ToHall + Console("/wizgod") + Console("/giveall") + "show\n" + string.Concat(types.Select((t, i) => Corridor(i))), out _, Corridors(types));
 
         Assert.DoesNotContain("Exception", text);
