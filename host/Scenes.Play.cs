@@ -31,7 +31,7 @@ public static partial class Scenes
     }
 
     // The ridden rat (EnslavedRat.Use → VehicleController.RideIt): inactive until ridden, as the scene holds it. On its root the body
-    // that walks (the player rides as its child), its PlayerInput (Level.LockAllGameplayInput looks there) and bite; its own camera and fader.
+    // that walks (the player rides as its child), its PlayerInput (Level.LockAllGameplayInput looks there) and moves; its own camera and fader.
     static void RatMount(VehicleController vehicle)
     {
         var go = vehicle.gameObject;
@@ -51,7 +51,14 @@ public static partial class Scenes
         camera.tag = "MainCamera"; // the main camera while riding (the player's is off)
         vehicle.fader = camera.AddComponent<CameraFader>();
         Object.DestroyImmediate(vehicle.animator.gameObject);
-        vehicle.animator = Animation(go, "attack", 0.4f, (0.2f, "Event_OnAttack"), (0.35f, "Event_OnAttackEnd")); // its bite
+        // its bite, and its leap: the charge held ("charging") makes it ready, let go it leaps
+        var animator = vehicle.animator = Animation(go, "idle", 1f);
+        var charge = Clip("charge", 0.5f, (0.45f, "Event_LeapReady"));
+        charge.wrapMode = WrapMode.ClampForever;
+        animator.runtimeAnimatorController.animationClips = new[] { animator.runtimeAnimatorController.animationClips[0],
+            Clip("attack", 0.4f, (0.2f, "Event_OnAttack"), (0.35f, "Event_OnAttackEnd")), charge, Clip("leap", 0.4f) };
+        animator.runtimeAnimatorController.transitions = new[] { new AnimatorTransition { from = "idle", to = "charge", parameter = "charging" },
+            new AnimatorTransition { from = "charge", to = "idle", parameter = "charging", value = 0 } };
         Set(vehicle, "info", Resources.Load<CreatureInfo>("Entities/Rat Mount"));
         Object.FindObjectOfType<Level>().vehicleController = vehicle;
         go.SetActive(false);

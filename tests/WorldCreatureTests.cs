@@ -49,14 +49,16 @@ public class WorldCreatureTests
     }
 
     [Fact]
-    public void TheRiddenRatKilledLeavesThePlayerBesideIt()
+    public void TheRiddenRatLeapsForwardAndKilledLeavesThePlayerBesideIt()
     {
-        // mounted, a deadly hit (the console's /player kill) goes to the ridden rat: it dies, the player is put down unhurt
-        // and the dead rat offers no mount
-        string text = Play("key E\nkey E\nwait 1.5\nkey BackQuote\ntype /player kill\nkey BackQuote\nwait 3\nshow\n",
+        // mounted, the right button held charges the leap, let go it leaps up to 3 m on; then a deadly hit (the console's
+        // /player kill) goes to the ridden rat: it dies, the player is put down unhurt and the dead rat offers no mount
+        string text = Play("key E\nkey E\nwait 1.5\ndown Mouse1\nwait 0.7\nup Mouse1\nwait 1\n" + "key BackQuote\ntype /player kill\nkey BackQuote\nwait 3\nshow\n",
             out _, "a|63|rat|0|0|0|100||0|0|0||0|");
+        var rat = UnityEngine.Object.FindObjectOfType<EnslavedRat>();
 
         Assert.DoesNotContain("Exception", text);
+        Assert.True(rat.transform.position.z > 3f, "it leapt: " + rat.transform.position);
         Assert.True(Level.Player1.gameObject.activeSelf && Level.Player1.transform.parent == null && !Level.VehicleController.gameObject.activeSelf);
         Assert.Equal(10, Level.Player1.CurrentHealth);
         Assert.DoesNotContain("labelActionName", text.Substring(text.LastIndexOf("[scene]")));
