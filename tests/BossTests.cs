@@ -15,15 +15,12 @@ public class BossTests
             for (int z = -4; z <= 22; z++) map.Append($"t|3|{(System.Math.Abs(x) == w + 1 || z == -4 || z == 22 ? 0 : 3)}|0|{x}|0|{z}|0||\n");
         map.Append("a|1|start|0|0|0|0||0|0|0||0|\n");
         foreach (string e in entities) map.Append(e + "\n");
-        string mod = Path.Combine(data, "modio", "installed", "1");
-        Directory.CreateDirectory(mod);
-        File.WriteAllText(Path.Combine(mod, "adventure.def"), "Hall:Tester:0:1\nhall.map\nA test hall.\n");
-        File.WriteAllText(Path.Combine(mod, "hall.map"), map.ToString());
+        EnemyTests.Install(data, map.ToString());
     }
 
-    const string ToHall = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Easy\nwait 7\n";
+    const string ToHall = EnemyTests.ToHall;
 
-    static string Console(string command) => "key BackQuote\ntype " + command + "\nkey BackQuote\n";
+    static string Console(string command) => EnemyTests.Console(command);
 
     // Extra health, armor and extra armor under the player's first step: 20 health and 20 armor for the fight.
     static readonly string[] Supplies = { "l|17|hp|0|0|60|0|", "l|18|ar|0|0|80|0|", "l|5|ax|0|0|100|0|" };

@@ -15,15 +15,21 @@ public class EnemyTests
         for (int x = -5; x <= 5; x++)
             for (int z = -3; z <= 15; z++) map.Append($"t|3|{(System.Math.Abs(x) == 5 || z == -3 || z == 15 ? 0 : 3)}|0|{x}|0|{z}|0||\n");
         map.Append("a|1|start|0|0|0|0||0|0|0||0|\n");
+        Install(data, map.ToString());
+    }
+
+    // The map as the one map of an installed custom adventure.
+    internal static void Install(string data, string map)
+    {
         string mod = Path.Combine(data, "modio", "installed", "1");
         Directory.CreateDirectory(mod);
         File.WriteAllText(Path.Combine(mod, "adventure.def"), "Hall:Tester:0:1\nhall.map\nA test hall.\n");
-        File.WriteAllText(Path.Combine(mod, "hall.map"), map.ToString());
+        File.WriteAllText(Path.Combine(mod, "hall.map"), map);
     }
 
-    const string ToHall = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Easy\nwait 7\n";
+    internal const string ToHall = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Easy\nwait 7\n";
 
-    static string Console(string command) => "key BackQuote\ntype " + command + "\nkey BackQuote\n";
+    internal static string Console(string command) => "key BackQuote\ntype " + command + "\nkey BackQuote\n";
 
     // God mode off a moment after it spawns (show: the player hurt), on again while the mace kills it; a step forward and
     // back picks up its loot (show).
@@ -79,10 +85,7 @@ public class EnemyTests
         for (int i = 0; i < types.Length; i++) map.Append($"l|1|h{i}|0|0|{200 * i + 200}|0|\n");
         for (int i = 0; i < types.Length; i++)
             map.Append($"e|{(int)System.Enum.Parse<CreatureType>(types[i])}|c{i}|2|{300 * i + 300}|0|400|0|0|\n");
-        string mod = Path.Combine(data, "modio", "installed", "1");
-        Directory.CreateDirectory(mod);
-        File.WriteAllText(Path.Combine(mod, "adventure.def"), "Hall:Tester:0:1\nhall.map\nA test hall.\n");
-        File.WriteAllText(Path.Combine(mod, "hall.map"), map.ToString());
+        Install(data, map.ToString());
     };
 
     static string Corridor(int i) => Console($"/player move 0 {2 * i + 2}") + Console($"/player move {3 * i + 3} 1") + "wait 0.3\n"

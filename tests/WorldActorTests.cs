@@ -11,7 +11,7 @@ public class WorldActorTests
     const string ToLevel = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Normal\nwait 7\n";
 
     // A 9×9 floor walled round at ±5 (tiles), the player start at the centre facing +z, then the given records.
-    static string Room(params string[] records)
+    internal static string Room(params string[] records)
     {
         var map = new StringBuilder("w\nTest Room|x|Tester|0|1|0|0|0|180|0|0|2|\n");
         for (int x = -5; x <= 5; x++)
@@ -23,7 +23,7 @@ public class WorldActorTests
     }
 
     // Plays the map from the program's start; the script runs once the level has begun.
-    static string Play(string map, string script, out string dir)
+    internal static string Play(string map, string script, out string dir)
     {
         return HostRun.Run(ToLevel + script, out dir, data =>
         {

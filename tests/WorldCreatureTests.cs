@@ -8,25 +8,8 @@ using Xunit;
 // Issue 14, the world's own creatures: the enslaved rat the player frees and rides (VehicleController), the crow, the dopefish.
 public class WorldCreatureTests
 {
-    const string ToLevel = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Normal\nwait 7\n";
-
     // A 9×9 floor walled round at ±5 (tiles), the player start at the centre facing +z, then the given records.
-    static string Play(string script, out string dir, params string[] records)
-    {
-        var map = new StringBuilder("w\nTest Room|x|Tester|0|1|0|0|0|180|0|0|2|\n");
-        for (int x = -5; x <= 5; x++)
-            for (int z = -5; z <= 5; z++)
-                map.Append(Math.Abs(x) == 5 || Math.Abs(z) == 5 ? $"t|3|0|0|{x}|0|{z}|0||\n" : $"t|3|3|0|{x}|0|{z}|0||\n");
-        map.Append("a|1|start|0|0|0|0||0|0|0||0|\n");
-        foreach (string record in records) map.Append(record).Append('\n');
-        return HostRun.Run(ToLevel + script, out dir, data =>
-        {
-            string mod = Path.Combine(data, "modio", "installed", "1");
-            Directory.CreateDirectory(mod);
-            File.WriteAllText(Path.Combine(mod, "adventure.def"), "Creatures:Tester:0:1\nroom.map\nA test room.\n");
-            File.WriteAllText(Path.Combine(mod, "room.map"), map.ToString());
-        });
-    }
+    static string Play(string script, out string dir, params string[] records) => WorldActorTests.Play(WorldActorTests.Room(records), script, out dir);
 
     [Fact]
     public void TheEnslavedRatIsFreedRiddenForwardAndLeft()
