@@ -137,6 +137,7 @@ public class ArsenalTests
     [InlineData(49, AmmoType.magicOrbs, "key Q\nwait 0.3\nkey G\nwait 3\n", "l|22|rune|-300|0|570|0|")]
     public void EachWeaponPickedUpFromTheFloorKillsARatAndSpendsItsAmmo(int pickup, AmmoType ammo, string attack, string more = null)
     {
+        UnityEngine.Random.InitState(1); // the same each run (the frostweaver's few shards froze the rat by chance)
         string text = Play("key BackQuote\ntype /wizgod\nkey BackQuote\nhold W 0.4\nwait 1\n" + attack + "wait 0.5\nshow\n",
             new[] { Pickup(pickup, 6), "e|3|rat|0|-300|0|-200|0|0|", more }.Where(e => e != null).ToArray());
 
