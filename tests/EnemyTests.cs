@@ -57,7 +57,8 @@ public class EnemyTests
     [InlineData("ogre", "goblinBerserker")]
     [InlineData("undead", "skeletonSwordsman")]
     [InlineData("bogBeast", "spiderMelee")]
-    public void MeleeCreaturesHurtThePlayerAndDieToTheMace(string first, string second) => AssertFights(new[] { first, second });
+    [InlineData("banshee")]
+    public void MeleeCreaturesHurtThePlayerAndDieToTheMace(params string[] types) => AssertFights(types);
 
     [Fact]
     public void ConsoleSpawnsEveryCreatureTypeOfTheBankAndTheyRunTogether()
@@ -95,6 +96,7 @@ public class EnemyTests
     [Theory]
     [InlineData("goblinCaster", "skeletonArcher")]
     [InlineData("eyeOfChaos", "tentacle")]
+    [InlineData("cultist")]
     public void RangedCreaturesPlacedInAMapShootThePlayerAndDieToTheMace(params string[] types)
     {
         Random.InitState(1); // the fights the same each run (a creature may otherwise slip behind the player)
