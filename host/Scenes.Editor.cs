@@ -213,7 +213,7 @@ public static partial class Scenes
             vertices[side * 4 + 1] = c + (-right - up) * 0.5f;
             vertices[side * 4 + 2] = c + (right + up) * 0.5f;
             vertices[side * 4 + 3] = c + (-right + up) * 0.5f;
-            int[] quad = { 0, 1, 2, 2, 1, 3 };
+            int[] quad = { 0, 2, 1, 2, 3, 1 }; // clockwise seen from outside: the front faces, which queries hit
             for (int i = 0; i < 6; i++) triangles[side * 6 + i] = side * 4 + quad[i];
         }
         filter.sharedMesh = new Mesh { name = name, vertices = vertices, uv = new Vector2[24], triangles = triangles };

@@ -99,10 +99,15 @@ public static partial class Scenes
         loader.containerWater = Root("-- Water --").transform;
         loader.shapeWall = Shape("Shapes/Wall"); // with its model's mesh (Scenes.Editor.cs), which SetTile reads and the merge joins
         loader.shapeFloor = Shape("Shapes/Floor", -0.5f);
-        // The merged meshes: one object per surface kind, each with the collider the merge gives its mesh.
+        // The merged meshes: one object per surface kind, each with the collider the merge gives its mesh. The solid ones lie on the
+        // Wall layer, where the code looks for walls, floors and ceilings (Game Defines layers.wall: GravityObject, Boulder, sticky objects).
         foreach (var field in new[] { "meshFloor", "meshWalls", "meshCeiling", "meshWater", "meshWaterLight", "meshWaterSewage",
             "meshWaterLava", "meshWaterBlood", "meshWaterGore", "meshFence" })
-            Set(loader, field, Child(loader.transform, field, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider)).GetComponent<MeshFilter>());
+        {
+            var mesh = Child(loader.transform, field, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
+            if (!field.StartsWith("meshWater")) mesh.layer = LayerMask.NameToLayer("Wall");
+            Set(loader, field, mesh.GetComponent<MeshFilter>());
+        }
 
         // The systems the player and the loader reach, made before the player (the HUD starts first: its consumable selector makes its
         // entries before the player selects one); a game scene adds its screens (their own references are blank-filled).

@@ -60,6 +60,26 @@ public class EnemyTests
     [InlineData("banshee")]
     public void MeleeCreaturesHurtThePlayerAndDieToTheMace(params string[] types) => AssertFights(types);
 
+    // The oozeling bursts beside the player (its blast hurts, its coins drop); the chaos hive stays put and shoots, then, struck by the
+    // mace, falls off and bursts on the floor (a death by the fall drops no loot).
+    [Fact]
+    public void OozelingBurstsAtThePlayerAndTheChaosHiveShootsThenFallsToTheMace()
+    {
+        Random.InitState(1);
+        string text = HostRun.Run(ToHall + Console("/wizgod") + "show\n" + Console("/spawn creature oozeling") + "wait 0.3\n" + Console("/wizgod")
+            + "wait 1.5\nshow\n" + Console("/wizgod") + "wait 2.5\nhold W 1.2\nshow\n" + Console("/spawn creature chaosHive") + Console("/wizgod") + "wait 2.5\nshow\n"
+            + Console("/wizgod") + "hold W 1\n" + string.Concat(Enumerable.Repeat("key Mouse0\nwait 0.6\n", 9)), out _, HallAdventure);
+
+        Assert.DoesNotContain("Exception", text);
+        int[] health = Regex.Matches(text, @"labelHealth: (-?\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        int[] gold = Regex.Matches(text, @"labelGold: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        Assert.True(health[1] < health[0] && health[3] < health[2], "both hurt the player: " + string.Join(",", health));
+        Assert.True(gold[2] > gold[1], "the oozeling drops gold: " + string.Join(",", gold));
+        var creatures = Object.FindObjectsOfType<Creature>(true).Where(c => !(c is PlayerController) && !(c is VehicleController)).ToArray();
+        Assert.All(creatures, c => Assert.False(c.Alive, c.name + " dead, health " + c.CurrentHealth + " at " + c.transform.position));
+        Assert.Equal(2, Level.EnemiesKilled);
+    }
+
     [Fact]
     public void ConsoleSpawnsEveryCreatureTypeOfTheBankAndTheyRunTogether()
     {

@@ -249,6 +249,7 @@ namespace UnityEngine
             for (int i = 0; i + 2 < tris.Length; i += 3)
             {
                 Vector3 a = worldVerts[tris[i]], b = worldVerts[tris[i + 1]], c = worldVerts[tris[i + 2]];
+                if (!Physics.queriesHitBackfaces && Vector3.Dot(Vector3.Cross(b - a, c - a), d) > 0f) continue; // its back face
                 if (PhysicsMath.RayTriangle(o, d, a, b, c, out float ti) && ti < t && ti <= maxDistance)
                 {
                     t = ti; triangle = i / 3;

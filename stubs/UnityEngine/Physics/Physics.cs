@@ -43,6 +43,7 @@ namespace UnityEngine
         public const int AllLayers = ~0;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers = true;
+        public static bool queriesHitBackfaces = false; // as Unity: a query passes through a mesh triangle seen from behind
 
         // The project's layer collision matrix (its Physics settings): pairs of layers that pass through each other.
         static readonly bool[,] ignoredLayers = new bool[32, 32];
