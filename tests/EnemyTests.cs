@@ -135,4 +135,19 @@ public class EnemyTests
         }
         Assert.Equal(types.Length, Level.EnemiesKilled);
     }
+
+    // The bonus pigglet (no attack: ENTITIES.md §1), placed in a corridor, dies to the mace, counts a kill and drops its gold (its own
+    // dropOnDeath and its CreatureInfo's), picked up as the player walks the corridor.
+    [Fact]
+    public void TheBonusPiggletPlacedInAMapDiesToTheMaceAndDropsItsLoot()
+    {
+        Random.InitState(1);
+        string text = HostRun.Run(ToHall + Console("/wizgod") + Console("/giveall") + "show\n" + Corridor(0), out _, Corridors(new[] { "bonusPigglet" }));
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.False(Object.FindObjectOfType<CreaturePigglet>(true).Alive);
+        Assert.Equal(1, Level.EnemiesKilled);
+        int[] gold = Regex.Matches(text, @"labelGold: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        Assert.True(gold[^1] > gold[^2], "its gold picked up: " + string.Join(",", gold));
+    }
 }
