@@ -117,9 +117,16 @@ public class EnemyTests
     [InlineData("goblinCaster", "skeletonArcher")]
     [InlineData("eyeOfChaos", "tentacle")]
     [InlineData("cultist")]
-    public void RangedCreaturesPlacedInAMapShootThePlayerAndDieToTheMace(params string[] types)
+    [InlineData("phantasm")]
+    public void RangedCreaturesPlacedInAMapShootThePlayerAndDieToTheMace(params string[] types) => AssertShootsAndDies(1, types);
+
+    // The spitting spider keeps its distance (it backs off, wanders and leaps about), so whether it is cornered depends on the seed.
+    [Fact]
+    public void TheSpittingSpiderPlacedInAMapSpitsAtThePlayerAndDiesToTheMace() => AssertShootsAndDies(2, "spiderRanged");
+
+    static void AssertShootsAndDies(int seed, params string[] types)
     {
-        Random.InitState(1); // the fights the same each run (a creature may otherwise slip behind the player)
+        Random.InitState(seed); // the fights the same each run (a creature may otherwise slip behind the player)
         string text = HostRun.Run(ToHall + Console("/wizgod") + Console("/giveall") + "show\n" + string.Concat(types.Select((t, i) => Corridor(i))), out _, Corridors(types));
 
         Assert.DoesNotContain("Exception", text);
