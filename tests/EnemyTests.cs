@@ -97,11 +97,15 @@ public class EnemyTests
     // Ranged creatures, each placed in its own walled corridor (x = 3, 6, 9..., z -1..6) of a custom adventure, 3 tiles from its
     // mouth: the player, healed by a potion and moved to each corridor's mouth facing it, is hurt by its shots (god mode off 3 s),
     // then walks in swinging the mace (its wide alternative swing, with the mana /giveall gives) and walks the corridor over its loot.
-    static System.Action<string> Corridors(string[] types) => data =>
+    static System.Action<string> Corridors(string[] types, bool ceiling = false) => data =>
     {
         var map = new System.Text.StringBuilder("w\nCorridors|x|Tester|0|1|0|0|0|120|0|0|2|\n");
         for (int x = -1; x <= 3 * types.Length + 1; x++)
-            for (int z = -2; z <= 7; z++) map.Append($"t|3|{(x % 3 == 0 && x >= 0 && z >= -1 && z <= 6 ? 3 : 0)}|0|{x}|0|{z}|0||\n");
+            for (int z = -2; z <= 7; z++)
+            {
+                bool open = x % 3 == 0 && x >= 0 && z >= -1 && z <= 6;
+                map.Append($"t|3|{(open ? 3 : 0)}|0|{x}|0|{z}|0||\n" + (open && ceiling ? $"t|3|4|0|{x}|0|{z}|0||\n" : ""));
+            }
         map.Append("a|1|start|0|0|0|0||0|0|0||0|\n"); // in a corridor of its own, with a health potion for each fight
         for (int i = 0; i < types.Length; i++) map.Append($"l|1|h{i}|0|0|{200 * i + 200}|0|\n");
         for (int i = 0; i < types.Length; i++)
@@ -117,17 +121,20 @@ public class EnemyTests
     [InlineData("goblinCaster", "skeletonArcher")]
     [InlineData("eyeOfChaos", "tentacle")]
     [InlineData("cultist")]
-    [InlineData("phantasm")]
     public void RangedCreaturesPlacedInAMapShootThePlayerAndDieToTheMace(params string[] types) => AssertShootsAndDies(1, types);
 
     // The spitting spider keeps its distance (it backs off, wanders and leaps about), so whether it is cornered depends on the seed.
     [Fact]
-    public void TheSpittingSpiderPlacedInAMapSpitsAtThePlayerAndDiesToTheMace() => AssertShootsAndDies(2, "spiderRanged");
+    public void TheSpittingSpiderPlacedInAMapSpitsAtThePlayerAndDiesToTheMace() => AssertShootsAndDies(2, new[] { "spiderRanged" });
 
-    static void AssertShootsAndDies(int seed, params string[] types)
+    // The phantasm floats up to its altitude limit: under a ceiling (ceiling blocks over the corridor) it stays within the mace's reach.
+    [Fact]
+    public void ThePhantasmUnderACeilingShootsThePlayerAndDiesToTheMace() => AssertShootsAndDies(1, new[] { "phantasm" }, true);
+
+    static void AssertShootsAndDies(int seed, string[] types, bool ceiling = false)
     {
         Random.InitState(seed); // the fights the same each run (a creature may otherwise slip behind the player)
-        string text = HostRun.Run(ToHall + Console("/wizgod") + Console("/giveall") + "show\n" + string.Concat(types.Select((t, i) => Corridor(i))), out _, Corridors(types));
+        string text = HostRun.Run(ToHall + Console("/wizgod") + Console("/giveall") + "show\n" + string.Concat(types.Select((t, i) => Corridor(i))), out _, Corridors(types, ceiling));
 
         Assert.DoesNotContain("Exception", text);
         int[] health = Regex.Matches(text, @"labelHealth: (-?\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
