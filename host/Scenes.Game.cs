@@ -119,6 +119,9 @@ public static partial class Scenes
         if (game) systems.AddRange(new[] { typeof(GameWonScreen), typeof(DivineBlast) });
         foreach (var type in systems) Widgets(Root(type.Name, typeof(RectTransform)).AddComponent(type));
         MinimapPanel(Object.FindObjectOfType<Minimap>());
+        var push = Object.FindObjectOfType<PushManager>(); // a push's path: eased, and straight when it is cut short by a wall
+        push.pushCurveSmooth = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+        push.pushCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         var hud = Object.FindObjectOfType<Hud>();
         var selector = hud.consumableSelector = Child(hud.transform, "Consumable Selector", typeof(RectTransform)).AddComponent<HudConsumableSelector>();
         selector.iconPrefab = Resources.Load<GameObject>("UI/Consumable Icon");

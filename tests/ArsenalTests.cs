@@ -161,6 +161,17 @@ public class ArsenalTests
     }
 
     [Fact]
+    public void TheScrollOfRepulsionThrowsTheRatBack()
+    {
+        UnityEngine.Random.InitState(1); // the same each run (the rat's charge)
+        string text = Play("key BackQuote\ntype /wizgod\nkey BackQuote\nhold W 0.4\nwait 2.5\nkey Q\nwait 0.5\n", Pickup(32, 6), "e|3|rat|0|-300|0|-200|0|0|");
+
+        Assert.DoesNotContain("Exception", text);
+        float gap = Level.Player1.transform.position.z - UnityEngine.Object.FindObjectOfType<CreatureMelee>().transform.position.z;
+        Assert.True(gap > 2.5f, "the rat thrown back: " + gap); // from the player's reach, three units
+    }
+
+    [Fact]
     public void AmmoIsRefilledUpToItsMaximumAndTheWeaponKeysAndWheelSwitch()
     {
         // The fire rings (20 fire mana) and five fire mana (20 each): the fifth is left, the maximum (100) reached.

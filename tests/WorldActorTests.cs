@@ -220,8 +220,8 @@ public class WorldActorTests
         Assert.Contains("[text] labelText: They broke through. Whoever finds this: do not go below.", shows[^2]);
         Assert.False(UnityEngine.Object.FindObjectOfType<Paper>().Shown); // put away with E
         var goblin = UnityEngine.Object.FindObjectOfType<CreatureTreasureGoblin>();
-        Assert.False(goblin.Alive); // the divine blast struck it as it taunted at its spawn point
-        Assert.Equal(-1f, goblin.transform.position.z, 1);
+        Assert.False(goblin.Alive); // the divine blast struck it as it taunted at its spawn point, and threw it two units on
+        Assert.Equal(1f, goblin.transform.position.z, 1);
         Assert.Contains("[text] labelGold: 20", shows[^1]); // its two coins
     }
 }
