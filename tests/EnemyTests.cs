@@ -57,7 +57,7 @@ public class EnemyTests
     [InlineData("ogre", "goblinBerserker")]
     [InlineData("undead", "skeletonSwordsman")]
     [InlineData("bogBeast", "spiderMelee")]
-    [InlineData("banshee")]
+    [InlineData("banshee", "eliteOgre")]
     public void MeleeCreaturesHurtThePlayerAndDieToTheMace(params string[] types) => AssertFights(types);
 
     // The oozeling bursts beside the player (its blast hurts, its coins drop); the chaos hive stays put and shoots, then, struck by the
