@@ -100,6 +100,7 @@ public static partial class Scenes
         loader.shapeWall = Shape("Shapes/Wall"); // with its model's mesh (Scenes.Editor.cs), which SetTile reads and the merge joins
         loader.shapeFloor = Shape("Shapes/Floor", -0.5f);
         loader.shapeCeiling = Shape("Shapes/Ceiling", 1f); // placed half a unit up: its box over the cell
+        loader.shapeFence = Shape("Shapes/Fence"); // the editor's fence block: a thin panel across the cell (its box scaled)
         // The merged meshes: one object per surface kind, each with the collider the merge gives its mesh. The solid ones lie on the
         // Wall layer, where the code looks for walls, floors and ceilings (Game Defines layers.wall: GravityObject, Boulder, sticky objects).
         foreach (var field in new[] { "meshFloor", "meshWalls", "meshCeiling", "meshWater", "meshWaterLight", "meshWaterSewage",

@@ -224,4 +224,15 @@ public class WorldActorTests
         Assert.Equal(1f, goblin.transform.position.z, 1);
         Assert.Contains("[text] labelGold: 20", shows[^1]); // its two coins
     }
+
+    // A fence as the editor saves it (t type 1, its default tile 56 on each side) across the way two tiles ahead: the level loads
+    // and the player walks up to it.
+    [Fact]
+    public void AFenceInAPlayedMapStopsThePlayer()
+    {
+        string text = Play(Room("t|3|1|0|0|0|2|0|6*56*56*56*56*56*56|"), "hold W 2\n", out _);
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.InRange(Level.GetPlayer(0).transform.position.z, 1f, 1.7f); // walked on, stopped before the fence's panel at z 2
+    }
 }
