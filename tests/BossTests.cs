@@ -70,19 +70,24 @@ public class BossTests
     }
 
     // The baron (at (0, 6)) over two antennae before the player; seven boss relays in their load order: the player's and the baron's
-    // places after its first death, relay 4 linked to three nodes where it teleports, relay 6 where its portal opens.
+    // places after its first death (its mirror images appear round the latter), relay 4 linked to three nodes where it teleports (beyond
+    // the images' ground), relays 5 and 6, aside, where it dies and its portal opens.
     static readonly string[] BaronRoom = { "e|20|boss|0|0|0|600|0|0|", "a|76|ant1|0|0|0|250||0|0|0||0|", "a|76|ant2|0|0|0|350||0|0|0||0|",
         "a|77|r0|0|500|0|0||0|0|0||0|", "a|77|r1|0|0|0|0||0|0|0||0|", "a|77|r2|0|0|0|400||0|0|0||0|", "a|77|r3|0|-500|0|0||0|0|0||0|",
-        "a|77|r4|0|0|0|400|3*n1*n2*n3|0|0|0||0|", "a|77|r5|0|0|0|400||0|0|0||0|", "a|77|r6|0|0|0|800||0|0|0||0|",
-        "a|61|n1|0|0|0|300||0|0|0||0|", "a|61|n2|0|0|0|400||0|0|0||0|", "a|61|n3|0|0|0|500||0|0|0||0|" };
+        "a|77|r4|0|0|0|1000|3*n1*n2*n3|0|0|0||0|", "a|77|r5|0|300|0|400||0|0|0||0|", "a|77|r6|0|300|0|800||0|0|0||0|",
+        "a|61|n1|0|0|0|900||0|0|0||0|", "a|61|n2|0|0|0|1000||0|0|0||0|", "a|61|n3|0|0|0|1100||0|0|0||0|" };
 
     // The pyroblast breaks the antennae (the baron, angered, comes at the player and its lightning hurts it), then, god mode on, wears the
-    // baron down through its first death and its teleports until it dies and its portal opens.
+    // baron down to its first death. Left alone through its five blasting rounds it hides behind five mirror images; the pyroblast's orbs,
+    // thrown beforehand about their ground, and its shots burn them; it comes back and, shot from beyond the divine shard they drop
+    // (a pickup stops shots), dies and its portal opens.
     [Fact]
     public void TheBaronFightsToItsDeath()
     {
         string script = ToHall + "hold W 0.3\nshow\n" + Console("/giveall") + "key Alpha4\nwait 1\nhold Mouse0 0.3\nwait 1.9\nshow\n" + Console("/wizgod")
-            + string.Concat(Enumerable.Repeat("hold Mouse0 0.5\nwait 0.5\n", 36)) + "show\n";
+            + string.Concat(Enumerable.Repeat("hold Mouse0 0.5\nwait 0.5\n", 15)) + "wait 21\n"
+            + string.Concat(new[] { "-2 0", "2 0", "-2 3", "2 3" }.Select(p => Console("/player move " + p) + "hold Mouse1 0.3\nwait 0.6\n")) + Console("/player move 0 0")
+            + string.Concat(Enumerable.Repeat("hold Mouse0 0.5\nwait 0.5\n", 8)) + "wait 6\n" + Console("/player move 0 7") + string.Concat(Enumerable.Repeat("hold Mouse0 0.5\nwait 0.5\n", 15)) + "show\n";
         string text = Fight(script, 9, BaronRoom);
 
         Assert.DoesNotContain("Exception", text);
@@ -91,5 +96,8 @@ public class BossTests
         var baron = Object.FindObjectOfType<CreatureBaron>(true);
         Assert.False(baron.Alive);
         Assert.NotNull(Object.FindObjectOfType<Portal>());
+        var images = Object.FindObjectsOfType<Creature>(true).Where(c => c.info.type == CreatureType.baronMirrorImage).ToArray();
+        Assert.Equal(5, images.Length); // its mirror images came after its fifth blasting round, and were dealt with
+        Assert.All(images, i => Assert.False(i.Alive));
     }
 }
