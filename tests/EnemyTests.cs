@@ -150,7 +150,7 @@ public class EnemyTests
         Assert.Equal(types.Length, Level.EnemiesKilled);
     }
 
-    // The bonus pigglet (no attack: ENTITIES.md §1), placed in a corridor, dies to the mace, counts a kill and drops its gold (its own
+    // The bonus pigglet (no attack: ENTITIES.md §1), placed in a corridor, wanders it, dies to the mace, counts a kill and drops its gold (its own
     // dropOnDeath and its CreatureInfo's), picked up as the player walks the corridor.
     [Fact]
     public void TheBonusPiggletPlacedInAMapDiesToTheMaceAndDropsItsLoot()
@@ -159,7 +159,9 @@ public class EnemyTests
         string text = HostRun.Run(ToHall + Console("/wizgod") + Console("/giveall") + "show\n" + Corridor(0), out _, Corridors(new[] { "bonusPigglet" }));
 
         Assert.DoesNotContain("Exception", text);
-        Assert.False(Object.FindObjectOfType<CreaturePigglet>(true).Alive);
+        var pigglet = Object.FindObjectOfType<CreaturePigglet>(true);
+        Assert.False(pigglet.Alive);
+        Assert.True(Mathf.Abs(pigglet.transform.position.z - 4) > 1, "it wanders its corridor off the cell it was placed on (z 4): " + pigglet.transform.position);
         Assert.Equal(1, Level.EnemiesKilled);
         int[] gold = Regex.Matches(text, @"labelGold: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
         Assert.True(gold[^1] > gold[^2], "its gold picked up: " + string.Join(",", gold));

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.AI (AIModule) and Unity.AI.Navigation: paths go straight where no static solid collider is in the way, else
-// round it over a grid of one-unit cells (a partial path to the nearest cell reached when the target cannot be); a NavMeshAgent walks
-// its path's corners; build data kept as plain state.
+// round it over a grid of one-unit cells (a partial path to the nearest cell reached when the target cannot be); a point samples to the
+// ground nearest it (a static solid under it, none over it); a NavMeshAgent walks its path's
+// corners; build data kept as plain state.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -128,16 +129,41 @@ namespace UnityEngine.AI
             Vector3 d = b - a;
             float length = d.magnitude;
             if (length < 1e-4f) return false;
-            foreach (RaycastHit hit in Physics.RaycastAll(a + Vector3.up * 0.5f, d / length, length, Physics.AllLayers, QueryTriggerInteraction.Ignore))
-                if (hit.collider.GetComponentInParent<NavMeshAgent>() == null && hit.collider.GetComponentInParent<CharacterController>() == null
-                    && hit.collider.attachedRigidbody == null) return true;
-            return false;
+            return Array.Exists(Physics.RaycastAll(a + Vector3.up * 0.5f, d / length, length, Physics.AllLayers, QueryTriggerInteraction.Ignore), h => Static(h.collider));
         }
 
+        static bool Static(Collider c) => c.GetComponentInParent<NavMeshAgent>() == null && c.GetComponentInParent<CharacterController>() == null && c.attachedRigidbody == null;
+
+        // On the mesh: ground (a static solid) under the point (from a quarter unit over it down to a unit under it), and no static solid
+        // at the point nor half a unit over the ground; ground: that point of the ground.
+        static bool Walkable(Vector3 p, out Vector3 ground)
+        {
+            ground = Vector3.positiveInfinity;
+            Vector3 over = p + Vector3.up * 0.25f;
+            if (Array.Exists(Physics.OverlapSphere(over, 0.1f, Physics.AllLayers, QueryTriggerInteraction.Ignore), Static)) return false;
+            foreach (RaycastHit h in Physics.RaycastAll(over, Vector3.down, 1.25f, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+                if (Static(h.collider) && (float.IsInfinity(ground.y) || h.point.y > ground.y)) ground = h.point;
+            return !float.IsInfinity(ground.y) && !Array.Exists(Physics.OverlapSphere(ground + Vector3.up * 0.5f, 0.1f, Physics.AllLayers, QueryTriggerInteraction.Ignore), Static);
+        }
+
+        // The nearest point of the mesh within maxDistance: the ground under the point, else under the nearest cell centre (searched up to 16 units).
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, mask = areaMask, hit = true };
-            return true;
+            hit = new NavMeshHit { position = Vector3.positiveInfinity, normal = Vector3.up, distance = float.PositiveInfinity, mask = areaMask };
+            int r = Mathf.CeilToInt(Mathf.Min(maxDistance, 16f));
+            int cx = Mathf.RoundToInt(sourcePosition.x), cz = Mathf.RoundToInt(sourcePosition.z);
+            if (Walkable(sourcePosition, out Vector3 g) && Vector3.Distance(g, sourcePosition) <= maxDistance) { hit.position = g; hit.distance = Vector3.Distance(g, sourcePosition); }
+            else
+                for (int x = cx - r; x <= cx + r; x++)
+                    for (int z = cz - r; z <= cz + r; z++)
+                    {
+                        float dist = Vector3.Distance(new Vector3(x, sourcePosition.y, z), sourcePosition);
+                        if (dist > maxDistance || dist >= hit.distance || !Walkable(new Vector3(x, sourcePosition.y, z), out g)) continue;
+                        dist = Vector3.Distance(g, sourcePosition);
+                        if (dist <= maxDistance && dist < hit.distance) { hit.position = g; hit.distance = dist; }
+                    }
+            hit.hit = hit.distance <= maxDistance;
+            return hit.hit;
         }
 
         public static NavMeshDataInstance AddNavMeshData(NavMeshData navMeshData)
