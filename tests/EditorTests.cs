@@ -72,19 +72,24 @@ public class EditorTests
     [Fact]
     public void PlacesAWallSavesTheMapAndOpensItAgain()
     {
-        string text = RunInEditor("click Open\nwait 1\nkey Alpha2\nmouse 1100 700\nkey Mouse0\nwait 0.5\nclick Button Save\nwait 1\n" +
+        // A wall, a floor, a ceiling and a fence (the ceilings hidden again when the fence is chosen); opened, saved as "second".
+        string text = RunInEditor("click Open\nwait 1\nkey Alpha2\nmouse 1100 700\nkey Mouse0\nclick Block floor\nmouse 1000 700\nkey Mouse0\n" +
+            "click Block ceiling\nmouse 900 700\nkey Mouse0\nclick Block fence\nmouse 800 700\nkey Mouse0\nwait 0.5\nclick Button Save\nwait 1\n" +
             "click Input File Name\ntype first\nclick Save\nwait 1\nclick Button New\nwait 0.5\nclick Button Open\nwait 1\n" +
-            "click first\nclick Load\nwait 1\nshow\n", out string dir, "Quest");
+            "click first\nclick Load\nwait 1\nshow\nclick Button Save As\nwait 1\nclick Input File Name\ntype second\nclick Save\nwait 1\n", out string dir, "Quest");
 
         Assert.DoesNotContain("Exception", text);
         string[] lines = File.ReadAllLines(Path.Combine(dir, "UserContent", "Quest", "first.map"));
         Assert.Equal("w", lines[0]);
         Assert.StartsWith("Unnamed||Builder|", lines[1]);
-        var walls = lines.Where(l => l.StartsWith("t|3|")).ToList();
+        var walls = lines.Where(l => l.StartsWith("t|3|0|")).ToList();
         Assert.Single(walls);
+        Assert.Equal(4, lines.Count(l => l.StartsWith("t|3|")));
         var layers = (System.Collections.IList)typeof(LevelEditor).GetField("levelLayers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UnityEngine.Object.FindObjectOfType<LevelEditor>());
         var ground = (LevelEditor.LevelLayer)layers[3];
         Assert.Single(ground.walls);
+        Assert.Single(ground.ceilings);
+        Assert.Equal(lines, File.ReadAllLines(Path.Combine(dir, "UserContent", "Quest", "second.map")));
     }
 
     [Fact]
@@ -111,11 +116,13 @@ public class EditorTests
         Assert.Equal(int.Parse(start[4]) / 100f, player.x, 2);
         Assert.Equal(int.Parse(start[6]) / 100f, player.z, 2);
 
-        string back = RunInEditor(WallAndStart + SaveFirst + "click Button Test\nwait 5\nkey Escape\nwait 1\nclick Back To Level Editor\nwait 3\nshow\n",
-            out _, "Quest");
+        // with a ceiling too (placed after the start, in walls mode with the ceiling chosen)
+        string back = RunInEditor(WallAndStart + "key Alpha2\nwait 0.5\nclick Block ceiling\nmouse 900 700\nkey Mouse0\nwait 0.5\n" + SaveFirst +
+            "click Button Test\nwait 5\nkey Escape\nwait 1\nclick Back To Level Editor\nwait 3\nshow\n", out _, "Quest");
         Assert.DoesNotContain("Exception", back);
         Assert.Equal("first", LiveData.LevelFileNameToLoad);
         Assert.Single(((LevelEditor.LevelLayer)Layer(3)[3]).walls); // the editor reopened with the map
+        Assert.Single(((LevelEditor.LevelLayer)Layer(3)[3]).ceilings);
         Assert.False(UnityEngine.Object.FindObjectOfType<EditorAdventureSelect>(true).gameObject.activeSelf);
     }
 

@@ -1070,7 +1070,7 @@ public class LevelEditor : MonoBehaviour {
         }
         newBlock.transform.SetParent(parent);
 
-        GameWall type2 = newBlock.GetComponentInChildren<GameWall>();
+        GameWall type2 = newBlock.GetComponentInChildren<GameWall>(true);
         list.Add(type2);
 
         if (type2.FloorType) {
