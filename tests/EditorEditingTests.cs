@@ -35,14 +35,27 @@ public class EditorEditingTests
     public void APlacedObjectIsSelectedMovedRotatedGivenADifficultyAndDeleted()
     {
         // A rat and a player start; in navigation (1) Space steps the difficulty of the rat under the pointer, a drag moves it,
-        // Shift+E turns it; the start is picked and deleted.
-        string text = Edit("key Alpha7\nwait 0.5\nclick Rat\nmouse 1000 600\nkey Mouse0\nkey Alpha5\nwait 0.5\nclick Player Start\n" +
+        // Shift+E turns it; the start is picked and deleted. An ogre and a skeleton archer get a difficulty step and a drag each;
+        // saved as "first", then both are picked and deleted and the map saved as "second".
+        string text = Edit("key Alpha7\nwait 0.5\nclick Rat\nmouse 1000 600\nkey Mouse0\nclick Ogre\nmouse 1000 450\nkey Mouse0\n" +
+            "click Skeleton Archer\nmouse 800 450\nkey Mouse0\nkey Alpha5\nwait 0.5\nclick Player Start\n" +
             "mouse 800 600\nkey Mouse0\nwait 0.5\nkey Alpha1\nwait 0.5\nmouse 1000 601\nwait 0.1\nshow\nkey Space\n" +
             "down Mouse0\nmouse 1100 650\nmouse 1200 700\nwait 0.1\nup Mouse0\ndown LeftShift\nkey E\nup LeftShift\n" +
-            "mouse 800 601\nwait 0.1\nkey Mouse0\nkey Delete\nwait 0.5\n" + SaveFirst, out string dir);
+            "mouse 800 601\nwait 0.1\nkey Mouse0\nkey Delete\nwait 0.5\nmouse 1000 451\nwait 0.1\nkey Space\ndown Mouse0\n" +
+            "mouse 1100 451\nmouse 1200 451\nwait 0.1\nup Mouse0\nmouse 800 451\nwait 0.1\nkey Space\ndown Mouse0\nmouse 700 451\n" +
+            "mouse 600 451\nwait 0.1\nup Mouse0\n" + SaveFirst + "mouse 1200 452\nwait 0.1\nkey Mouse0\nkey Delete\nmouse 600 452\nwait 0.1\n" +
+            "key Mouse0\nkey Delete\nwait 0.5\nclick Button Save As\nwait 1\nclick Input File Name\ntype second\nclick Save\nwait 1\n", out string dir);
 
         Assert.DoesNotContain("[text] Label ID: -1", text.Substring(text.IndexOf("[scene]"))); // the rat under the pointer shows its id
         var map = Map(dir);
+        // the ogre placed at x -25 and dragged +x, the archer placed at x -150 and dragged -x; both one step up to Medium
+        foreach (var (tid, x) in new[] { ("1", -25), ("6", -150) })
+        {
+            var creature = Assert.Single(map, l => l.StartsWith("e|" + tid + "|")).Split('|');
+            Assert.Equal(((int)Difficulty.Medium).ToString(), creature[7]);
+            Assert.True(Math.Abs(int.Parse(creature[4]) - x) >= 100, "dragged along x: " + creature[4]);
+        }
+        Assert.Single(Map(dir, "second"), l => l.StartsWith("e|")); // the rat alone left
         Assert.Empty(map.Where(l => l.StartsWith("a|")));
         var rat = Assert.Single(map, l => l.StartsWith("e|3|")).Split('|'); // e|tid|uid|rot|x|y|z|dif|param
         Assert.Equal(((int)Difficulty.Medium).ToString(), rat[7]); // placed as Easy, one step up
