@@ -273,6 +273,7 @@ public static partial class Scenes
         foreach (var field in new[] { "labelLevelName", "labelAuthor", "labelDescription", "labelParTime" })
             Set(settings, field, Input(settings.transform, "Input " + field.Substring(5)));
         Label(settings, "labelAmbient", "Label Ambient");
+        UiButton(settings.transform, "Select Ambient", settings.OnAmbientSelectButtonClicked);
         foreach (var field in new[] { "selectorSkybox", "selectorWeather", "selectorMusic", "selectorAmbientSound", "selectorLevelType", "selectorLevelSubType" })
             Set(settings, field, Selector(settings.transform, "Selector " + field.Substring(8)));
         return settings;

@@ -129,12 +129,16 @@ public class EditorTests
     [Fact]
     public void LevelSettingsTitleIsSavedInTheMapHeader()
     {
-        string text = RunInEditor("click Open\nwait 1\nclick Button Settings\nwait 1\nclick Input LevelName\ntype Dark Hall\nkey Escape\nwait 1\n" +
-            SaveFirst + "show\n", out string dir, "Quest");
+        // with the level's ambient chosen there (Select Ambient opens the ambient list: Fog), saved, then the map opened again
+        string text = RunInEditor("click Open\nwait 1\nclick Button Settings\nwait 1\nclick Input LevelName\ntype Dark Hall\n" +
+            "click Select Ambient\nwait 0.5\nclick Fog\nkey Escape\nwait 1\n" + SaveFirst +
+            "click Button New\nwait 0.5\nclick Button Open\nwait 1\nclick first\nclick Load\nwait 1\nshow\n", out string dir, "Quest");
 
         Assert.DoesNotContain("Exception", text);
-        Assert.StartsWith("Dark Hall||Builder|", File.ReadAllLines(Path.Combine(dir, "UserContent", "Quest", "first.map"))[1]);
+        string[] header = File.ReadAllLines(Path.Combine(dir, "UserContent", "Quest", "first.map"))[1].Split('|');
+        Assert.Equal(("Dark Hall", "Builder", "3"), (header[0], header[2], header[5])); // title, author, ambient 3 (Fog)
         Assert.Contains("[text] Label Level Name: Dark Hall", text);
+        Assert.Equal(3, UnityEngine.Object.FindObjectOfType<EditorLevelSettings>(true).AmbientId); // read back
     }
 
     [Fact]
