@@ -71,10 +71,11 @@ public static partial class Scenes
         }));
     }
 
-    // The weapons' switch: the animator of Weapons, whose clips tell it when the next weapon is in hand and when the switch ended.
+    // The weapons' switch: the animator of Weapons, whose clips tell it when the next weapon is in hand and when the switch ended,
+    // and, back to idle, that a quick action's swing or throw ended (the weapon held before is switched back to).
     static Animator WeaponsAnimator(WeaponsInterface weapons)
     {
-        var animator = Clips(weapons.gameObject, Clip("weapon-idle", 1f), Clip("weapon-switch", 0.4f, (0.2f, "Event_OnWeaponSwitch"), (0.4f, "Event_OnWeaponSwitchEnd")),
+        var animator = Clips(weapons.gameObject, Clip("weapon-idle", 1f, (0.15f, "Event_OnAttackEnd")), Clip("weapon-switch", 0.4f, (0.2f, "Event_OnWeaponSwitch"), (0.4f, "Event_OnWeaponSwitchEnd")),
             Clip("weapon-show", 0.3f, (0.3f, "OnWeaponShown")), Clip("weapon-hide", 0.3f));
         Set(weapons, "weaponsAnimator", animator);
         return animator;

@@ -123,7 +123,7 @@ public class ArsenalTests
     [InlineData(42, AmmoType.arcaneRock, "key Mouse1\nwait 1\n")] // the arcane orb
     [InlineData(43, AmmoType.iceShards, "hold Mouse0 4\n")] // frozen on the way, then slowly worn down
     [InlineData(43, AmmoType.iceShards, "hold Mouse0 0.6\nwait 0.2\nkey Mouse1\nwait 1\n")] // frozen, then shattered
-    [InlineData(44, AmmoType.fireMana, "hold Mouse0 2\n")]
+    [InlineData(44, AmmoType.fireMana, "hold Mouse0 2\nkey F\nwait 1\n")] // then the quick mace swing: the pyroblast back in hand
     [InlineData(45, AmmoType.storm, "hold Mouse0 2\n")]
     [InlineData(46, AmmoType.arrows, "hold Mouse0 2\n")]
     [InlineData(42, AmmoType.arcaneRock, "wait 1.5\nkey Mouse1\nkey Mouse1\nwait 0.6\nkey Mouse1\nkey Mouse1\nwait 0.6\nkey Mouse1\nkey Mouse1\nwait 0.6\n" +
@@ -145,6 +145,8 @@ public class ArsenalTests
         var info = Game.Defines.entitiesBank.GetPickupFromTypeId(pickup);
         Assert.True(info.type != PickupType.weapon || Level.Player1.Inventory.HasWeapon(info.weaponType)); // the mace's mana: ammo only
         Assert.InRange(Level.Player1.Inventory.GetAmmo(ammo), 0, info.amount - 1);
+        // the weapon picked up in hand (the mace for ammo, and for the magic orb, which G only throws), also after F and G
+        Assert.Equal(info.type != PickupType.weapon || info.weaponType == WeaponType.magicOrb ? WeaponType.mace : info.weaponType, Level.Player1.ActiveWeapon.info.type);
         Assert.All(UnityEngine.Object.FindObjectsOfType<CreatureMelee>(), rat => Assert.False(rat.Alive));
     }
 
