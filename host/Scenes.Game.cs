@@ -120,6 +120,15 @@ public static partial class Scenes
         if (game) systems.AddRange(new[] { typeof(GameWonScreen), typeof(DivineBlast) });
         foreach (var type in systems) Widgets(Root(type.Name, typeof(RectTransform)).AddComponent(type));
         MinimapPanel(Object.FindObjectOfType<Minimap>());
+        // The lore page: its text and sheet shown by its animator's "show" clip and put away by "hide" (each holds its last frame), on
+        // unscaled time (the game is paused while it is read).
+        var paper = Object.FindObjectOfType<Paper>();
+        var pages = new[] { new AnimationClip { name = "hide", wrapMode = WrapMode.ClampForever }, new AnimationClip { name = "show", wrapMode = WrapMode.ClampForever } };
+        for (int i = 0; i < 2; i++)
+            foreach (var part in new[] { "labelText", "imgPaper" }) pages[i].SetCurve(part, typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, i)));
+        paper.animator = paper.gameObject.AddComponent<Animator>();
+        paper.animator.updateMode = AnimatorUpdateMode.UnscaledTime;
+        paper.animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = pages };
         var push = Object.FindObjectOfType<PushManager>(); // a push's path: eased, and straight when it is cut short by a wall
         push.pushCurveSmooth = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
         push.pushCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);

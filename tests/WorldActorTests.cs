@@ -219,6 +219,7 @@ public class WorldActorTests
         Assert.DoesNotContain("Exception", text);
         Assert.Contains("[text] labelText: They broke through. Whoever finds this: do not go below.", shows[^2]);
         Assert.False(UnityEngine.Object.FindObjectOfType<Paper>().Shown); // put away with E
+        Assert.DoesNotContain("[text] labelText:", shows[^1]); // and gone from the screen
         var goblin = UnityEngine.Object.FindObjectOfType<CreatureTreasureGoblin>();
         Assert.False(goblin.Alive); // the divine blast struck it as it taunted at its spawn point, and threw it two units on
         Assert.Equal(1f, goblin.transform.position.z, 1);
