@@ -109,7 +109,8 @@ public class MainMenuNavTests
     [Fact]
     public void TheLinkOpensTheGamesPage()
     {
-        string text = HostRun.Run(ToMenu + "click Link mod.io\nquit\n", out _);
+        // (also after the leaderboards, which hide it, were opened and left)
+        string text = HostRun.Run(ToMenu + "click Leaderboards\nwait 0.5\nclick Back\nwait 0.5\nclick Link mod.io\nquit\n", out _);
 
         Assert.DoesNotContain("Exception", text);
         Assert.Contains("OpenURL: https://mod.io/g/wizordum/r", text);

@@ -301,6 +301,7 @@ public class MainMenu : MonoBehaviour
 		saveGameBrowser.gameObject.SetActive(false);
 		customLevelBrowser.gameObject.SetActive(false);
 		leaderboards.gameObject.SetActive(false);
+		ShowSocials(true);
 		sectionUserContent.gameObject.SetActive(false);
 		sectionMain.SetActive(true);
 	}
