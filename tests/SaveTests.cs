@@ -68,10 +68,13 @@ public class SaveTests
         string[] player = lines[5].Split('=');
         player[3] = "7" + player[3].Substring(player[3].IndexOf(':')); // health
         lines[5] = string.Join("=", player);
+        string[] ambient = lines[2].Split(':');
+        ambient[1] = "1"; // the ambient sound off
+        lines[2] = string.Join(":", ambient);
         File.WriteAllLines(file, lines);
         Vector3 saved = SavedPosition(file);
 
-        string text = HostRun.Run(ToMainMenu + "click Load Game\nwait 1\nshow\nclick Save Slot 1\nwait 1\nclick Yes\nwait 8\nshow\n", out _, dir =>
+        string text = HostRun.Run(ToMainMenu + "click Load Game\nwait 1\nshow\nclick Save Slot 1\nwait 1\nclick Yes\nwait 8\nshow\nkey F5\nwait 1\n", out string second, dir =>
         {
             Directory.CreateDirectory(Path.Combine(dir, "Saves"));
             foreach (var f in Directory.GetFiles(Path.Combine(first, "Saves"))) File.Copy(f, Path.Combine(dir, "Saves", Path.GetFileName(f)));
@@ -84,5 +87,7 @@ public class SaveTests
         Assert.True(Vector3.Distance(Level.Player1.transform.position, saved) < 0.05f, saved + " vs " + Level.Player1.transform.position);
         Assert.Equal(1234u, Level.Player1.Score);
         Assert.Contains("[text] labelHealth: 7", text.Substring(text.LastIndexOf("[scene]")));
+        Assert.False(SoundPlayer.IsAmbient); // still off, and saved so again
+        Assert.Equal("1", File.ReadAllLines(Path.Combine(second, "Saves", "quick.sav"))[2].Split(':')[1]);
     }
 }

@@ -145,11 +145,11 @@ public class SoundPlayer : MonoBehaviour
             return;
 
         GetPool();
-        ambientOn = true;
+        if (!SaveGame.Loading) ambientOn = true; // a loaded save keeps its ambient sound off (SaveGame.OnLevelLoaded)
         source.Stop();
         source.clip = data.clip;
         source.loop = true;
-        source.volume = 1f;
+        source.volume = ambientOn ? 1f : 0f;
 
         if (data.clip != null)
             source.Play();

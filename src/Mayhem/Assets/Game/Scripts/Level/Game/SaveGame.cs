@@ -581,7 +581,7 @@ public static class SaveGame
                 WeatherManager.ShowWeather(false);
 
             if (values[1]  == "1")
-                SoundPlayer.FadeAmbient(true, true);
+                SoundPlayer.FadeAmbient(false, true);
 
             
 
