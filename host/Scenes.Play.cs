@@ -21,7 +21,7 @@ public static partial class Scenes
         pool.prefabParticleSmall = Resources.Load<GameObject>("Objects/Particle Small");
         pool.containerSmallParticles = Child(pool.transform, "Small Particles").transform;
         pool.containers = Child(pool.transform, "Containers").transform;
-        var hand = Animation(mace.gameObject, "mace-swing", 0.5f, (0.2f, "OnFireAnimationEvent"), (0.45f, "ClearWeaponCooldown"));
+        var hand = Animation(mace.gameObject, "mace-swing", 0.5f, (0.2f, "OnFireAnimationEvent"), (0.5f, "ClearWeaponCooldown"));
         hand.runtimeAnimatorController.animationClips = new[] { new AnimationClip { name = "mace-idle" }, hand.runtimeAnimatorController.animationClips[0],
             new AnimationClip { name = "mace-alt-charge", wrapMode = WrapMode.ClampForever }, Clip("mace-alt-swing", 0.5f, (0.2f, "OnAltFireAnimationEvent"), (0.45f, "OnAttackEnd")) };
         // The alternative attack: raised while "alt" is held, swung once it is let go.

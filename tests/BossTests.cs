@@ -53,11 +53,13 @@ public class BossTests
     }
 
     // The shaman (at (0, 6) in a corridor three cells wide) sees the player, leaps on it three times, casts its ice lance, then walks
-    // about its start between the corridor's walls, where the pyroblast fired straight ahead finds it.
+    // about its start between the corridor's walls, where the pyroblast fired straight ahead finds it. Key 4 pressed during the leaps
+    // (each push locks the player's input) is lost; after them the mace swings with fire held, and key 4 then brings the pyroblast.
     [Fact]
     public void TheShamanFightsToItsDeath()
     {
-        string script = ToHall + "hold W 0.3\nshow\n" + Console("/giveall") + "key Alpha4\n" + string.Concat(Enumerable.Repeat("hold Mouse0 1\n", 8)) + "show\n";
+        string script = ToHall + "hold W 0.3\nshow\nwait 2\n" + Console("/giveall") + "key Alpha4\nwait 3.5\nhold Mouse0 2\nkey Alpha4\nwait 1\n"
+            + string.Concat(Enumerable.Repeat("hold Mouse0 1\n", 8)) + "show\n";
         string text = Fight(script, 1, "e|22|boss|0|0|0|600|0|0|");
 
         Assert.DoesNotContain("Exception", text);
