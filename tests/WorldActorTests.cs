@@ -226,6 +226,22 @@ public class WorldActorTests
         Assert.Contains("[text] labelGold: 20", shows[^1]); // its two coins
     }
 
+    // A boulder spawner at the end of the lane x 2 rolls a boulder down it every 3 s (p2 1). The player steps into the lane behind one
+    // boulder, quick-saves with the next on its way and at once quick-loads: that boulder rolls on from where the save had it and strikes
+    // the player dead, long before a new one from the spawner could have come (3.4 s from its spawn to the player).
+    [Fact]
+    public void ABoulderKeptByAQuickSaveRollsIntoThePlayer()
+    {
+        string text = Play(Room("a|27|bs|2|200|0|400||0|1|0||0|"), "wait 2\n" + MoveTo(2, -3) + "key F5\nkey F6\nwait 2.8\n", out string dir);
+        string[] saved = File.ReadAllLines(Path.Combine(dir, "Saves", "quick.sav"))[7].Split(':'); // the dynamic objects
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.False(SaveGame.Loading);
+        var boulder = SaveGame.StringToVector3(Assert.Single(saved, r => r.StartsWith("4=boulder=")).Split('=')[5], "*");
+        Assert.InRange(boulder.z, -1f, 2f); // on its way
+        Assert.False(Level.Player1.Alive);
+    }
+
     // A fence as the editor saves it (t type 1, its default tile 56 on each side) across the way two tiles ahead: the level loads
     // and the player walks up to it.
     [Fact]
