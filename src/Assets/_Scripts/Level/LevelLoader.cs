@@ -1343,6 +1343,7 @@ public class LevelLoader : MonoBehaviour {
                         }
                         if (powerNode.tids[i] == possibleEnemyId) {
                             powerNode.node.AddPowerNodeTarget(target.node);
+                            if (target.node is Door door) door.SetAsTriggerTarget();
                         }
                     }
                 }
@@ -2433,6 +2434,7 @@ public class LevelLoader : MonoBehaviour {
                         }
                         if (powerNode.tids[i] == possibleEnemyId) {
                             powerNode.node.AddPowerNodeTarget(target.node);
+                            if (target.node is Door door) door.SetAsTriggerTarget();
                         }
                     }
                 }
