@@ -53,7 +53,7 @@ public class ArsenalTests
     [Fact]
     public void WalkingOverThePickupsTakesEachKeyArmorHealthTreasureMapAndOrb()
     {
-        int[] uids = { 2, 3, 4, 18, 5, 6, 7, 8, 9, 10, 11, 12, 13, 15, 17 }; // armor before extra armor: armor is refused above its maximum
+        int[] uids = { 2, 3, 4, 18, 5, 6, 7, 8, 9, 10, 11, 12, 13, 15, 17, 51 }; // armor before extra armor: armor is refused above its maximum
         string text = Play("show\nhold W 3\nwait 0.5\nshow\n", uids.Select((uid, i) => Pickup(uid, 6.5f - i * 0.4f)).ToArray());
 
         Assert.DoesNotContain("Exception", text);
@@ -66,6 +66,7 @@ public class ArsenalTests
         Assert.Contains("[text] labelArmor: 20", Last(text)); // armor and extra armor
         Assert.Contains("[text] labelGold: 460", Last(text)); // gold coins 10, the gold pile 400 and the chalice 50
         Assert.Contains("[text] labelHealth: 20", Last(text)); // extra health above the maximum
+        Assert.Contains("[text] labelBombs: 2", Last(text)); // the magic orbs, two
     }
 
     [Fact]

@@ -577,7 +577,7 @@ public class PlayerController : Creature
         {
             if (loot.ammoType == AmmoType.magicOrbs)
             {
-                LootWeapon(WeaponType.magicOrb, loot.amount);
+                LootWeapon(WeaponType.magicOrb, 0);
             }
             else if (loot.ammoType == ActiveWeapon.info.ammoType)
             {
