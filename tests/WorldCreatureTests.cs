@@ -35,8 +35,10 @@ public class WorldCreatureTests
     public void TheRiddenRatLeapsForwardAndKilledLeavesThePlayerBesideIt()
     {
         // mounted, the right button held charges the leap, let go it leaps up to 3 m on; then a deadly hit (the console's
-        // /player kill) goes to the ridden rat: it dies, the player is put down unhurt and the dead rat offers no mount
-        string text = Play("key E\nkey E\nwait 1.5\ndown Mouse1\nwait 0.7\nup Mouse1\nwait 1\n" + "key BackQuote\ntype /player kill\nkey BackQuote\nwait 3\nshow\n",
+        // /player kill) goes to the ridden rat: it dies, the player is put down unhurt and the dead rat offers no mount. Before the
+        // leap a rat spawned ahead bites the ridden one (VehicleController.OnDamaged: its hurt particles); the leap kills it
+        string text = Play("key E\nkey E\nwait 1.5\nkey BackQuote\ntype /spawn creature rat\nkey BackQuote\nwait 1.5\ndown Mouse1\nwait 0.7\nup Mouse1\nwait 1\n"
+            + "key BackQuote\ntype /player kill\nkey BackQuote\nwait 3\nshow\n",
             out _, "a|63|rat|0|0|0|100||0|0|0||0|");
         var rat = UnityEngine.Object.FindObjectOfType<EnslavedRat>();
 
@@ -45,6 +47,8 @@ public class WorldCreatureTests
         Assert.True(Level.Player1.gameObject.activeSelf && Level.Player1.transform.parent == null && !Level.VehicleController.gameObject.activeSelf);
         Assert.Equal(10, Level.Player1.CurrentHealth);
         Assert.DoesNotContain("labelActionName", text.Substring(text.LastIndexOf("[scene]")));
+        Assert.False(Assert.Single(UnityEngine.Object.FindObjectsOfType<CreatureMelee>()).Alive);
+        Assert.True(Level.VehicleController.CurrentHealth < 50 - 400, "bitten: " + Level.VehicleController.CurrentHealth); // the deadly hit took 400 (200 doubled on Normal)
     }
 
     // The dopefish (actor 56) ahead sees the player, swims up and swallows the player (the player off, the camera its own).
