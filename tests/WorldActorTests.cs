@@ -244,6 +244,25 @@ public class WorldActorTests
         Assert.False(Level.Player1.Alive);
     }
 
+    // An enemy riser (p1 1: exclusive) holds an undead lying two tiles from the player, and a creature move-to holds two rats kept out of
+    // sight behind a wall across the room; a player trigger fires both: the undead rises and attacks, the rats walk to the move-to's node.
+    [Fact]
+    public void AnEnemyRiserRaisesItsUndeadAndACreatureMoveToSendsItsRatsToTheNode()
+    {
+        string map = Room(Enumerable.Range(-4, 9).Select(x => $"t|3|0|0|{x}|0|2|0||").Concat(new[] { "e|3|r1|0|-300|0|400|0|0|", "e|3|r2|0|-200|0|400|0|0|",
+            "a|61|nd|0|300|0|400||0|0|0||0|", "a|71|mt|0|0|0|-400|4*nd*-100*r1*r2|0|0|0||0|", "e|5|u1|0|200|0|-100|0|0|",
+            "a|51|rs|0|0|0|-300|2*-100*u1|1|0|0||0|", "a|2|pt|0|-300|0|-300|2*rs*mt|0|0|0||0|" }).ToArray());
+        string text = Play(map, "wait 2\nshow\n" + MoveTo(-3, -3) + MoveTo(0, 0) + "wait 3\nshow\n", out _);
+        string[] shows = text.Split("[scene] ");
+
+        Assert.DoesNotContain("Exception", text);
+        Assert.Contains("[text] labelHealth: 10", shows[^2]); // the undead lay still, the player within its reach
+        Assert.DoesNotContain("[text] labelHealth: 10", shows[^1]); // risen, it struck
+        var rats = UnityEngine.Object.FindObjectsOfType<CreatureMelee>();
+        Assert.Equal(2, rats.Length);
+        Assert.All(rats, rat => Assert.True(rat.transform.position.x > 2f, "at the node: " + rat.transform.position));
+    }
+
     // A fence as the editor saves it (t type 1, its default tile 56 on each side) across the way two tiles ahead: the level loads
     // and the player walks up to it.
     [Fact]
