@@ -102,9 +102,10 @@ public class InputScript
             var control = ControlOf(path);
             if (b.isPartOfComposite)
             {
-                var v = CompositeValue(bindings, i);
-                if (v == Vector2.zero) Fire(action, InputActionPhase.Canceled, v, control);
-                else { if (!action.IsPressed()) Fire(action, InputActionPhase.Started, v, control); Fire(action, InputActionPhase.Performed, v, control); }
+                var v = CompositeValue(bindings, i, out bool axis);
+                object cv = axis ? (object)v.x : v; // a 1DAxis composite carries a float
+                if (v == Vector2.zero) Fire(action, InputActionPhase.Canceled, cv, control);
+                else { if (!action.IsPressed()) Fire(action, InputActionPhase.Started, cv, control); Fire(action, InputActionPhase.Performed, cv, control); }
             }
             else if (value != null) Fire(action, down ? InputActionPhase.Performed : InputActionPhase.Canceled, value, control);
             else if (down) { Fire(action, InputActionPhase.Started, 1f, control); Fire(action, InputActionPhase.Performed, 1f, control); }
@@ -113,11 +114,12 @@ public class InputScript
         }
     }
 
-    // The 2D vector of the composite that binding i belongs to, from the parts held now.
-    Vector2 CompositeValue(IReadOnlyList<InputBinding> bindings, int i)
+    // The 2D vector of the composite that binding i belongs to, from the parts held now (a 1DAxis: its x, negative/positive parts).
+    Vector2 CompositeValue(IReadOnlyList<InputBinding> bindings, int i, out bool axis)
     {
         int start = i;
         while (start > 0 && bindings[start].isPartOfComposite) start--;
+        axis = string.Equals(bindings[start].path, "1DAxis", StringComparison.OrdinalIgnoreCase);
         var v = Vector2.zero;
         for (int j = start + 1; j < bindings.Count && bindings[j].isPartOfComposite; j++)
         {
@@ -126,8 +128,8 @@ public class InputScript
             {
                 case "up": v.y += 1; break;
                 case "down": v.y -= 1; break;
-                case "left": v.x -= 1; break;
-                case "right": v.x += 1; break;
+                case "left": case "negative": v.x -= 1; break;
+                case "right": case "positive": v.x += 1; break;
                 default: v.x += 1; break;
             }
         }

@@ -42,12 +42,26 @@ public class HostBehaviourTests
         string text = HostRun.Run(NewGame + "hold A 3\nmouse 960 540\nwait 0.5\n", out _);
         Vector3 position = Level.Player1.transform.position;
         float yaw = Level.Player1.transform.eulerAngles.y;
-        text += HostRun.Run(NewGame + "mouse 960 540\nwait 0.5\nmouse 1160 540\nwait 1\n" +
-            "key Escape\nwait 0.5\nclick Resume\nwait 0.5\nkey Escape\nwait 0.5\nclick Resume\nwait 0.5\nshow\n", out _);
-        float turned = Level.Player1.transform.eulerAngles.y;
+        text += HostRun.Run(NewGame + "mouse 960 540\nwait 0.5\nkey F5\nwait 0.5\nmouse 1160 540\nwait 1\n" +
+            "key Escape\nwait 0.5\nclick Resume\nwait 0.5\nkey Escape\nwait 0.5\nclick Save Game\nwait 0.5\nclick Save Slot 1\nwait 0.5\n" +
+            "key Escape\nwait 0.5\nclick Resume\nwait 0.5\nshow\n" +
+            // the mouse 100 px left and 160 down, saved; 100 up; the turn key right; the turn key left with Strafe held
+            "mouse 1060 380\nwait 1\nkey Escape\nwait 0.5\nclick Save Game\nwait 0.5\nclick Save Slot 2\nwait 0.5\nmouse 1060 480\nwait 1\n" +
+            "hold RightArrow 0.3\nwait 1\ndown LeftAlt\nhold LeftArrow 0.5\nup LeftAlt\nwait 0.5\n", out string dir);
+        float[] Saved(string file) => System.IO.File.ReadAllLines(System.IO.Path.Combine(dir, "Saves", file))[5].Split('=')[0].Split(':').Select(float.Parse).ToArray();
+        float[] start = Saved("quick.sav"), right = Saved("game0.sav"), left = Saved("game1.sav"); // x, y, z (hundredths), pitch, yaw
+        float turned = right[4], step = 50 * GameSettings.MouseSensitivityValue; // degrees per 100 px
+        Transform player = Level.Player1.transform;
 
         Assert.InRange(position.x, -0.5f, 2.5f); // E1L1's room: floor x 0..2, walls at x = -1 and 3
         Assert.NotEqual(yaw, turned, 1);
+        Assert.InRange(Mathf.DeltaAngle(start[4], turned), 2 * step - 1, 2 * step + 1); // 200 px right: turned right
+        Assert.InRange(Mathf.DeltaAngle(turned, left[4]), -step - 1, -step + 1); // 100 px left: turned left
+        Assert.InRange(Mathf.DeltaAngle(right[3], left[3]), 1.6f * step - 1, 1.6f * step + 1); // 160 px down: the view lowered
+        float pitch = Level.Player1.fader.transform.localEulerAngles.x;
+        Assert.InRange(Mathf.DeltaAngle(left[3], pitch), -step - 1, -step + 1); // 100 px up: raised
+        Assert.InRange(Mathf.DeltaAngle(left[4], player.eulerAngles.y), 50, 70); // the turn key right, 0.3 s at 200°/s
+        Assert.True(Vector3.Dot(player.position - new Vector3(left[0], left[1], left[2]) / 100f, player.right) < -0.5f, "strafed left");
         Assert.DoesNotContain("Label: Resume", text.Substring(text.LastIndexOf("[scene]"))); // the second Resume closed the menu
         Assert.DoesNotContain("Exception", text);
     }
