@@ -159,6 +159,7 @@ public static partial class Scenes
         var input = player.AddComponent<PlayerInput>();
         Set(input, "m_Actions", Resources.Load<InputActionAsset>(InputActions));
         Set(input, "m_DefaultActionMap", "Player");
+        input.enabled = game; // a backdrop's player (main menu, shop) takes no gameplay input
         var cinematic = Object.FindObjectOfType<CinematicHud>();
         Set(cinematic, "animator", Animation(cinematic.gameObject, "Level Intro", 3f, (1.5f, "OnLevelIntro_WeaponShow"), (2.5f, "OnCinematicEnd"), (3f, "OnReallyEnd")));
         hud.gameObject.AddComponent<Canvas>();

@@ -20,7 +20,7 @@ public class MainMenuNavTests
     [Fact]
     public void ArrowKeysReachCustomAdventuresAndEscapeReturns()
     {
-        string text = HostRun.Run(ToMenu + "key DownArrow\nkey DownArrow\nkey Return\nwait 0.5\nshow\nkey Escape\nwait 0.5\nshow\nquit\n", out _);
+        string text = HostRun.Run(ToMenu + "key DownArrow\nkey S\nkey Return\nwait 0.5\nshow\nkey Escape\nwait 0.5\nshow\nquit\n", out _); // S: one row, as the arrow
         string[] shows = text.Split("[scene] ");
 
         Assert.DoesNotContain("Exception", text);
@@ -72,14 +72,16 @@ public class MainMenuNavTests
     [Fact]
     public void OneLeftStepsSettingsByOneTickAndTheyAreKept()
     {
-        // Camera Bobbing 1.0 -> 0.9; three rows further Gore 3 -> 2
-        string text = HostRun.Run(ToMenu + "click Settings\nwait 0.5\nkey DownArrow\nkey LeftArrow\nkey DownArrow\nkey DownArrow\nkey DownArrow\nkey LeftArrow\nshow\nkey Escape\nwait 0.5\nquit\n", out string dir);
+        // Camera Bobbing 1.0 -> 0.9; three rows further Gore 3 -> 2 (by A); F5 and F6 in the menu save and load nothing
+        string text = HostRun.Run(ToMenu + "click Settings\nwait 0.5\nkey DownArrow\nkey LeftArrow\nkey DownArrow\nkey DownArrow\nkey DownArrow\nkey A\nshow\nkey Escape\nwait 0.5\n" +
+            "key F5\nwait 0.5\nkey F6\nwait 0.5\nquit\n", out string dir);
 
         Assert.DoesNotContain("Exception", text);
         Assert.Contains("[text] Label Value: 0.9", text);
         var prefs = JObject.Parse(File.ReadAllText(Path.Combine(dir, "PlayerPrefs.json")));
         Assert.Equal(0.9f, (float)prefs["cameraBobbingFactor"], 3);
         Assert.Equal(2, (int)prefs["goreAmount"]);
+        Assert.False(File.Exists(Path.Combine(dir, "Saves", "quick.sav")));
         HostRun.Run("wait 0.5\nquit\n", out _, next => CopyPrefs(dir, next));
         Assert.Equal(0.9f, GameSettings.CameraBobbingFactor, 3);
         Assert.Equal(2, GameSettings.GoreAmount);
