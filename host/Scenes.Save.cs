@@ -14,6 +14,9 @@ public static partial class Scenes
         var slots = Child(browser.transform, "Saves", typeof(RectTransform)).GetComponent<RectTransform>();
         Set(browser, "savesContainer", slots);
         for (int i = 0; i < (type == SaveGameBrowser.Type.save ? 10 : 12); i++) SaveSlot(slots, browser, i + 1); // game0-9 (+ auto, quick)
+        var navigation = browser.gameObject.AddComponent<NavigationGroup>(); // the menu's Cancel goes back through the browser's OnBackButton
+        Set(navigation, "sectionOwner", browser);
+        Set(navigation, "firstSelected", slots.GetChild(0).GetComponent<SaveGameEntry>());
         var details = Child(browser.transform, "Save Details", typeof(RectTransform)).transform;
         Set(browser, "saveDetails", details);
         foreach (var field in new[] { "labelDifficulty", "labelTime", "labelScore" }) Set(browser, field, Text(details, field, ""));

@@ -14,13 +14,16 @@ public class LevelSessionTests
     [Fact]
     public void SettingsFromThePauseMenuKeepTheGameThenSaveAndFinishOpenTheShop()
     {
-        string text = HostRun.Run(ToFirstLevel + "key Escape\nwait 1\nclick Settings\nwait 1\nkey LeftArrow\nshow\nclick Back\nwait 1\n"
+        string text = HostRun.Run(ToFirstLevel + "key Escape\nwait 1\nclick Load Game\nwait 0.5\nkey Escape\nwait 0.5\nclick Save Game\nwait 0.5\nkey Escape\nwait 0.5\n"
+            + "show\nclick Settings\nwait 1\nkey LeftArrow\nshow\nclick Back\nwait 1\n" // Escape in a browser: back to the buttons
             + "click Save Game\nwait 1\nclick Save Slot 1\nwait 1\nhold W 3\nwait 8\nkey Mouse0\nwait 3\nshow\n", out string dir);
         string[] shows = text.Split("[scene] ");
 
+        Assert.Contains("[text] Label: Resume", shows[^3]); // the pause menu's buttons, after Escape in the Load and Save browsers
         Assert.Contains("[text] Label: Weapon Bobbing", shows[^2]); // the settings' rows, key bindings hidden
         Assert.DoesNotContain("Label Description: Move Forward", shows[^2]);
         Assert.Contains("[text] Label Value: 0.9", shows[^2]);
+        Assert.DoesNotContain("click: nothing", text);
         Assert.Equal(0.9f, GameSettings.WeaponBobbingFactor, 3);
         Assert.Equal(11, File.ReadAllLines(Path.Combine(dir, "Saves", "game0.sav")).Length);
         Assert.StartsWith("Shop", shows[^1]);
@@ -74,7 +77,8 @@ public class LevelSessionTests
     public void AfterDeathAnyKeyShowsTheDeathMenuAndContinueLoadsTheLastSave()
     {
         string text = HostRun.Run(ToFirstLevel + "hold S 0.5\nkey Escape\nwait 1\nclick Save Game\nwait 1\nclick Save Slot 1\nwait 1\n"
-            + "hold S 0.5\nkey BackQuote\ntype /player kill\nkey BackQuote\nwait 3\nshow\nkey Space\nwait 1\nshow\nclick Continue From Last Save\nwait 6\n", out string dir);
+            + "hold S 0.5\nkey BackQuote\ntype /player kill\nkey BackQuote\nwait 3\nshow\nkey Space\nwait 1\nclick Load Game\nwait 0.5\nkey Escape\nwait 0.5\nshow\n"
+            + "click Continue From Last Save\nwait 6\n", out string dir); // Escape in the Load browser: back to the death menu
         string[] shows = text.Split("[scene] ");
         var v = File.ReadAllLines(Path.Combine(dir, "Saves", "game0.sav"))[5].Split('=')[0].Split(':'); // the position, in hundredths
         var saved = new Vector3(int.Parse(v[0]), int.Parse(v[1]), int.Parse(v[2])) / 100f;
