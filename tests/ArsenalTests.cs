@@ -178,7 +178,7 @@ public class ArsenalTests
     public void AmmoIsRefilledUpToItsMaximumAndTheWeaponKeysAndWheelSwitch()
     {
         // The fire rings (20 fire mana) and five fire mana (20 each): the fifth is left, the maximum (100) reached.
-        string text = Play("hold W 2\nwait 1\nkey Alpha1\nwait 1\nshow\nscroll 1\nwait 1\nshow\n",
+        string text = Play("hold W 2\nwait 1\nkey Alpha1\nwait 1\nshow\nscroll 1\nwait 1\nshow\nscroll -1\nwait 1\n",
             new[] { Pickup(41, 6.5f) }.Concat(Enumerable.Range(0, 5).Select(i => Pickup(50, 6.2f - i * 0.3f))).ToArray());
 
         Assert.DoesNotContain("Exception", text);
@@ -186,7 +186,7 @@ public class ArsenalTests
         Assert.Single(UnityEngine.Object.FindObjectsOfType<Pickup>());
         string[] shows = text.Split("[scene] ");
         Assert.DoesNotContain("[text] labelAmmo: 100", shows[^2]); // key 1: the mace
-        Assert.Contains("[text] labelAmmo: 100", shows[^1]); // the wheel: the next weapon, the fire rings
-        Assert.Equal(WeaponType.fireRings, Level.Player1.ActiveWeapon.info.type);
+        Assert.Contains("[text] labelAmmo: 100", shows[^1]); // the wheel up: the next weapon, the fire rings
+        Assert.Equal(WeaponType.mace, Level.Player1.ActiveWeapon.info.type); // one step down: the mace again
     }
 }
