@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -11,6 +12,8 @@ public class ProgressTests
         + "key Return\nkey Return\nwait 8\n";
     const string WalkToTheEnd = "hold W 3\nwait 8\n"; // the end trigger lies two tiles ahead of the start
     const string LeaveTheShop = "key Escape\nwait 1\nclick Yes\nwait 8\n";
+    // In E1L2, god mode on, beside its rat (one tile ahead, south), the mace's alternative attack (raised while held, swung when let go) six times.
+    static readonly string MaceAltAtTheRat = "key BackQuote\ntype /wizgod\ntype /player move -3 -1\nkey BackQuote\nwait 0.5\n" + string.Concat(Enumerable.Repeat("hold Mouse1 0.3\nwait 0.6\n", 6));
 
     // The profile as the game reads it back from the run's data folder.
     static GameProgress SavedProfile(string dataDir)
@@ -59,7 +62,7 @@ public class ProgressTests
     public void GoldEarnedInTheFirstLevelIsSpentInTheShopAndTheRestKeptWithTheLevelsAchievement()
     {
         // the gold pile lies one tile left of the start; the shop's Heavy Mace costs 300
-        string text = HostRun.Run(ToFirstLevel + "hold A 0.4\nhold D 0.4\n" + WalkToTheEnd + "key Mouse0\nwait 3\nshow\nhold E 1.5\nshow\n" + LeaveTheShop, out string dir);
+        string text = HostRun.Run(ToFirstLevel + "hold A 0.4\nhold D 0.4\n" + WalkToTheEnd + "key Mouse0\nwait 3\nshow\nhold E 1.5\nshow\n" + LeaveTheShop + MaceAltAtTheRat, out string dir);
         string[] shows = text.Split("[scene] ");
 
         Assert.DoesNotContain("Exception", text);
@@ -68,6 +71,7 @@ public class ProgressTests
         var profile = SavedProfile(dir);
         Assert.Equal(100u, profile.Treasure);
         Assert.True(profile.HasUpgrade("mace-upgrade"));
+        Assert.False(UnityEngine.Object.FindObjectOfType<CreatureMelee>().Alive); // the Heavy Mace bought: its alternative attack works
         Assert.True(ProfileManager.Achievements.IsAchieved("outer-ward")); // E1L1's achievementId
         Assert.Equal(1, ProfileManager.Achievements.GetValue("hoarder")); // one treasure of three picked up
         Assert.False(ProfileManager.Achievements.IsAchieved("hoarder"));
@@ -92,13 +96,14 @@ public class ProgressTests
     public void SecretExitLeadsToTheSecretLevelWhoseEndFiresItsAchievementAndReturnsToTheEpisode()
     {
         string text = HostRun.Run(ToFirstLevel + "key BackQuote\ntype /finishlevel secret\nkey BackQuote\nwait 8\nkey Mouse0\nwait 3\n" + LeaveTheShop + "show\n"
-            + WalkToTheEnd + "key Mouse0\nwait 3\n" + LeaveTheShop + "show\n", out string dir);
+            + WalkToTheEnd + "key Mouse0\nwait 3\n" + LeaveTheShop + "show\n" + MaceAltAtTheRat, out string dir);
         string[] shows = text.Split("[scene] ");
 
         Assert.DoesNotContain("Exception", text);
         Assert.Contains("[text] labelMessage: • The Hidden Vault •", shows[^2]);
         Assert.Contains("[text] labelMessage: • The Cellars •", shows[^1]);
         Assert.Equal(1, LiveData.ActiveLevelId);
+        Assert.True(UnityEngine.Object.FindObjectOfType<CreatureMelee>().FullHealth); // no Heavy Mace bought: the mace's alternative attack does nothing
         var episode = SavedProfile(dir).GetEpisodeProfile(0);
         Assert.True(episode.GetProgress(0).secretFinished);
         Assert.True(episode.LevelFinished(100));
