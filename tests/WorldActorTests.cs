@@ -52,24 +52,31 @@ public class WorldActorTests
     static string MoveTo(int x, int z) => Command($"/player move {x} {z}");
 
     [Fact]
-    public void ASwitchOpensItsDoorAndTheGoldDoorOpensOnlyWithTheGoldKey()
+    public void ASwitchOpensItsDoorTheGoldDoorOpensOnlyWithTheGoldKeyAndAKeyHoleOnlyWithItsKey()
     {
-        // switch on the north wall -> door ahead of the start; behind each door a player trigger showing a message
-        string map = Room("a|26|sw|2|-200|0|500|1*door|0|0|0||0|", "a|19|door|0|0|0|200||0|0|0||0|",
+        // switch on the north wall -> door ahead of the start; behind each door a player trigger showing a message; a key hole on the
+        // north wall -> a message
+        string map = Room("a|26|sw|2|-200|0|500|1*door|0|0|0||0|", "a|19|door|0|0|0|200||0|0|0||0|", "a|62|kh|2|200|0|500|1*turned|0|0|0||0|",
+            "a|37|turned|0|-400|0|-400||0|0|0|Key turned|0|",
             "a|2|pt|0|0|0|300|1*through|0|0|0||0|", "a|37|through|0|400|0|400||0|0|0|Through the door|0|",
             "a|119|gold|0|300|0|200||0|0|0||0|", "a|2|ptgold|0|300|0|300|1*past|0|0|0||0|", "a|37|past|0|400|0|-400||0|0|0|Past the gold door|0|");
         string text = Play(map, MoveTo(0, 0) + "hold W 1.5\nshow\nkey E\nwait 0.5\nshow\n" + MoveTo(-2, 4) + "key E\n" + MoveTo(0, 0) + "hold W 1.5\nshow\n" +
-            MoveTo(3, 1) + "hold W 0.5\nkey E\nwait 0.5\nshow\n" + Command("/give key gold") + "key E\nhold W 1.5\nshow\n", out _);
+            MoveTo(3, 1) + "hold W 0.5\nkey E\nwait 0.5\nshow\n" + Command("/give key gold") + "key E\nhold W 1.5\nshow\n" +
+            MoveTo(2, 4) + "key E\nwait 0.5\nshow\n" + Command("/give key skullSilver") + "key E\nwait 0.5\nshow\n", out _);
         string[] shows = text.Split("[scene] ");
 
         Assert.DoesNotContain("Exception", text);
-        Assert.DoesNotContain("Through the door", shows[^5]); // the closed door stops the player
-        Assert.Contains("[text] textLabel: This door is opened elsewhere!", shows[^4]); // by its switch only
-        Assert.DoesNotContain("Through the door", shows[^4]);
-        Assert.Contains("[text] textLabel: Through the door", shows[^3]);
-        Assert.Contains("[text] textLabel: You need a ", shows[^2]); // the key's name
-        Assert.DoesNotContain("Past the gold door", shows[^2]);
-        Assert.Contains("[text] textLabel: Past the gold door", shows[^1]);
+        Assert.DoesNotContain("Through the door", shows[^7]); // the closed door stops the player
+        Assert.Contains("[text] textLabel: This door is opened elsewhere!", shows[^6]); // by its switch only
+        Assert.DoesNotContain("Through the door", shows[^6]);
+        Assert.Contains("[text] textLabel: Through the door", shows[^5]);
+        Assert.Contains("[text] textLabel: You need a ", shows[^4]); // the key's name
+        Assert.DoesNotContain("Past the gold door", shows[^4]);
+        Assert.Contains("[text] textLabel: Past the gold door", shows[^3]);
+        Assert.Contains("[text] textLabel: You need a Skull Silver Key!", shows[^2]); // the key hole's key
+        Assert.DoesNotContain("Key turned", shows[^2]);
+        Assert.Contains("[text] textLabel: Key turned", shows[^1]); // the key used, the link fired
+        Assert.False(Level.Player1.Inventory.HasKey(KeyType.skullSilver));
     }
 
     [Fact]
