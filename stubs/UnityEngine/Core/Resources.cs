@@ -217,6 +217,7 @@ namespace UnityEngine
                     if (type == null) { Debug.LogError("Prefab " + go.name + ": unknown component type " + c["type"]); continue; }
                     var comp = go.GetComponent(type) is Component existing && (existing is Transform) ? existing : go.AddComponent(type);
                     if (c["enabled"] != null && comp is Behaviour b) b.enabledValue = (bool)c["enabled"];
+                    else if (c["enabled"] != null && comp is Collider col) col.enabled = (bool)c["enabled"]; // a prefab's collider switched off
                     pending.Add((comp, c["values"] as JObject ?? new JObject()));
                 }
             if (json["children"] is JArray children)

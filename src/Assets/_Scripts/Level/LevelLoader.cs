@@ -1243,6 +1243,7 @@ public class LevelLoader : MonoBehaviour {
                 GameWall wall = layers[arrY].walls[arrX, arrZ];
                 if (wall) {
                     gameWalls.Remove(wall);
+                    wallMeshes.Remove(wall.mesh);
                     if (wall.boxCollider) {
                         wall.boxCollider.enabled = false;
                     }
