@@ -274,19 +274,23 @@ public class WorldActorTests
     }
 
     // A fence as the editor saves it (t type 1, its default tile 56 on each side) across the way two tiles ahead: the level loads
-    // and the player walks up to it. Beside it two walls, the first marked passable, a player trigger with a message behind each.
+    // and the player walks up to it. Beside it two walls, the first marked passable, and on the other side a break wall; a player
+    // trigger with a message behind each.
     [Fact]
-    public void AFenceInAPlayedMapStopsThePlayerAndAPassableWallDoesNot()
+    public void AFenceStopsThePlayerAPassableWallDoesNotAndTheMaceBreaksABreakWall()
     {
         string map = Room("t|3|1|0|0|0|2|0|6*56*56*56*56*56*56|", "t|3|0|0|-1|0|2|0||", "t|3|0|0|-2|0|2|0||", "a|70|pass|0|-100|0|200||0|0|0||0|",
             "a|2|pa|0|-100|0|300|1*ma|0|0|0||0|", "a|37|ma|0|400|0|400||0|0|0|Through the passable wall|0|",
-            "a|2|pb|0|-200|0|300|1*mb|0|0|0||0|", "a|37|mb|0|400|0|300||0|0|0|Through the solid wall|0|");
-        string text = Play(map, MoveTo(-1, 0) + "hold W 2\nshow\n" + MoveTo(-2, 0) + "hold W 2\nshow\n" + MoveTo(0, 0) + "hold W 2\n", out _);
+            "a|2|pb|0|-200|0|300|1*mb|0|0|0||0|", "a|37|mb|0|400|0|300||0|0|0|Through the solid wall|0|",
+            "t|3|0|0|2|0|2|0||", "a|14|bw|0|200|0|200||0|0|0||0|", "a|2|pc|0|200|0|300|1*mc|0|0|0||0|", "a|37|mc|0|400|0|200||0|0|0|Through the broken wall|0|");
+        string text = Play(map, MoveTo(-1, 0) + "hold W 2\nshow\n" + MoveTo(-2, 0) + "hold W 2\nshow\n" +
+            MoveTo(2, 1) + "key Mouse0\nwait 1\nkey Mouse0\nwait 1\nkey Mouse0\nwait 1\nhold W 2\nshow\n" + MoveTo(0, 0) + "hold W 2\n", out _);
         string[] shows = text.Split("[scene] ");
 
         Assert.DoesNotContain("Exception", text);
-        Assert.Contains("[text] textLabel: Through the passable wall", shows[^2]);
-        Assert.DoesNotContain("Through the solid wall", shows[^1]);
+        Assert.Contains("[text] textLabel: Through the passable wall", shows[^3]);
+        Assert.DoesNotContain("Through the solid wall", shows[^2]);
+        Assert.Contains("[text] textLabel: Through the broken wall", shows[^1]); // mace swings broke it
         Assert.InRange(Level.GetPlayer(0).transform.position.z, 1f, 1.7f); // walked on, stopped before the fence's panel at z 2
     }
 }
