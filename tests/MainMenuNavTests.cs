@@ -92,14 +92,20 @@ public class MainMenuNavTests
     {
         const string ToBindings = "click Settings\nwait 0.5\nclick Input\nclick Key Bindings\nwait 0.2\n";
         // K for Quick Save; E for Quick Load is refused (Interact has it); then in game (level 2, no prologue) K quick-saves.
+        // In the pause menu, Reset gives F5 back at once, and K bound again saves at once (each key then tried, the other first).
+        const string Saves = "wait 0.3\nshow\nwait 2\n", Resume = "key Escape\nkey Escape\nwait 0.5\nclick Resume\nwait 1\n";
         string text = HostRun.Run(ToMenu + ToBindings + "click Quick Save\nkey K\nclick Quick Load\nkey E\nshow\nkey Escape\nkey Escape\nwait 0.5\n"
-            + FinishLevelOne + "click New Game\nwait 0.5\nclick Next\nwait 0.5\nclick Select Level\nwait 0.5\nclick Start\nwait 4\nkey K\nwait 0.5\nquit\n", out string dir);
+            + FinishLevelOne + "click New Game\nwait 0.5\nclick Next\nwait 0.5\nclick Select Level\nwait 0.5\nclick Start\nwait 4\nkey K\nwait 0.5\n"
+            + "key Escape\nwait 1\n" + ToBindings + "click Reset\nclick Yes\nwait 0.2\n" + Resume + "key K\n" + Saves + "key F5\n" + Saves
+            + "key Escape\nwait 1\n" + ToBindings + "click Quick Save\nkey K\n" + Resume + "key F5\n" + Saves + "key K\n" + Saves + "quit\n", out string dir);
+        string[] inGame = text.Split("[scene] ")[^4..];
 
         Assert.DoesNotContain("Exception", text);
         Assert.Contains("[text] Label Key: K", text);
         Assert.Contains("[text] Label Key: F6", text);
         Assert.Contains("is already assigned to another action", text);
         Assert.True(File.Exists(Path.Combine(dir, "Saves", "quick.sav")));
+        Assert.Equal(new[] { false, true, false, true }, System.Array.ConvertAll(inGame, show => show.Contains("Adventure Recorded")));
 
         text = HostRun.Run(ToMenu + ToBindings + "show\nclick Reset\nclick Yes\nwait 0.2\nshow\nquit\n", out _, next => CopyPrefs(dir, next));
         string[] shows = text.Split("[scene] ");
