@@ -201,7 +201,7 @@ public static partial class Scenes
         var shape = Resources.Load<GameObject>(name);
         var filter = shape.GetComponentInChildren<MeshFilter>(true);
         if (filter.sharedMesh != null) return shape;
-        if (uvCount != 24) { filter.sharedMesh = new Mesh { name = name, uv = new Vector2[uvCount] }; return shape; }
+        if (uvCount != 24) { filter.sharedMesh = new Mesh { name = name, vertices = new Vector3[uvCount], uv = new Vector2[uvCount] }; return shape; }
         var normals = new[] { Vector3.forward, Vector3.right, Vector3.back, Vector3.left, Vector3.up, Vector3.down };
         var vertices = new Vector3[24];
         var triangles = new int[36];
