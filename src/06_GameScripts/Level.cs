@@ -193,9 +193,9 @@ public class Level : MonoBehaviour
         {
             if (instance.levelType == LevelType.bonus)
             {
-                return instance.bonusLevelCountdown / 1000d;
+                return instance.bonusLevelCountdown;
             }
-            return instance.gameplayTime /1000d;
+            return instance.gameplayTime;
         }
     }
     private double gameplayTime = 0;
