@@ -154,19 +154,19 @@ public class SpriteAnimation : MonoBehaviour
                         activeAnimation.onAnimationEnd.Invoke();
                     }
 
-                    if(activeAnimation.animationEndBehavior == SpriteAnimationData.AnimationEndBehavior.disableObject)
+                    if(lastAnimation.animationEndBehavior == SpriteAnimationData.AnimationEndBehavior.disableObject)
                     {
                         Stop(true);
                         gameObject.SetActive(false);
                     }
-                    else if(activeAnimation.animationEndBehavior == SpriteAnimationData.AnimationEndBehavior.destroyObject)
+                    else if(lastAnimation.animationEndBehavior == SpriteAnimationData.AnimationEndBehavior.destroyObject)
                     {
                         Destroy(gameObject);
                     }
                     else
                     {
-                        if(activeAnimation.nextAnimation != "")
-                            Play(activeAnimation.nextAnimation);
+                        if(lastAnimation.nextAnimation != "")
+                            Play(lastAnimation.nextAnimation);
                         else if(activeAnimation == lastAnimation)
                             Stop(true);
                     }
@@ -211,10 +211,14 @@ public class SpriteAnimation : MonoBehaviour
 
         Resume();
 
+        SpriteAnimationData previousAnimation = activeAnimation;
+
         Stop(false);
 
         if(!isCurrentAnimation)
             activeAnimation = FindAnimation(animationName);
+        else
+            activeAnimation = previousAnimation;
 
         if(activeAnimation == null)
             return;
