@@ -116,7 +116,7 @@ public class WallInteractor : PowerNode, ISaveable
 
         if (type == Type.opener)
         {
-            if (path < 1)
+            if (path <= 1)
             {
                 float y = Game.Defines.animationCurves.wallOpening.Evaluate(Mathf.Min(path, 1));
 
@@ -146,7 +146,7 @@ public class WallInteractor : PowerNode, ISaveable
         }
         else if (type == Type.riser)
         {
-            if (path < 1)
+            if (path <= 1)
             {
                 if (target == null)
                 {
