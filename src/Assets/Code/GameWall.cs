@@ -517,7 +517,7 @@ public class GameWall : MonoBehaviour {
 
         if (type == Type.water || type == Type.floor) {
 
-            if (newTileId == 92) {
+            if (newTileId == 92 || newTileId == 96) {
                 normalMaterial = Game.Defines.blockMaterials.liquidWater;
                 waterMaterial = true;
             }
