@@ -989,6 +989,11 @@ public class CreatureSpider : Creature
             meshAnimator.SetOnAnimationEndCallback(OnAttackEnd);
         }
 
+        if (state == State.hurt && meshAnimator.Playing)
+        {
+            meshAnimator.SetOnAnimationEndCallback(OnHurtEnd);
+        }
+
         if (data.currentHealth == -63)
         {
             meshAnimator.Stop();

@@ -487,6 +487,11 @@ public class CreatureMeleeSkeleton : Creature
             meshAnimator.SetOnAnimationEndCallback(OnAttackEnd);
         }
 
+        if (state == State.hurt && meshAnimator.Playing)
+        {
+            meshAnimator.SetOnAnimationEndCallback(OnHurtEnd);
+        }
+
         player = Level.GetPlayer(0);
 
         if (data.currentHealth == -63)

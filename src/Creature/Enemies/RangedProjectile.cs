@@ -551,6 +551,11 @@ public class RangedProjectile : Creature
             if (meshAnimator.Playing) meshAnimator.SetOnAnimationEndCallback(OnAttackEnd);
         }
 
+        if (state == State.hurt)
+        {
+            if (meshAnimator.Playing) meshAnimator.SetOnAnimationEndCallback(OnHurtEnd);
+        }
+
         if (data.currentHealth == -63)
         {
             meshAnimator.Stop();

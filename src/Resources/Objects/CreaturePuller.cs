@@ -526,6 +526,9 @@ public class CreaturePuller : Creature
         if (state == State.attack && meshAnimator.Playing)
             meshAnimator.SetOnAnimationEndCallback(OnAttackEnd);
 
+        if (state == State.hurt && meshAnimator.Playing)
+            meshAnimator.SetOnAnimationEndCallback(OnHurtEnd);
+
         if (!Alive)
             enabled = false;
 

@@ -563,6 +563,8 @@ public class CreatureMeleeChaotic : Creature
 
         // Restore state - Reset callbacks since those cant be saved
         if (state == State.attack && meshAnimator.Playing) meshAnimator.SetOnAnimationEndCallback(OnAttackEnd);
+        if (state == State.hurt && meshAnimator.Playing) meshAnimator.SetOnAnimationEndCallback(OnHurtEnd);
+        if (state == State.prepare && meshAnimator.Playing) meshAnimator.SetOnAnimationEndCallback(OnPrepareEnd);
 
         // Restore mesh state
         if (!Alive && !meshAnimator.Playing)

@@ -608,6 +608,11 @@ public class CreatureLeaper : Creature
             meshAnimator.SetOnAnimationEndCallback(OnAttackEnd);
         }
 
+        if (state == State.hurt && meshAnimator.Playing)
+        {
+            meshAnimator.SetOnAnimationEndCallback(OnHurtEnd);
+        }
+
         if (data.currentHealth == -63)
         {
             meshAnimator.Stop();

@@ -613,6 +613,11 @@ public class CreatureMeleeElite : Creature
             meshAnimator.SetOnAnimationEndCallback(OnAttackEnd);
         }
 
+        if (state == State.hurt && meshAnimator.Playing)
+        {
+            meshAnimator.SetOnAnimationEndCallback(OnHurtEnd);
+        }
+
         if (data.currentHealth == -63)
         {
             meshAnimator.Stop();

@@ -322,6 +322,14 @@ public class CreatureRangedProjectile : Creature
         {
             meshAnimator.SetOnAnimationEndCallback(OnAttackEnd);
         }
+        if (state == State.hurt && meshAnimator.Playing)
+        {
+            meshAnimator.SetOnAnimationEndCallback(OnHurtEnd);
+        }
+        if (state == State.prepare && meshAnimator.Playing)
+        {
+            meshAnimator.SetOnAnimationEndCallback(OnPrepareEnd);
+        }
         if (data.currentHealth == -63)
         {
             meshAnimator.Stop();
