@@ -507,7 +507,7 @@ public class CreatureGoblinWarlord : Creature
 
                 agent.enabled = false;
 
-                leapStart = transform.forward * 15f;
+                leapStart = startPosition + transform.forward * 15f;
                 leapTarget = startPosition;
                 transform.position = leapStart;
 
