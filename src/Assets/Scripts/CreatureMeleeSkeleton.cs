@@ -289,7 +289,7 @@ public class CreatureMeleeSkeleton : Creature
 
         if (TargetInRange(info.attackRangeMelee + hitRangeOffset))
         {
-            Attack();
+            SetState(State.attack);
         }
         else
         {
