@@ -258,6 +258,7 @@ public class CreatureLeaper : Creature
                 agent.enabled = true;
                 FollowTarget(targetCreature);
                 leapingPath = 1f;
+                leaping = false;
                 movingLeft = UnityEngine.Random.value > 0.5 ? false : true;
             }
 
