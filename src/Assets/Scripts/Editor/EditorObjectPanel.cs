@@ -163,13 +163,13 @@ public class EditorObjectPanel : MonoBehaviour
     public void GenerateList()
     {
         List<int> favoriteList;
+        SearchReset();
         foreach (var listItem in itemList)
         {
             listItem.gameObject.SetActive(false);
         }
 
         favoriteList = GetFavoriteList(type);
-        SearchReset();
 
         if (type == LevelEditorDefines.EditorGameObjectType.pickups)
         {
@@ -430,21 +430,22 @@ public class EditorObjectPanel : MonoBehaviour
     public void SetFavorite(int selection, bool set, bool playSound = false)
     {
         List<int> favoriteList = GetFavoriteList(type);
+        int dbIndex = itemList[selection].DatabaseIndex;
         if (type == LevelEditorDefines.EditorGameObjectType.decorations)
         {
-            decor = Game.Defines.entitiesBank.GetDecorFromIndex(selection);
+            decor = Game.Defines.entitiesBank.GetDecorFromIndex(dbIndex);
         }
         if (type == LevelEditorDefines.EditorGameObjectType.actors)
         {
-            actor = Game.Defines.entitiesBank.GetActorFromIndex(selection);
+            actor = Game.Defines.entitiesBank.GetActorFromIndex(dbIndex);
         }
         if (type == LevelEditorDefines.EditorGameObjectType.pickups)
         {
-            pickup = Game.Defines.entitiesBank.GetPickupFromIndex(selection);
+            pickup = Game.Defines.entitiesBank.GetPickupFromIndex(dbIndex);
         }
         if (type == LevelEditorDefines.EditorGameObjectType.enemies)
         {
-            enemy = Game.Defines.entitiesBank.GetCreatureFromIndex(selection);
+            enemy = Game.Defines.entitiesBank.GetCreatureFromIndex(dbIndex);
         }
 
         if (favoriteList == null) {return;}
