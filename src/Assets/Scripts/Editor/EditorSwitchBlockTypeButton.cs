@@ -191,6 +191,7 @@ public class EditorSwitchBlockTypeButton : MonoBehaviour,
     public void OnPointerClick(PointerEventData eventData)
     {
         if (!pointerInside) {return;}
+        if (state == LevelEditorDefines.UiElementState.disabled) {return;}
         OnClicked();
     }
 
