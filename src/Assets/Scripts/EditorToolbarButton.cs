@@ -114,6 +114,7 @@ public class EditorToolbarButton : MonoBehaviour,IPointerEnterHandler,IPointerEx
 
 	public void OnPointerClick(PointerEventData eventData)
 	{
+		if (state == LevelEditorDefines.UiElementState.disabled) return;
 		if (!pointerInside) return;
 
         OnClick.Invoke();
