@@ -244,7 +244,7 @@ public class CreatureMeleeSkeleton : Creature
         // Play Damage Animation & Sound
         damaged = true;
         float hurtChance = state == State.attack ? 0.1f : 0.3f;
-        if (!Frozen && Random.Range(0f, 1f) < hurtChance && hurtAnimation != "")
+        if (!Frozen && !Stunned && Random.Range(0f, 1f) < hurtChance && hurtAnimation != "")
         {
             SoundPlayer.PlaySound(audioSource, soundDamage, 1f, soundPitch.Random);
             SetState(State.hurt);

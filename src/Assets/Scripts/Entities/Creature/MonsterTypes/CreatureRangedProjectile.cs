@@ -242,7 +242,7 @@ public class CreatureRangedProjectile : Creature
     {
         damaged = true;
         float prob = state == State.attack ? 0.1f : 0.3f; //Higher chance to be hurt given the current state.
-        if (!Frozen && UnityEngine.Random.Range(0f, 1f) < prob && hurtAnimation != "")
+        if (!Frozen && !Stunned && UnityEngine.Random.Range(0f, 1f) < prob && hurtAnimation != "")
         {
             SoundPlayer.PlaySound(audioSource, ref hurtSounds, 1f, UnityEngine.Random.Range(0.9f, 1.1f));
             SetState(State.hurt);
