@@ -65,10 +65,9 @@ public class CustomLevelBrowser : MenuSection
 
         mods = ModIOUnity.GetInstalledModsForUser(out Result result, false);
 
-        if (mods == null) return;
-
-        foreach (var mod in mods)
-            UserContentData.AddModIoMeta(mod.directory);
+        if (mods != null)
+            foreach (var mod in mods)
+                UserContentData.AddModIoMeta(mod.directory);
 
         ListAdventures(GamePaths.PathUserContent, CustomLevelType.modIo);
         ListAdventures(GamePaths.PathUserContent, CustomLevelType.local);
