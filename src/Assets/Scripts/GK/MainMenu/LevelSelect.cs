@@ -157,7 +157,7 @@ public class LevelSelect : MenuSection
             }
             else
             {
-                navGroupLevel.SetActive(true);
+                navGroupDifficulty.SetActive(true);
             }
         }
     }
