@@ -9,6 +9,8 @@ public class GameParticle : MonoBehaviour
     private Vector3 velocity = Vector3.one;
     private ParticleInfo info;
     private RaycastHit hit;
+    private float lifetime;
+    private bool lifetimeStored;
 
     public void Setup(ParticleInfo particleInfo)
     {
@@ -18,8 +20,12 @@ public class GameParticle : MonoBehaviour
         velocity.y = Random.Range(info.minVelocity.y, info.maxVelocity.y);
         velocity.z = Random.Range(info.minVelocity.z, info.maxVelocity.z);
 
-        if (destroyOverTime < 0)
-            destroyOverTime = 5f;
+        if (!lifetimeStored)
+        {
+            lifetime = destroyOverTime < 0 ? 5f : destroyOverTime;
+            lifetimeStored = true;
+        }
+        destroyOverTime = lifetime;
 
         gameObject.SetActive(true);
 
