@@ -385,11 +385,11 @@ public class PlacementPointer : MonoBehaviour
                 {
                     if (Input.GetKeyDown(KeyCode.Q))
                     {
-                        RotateWall(-1);
+                        RotateWater(-1);
                     }
                     else if (Input.GetKeyDown(KeyCode.E))
                     {
-                        RotateWall(1);
+                        RotateWater(1);
                     }
                 }
             }
