@@ -16,6 +16,8 @@ public class LiquidRiser : PowerNode, ISaveable
 
     private int ticksDone = 0;
 
+    private float baseSpeed = -1f;
+
     public void Setup(int param1, int param2)
     {
         startPosition = transform.position;
@@ -89,7 +91,8 @@ public class LiquidRiser : PowerNode, ISaveable
         SaveGame.FlagSaveable(this);
 
         ticksDone = 0;
-        speed /= (parameter + 1);
+        if (baseSpeed < 0f) baseSpeed = speed;
+        speed = baseSpeed / (parameter + 1);
         enabled = true;
         dir = 1f;
 
@@ -105,7 +108,8 @@ public class LiquidRiser : PowerNode, ISaveable
 
         ticksDone = 0;
 
-        speed /= (parameter + 1);
+        if (baseSpeed < 0f) baseSpeed = speed;
+        speed = baseSpeed / (parameter + 1);
 
         SoundPlayer.PlaySoundOnPosition(SoundPlayer.SoundBank.waterMove, transform.position, 0.75f, 1f, 10f);
 
