@@ -118,6 +118,8 @@ public class MeshAtlasAnimation : MonoBehaviour
     private void Start()
     {
         if (meshRenderer == null)
+            meshRenderer = GetComponent<MeshRenderer>();
+        if (material == null)
             Init();
 
         Reset();
