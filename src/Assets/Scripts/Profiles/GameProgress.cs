@@ -400,7 +400,7 @@ public class GameProgress
 
             if(maxLevelUnlocked >= (Game.Defines.episodes[0].levels.Length - 1))
             {
-                return Game.Defines.episodes[0].levels[maxLevelUnlocked - 1];
+                return Game.Defines.episodes[0].levels[maxLevelUnlocked];
             }
 
             if(!progress.LevelFinished(i))
