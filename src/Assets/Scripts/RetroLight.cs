@@ -53,6 +53,7 @@ public class RetroLight : MonoBehaviour
     internal void Enable()
     {
         Lighting.SetLight(node.position, (size <= 1) ? 1 : 2, lightTexture, factor, true);
+        wasSet = true;
         disabled = false;
     }
 }
