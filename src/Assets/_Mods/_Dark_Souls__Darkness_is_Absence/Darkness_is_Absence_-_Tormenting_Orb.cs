@@ -96,6 +96,7 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 			obj.GetComponent<AreaDamage>().Setup(damage, 2f, -1f);
 			obj.GetComponent<AreaDamage>().IgnoreDamageDistribution();
 			SoundPlayer.PlaySoundOnPosition(soundExplode, transform.position, 0.8f, 1f, 7);
+			SaveGame.UnregisterDynamicSaveable(this);
 			Destroy(gameObject);
 			return;
 		}
@@ -111,6 +112,7 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 			transform.localScale = transform.localScale - Vector3.one * Time.deltaTime * 4;
 			if (transform.localScale.x < 0.1f)
 			{
+				SaveGame.UnregisterDynamicSaveable(this);
 				Destroy(gameObject);
 			}
 			return;
@@ -228,6 +230,7 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 
 	private void OnHit()
 	{
+		SaveGame.UnregisterDynamicSaveable(this);
 		Destroy(gameObject);
 	}
 
