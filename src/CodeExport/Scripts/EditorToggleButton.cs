@@ -135,9 +135,9 @@ public class EditorToggleButton : MonoBehaviour,IPointerEnterHandler,IPointerExi
 
 	public void OnPointerEnter(PointerEventData eventData)
 	{
-		if (state == LevelEditorDefines.UiElementState.pressed) return;
-
 		pointerInside = true;
+
+		if (state == LevelEditorDefines.UiElementState.pressed) return;
 
 		if (state == LevelEditorDefines.UiElementState.disabled) return;
 
@@ -147,9 +147,9 @@ public class EditorToggleButton : MonoBehaviour,IPointerEnterHandler,IPointerExi
 
 	public void OnPointerExit(PointerEventData eventData)
 	{
-		if (state == LevelEditorDefines.UiElementState.pressed) return;
-
 		pointerInside = false;
+
+		if (state == LevelEditorDefines.UiElementState.pressed) return;
 
 		if (state == LevelEditorDefines.UiElementState.disabled) return;
 
@@ -159,6 +159,7 @@ public class EditorToggleButton : MonoBehaviour,IPointerEnterHandler,IPointerExi
 	public void OnPointerClick(PointerEventData eventData)
 	{
 		if (!pointerInside) return;
+		if (state == LevelEditorDefines.UiElementState.disabled) return;
 		
 		OnClicked();
 	}
