@@ -173,6 +173,7 @@ public class RangedProjectile : Creature
         {
             Agent_Stop();
             Attack();
+            return;
         }
 
         if (timerSeek > 0)
@@ -246,6 +247,7 @@ public class RangedProjectile : Creature
         {
             Agent_Stop();
             Attack();
+            return;
         }
         if (timerFollow > 0)
         {
