@@ -513,6 +513,7 @@ public class CreatureSpider : Creature
             if (leapingPath >= 1)
             {
                 agent.enabled = true;
+                leaping = false;
                 FollowTarget(targetCreature);
                 leapingPath = 1;
                 movingLeft = Random.value <= 0.5f;
@@ -530,7 +531,7 @@ public class CreatureSpider : Creature
         Vector3 leapDirection = leapTarget - (transform.position + (Vector3.up * 0.3f));
         leapDirection.y = 0;
 
-        if (Physics.Raycast(transform.position + (Vector3.up * 0.3f), leapDirection, out RaycastHit hit, 10, jumpCheckMask))
+        if (Physics.Raycast(transform.position + (Vector3.up * 0.3f), leapDirection, out RaycastHit hit, leapDirection.magnitude, jumpCheckMask))
         {
             leapTarget = hit.point - (leapDirection * 0.4f);
             leapTarget.y = transform.position.y;
@@ -768,6 +769,7 @@ public class CreatureSpider : Creature
             if (shootsFired >= shotsPerRound)
             {
                 attackCooldownTimer = 0;
+                shootsFired = 0;
             }
         }
     }
