@@ -83,7 +83,7 @@ public class CameraFader : MonoBehaviour
             }
             else
             {
-                visibility = blinkCurve.Evaluate(blinkTime) * blinkFactor * GameSettings.ScreenFlashFactor;
+                visibility = blinking ? blinkCurve.Evaluate(blinkTime) * blinkFactor * GameSettings.ScreenFlashFactor : targetVisibility;
             }
         }
 
