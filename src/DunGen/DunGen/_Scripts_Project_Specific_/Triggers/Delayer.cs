@@ -5,6 +5,7 @@ public class Delayer : PowerNode, ISaveable
     private readonly float intervalStep = 0.25f;
 
     private float timer = 0;
+    private float duration = 0;
     bool ticking = true;
 
     Saveable saveable = new Saveable();
@@ -31,13 +32,15 @@ public class Delayer : PowerNode, ISaveable
             ActivatePowerNodes();
             enabled = false;
             ticking = false;
+            timer = duration;
         }
     }
 
     public void Initialize(int steps)
     {
         if (steps < 0) steps = 0;
-        timer = (steps + 1) * intervalStep;
+        duration = (steps + 1) * intervalStep;
+        timer = duration;
     }
 
     internal override void OnPowerNodeActivated()
