@@ -59,7 +59,7 @@ public class LocalNavMeshBuilder : MonoBehaviour
     internal void CheckCollider(Collider boxCollider)
     {
         RemoveBuildSource(boxCollider);
-        AddBuildSource(boxCollider);
+        AddBuildSource(boxCollider, true);
     }
 
     private void Awake()
@@ -142,7 +142,7 @@ public class LocalNavMeshBuilder : MonoBehaviour
     }
 
     public bool IsBuilding() {
-        return _tileUpdateQueue.Count > 0 && operations.Count == 0;
+        return _tileUpdateQueue.Count > 0 || operations.Count > 0;
     }
 
     private void ProcessQueue_Normal() {
@@ -171,7 +171,7 @@ public class LocalNavMeshBuilder : MonoBehaviour
 
     private void CollectSources() {
         _worldHalfExtents = _worldSize * 0.5f;
-        var physicsObjects = Physics.OverlapBox(Vector3.zero, _worldHalfExtents, Quaternion.identity, _includeLayers);
+        var physicsObjects = Physics.OverlapBox(new Vector3(_worldOrigin.x + _worldHalfExtents.x, 0f, _worldOrigin.z + _worldHalfExtents.z), _worldHalfExtents, Quaternion.identity, _includeLayers);
 
         if (physicsObjects.Length == 0) {
             return;
@@ -237,8 +237,8 @@ public class LocalNavMeshBuilder : MonoBehaviour
             source.sourceObject = sharedMesh;
             source.transform = meshFilter.transform.localToWorldMatrix;
 
-            center = meshCol.bounds.center;
-            size = meshCol.bounds.extents;
+            center = sharedMesh.bounds.center;
+            size = sharedMesh.bounds.size;
         } else {
             Vector3 pos = Vector3.zero;
 
