@@ -124,6 +124,7 @@ public class KeyBinding : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
         if (type==Type.Button)
         {
             RebindingOperation = InputAction.PerformInteractiveRebinding()
+                .WithTargetBinding(BindingIndex)
                 .OnMatchWaitForAnother(0.1f)
                 .OnComplete(operation => RebindComplete())
                 .OnPotentialMatch(operation =>
