@@ -167,6 +167,11 @@ public static class ProfileManager
             gameProgress.Validate();
 
             achievementsProfile = binaryFormatter.Deserialize(data) as AchievementsProfile;
+            if (achievementsProfile == null)
+            {
+                achievementsProfile = new AchievementsProfile();
+                achievementsProfile.Clear();
+            }
 
             // Check if the profile is outdated
             if (profileVersion < ProfileVersion)
@@ -178,9 +183,12 @@ public static class ProfileManager
                 profileVersion = ProfileVersion;
             }
         }
-        catch
+        catch (Exception e)
         {
             //Error
+            Debug.LogWarning("[PROFILE] Failed to load profile: " + e.Message);
+            if (gameProgress == null)
+                gameProgress = new GameProgress();
         }
         data.Close();
     }
@@ -249,8 +257,21 @@ public static class ProfileManager
         if (data == null)
             return;
 
-        customLevelData = new BinaryFormatter().Deserialize(data) as List<CustomLevelData>;
-        data.Close();
+        try
+        {
+            customLevelData = new BinaryFormatter().Deserialize(data) as List<CustomLevelData>;
+        }
+        catch (Exception e)
+        {
+            Debug.LogWarning("[PROFILE] Failed to load custom level data: " + e.Message);
+            customLevelData = null;
+        }
+        finally
+        {
+            data.Close();
+        }
+        if (customLevelData == null)
+            customLevelData = new List<CustomLevelData>();
     }
 
 
