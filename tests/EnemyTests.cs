@@ -115,7 +115,7 @@ public class EnemyTests
 
     static string Corridor(int i) => Console($"/player move 0 {2 * i + 2}") + Console($"/player move {3 * i + 3} 1") + "wait 0.3\n"
         + Console("/wizgod") + "wait 3\nshow\n" + Console("/wizgod")
-        + string.Concat(Enumerable.Repeat("hold W 0.2\nhold Mouse1 0.5\nwait 0.6\n", 6)) + Console($"/player move {3 * i + 3} 1") + "hold W 1.5\nshow\n";
+        + string.Concat(Enumerable.Repeat("hold W 0.2\nhold Mouse1 0.5\nwait 0.6\n", 7)) + Console($"/player move {3 * i + 3} 1") + "hold W 1.5\nshow\n";
 
     [Theory]
     [InlineData("goblinCaster", "skeletonArcher")]

@@ -140,14 +140,6 @@ public class Projectile : MonoBehaviour, IDynamicSaveable
             if (!hitWall)
             {
                 hitCreature = Physics.SphereCast(start, radius, stepDistance.normalized, out hit, distance, Game.Defines.layers.creature.value);
-                if(hitCreature)
-                {
-                    var creature = hit.collider.GetComponent<Creature>();
-                    if(creature && team != creature.Team)
-                    {
-                        creature.Damage(damage, transform.position, elementalEffect, true, this);
-                    }
-                }
             }
             else
             {
