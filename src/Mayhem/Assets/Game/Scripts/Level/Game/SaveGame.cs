@@ -539,8 +539,8 @@ public static class SaveGame
                     LiveData.SelectAdventure(meta);
                     path = meta.path + "/";
 
-                    if (!values[11].Contains(".map"))
-                        values[11] += ".map";
+                    if (!values[13].Contains(".map"))
+                        values[13] += ".map";
                 }
 
             }
