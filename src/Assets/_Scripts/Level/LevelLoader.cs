@@ -343,6 +343,7 @@ public class LevelLoader : MonoBehaviour {
         } else {
             fs.Position = 0;
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            bf.Binder = new MapFileBinder();
             header = bf.Deserialize(fs) as LevelEditorDefines.MapHeader;
             if (header.mapFormat == 0) {
                 dataOld = bf.Deserialize(fs) as LevelEditorDefines.SaveMapData;

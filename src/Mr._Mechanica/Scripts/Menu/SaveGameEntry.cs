@@ -135,6 +135,7 @@ public class SaveGameEntry : NavigationObject, IPointerClickHandler, IPointerEnt
         if (currFile == null)
             return;
         BinaryFormatter formatter = new BinaryFormatter();
+        formatter.Binder = new LevelEditorDefines.MapFileBinder();
         header = formatter.Deserialize(currFile) as LevelEditorDefines.MapHeader;
         
         currFile.Close();

@@ -2667,6 +2667,7 @@ public class LevelEditor : MonoBehaviour {
         } else {
             fs.Position = 0;
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new MapFileBinder();
             MapHeader header = bf.Deserialize(fs) as MapHeader;
 
             levelSettings.SetSettings(header);
