@@ -91,6 +91,7 @@ public class TutorialScreen : MonoBehaviour {
     public void OnFireKeyPressed(InputAction.CallbackContext context) {
         if (!gameObject.activeSelf) return;
         if (!context.performed) return;
+        if (promptTimer < safetySkipTime) return;
         
         SoundPlayer.PlaySound(soundDismiss, SoundPlayer.SoundChannelType.general, 1f);
         gameObject.SetActive(false);
