@@ -184,7 +184,7 @@ public class PlayerController : Creature
         string s = "";
         for (int i = 0; i < 4; i++)
         {
-            if (spells[i].Available)
+            if (spells[i] != null && spells[i].Available)
 
                 s += spells[i].Charges.ToString() + "|" + ((int)(spells[i].ChargeFill * 100)).ToString();
             else
