@@ -67,19 +67,19 @@ public class EditorEditingTests
     public void TheToolbarValidatesHelpsSwitchesThemeCameraAndLayers()
     {
         // F1 to the free-roam camera and back; Validate and Help answer in the message box; two layers up, one down, a wall
-        // there, its tile marked (V) and moved to the pointer (Shift+P); Alt+Up shifts every layer up one; the second layer
-        // marker hides layer 5.
+        // there, its tile marked (V) and moved to the pointer (Shift+P); Alt+Up shifts every layer up one, twice (the wall to the
+        // top layer), Alt+Down down one, the top layer too; the second layer marker hides layer 5.
         string text = Edit("key F1\nwait 0.2\nkey F1\nwait 0.2\nclick Button Validate\nwait 0.5\nshow\nkey Escape\nwait 0.5\n" +
             "click Button Help\nwait 0.5\nshow\nclick No\nwait 0.5\nclick Button Theme\nclick Button Clean Mode\n" +
             "click Layer Up\nclick Layer Up\nclick Layer Down\nkey Alpha2\nmouse 1100 700\nkey Mouse0\nwait 0.5\n" +
             "down V\nkey Mouse0\nup V\nmouse 900 700\nwait 0.1\ndown LeftShift\nkey P\nup LeftShift\n" +
-            "down LeftAlt\nkey UpArrow\nup LeftAlt\nclick Toggle#2\nwait 0.2\n" + SaveFirst, out string dir);
+            "down LeftAlt\nkey UpArrow\nkey UpArrow\nkey DownArrow\nup LeftAlt\nclick Toggle#2\nwait 0.2\n" + SaveFirst, out string dir);
 
         Assert.Contains("[text] Label Title: Player start missing", text);
         Assert.Contains("[text] Label Title: Visit Level Editor Guides?", text);
         Assert.Equal(1, PlayerPrefs.GetInt("editortheme", 0));
         Assert.Equal(1, Shader.GetGlobalInt("_CleanRender"));
-        var wall = Assert.Single(Map(dir), l => l.StartsWith("t|5|0|")).Split('|'); // a wall (type 0) placed on layer 4, shifted to 5
+        var wall = Assert.Single(Map(dir), l => l.StartsWith("t|5|0|")).Split('|'); // a wall (type 0) placed on layer 4, shifted to 6 and back to 5
         Assert.Equal(("0", "1"), (wall[4], wall[6])); // moved from (2, 0)
         var layers = UnityEngine.Object.FindObjectOfType<LevelEditor>().transform.Find("- Layers -");
         Assert.False(layers.Find("- Layer 5 -/- Walls 5 -").gameObject.activeSelf);

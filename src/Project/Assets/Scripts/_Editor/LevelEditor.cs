@@ -590,7 +590,7 @@ public class LevelEditor : MonoBehaviour {
 
     void ShiftLayersDown() {
         int dir = -1;
-        for (int i = 0; i < levelLayers.Count - 1; i++) {
+        for (int i = 0; i < levelLayers.Count; i++) {
             if (i == 0) {
                 levelLayers[0].DestroyAll();
             } else {
