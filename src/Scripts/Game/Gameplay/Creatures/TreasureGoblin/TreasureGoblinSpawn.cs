@@ -40,6 +40,7 @@ public class TreasureGoblinSpawn : PowerNode, ISaveable {
 	internal override void OnPowerNodeActivated() {
 		if(!gameObject.activeSelf) return;
 		Level.OnTreasureGoblinSpawnActivated(this);
+		gameObject.SetActive(false);
 		SpawnTreasureGoblin();
 	}
 
