@@ -265,6 +265,8 @@ public class Minimap : MonoBehaviour
                     instance.RevealTile(i % 128, i / 128, j);
             }
         }
+        for (int j = 0; j < 7; j++)
+            instance.minimapFogTexture[j].Apply();
     }
     #endregion
 
@@ -639,7 +641,7 @@ public class Minimap : MonoBehaviour
         int layer = Mathf.RoundToInt(p1.y) + 3;
         for (int i = 0; i < distance; i++)
         {
-            Vector3Int pos = Vector3Int.RoundToInt(p1 + direction * (i + 1)) + new Vector3Int(63, 0, 63);
+            Vector3Int pos = Vector3Int.RoundToInt(p1 + direction * (i + 1)) + new Vector3Int(64, 0, 64);
             RevealTile(pos.x, pos.z, layer);
 
             //reveal wall - no distance transference
