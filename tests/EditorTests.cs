@@ -154,10 +154,14 @@ public class EditorTests
     public void AdventureSettingsUploadTheAdventureToModIo()
     {
         string text = RunInEditor("click Open\nwait 1\nkey Alpha2\nmouse 1100 700\nkey Mouse0\nwait 0.5\n" + SaveFirst +
-            "click Button Adventure\nwait 1\nclick Upload\nwait 1\nshow\nclick OK\nkey Escape\nwait 1\n", out string dir, "Quest");
+            "click Button Adventure\nwait 1\nclick Upload\nwait 1\nshow\nclick OK\nclick first.map\nclick Add\nclick Upload\nwait 1\nshow\nclick OK\nkey Escape\nwait 1\n",
+            out string dir, "Quest");
 
         Assert.DoesNotContain("Exception", text);
-        Assert.Contains("[text] Label Success: Adventure 'Quest' successfully uploaded", text);
+        string[] shows = text.Split("[scene] ");
+        Assert.Contains("[text] Label Title: No Maps Assigned", shows[^2]); // no map in play: nothing uploaded
+        Assert.DoesNotContain("successfully uploaded", shows[^2]);
+        Assert.Contains("[text] Label Success: Adventure 'Quest' successfully uploaded", shows[^1]);
         string upload = Assert.Single(Directory.GetDirectories(Path.Combine(dir, "modio", "uploads")));
         Assert.True(File.Exists(Path.Combine(upload, "first.map")));
         Assert.True(File.Exists(Path.Combine(upload, "adventure.def")));

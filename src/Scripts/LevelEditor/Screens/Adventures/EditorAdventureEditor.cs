@@ -266,6 +266,10 @@ namespace MapEditor
                 authMessage.gameObject.SetActive(true);
                 return;
             }
+            if (used.childCount == 0 || string.IsNullOrEmpty(inputName.text) || string.IsNullOrEmpty(inputDescription.text)) {
+                ValidateAdventure();
+                return;
+            }
             SaveAdventureMeta();
             Save();
 
@@ -291,7 +295,13 @@ namespace MapEditor
 
             if (modId.id == -1) {
                 var result = await ModIOUnityAsync.CreateModProfile(ModIOUnity.GenerateCreationToken(), details);
+                if (!result.result.Succeeded()) {
+                    EditorLoading.ShowError("Adventure upload failed : " + result.result.message);
+                    return;
+                }
                 modId = new ModId(result.value.id);
+                LevelEditor.ActiveAdventure.modIO_ID = modId.id;
+                Save();
             }
             else {
                 //we are updating
