@@ -95,7 +95,7 @@ namespace MapEditor
             string newValue = inputName.text;
             string s = "";
             for (int i = 0; i < newValue.Length; i++) {
-                if (newValue[i] != ' ') {
+                if (newValue[i] != ' ' && System.Array.IndexOf(Path.GetInvalidFileNameChars(), newValue[i]) < 0 && "\\/:*?\"<>|".IndexOf(newValue[i]) < 0) {
                     s += newValue[i].ToString();
                 }
             }
