@@ -147,6 +147,11 @@ public class FlameBreather : PowerNode, ISaveable
 		SetState(nextState);
 		timer = (float)int.Parse(val[2]) / 100f;
 		powered = val[3] == "1";
+		if (!powered)
+		{
+			particles.Stop();
+			audioSource.enabled = false;
+		}
 	}
 
 	public string SaveObject()
