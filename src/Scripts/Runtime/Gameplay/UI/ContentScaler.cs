@@ -37,8 +37,9 @@ public class ContentScaler : MonoBehaviour
     {
         if (target == null) return;
 
-        float height   = offset + spacingPerItem * Mathf.Max(0, target.childCount - 1);
-        float width    = offset + spacingPerItem * Mathf.Max(0, target.childCount - 1);
+        int count      = 0;
+        float height   = offset;
+        float width    = offset;
 
         foreach (RectTransform rt in target)
         {
@@ -48,7 +49,11 @@ public class ContentScaler : MonoBehaviour
 
             height  += rt.sizeDelta.y;
             width   += rt.sizeDelta.x;
+            count++;
         }
+
+        height  += spacingPerItem * Mathf.Max(0, count - 1);
+        width   += spacingPerItem * Mathf.Max(0, count - 1);
 
         if (type == Type.vertical)
         {
