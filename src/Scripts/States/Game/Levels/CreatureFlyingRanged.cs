@@ -36,6 +36,9 @@ public class CreatureFlyingRanged : Creature
             case State.Follow:
                 UpdateFollow();
                 break;
+            case State.Roam:
+                UpdateRoam();
+                break;
         }
     }
 
