@@ -45,11 +45,11 @@ public class BitmapLabel : MonoBehaviour
         digitsCount = value.ToString().Length;
         numValue = value;
 
-        string numStr = value.ToString();
+        string numStr = showZeroDigits ? value.ToString().PadLeft(digits.Length, '0') : value.ToString();
 
         for (int i = 0; i < digits.Length; i++)
         {
-            if (i < digitsCount)
+            if (i < numStr.Length)
             {
                 int digitNumber = numStr[i] - 48;
                 digits[i].sprite = GetDigit(digitNumber);
