@@ -142,11 +142,11 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	public bool FullHealth => this.data.currentHealth >= this.data.maxHealth;
 
-	public bool FullHealthExtra => this.data.currentHealth >= this.info.maxExtraHealth;
+	public bool FullHealthExtra => this.data.currentHealth >= this.data.maxHealth + this.info.maxExtraHealth;
 
 	public bool FullArmor => this.data.currentArmor >= this.info.maxArmor;
 
-	public bool FullArmorExtra => this.data.currentArmor >= this.info.maxExtraArmor;
+	public bool FullArmorExtra => this.data.currentArmor >= this.info.maxArmor + this.info.maxExtraArmor;
 
 	public string UID => this.uid;
 
@@ -213,14 +213,16 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 	public void Start()
 	{
 		this.lTransform = base.transform;
-		if (this.info != null && !this.loaded)
+		if (this.info != null)
 		{
-			this.data.currentHealth = this.info.maxHealth;
 			this.data.maxHealth = this.info.maxHealth;
 			if (this.Team == Team.Enemy)
 			{
-				this.data.currentHealth = GameUtil.AdjustDifficultyHealth(this.info.maxHealth);
-				this.data.maxHealth = this.data.currentHealth;
+				this.data.maxHealth = GameUtil.AdjustDifficultyHealth(this.info.maxHealth);
+			}
+			if (!this.loaded)
+			{
+				this.data.currentHealth = this.data.maxHealth;
 			}
 		}
 		if (this.creatureCollider == null)
@@ -383,6 +385,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		else if (this.Frozen && elementalEffect != ElementalEffect.freeze)
 		{
 			amount = this.data.currentHealth;
+			this.data.currentArmor = 0;
 			this.shattered = true;
 			this.mainMeshRenderer.gameObject.SetActive(value: false);
 			GameUtil.SpawnParticles(Game.Defines.particlesBank.iceGib, 10, this.LocalTransform.position + Vector3.up * 0.3f, new Vector3(0.1f, 0.1f, 0.1f));
@@ -721,7 +724,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 		else
 		{
-			this.data.currentHealth = Mathf.Clamp(this.data.currentHealth + amount, 0, this.info.maxExtraHealth);
+			this.data.currentHealth = Mathf.Clamp(this.data.currentHealth + amount, 0, this.data.maxHealth + this.info.maxExtraHealth);
 		}
 		if (num)
 		{
@@ -738,7 +741,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 		else
 		{
-			this.data.currentArmor = Mathf.Clamp(this.data.currentArmor + amount, 0, this.info.maxExtraArmor);
+			this.data.currentArmor = Mathf.Clamp(this.data.currentArmor + amount, 0, this.info.maxArmor + this.info.maxExtraArmor);
 		}
 		if (num)
 		{
