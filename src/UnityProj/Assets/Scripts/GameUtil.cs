@@ -106,7 +106,7 @@ public static class GameUtil
             }
             else
             {
-                positionsChecking.Add(checkDirection);
+                positionsChecking.Add(checkDirection * distance);
             }
         }
 
@@ -118,7 +118,7 @@ public static class GameUtil
         int idx = 0;
         if (positionsChecking.Count == 1)
         {
-            return positionsChecking[0];
+            return positionsChecking[0].normalized;
         }
         for (int i = 1; i < positionsChecking.Count; ++i)
         {
@@ -127,7 +127,7 @@ public static class GameUtil
                 idx = i;
             }
         }
-        return positionsChecking[idx];
+        return positionsChecking[idx].normalized;
     }
 
     public static int GetAdjustedDamage(int baseDamage)
@@ -614,6 +614,7 @@ public static class GameUtil
             if(customTilesetTexture.width == 2048)
             {
                 LiveData.AdventureSelected.customTilesetTexture = customTilesetTexture;
+                Game.Defines.materialTileset.mainTexture = customTilesetTexture;
                 return;
             }
             else if(customTilesetTexture.width < 2048)
@@ -803,14 +804,17 @@ public static class GameUtil
         int offX = (int)((worldPos.x + 64.0f) * off);
         int offY = (int)((worldPos.z + 64.0f) * off);
 
+        Texture2D ltt = Game.Defines.smallLightTexture;
+        if (range > 1)
+            ltt = Game.Defines.bigLightTexture;
         range = (int)(range * off);
 
-        int sizeLight = 16;
+        int sizeLight = ltt.width / 2;
         for (int i = -sizeLight; i < sizeLight; ++i)
         {
             for (int j = -sizeLight; j < sizeLight; ++j)
             {
-                Color pixelLight = Game.Defines.smallLightTexture.GetPixel(i + sizeLight, j + sizeLight);
+                Color pixelLight = ltt.GetPixel(i + sizeLight, j + sizeLight);
                 Color cont = Game.Defines.lightTexture.GetPixel(i + offX, j + offY);
                 Color res = cont - pixelLight;
                 res.a = Mathf.Max(0, res.a);
