@@ -84,8 +84,8 @@ public class DecalManager : MonoBehaviour
             // type and position
             values += ((int)instance.type).ToString() +
             "=" + ((int)instance.surface).ToString() +
-            "=" + SaveGame.Vector3ToString(instance.decal.transform.localPosition, "*") +
-            "=" + SaveGame.Vector3ToString(instance.decal.transform.localEulerAngles, "*");
+            "=" + SaveGame.Vector3ToString(instance.decal.transform.position, "*") +
+            "=" + SaveGame.Vector3ToString(instance.decal.transform.eulerAngles, "*");
 
             saved++;
 
@@ -193,7 +193,8 @@ public class DecalManager : MonoBehaviour
                 GameObject res = Instantiate(prefab, hit.collider.transform);
 
                 Vector3 point = hit.point + hit.normal * UnityEngine.Random.Range(0.005f, 0.01f);
-                point.y = Mathf.Floor(origin.y) + 0.5f + UnityEngine.Random.Range(-Instance.verticalOffset, Instance.verticalOffset);
+                if (surface == DecalSurface.wall)
+                    point.y = Mathf.Floor(origin.y) + 0.5f + UnityEngine.Random.Range(-Instance.verticalOffset, Instance.verticalOffset);
 
                 res.transform.position = point;
                 res.transform.forward = hit.normal;
