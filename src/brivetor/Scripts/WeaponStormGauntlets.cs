@@ -199,6 +199,11 @@ public class WeaponStormGauntlets : Weapon
                     SetTarget_Creature(creature);
                 }
             }
+            else
+            {
+                SetTarget_Creature(null);
+                SetTarget_Dest(null);
+            }
 
             foreach (LightningLine line in lightningLines)
             {
