@@ -121,7 +121,7 @@ public class StoryScreen : MonoBehaviour
         {
             if (state == State.displaying)
             {
-                currentCharacter = targetLabel.textInfo.characterCount - 2;
+                currentCharacter = targetLabel.textInfo.characterCount;
                 HideAllCharacters();
                 prompt.gameObject.SetActive(true);
                 state = State.waiting;
