@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 13, the player's arsenal: a map written into an installed adventure (a corridor, x -4..-2 and z -3..7, the player at its
+// The player's arsenal: a map written into an installed adventure (a corridor, x -4..-2 and z -3..7, the player at its
 // north end facing south) and played from Custom Adventures, as a user does.
 public class ArsenalTests
 {

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Issue 14, the bosses: each boss placed in a hall of a custom adventure (x -w..w, z -3..21, walled round; the player at (0, 0)
+// The bosses: each boss placed in a hall of a custom adventure (x -w..w, z -3..21, walled round; the player at (0, 0)
 // facing +z) fights the player to its death.
 public class BossTests
 {

@@ -5,7 +5,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// Issue 14: a creature's state (Creature.SaveObject/LoadObject and each class's additional info) survives a quick save and
+// A creature's state (Creature.SaveObject/LoadObject and each class's additional info) survives a quick save and
 // quick load in the middle of a fight.
 public class CreatureSaveTests
 {

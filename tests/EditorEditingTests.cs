@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Issue 17, Level Editor editing: placed objects, blocks and textures, layers, the toolbar, links, context pages, the adventure's map order.
+// Level Editor editing: placed objects, blocks and textures, layers, the toolbar, links, context pages, the adventure's map order.
 public class EditorEditingTests
 {
     // A fresh start with the adventure "Quest" (its data folder prepared), main menu → Level Editor → Open, then the script.

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Issue 7, "Level Editor": the editor's jobs played as a user does through the host's input script.
+// The Level Editor: the editor's jobs played as a user does through the host's input script.
 public class EditorTests
 {
     // A fresh start of the game (its data folder holding the given adventures), boot to the main menu, then the script

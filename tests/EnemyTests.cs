@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Issue 14, enemies: each creature type spawned with the console in a hall of a custom adventure sees the player, comes
+// Enemies: each creature type spawned with the console in a hall of a custom adventure sees the player, comes
 // near, hurts it, is killed by the mace and drops its loot; the kills count in the level's stats.
 public class EnemyTests
 {
@@ -150,7 +150,7 @@ public class EnemyTests
         Assert.Equal(types.Length, Level.EnemiesKilled);
     }
 
-    // The bonus pigglet (no attack: ENTITIES.md §1), placed in a corridor, wanders it, dies to the mace, counts a kill and drops its gold (its own
+    // The bonus pigglet (no attack), placed in a corridor, wanders it, dies to the mace, counts a kill and drops its gold (its own
     // dropOnDeath and its CreatureInfo's), picked up as the player walks the corridor.
     [Fact]
     public void TheBonusPiggletPlacedInAMapDiesToTheMaceAndDropsItsLoot()

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Issue 10: Unity's own behaviour the jobs rest on, run from the program's start: errors logged and the run goes on, walls that
+// Unity's own behaviour the jobs rest on, run from the program's start: errors logged and the run goes on, walls that
 // block, held keys and mouse movement, event calls kept in data (the rat's melee frame event), buttons that answer again.
 public class HostBehaviourTests
 {

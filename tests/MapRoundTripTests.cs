@@ -9,7 +9,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Issue 5: a map saved by the editor's own save path comes back unchanged through LevelLoader's reading path.
+// A map saved by the editor's own save path comes back unchanged through LevelLoader's reading path.
 public class MapRoundTripTests
 {
     const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Saved games: save from the pause menu, quick save / quick load, load from the main menu (GAPS §4.4).
+// Saved games: save from the pause menu, quick save / quick load, load from the main menu.
 public class SaveTests
 {
     const string ToMainMenu = "wait 2\nkey Space\nwait 3\n";

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Text;
 using Xunit;
 
-// Issue 15, world actors and decor: maps written here into an installed adventure and played from Custom Adventures.
+// World actors and decor: maps written here into an installed adventure and played from Custom Adventures.
 public class WorldActorTests
 {
     const string ToLevel = "wait 2\nkey Space\nwait 3\nclick Custom Adventures\nclick Play Adventure\nwait 0.5\nclick Level Entry(Clone)\nclick Normal\nwait 7\n";
@@ -155,7 +155,7 @@ public class WorldActorTests
         Assert.Contains("[text] labelHealth: " + (hurt + 3), shows[^2]); // a drink from the fountain
         Assert.Contains("[text] textLabel: Blue Magic Barrier disabled", shows[^1]); // the magic field orb's Destructable.OnBroken, wired in its prefab
         Assert.True(Level.GetPlayer(0).transform.position.z > 2.5f, "walked through the field: " + Level.GetPlayer(0).transform.position);
-        var shade = new UnityEngine.MaterialPropertyBlock(); // decor shaded on load (GAPS 6 #12)
+        var shade = new UnityEngine.MaterialPropertyBlock(); // decor shaded on load
         UnityEngine.Object.FindObjectsOfType<UnityEngine.MeshRenderer>().First(m => m.transform.parent.name.StartsWith("Barrel")).GetPropertyBlock(shade);
         Assert.NotEqual(default, shade.GetColor("_Color"));
     }

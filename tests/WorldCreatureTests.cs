@@ -5,7 +5,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-// Issue 14, the world's own creatures: the enslaved rat the player frees and rides (VehicleController), the crow, the dopefish.
+// The world's own creatures: the enslaved rat the player frees and rides (VehicleController), the crow, the dopefish.
 public class WorldCreatureTests
 {
     // A 9×9 floor walled round at ±5 (tiles), the player start at the centre facing +z, then the given records.
