@@ -1274,7 +1274,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	public string SaveObject_Dynamic()
 	{
-		return 2.ToString() + "=" + this.info.uid + "=" + this.SaveObject();
+		return ((int)SaveGame.DynamicType.enemy).ToString() + "=" + this.info.uid + "=" + this.SaveObject();
 	}
 
 	public void LoadObject_Dynamic(ref string[] val)

@@ -671,7 +671,7 @@ public class LevelEditor : MonoBehaviour {
         if (blockType == BlockType.edge) {
             if (Input.GetKeyDown(KeyCode.X) && !Input.GetKey(KeyCode.LeftShift)) {
                 int add = (int)edgeType + 1;
-                if (add >= (int)3) {
+                if (add >= (int)FenceType.last) {
                     add = 0;
                 }
 
@@ -682,7 +682,7 @@ public class LevelEditor : MonoBehaviour {
         if (blockType == BlockType.floor) {
             if (Input.GetKeyDown(KeyCode.X) && !Input.GetKey(KeyCode.LeftShift)) {
                 int add = (int)floorType + 1;
-                if (add >= (int)3) {
+                if (add >= (int)FloorType.last) {
                     add = 0;
                 }
 
@@ -693,7 +693,7 @@ public class LevelEditor : MonoBehaviour {
         if (blockType == BlockType.ceiling) {
             if (Input.GetKeyDown(KeyCode.X) && !Input.GetKey(KeyCode.LeftShift)) {
                 int add = (int)ceilingType + 1;
-                if (add >= (int)3) {
+                if (add >= (int)FloorType.last) {
                     add = 0;
                 }
 

@@ -241,7 +241,7 @@ public class Pickup : PowerNode, ISaveable, IDynamicSaveable
     //Dynamic loading
     public string SaveObject_Dynamic()
     {
-        string value = ((int)1).ToString() + "=" + info.uid.ToString() + "=" + SaveGame.Vector3ToString(transform.position, "*");
+        string value = ((int)SaveGame.DynamicType.pickup).ToString() + "=" + info.uid.ToString() + "=" + SaveGame.Vector3ToString(transform.position, "*");
 
         value += "=" + ((countTowardsBonus) ? "1" : "0") + "=" + ((this.gameObject.activeSelf) ? "0" : "1");
 
