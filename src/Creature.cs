@@ -233,15 +233,15 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			Level.RegisterCreature(this);
 		}
-		if ((bool)this.creatureCollider)
+		if (this.creatureCollider)
 		{
 			SphereCollider component = this.creatureCollider.GetComponent<SphereCollider>();
-			if ((bool)component)
+			if (component)
 			{
 				this.startColliderOffset = component.center;
 			}
 		}
-		if ((bool)this.agent)
+		if (this.agent)
 		{
 			this.agent.speed = this.MovementSpeed;
 		}
@@ -250,7 +250,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	public void DisableSolidColliderFromNavmesh(bool disable)
 	{
-		if ((bool)this.creatureSolidCollider)
+		if (this.creatureSolidCollider)
 		{
 			this.creatureSolidCollider.isTrigger = disable;
 		}
@@ -352,7 +352,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			return false;
 		}
-		if ((bool)hitInfo.collider && hitInfo.distance < raycastHit.distance)
+		if (hitInfo.collider && hitInfo.distance < raycastHit.distance)
 		{
 			return false;
 		}
@@ -405,7 +405,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			{
 				this._electrified = true;
 				this._elecTimer = 0f;
-				if ((bool)this.CreatureMeshAnimator)
+				if (this.CreatureMeshAnimator)
 				{
 					this.CreatureMeshAnimator.SetOverrideFrame(this.electrifiedFrame);
 				}
@@ -433,7 +433,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			return;
 		}
 		Vector3 damageDirection = Vector3.up;
-		if ((bool)origin)
+		if (origin)
 		{
 			Vector3 vector = this.LocalTransform.position;
 			vector.y = origin.position.y;
@@ -453,7 +453,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			amount = GameUtil.AdjustDifficultyDamage(amount);
 			if (this.HasReflectiveShield)
 			{
-				if ((bool)attacker)
+				if (attacker)
 					PushManager.Push(attacker.transform, 1.5f, 3f, (attacker.transform.position - base.transform.position).normalized);
 				Level.Player1.fader.Blink(Color.white);
 				SoundPlayer.PlaySound(Game.Sounds.reflect, Random.Range(0.9f, 1.1f));
@@ -464,7 +464,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			amount -= (int)((float)amount * 0.6f);
 		}
-		if ((bool)projectile && projectile.elementalEffect == ElementalEffect.impact && this.IsPlayer && Level.Player1.consumableInterface.FireShield)
+		if (projectile && projectile.elementalEffect == ElementalEffect.impact && this.IsPlayer && Level.Player1.consumableInterface.FireShield)
 		{
 			amount /= 2;
 		}
@@ -502,7 +502,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		if (this.data.currentHealth <= 0)
 		{
 			this.creatureCollider.enabled = false;
-			if ((bool)this.CreatureMeshAnimator)
+			if (this.CreatureMeshAnimator)
 			{
 				this.CreatureMeshAnimator.ClearOverrideFrame();
 			}
@@ -514,7 +514,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			{
 				this.SetFrozen(@set: false);
 			}
-			if ((bool)this.agent)
+			if (this.agent)
 			{
 				if (this.agent.enabled)
 				{
@@ -545,7 +545,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 				foreach (PickupInfo dropInfo in dropOnDeath)
 				{
 					Pickup component = Object.Instantiate(dropInfo.prefab, GameUtil.RandomPositionInRange(this.lTransform.position, 0.1f, 0.1f), Quaternion.identity).GetComponent<Pickup>();
-					if ((bool)component)
+					if (component)
 					{
 						component.IgnoreBonus();
 						component.PlayDropAnimation();
@@ -677,11 +677,11 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			this._electrified = true;
 			this._elecTimer = 0f;
-			if ((bool)this.CreatureMeshAnimator)
+			if (this.CreatureMeshAnimator)
 			{
 				this.CreatureMeshAnimator.SetOverrideFrame(this.electrifiedFrame);
 			}
-			if ((bool)this.agent)
+			if (this.agent)
 			{
 				this.agent.speed = this.MovementSpeed;
 			}
@@ -692,7 +692,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 	{
 		this.SetBurning(@set: false);
 		this.OnKilled();
-		if ((bool)this.creatureSolidCollider)
+		if (this.creatureSolidCollider)
 		{
 			this.creatureSolidCollider.enabled = false;
 		}
@@ -706,7 +706,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			if (Level.IsDivineSequence)
 			{
 				Pickup component = Object.Instantiate(Game.Defines.entitiesBank.divineShard.prefab, GameUtil.RandomPositionInRange(this.lTransform.position, 0.5f, 0.5f), Quaternion.identity).GetComponent<Pickup>();
-				if ((bool)component)
+				if (component)
 				{
 					component.PlayDropAnimation();
 				}
@@ -804,7 +804,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			inventory.AddKey(loot.keyType, loot.amount);
 			PlayerController component = base.GetComponent<PlayerController>();
-			if ((bool)component)
+			if (component)
 			{
 				component.hud.ShowKey(true, loot.keyType);
 			}
@@ -971,7 +971,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			{
 				Vector3 moveOffset = Vector3.zero;
 				TransformAnimator.PlayLocalMove(this.visualRoot, moveOffset, 7f);
-				if ((bool)this.creatureCollider && Level.Player1 != this)
+				if (this.creatureCollider && Level.Player1 != this)
 				{
 					this.creatureCollider.GetComponent<SphereCollider>().center = this.startColliderOffset;
 				}
@@ -984,7 +984,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 				if (Level.Player1 != this)
 				{
 					SphereCollider component = this.creatureCollider.GetComponent<SphereCollider>();
-					if ((bool)component)
+					if (component)
 					{
 						component.center = this.startColliderOffset + Vector3.down * ((this.info != null) ? this.info.waterDepth : 0.3f);
 					}
@@ -1031,13 +1031,13 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			this._elecTimer += Time.deltaTime;
 			if (this._elecTimer >= 0.1f)
 			{
-				if ((bool)this.CreatureMeshAnimator)
+				if (this.CreatureMeshAnimator)
 				{
 					this.CreatureMeshAnimator.ClearOverrideFrame();
 				}
 				this._elecTimer = 0f;
 				this._electrified = false;
-				if ((bool)this.agent)
+				if (this.agent)
 				{
 					this.agent.speed = this.MovementSpeed;
 				}
@@ -1062,7 +1062,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			this.SetAlarmed(value: false);
 		}
-		if ((bool)this.mainMeshRenderer)
+		if (this.mainMeshRenderer)
 		{
 			if (Level.VehicleController.gameObject.activeSelf)
 			{
@@ -1111,7 +1111,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		if (!(this.groundShadeValue == this.lastShade))
 		{
 			this.lastShade = this.groundShadeValue;
-			if ((bool)this.mainMeshRenderer)
+			if (this.mainMeshRenderer)
 			{
 				Color color = Color.white * this.groundShadeValue;
 				color.a = 1f;
@@ -1217,12 +1217,12 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	public void MoveCreature(Vector3 position)
 	{
-		if ((bool)this.agent)
+		if (this.agent)
 		{
 			this.agent.enabled = false;
 		}
 		this.LocalTransform.position = position;
-		if ((bool)this.agent && this.IsOnGroundLayer)
+		if (this.agent && this.IsOnGroundLayer)
 		{
 			this.agent.enabled = true;
 		}
@@ -1242,19 +1242,19 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			{
 				Level.AddEnemyKilled(this);
 			}
-			if ((bool)this.creatureCollider)
+			if (this.creatureCollider)
 			{
 				this.creatureCollider.enabled = false;
 			}
-			if ((bool)this.creatureSolidCollider)
+			if (this.creatureSolidCollider)
 			{
 				this.creatureSolidCollider.enabled = false;
 			}
-			if ((bool)this.agent)
+			if (this.agent)
 			{
 				this.Agent_Stop();
 			}
-			if ((bool)this.agent)
+			if (this.agent)
 			{
 				this.agent.enabled = false;
 			}
@@ -1464,12 +1464,12 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		this._burning = set;
 		if (!set)
 		{
-			if ((bool)this.fxFire)
+			if (this.fxFire)
 			{
 				ObjectsPool.ReturnPooledObject(Game.Defines.prefabFireFx, this.fxFire);
 			}
 			this.fxFire = null;
-			if ((bool)this.mainMeshRenderer)
+			if (this.mainMeshRenderer)
 			{
 				this.mainMeshRenderer.material.SetInt("_Burning", 0);
 			}
@@ -1486,7 +1486,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 					SoundPlayer.PlaySoundOnPosition(Game.Sounds.fireIgnite, base.transform.position, 1f, Random.Range(0.8f, 1.1f), 5f);
 				}
 			}
-			if ((bool)this.mainMeshRenderer)
+			if (this.mainMeshRenderer)
 			{
 				this.mainMeshRenderer.material.SetInt("_Burning", 1);
 			}
@@ -1542,7 +1542,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			this.SetMaterialColor(buffData.MeshColor);
 		}
-		if ((bool)buffData.ParticlesPrefab)
+		if (buffData.ParticlesPrefab)
 		{
 			GameObject pooledObject = ObjectsPool.GetPooledObject(buffData.ParticlesPrefab, this.LocalTransform.position);
 			pooledObject.transform.parent = base.transform;
@@ -1556,7 +1556,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		Buff buff2 = this.buffs.Find((Buff x) => x.data == buff);
 		if (buff2 != null)
 		{
-			if ((bool)buff2.particlesInstance)
+			if (buff2.particlesInstance)
 			{
 				ObjectsPool.ReturnPooledObject(buff.ParticlesPrefab, buff2.particlesInstance);
 			}
@@ -1573,7 +1573,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	private void RefreshStats()
 	{
-		if ((bool)this.agent)
+		if (this.agent)
 		{
 			this.agent.speed = this.MovementSpeed;
 		}
@@ -1609,7 +1609,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			foreach (ParticleSpawnInfo particleSpawnInfo in brutalKillParticles)
 			{
 				int amount = particleSpawnInfo.amount.Random;
-				if ((bool)particleSpawnInfo.Particle && particleSpawnInfo.Roll)
+				if (particleSpawnInfo.Particle && particleSpawnInfo.Roll)
 				{
 					GameUtil.SpawnParticles(particleSpawnInfo.Particle, amount, GameUtil.RandomPositionInRange(this.lTransform.position + Vector3.up * (0.5f + offset.y), 0.3f, 0.3f, 0.3f), Vector3.zero);
 				}

@@ -56,7 +56,7 @@ public class SpikeTrap : PowerNode, ISaveable
 
 	private void Start()
 	{
-		if ((bool)spikesCollider)
+		if (spikesCollider)
 		{
 			colliderHalfWidth = spikesCollider.size.z * 0.5f;
 		}

@@ -123,7 +123,7 @@ public class Cutter : PowerNode, ISaveable
 					continue;
 				}
 				Destructable component2 = gameObject.GetComponent<Destructable>();
-				if ((bool)component2)
+				if (component2)
 				{
 					if (component2.IsDestroyed())
 					{

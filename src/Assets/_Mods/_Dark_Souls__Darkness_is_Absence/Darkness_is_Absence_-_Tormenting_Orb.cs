@@ -254,7 +254,7 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 	{
 		damage = damageValue;
 		team = damageTeam;
-		if ((bool)body)
+		if (body)
 		{
 			body.position = startPosition;
 		}

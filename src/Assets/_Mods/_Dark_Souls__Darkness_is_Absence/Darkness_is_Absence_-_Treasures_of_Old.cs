@@ -18,14 +18,14 @@ public class Searchable : Interactable
 		if (!used && useFx)
 		{
 			Container container = GetComponent<Container>();
-			if ((bool)container && container.Empty)
+			if (container && container.Empty)
 			{
 				return;
 			}
 			particles = Instantiate(Game.Defines.searchableFx, transform);
 			particles.transform.localPosition = Vector3.zero;
 			Destructable destructable = GetComponent<Destructable>();
-			if ((bool)destructable)
+			if (destructable)
 			{
 				particles.transform.position = destructable.DropLocationPos;
 			}
@@ -36,7 +36,7 @@ public class Searchable : Interactable
 	{
 		used = true;
 		enabled = false;
-		if((bool)particles)
+		if(particles)
 		particles.gameObject.SetActive(value: false);
 	}
 

@@ -42,10 +42,10 @@ public class SecretArea : MonoBehaviour, ISaveable
 		Notification.Show("Secret found!", Notification.Type.bonus, 2.5f);
         SoundPlayer.PlaySound(SoundPlayer.SoundBank.secretArea, 1f);
 		Creature component = other.GetComponent<Creature>();
-		if ((bool)component)
+		if (component)
 		{
 			CameraFader fader = component.GetFader();
-			if ((bool)fader)
+			if (fader)
 			{
 				fader.Blink(Color.white, false);
 			}

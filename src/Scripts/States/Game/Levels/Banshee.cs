@@ -512,18 +512,18 @@ public class Banshee : Creature
 
     private void OnKilledCommon()
     {
-        if ((bool)floating)
+        if (floating)
         {
             floating.enabled = false;
         }
 
         creatureSolidCollider.enabled = false;
-        if ((bool)meshAnimator)
+        if (meshAnimator)
         {
             meshAnimator.transform.localPosition = Vector3.zero;
         }
 
-        if ((bool)creatureCollider)
+        if (creatureCollider)
         {
             creatureCollider.enabled = false;
         }
@@ -551,7 +551,7 @@ public class Banshee : Creature
     {
         SoundPlayer.PlaySound(audioSource, Game.Sounds.creatureHitGround);
         SpawnFx_OnDeathAnimation(Vector3.zero);
-        if ((bool)shadow)
+        if (shadow)
         {
             shadow.gameObject.SetActive(value: false);
         }
@@ -583,7 +583,7 @@ public class Banshee : Creature
 
     protected override void LoadObject_AdditionalInfo(ref string[] val, int idx)
     {
-        if ((bool)meshAnimator)
+        if (meshAnimator)
         {
             meshAnimator.Stop();
         }

@@ -71,7 +71,7 @@ public class Chaoshive : Creature
     {
         get
         {
-            if ((bool)player && fireCooldownTimer > fireCooldown)
+            if (player && fireCooldownTimer > fireCooldown)
             {
                 return state == State.idle;
             }
@@ -96,7 +96,7 @@ public class Chaoshive : Creature
 
     private void Update()
     {
-        if (state == State.idle && (bool)player)
+        if (state == State.idle && player)
         {
             if (fireCooldownTimer < fireCooldown)
             {
@@ -154,7 +154,7 @@ public class Chaoshive : Creature
             float distance = 15f;
             float y = 0.6f;
             Physics.SphereCast(base.transform.position + Vector3.up * y, 0.15f, PlayerDir, out var hitInfo, distance, (int)Game.Defines.layers.creature);
-            if ((bool)hitInfo.collider && hitInfo.collider.tag != "Player")
+            if (hitInfo.collider && hitInfo.collider.tag != "Player")
             {
                 playerInSight = false;
                 return;
