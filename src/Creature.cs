@@ -235,10 +235,10 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 		if (this.creatureCollider)
 		{
-			SphereCollider component = this.creatureCollider.GetComponent<SphereCollider>();
-			if (component)
+			SphereCollider sphereCollider = this.creatureCollider.GetComponent<SphereCollider>();
+			if (sphereCollider)
 			{
-				this.startColliderOffset = component.center;
+				this.startColliderOffset = sphereCollider.center;
 			}
 		}
 		if (this.agent)
@@ -336,17 +336,17 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			return false;
 		}
-		Vector3 vector = this.targetCreature.lTransform.position - this.LocalTransform.position;
-		vector.Normalize();
-		Physics.Raycast(this.RaycastCenter, vector, out var hitInfo, range, Game.Defines.layers.enemyRangedCheck);
+		Vector3 targetDirection = this.targetCreature.lTransform.position - this.LocalTransform.position;
+		targetDirection.Normalize();
+		Physics.Raycast(this.RaycastCenter, targetDirection, out var hitInfo, range, Game.Defines.layers.enemyRangedCheck);
 		RaycastHit raycastHit;
 		if (this.targetCreature.gameObject == Level.GetPlayer(0).gameObject)
 		{
-			Physics.Raycast(this.RaycastCenter, vector, out raycastHit, range, Game.Defines.layers.player);
+			Physics.Raycast(this.RaycastCenter, targetDirection, out raycastHit, range, Game.Defines.layers.player);
 		}
 		else
 		{
-			Physics.Raycast(this.RaycastCenter, vector, out raycastHit, range, Game.Defines.layers.enemy);
+			Physics.Raycast(this.RaycastCenter, targetDirection, out raycastHit, range, Game.Defines.layers.enemy);
 		}
 		if (raycastHit.collider == null)
 		{
@@ -370,9 +370,9 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			return;
 		}
-		Vector3 vector = this.LocalTransform.position;
-		vector.y = origin.y;
-		Vector3 damageDirection = (vector - origin).normalized;
+		Vector3 flatPosition = this.LocalTransform.position;
+		flatPosition.y = origin.y;
+		Vector3 damageDirection = (flatPosition - origin).normalized;
 		ElementalEffect elementalEffect = ((projectile != null) ? projectile.elementalEffect : elemental);
 		if (this.Frozen && elementalEffect == ElementalEffect.freeze)
 		{
@@ -394,10 +394,10 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			if (this.info.stormResistance < 0f)
 			{
-				int num = (int)(Mathf.Abs(this.info.stormResistance) * (float)amount);
-				if (num > 0)
+				int healAmount = (int)(Mathf.Abs(this.info.stormResistance) * (float)amount);
+				if (healAmount > 0)
 				{
-					this.Heal(num, false);
+					this.Heal(healAmount, false);
 					return;
 				}
 			}
@@ -435,9 +435,9 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		Vector3 damageDirection = Vector3.up;
 		if (origin)
 		{
-			Vector3 vector = this.LocalTransform.position;
-			vector.y = origin.position.y;
-			damageDirection = (vector - origin.position).normalized;
+			Vector3 flatPosition = this.LocalTransform.position;
+			flatPosition.y = origin.position.y;
+			damageDirection = (flatPosition - origin.position).normalized;
 		}
 		this.DamageCreature(amount, damageDirection, true, null, attacker);
 	}
@@ -475,30 +475,30 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 		this.lastDamageDirection = damageDirection;
 		this.SetAlarmed(value: true);
-		int num = amount / 2;
-		int num2 = amount / 2;
+		int healthTaken = amount / 2;
+		int armorTaken = amount / 2;
 		if (!this.Frozen && this.hurtSounds.Length != 0)
 		{
-			int num3 = Random.Range(0, this.hurtSounds.Length);
-			SoundPlayer.PlaySound(this.audioSource, this.hurtSounds[num3]);
+			int hurtSoundIndex = Random.Range(0, this.hurtSounds.Length);
+			SoundPlayer.PlaySound(this.audioSource, this.hurtSounds[hurtSoundIndex]);
 		}
 		if (this.data.currentArmor > 0)
 		{
-			this.data.currentArmor -= num2;
+			this.data.currentArmor -= armorTaken;
 			if (this.data.currentArmor < 0)
 			{
-				int num4 = Mathf.Abs(this.data.currentArmor);
-				num += num4;
-				num2 += this.data.currentArmor;
+				int armorOverflow = Mathf.Abs(this.data.currentArmor);
+				healthTaken += armorOverflow;
+				armorTaken += this.data.currentArmor;
 				this.data.currentArmor = 0;
 			}
 		}
 		else
 		{
-			num = amount;
-			num2 = 0;
+			healthTaken = amount;
+			armorTaken = 0;
 		}
-		this.data.currentHealth -= num;
+		this.data.currentHealth -= healthTaken;
 		if (this.data.currentHealth <= 0)
 		{
 			this.creatureCollider.enabled = false;
@@ -544,11 +544,11 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 				PickupInfo[] dropOnDeath = this.info.dropOnDeath;
 				foreach (PickupInfo dropInfo in dropOnDeath)
 				{
-					Pickup component = Object.Instantiate(dropInfo.prefab, GameUtil.RandomPositionInRange(this.lTransform.position, 0.1f, 0.1f), Quaternion.identity).GetComponent<Pickup>();
-					if (component)
+					Pickup pickup = Object.Instantiate(dropInfo.prefab, GameUtil.RandomPositionInRange(this.lTransform.position, 0.1f, 0.1f), Quaternion.identity).GetComponent<Pickup>();
+					if (pickup)
 					{
-						component.IgnoreBonus();
-						component.PlayDropAnimation();
+						pickup.IgnoreBonus();
+						pickup.PlayDropAnimation();
 					}
 				}
 			}
@@ -556,7 +556,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		else
 		{
 			this.PlayHitFx();
-			this.OnDamaged(damageDirection, num, num2, showEffects, attacker);
+			this.OnDamaged(damageDirection, healthTaken, armorTaken, showEffects, attacker);
 		}
 	}
 
@@ -705,10 +705,10 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			if (Level.IsDivineSequence)
 			{
-				Pickup component = Object.Instantiate(Game.Defines.entitiesBank.divineShard.prefab, GameUtil.RandomPositionInRange(this.lTransform.position, 0.5f, 0.5f), Quaternion.identity).GetComponent<Pickup>();
-				if (component)
+				Pickup shard = Object.Instantiate(Game.Defines.entitiesBank.divineShard.prefab, GameUtil.RandomPositionInRange(this.lTransform.position, 0.5f, 0.5f), Quaternion.identity).GetComponent<Pickup>();
+				if (shard)
 				{
-					component.PlayDropAnimation();
+					shard.PlayDropAnimation();
 				}
 			}
 			Level.IncreaseDivineSequence();
@@ -717,7 +717,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	public void Heal(int amount, bool extraHealth = false)
 	{
-		bool num = (!extraHealth && this.data.currentHealth < this.data.maxHealth) || (extraHealth && this.data.currentHealth < this.data.maxHealth + this.info.maxExtraHealth);
+		bool healed = (!extraHealth && this.data.currentHealth < this.data.maxHealth) || (extraHealth && this.data.currentHealth < this.data.maxHealth + this.info.maxExtraHealth);
 		if (!extraHealth)
 		{
 			this.data.currentHealth = Mathf.Clamp(this.data.currentHealth + amount, 0, this.data.maxHealth);
@@ -726,7 +726,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			this.data.currentHealth = Mathf.Clamp(this.data.currentHealth + amount, 0, this.data.maxHealth + this.info.maxExtraHealth);
 		}
-		if (num)
+		if (healed)
 		{
 			this.OnHealed();
 		}
@@ -734,7 +734,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	public void AddArmor(int amount, bool extraArmor)
 	{
-		bool num = (!extraArmor && this.data.currentArmor < this.info.maxArmor) || (extraArmor && this.data.currentArmor < this.info.maxArmor + this.info.maxExtraArmor);
+		bool armored = (!extraArmor && this.data.currentArmor < this.info.maxArmor) || (extraArmor && this.data.currentArmor < this.info.maxArmor + this.info.maxExtraArmor);
 		if (!extraArmor)
 		{
 			this.data.currentArmor = Mathf.Clamp(this.data.currentArmor + amount, 0, this.info.maxArmor);
@@ -743,7 +743,7 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			this.data.currentArmor = Mathf.Clamp(this.data.currentArmor + amount, 0, this.info.maxArmor + this.info.maxExtraArmor);
 		}
-		if (num)
+		if (armored)
 		{
 			this.OnArmored();
 		}
@@ -786,12 +786,12 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			if (!inventory.AnyConsumablesFound())
 			{
-				string text = KeyBindings.hintUseConsumableKey;
+				string keyHint = KeyBindings.hintUseConsumableKey;
 				if (Game.ActiveInputType == InputType.GAMEPAD)
 				{
-					text = "<sprite=10>";
+					keyHint = "<sprite=10>";
 				}
-				Notification.Show("Press <color=#FFA636>[" + text + "]</color> to use Consumable");
+				Notification.Show("Press <color=#FFA636>[" + keyHint + "]</color> to use Consumable");
 			}
 			if (inventory.GetConsumableCount(loot.consumableType) >= Level.Player1.MaxConsumables)
 			{
@@ -803,10 +803,10 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		if (loot.type == PickupType.key)
 		{
 			inventory.AddKey(loot.keyType, loot.amount);
-			PlayerController component = base.GetComponent<PlayerController>();
-			if (component)
+			PlayerController playerController = base.GetComponent<PlayerController>();
+			if (playerController)
 			{
-				component.hud.ShowKey(true, loot.keyType);
+				playerController.hud.ShowKey(true, loot.keyType);
 			}
 		}
 		if (loot.type == PickupType.special && loot.specialType == SpecialType.map)
@@ -819,9 +819,9 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			Notification.Show("Invisible paths revealed");
 			inventory.AddSeersOrb();
 		}
-		bool num = loot.type == PickupType.health || loot.type == PickupType.healthExtra;
-		bool flag = loot.type == PickupType.armor || loot.type == PickupType.armorExtra;
-		if ((num || flag) && ((num && this.IsMaxHealth(loot.type == PickupType.healthExtra)) || (flag && this.IsMaxArmor(loot.type == PickupType.armorExtra))))
+		bool isHealthLoot = loot.type == PickupType.health || loot.type == PickupType.healthExtra;
+		bool isArmorLoot = loot.type == PickupType.armor || loot.type == PickupType.armorExtra;
+		if ((isHealthLoot || isArmorLoot) && ((isHealthLoot && this.IsMaxHealth(loot.type == PickupType.healthExtra)) || (isArmorLoot && this.IsMaxArmor(loot.type == PickupType.armorExtra))))
 		{
 			return false;
 		}
@@ -978,15 +978,15 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			}
 			else if (type == GroundType.water)
 			{
-				float num = ((this.info != null) ? this.info.waterDepth : 0.3f);
-				Vector3 moveOffset2 = Vector3.down * num;
-				TransformAnimator.PlayLocalMove(this.visualRoot, moveOffset2, 7f);
+				float waterDepth = ((this.info != null) ? this.info.waterDepth : 0.3f);
+				Vector3 waterMoveOffset = Vector3.down * waterDepth;
+				TransformAnimator.PlayLocalMove(this.visualRoot, waterMoveOffset, 7f);
 				if (Level.Player1 != this)
 				{
-					SphereCollider component = this.creatureCollider.GetComponent<SphereCollider>();
-					if (component)
+					SphereCollider sphereCollider = this.creatureCollider.GetComponent<SphereCollider>();
+					if (sphereCollider)
 					{
-						component.center = this.startColliderOffset + Vector3.down * ((this.info != null) ? this.info.waterDepth : 0.3f);
+						sphereCollider.center = this.startColliderOffset + Vector3.down * ((this.info != null) ? this.info.waterDepth : 0.3f);
 					}
 				}
 			}
@@ -1083,9 +1083,9 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		this.lastLayer = Mathf.RoundToInt(this.LocalTransform.position.y) + 3;
 		if (this.Frozen && this.frozenTimer > 0f)
 		{
-			float num = this.frozenTimer;
+			float previousFrozenTimer = this.frozenTimer;
 			this.frozenTimer -= Time.deltaTime;
-			if (num > 3f && this.frozenTimer < 3f)
+			if (previousFrozenTimer > 3f && this.frozenTimer < 3f)
 			{
 				SoundPlayer.PlaySoundOnPosition(Game.Sounds.iceCrack, this.LocalTransform.position, 0.7f, Random.Range(0.9f, 1.1f));
 				for (int i = 0; i < 2; i++)
@@ -1126,9 +1126,9 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			if (this.info.fxHurtParticles != null)
 			{
-				RangeInt amount2 = new RangeInt(amount, amount);
-				int num = (this.Frozen ? amount2.Random : GameUtil.Gore_GetAmount(ref amount2));
-				for (int i = 0; i < num; i++)
+				RangeInt amountRange = new RangeInt(amount, amount);
+				int particleCount = (this.Frozen ? amountRange.Random : GameUtil.Gore_GetAmount(ref amountRange));
+				for (int i = 0; i < particleCount; i++)
 				{
 					if (this.Frozen)
 					{
@@ -1150,8 +1150,8 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 			ParticleInfo particleInfo = (this.Frozen ? Game.Defines.particlesBank.glass : (this.info.fxHurtParticles != null ? this.info.fxHurtParticles.Particle : null));
 			if (Random.value <= chanceForParticle && this.info.fxHurtParticles != null && particleInfo != null)
 			{
-				int num = (this.Frozen ? this.info.fxHurtParticles.amount.Random : GameUtil.Gore_GetAmount(ref this.info.fxHurtParticles.amount));
-				for (int i = 0; i < num; i++)
+				int particleCount = (this.Frozen ? this.info.fxHurtParticles.amount.Random : GameUtil.Gore_GetAmount(ref this.info.fxHurtParticles.amount));
+				for (int i = 0; i < particleCount; i++)
 				{
 					ObjectsPool.Spawn_ParticleSmall(particleInfo, this.LocalTransform.position + Vector3.up * this.info.fxParticlesSpawnOffset.Random);
 				}
@@ -1187,8 +1187,8 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 		if (this.info.fxDeathAnimationParticles != null && this.info.fxDeathAnimationParticles.Particle != null)
 		{
-			int num = GameUtil.Gore_GetAmount(ref this.info.fxDeathAnimationParticles.amount);
-			for (int i = 0; i < num; i++)
+			int particleCount = GameUtil.Gore_GetAmount(ref this.info.fxDeathAnimationParticles.amount);
+			for (int i = 0; i < particleCount; i++)
 			{
 				ObjectsPool.Spawn_ParticleSmall(this.info.fxDeathAnimationParticles.Particle, this.LocalTransform.position + Vector3.up * 0.1f);
 			}
@@ -1210,9 +1210,9 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	public string SaveObject()
 	{
-		string text = this.UID + "=" + this.data.currentHealth + "=" + (this.alarmed ? "1" : "0") + "=" + SaveGame.Vector3ToString(this.LocalTransform.position);
-		text = ((!this.Frozen) ? (text + "=0") : (text + "=1*" + (int)(this.frozenTimer * 100f)));
-		return text + this.SaveObject_AdditionalInfo();
+		string saveLine = this.UID + "=" + this.data.currentHealth + "=" + (this.alarmed ? "1" : "0") + "=" + SaveGame.Vector3ToString(this.LocalTransform.position);
+		saveLine = ((!this.Frozen) ? (saveLine + "=0") : (saveLine + "=1*" + (int)(this.frozenTimer * 100f)));
+		return saveLine + this.SaveObject_AdditionalInfo();
 	}
 
 	public void MoveCreature(Vector3 position)
@@ -1261,9 +1261,9 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		}
 		else if (val[4][0] == '1')
 		{
-			string[] array = val[4].Split("*");
+			string[] frozenParts = val[4].Split("*");
 			this.SetFrozen(@set: true, playFx: false);
-			this.frozenTimer = (float)int.Parse(array[1]) / 100f;
+			this.frozenTimer = (float)int.Parse(frozenParts[1]) / 100f;
 		}
 	}
 
@@ -1502,12 +1502,12 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	private float GetBuffFactor_Speed()
 	{
-		float num = 0f;
+		float speedFactor = 0f;
 		foreach (Buff buff in this.buffs)
 		{
-			num += buff.data.Speed;
+			speedFactor += buff.data.Speed;
 		}
-		return num;
+		return speedFactor;
 	}
 
 	private int GetBuffValue_Damage()
@@ -1516,12 +1516,12 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 		{
 			return 0;
 		}
-		int num = 0;
+		int damageBonus = 0;
 		foreach (Buff buff in this.buffs)
 		{
-			num += buff.data.Damage;
+			damageBonus += buff.data.Damage;
 		}
-		return num;
+		return damageBonus;
 	}
 
 	private List<Buff> buffs = new List<Buff>();
@@ -1553,14 +1553,14 @@ public class Creature : MonoBehaviour, ISaveable, IDynamicSaveable
 
 	public void RemoveBuff(BuffData buff)
 	{
-		Buff buff2 = this.buffs.Find((Buff x) => x.data == buff);
-		if (buff2 != null)
+		Buff activeBuff = this.buffs.Find((Buff x) => x.data == buff);
+		if (activeBuff != null)
 		{
-			if (buff2.particlesInstance)
+			if (activeBuff.particlesInstance)
 			{
-				ObjectsPool.ReturnPooledObject(buff.ParticlesPrefab, buff2.particlesInstance);
+				ObjectsPool.ReturnPooledObject(buff.ParticlesPrefab, activeBuff.particlesInstance);
 			}
-			this.buffs.Remove(buff2);
+			this.buffs.Remove(activeBuff);
 			this.ClearMaterialColor();
 		}
 		this.RefreshStats();
