@@ -189,32 +189,32 @@ public class Banshee : Creature
 
     private Vector3 PickNextPosition()
     {
-        System.Collections.Generic.List<Vector3> list = new System.Collections.Generic.List<Vector3>();
+        System.Collections.Generic.List<Vector3> candidates = new System.Collections.Generic.List<Vector3>();
         for (int i = 0; i < 4; i++)
         {
-            Vector3 vector = Vector3.zero;
-            vector.x = Random.Range(-1f, 1f);
-            vector.z = Random.Range(-1f, 1f);
-            vector.y = Random.Range(0f, 1f);
-            vector.Normalize();
-            if (Physics.Raycast(base.transform.position + Vector3.up * 0.25f, vector, out var hitInfo, 7f, (int)Game.Defines.layers.solidCollision) && hitInfo.distance > 1.5f)
+            Vector3 direction = Vector3.zero;
+            direction.x = Random.Range(-1f, 1f);
+            direction.z = Random.Range(-1f, 1f);
+            direction.y = Random.Range(0f, 1f);
+            direction.Normalize();
+            if (Physics.Raycast(base.transform.position + Vector3.up * 0.25f, direction, out var hitInfo, 7f, (int)Game.Defines.layers.solidCollision) && hitInfo.distance > 1.5f)
             {
-                Vector3 item = hitInfo.point - vector;
-                list.Add(item);
+                Vector3 candidate = hitInfo.point - direction;
+                candidates.Add(candidate);
             }
         }
 
-        list.Add(chargeStartLocation);
-        return list[Random.Range(0, list.Count)];
+        candidates.Add(chargeStartLocation);
+        return candidates[Random.Range(0, candidates.Count)];
     }
 
     private void UpdateInvisible()
     {
         if (vis < 0.55f)
         {
-            float num = vis;
+            float previousVis = vis;
             vis += Time.deltaTime;
-            if (num < 0f && vis >= 0f)
+            if (previousVis < 0f && vis >= 0f)
             {
                 base.transform.position = PickNextPosition();
                 SoundPlayer.PlaySound(audioSource, soundAppear);
@@ -272,8 +272,8 @@ public class Banshee : Creature
             trailTimer = 0f;
         }
 
-        Vector3 normalized = (chargetTargetLocation - base.transform.position).normalized;
-        float num = (chargetTargetLocation - base.transform.position).magnitude;
+        Vector3 directionToTarget = (chargetTargetLocation - base.transform.position).normalized;
+        float distanceToTarget = (chargetTargetLocation - base.transform.position).magnitude;
         if (playerChargeReached || chargeTimer >= chargeDuration)
         {
             chargeSpeed -= Time.deltaTime * chargeAcceleration;
@@ -303,7 +303,7 @@ public class Banshee : Creature
                 chargeTimer += Time.deltaTime;
             }
 
-            if (!playerChargeReached && num < 0.5f)
+            if (!playerChargeReached && distanceToTarget < 0.5f)
             {
                 playerChargeReached = true;
             }
@@ -314,8 +314,8 @@ public class Banshee : Creature
 
     private void UpdateIdle()
     {
-        Vector3 vector = Level.Player1.transform.position + Vector3.up * 0.4f - base.transform.position;
-        if (vector.magnitude <= 20f && Physics.Raycast(base.transform.position, vector.normalized, 20f, (int)Game.Defines.layers.player))
+        Vector3 toPlayer = Level.Player1.transform.position + Vector3.up * 0.4f - base.transform.position;
+        if (toPlayer.magnitude <= 20f && Physics.Raycast(base.transform.position, toPlayer.normalized, 20f, (int)Game.Defines.layers.player))
         {
             SetAlarmed(value: true);
             SetState(State.Roam);
@@ -348,8 +348,8 @@ public class Banshee : Creature
         }
 
         roamCurrentDirection = Vector3.Lerp(roamCurrentDirection, roamTargetDirection, Time.deltaTime * easing);
-        Vector3 vector = roamCurrentDirection * info.moveSpeed * Time.deltaTime;
-        GetComponent<CharacterController>().Move(vector);
+        Vector3 movement = roamCurrentDirection * info.moveSpeed * Time.deltaTime;
+        GetComponent<CharacterController>().Move(movement);
         roamTimer -= Time.deltaTime;
         if (roamTimer <= 0f)
         {
@@ -365,14 +365,14 @@ public class Banshee : Creature
 
     private void FixedUpdateFollow()
     {
-        Vector3 vector = TargetDirection * info.moveSpeed * 1.1f * Time.deltaTime;
+        Vector3 movement = TargetDirection * info.moveSpeed * 1.1f * Time.deltaTime;
         if (DistanceToTargetCreature < info.attackRangeMelee)
         {
             SetState(State.Attack);
         }
         else
         {
-            base.transform.position += vector;
+            base.transform.position += movement;
         }
     }
 
