@@ -160,8 +160,8 @@ public class Chaoshive : Creature
                 return;
             }
 
-            Physics.SphereCast(base.transform.position + Vector3.up * y, 0.15f, PlayerDir, out var hitInfo2, distance, (int)Game.Defines.layers.playerAndSolid);
-            playerInSight = hitInfo2.collider != null && hitInfo2.collider.tag == "Player";
+            Physics.SphereCast(base.transform.position + Vector3.up * y, 0.15f, PlayerDir, out var sightHit, distance, (int)Game.Defines.layers.playerAndSolid);
+            playerInSight = sightHit.collider != null && sightHit.collider.tag == "Player";
             if (playerInSight && !base.Alarmed)
             {
                 SetAlarmed(value: true);
@@ -198,7 +198,7 @@ public class Chaoshive : Creature
 
     protected override void OnDamaged(Vector3 direction, int healthTaken, int armorTaken, bool showEffects, Creature attacker)
     {
-        float num = ((state == State.firing) ? 0.2f : 0.6f);
+        float hurtChance = ((state == State.firing) ? 0.2f : 0.6f);
         if (state != State.falling && CurrentHealth <= detachHealthLimit)
         {
             gravityObject.enabled = true;
@@ -208,7 +208,7 @@ public class Chaoshive : Creature
         }
         else
         {
-            if (state != State.falling && Random.Range(0f, 1f) < num)
+            if (state != State.falling && Random.Range(0f, 1f) < hurtChance)
             {
                 meshAnimator.PlayAnimation("hurt");
                 SoundPlayer.PlaySound(audioSource, ref hurtSounds, 1f, Random.Range(0.9f, 1.1f));
@@ -271,8 +271,8 @@ public class Chaoshive : Creature
         Vector3 position = base.transform.position + Vector3.up * 0.5f;
         for (int i = 0; i < 3; i++)
         {
-            Vector3 vector = Quaternion.AngleAxis(Random.Range(0f, 360f), Vector3.up) * Level.GetPlayer(0).transform.forward;
-            GameUtil.SpawnProjectile(projectileSplash, position + vector * 0.15f, vector, Team.Any, 15);
+            Vector3 splashDirection = Quaternion.AngleAxis(Random.Range(0f, 360f), Vector3.up) * Level.GetPlayer(0).transform.forward;
+            GameUtil.SpawnProjectile(projectileSplash, position + splashDirection * 0.15f, splashDirection, Team.Any, 15);
         }
     }
 
