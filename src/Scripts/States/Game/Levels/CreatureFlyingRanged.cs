@@ -44,8 +44,8 @@ public class CreatureFlyingRanged : Creature
 
     private void UpdateIdle()
     {
-        Vector3 vector = Level.Player1.transform.position + Vector3.up * 0.4f - base.transform.position;
-        if (vector.magnitude <= 20f && Physics.Raycast(base.transform.position, vector.normalized, 20f, (int)Game.Defines.layers.player))
+        Vector3 toPlayer = Level.Player1.transform.position + Vector3.up * 0.4f - base.transform.position;
+        if (toPlayer.magnitude <= 20f && Physics.Raycast(base.transform.position, toPlayer.normalized, 20f, (int)Game.Defines.layers.player))
         {
             SetAlarmed(value: true);
             SetState(State.Follow);
@@ -77,8 +77,8 @@ public class CreatureFlyingRanged : Creature
 
     private void FixedUpdateFollow()
     {
-        Vector3 vector = TargetDirection * info.moveSpeed * Time.deltaTime;
-        base.transform.position += vector;
+        Vector3 movement = TargetDirection * info.moveSpeed * Time.deltaTime;
+        base.transform.position += movement;
         if (Physics.Raycast(base.transform.position, TargetDirection, out var _, 0.3f, (int)Game.Defines.layers.solidCollision))
         {
             SetState(State.Roam);
@@ -87,8 +87,8 @@ public class CreatureFlyingRanged : Creature
 
     private void FixedUpdateRoam()
     {
-        Vector3 vector = roamCurrentDirection * info.moveSpeed * Time.deltaTime;
-        base.transform.position += vector;
+        Vector3 movement = roamCurrentDirection * info.moveSpeed * Time.deltaTime;
+        base.transform.position += movement;
         if (Physics.Raycast(base.transform.position, roamCurrentDirection, out var _, 0.3f, (int)Game.Defines.layers.solidCollision))
         {
             PickRandomDirection();
