@@ -37,10 +37,10 @@ public class HauntedPainting : PowerNode, ISaveable
 		{
 			return;
 		}
-		Vector3 vector = Level.Player1.transform.position - base.transform.position;
-		float magnitude = vector.magnitude;
-		vector.Normalize();
-		if (!(magnitude >= fireRange) && !(Vector3.Dot(base.transform.forward, vector) < 0.4f))
+		Vector3 toPlayer = Level.Player1.transform.position - base.transform.position;
+		float distanceToPlayer = toPlayer.magnitude;
+		toPlayer.Normalize();
+		if (!(distanceToPlayer >= fireRange) && !(Vector3.Dot(base.transform.forward, toPlayer) < 0.4f))
 		{
 			timer -= Time.deltaTime;
 			if (timer <= 0f)
