@@ -53,22 +53,22 @@ public class FireRain : MonoBehaviour
 		Vector3 localPosition = projectile.localPosition;
 		localPosition.y = Mathf.Round(localPosition.y);
 		projectile.localPosition = localPosition;
-		Vector3 vector = projectile.transform.position + Vector3.up * 0.5f;
+		Vector3 impactPoint = projectile.transform.position + Vector3.up * 0.5f;
 		projectile.gameObject.SetActive(value: false);
 		explosion.gameObject.SetActive(value: true);
-		explosion.transform.position = vector;
+		explosion.transform.position = impactPoint;
 		CameraShake.Shake(shakeInfo, GameUtil.GetShakeFactor(base.transform.position, Level.Player1.transform.position));
-		SoundPlayer.PlaySoundOnPosition(hitSound, vector, 0.7f, Random.Range(0.9f, 1.1f));
+		SoundPlayer.PlaySoundOnPosition(hitSound, impactPoint, 0.7f, Random.Range(0.9f, 1.1f));
 		base.enabled = false;
 		int amount = particles.amount.Random;
 		ps.Stop(withChildren: true, ParticleSystemStopBehavior.StopEmitting);
 		for (int i = 0; i < amount; i++)
 		{
-			GameUtil.SpawnParticles(particles.Particle, 1, vector + Vector3.up * 0.05f, new Vector3(0.25f, 0.25f, 0.125f));
+			GameUtil.SpawnParticles(particles.Particle, 1, impactPoint + Vector3.up * 0.05f, new Vector3(0.25f, 0.25f, 0.125f));
 		}
 		areaDamage.enabled = true;
 		areaTrigger.enabled = true;
-		Object.Instantiate(Game.Defines.areaOfDamagePrefab, vector + Vector3.down * 0.5f, Quaternion.identity).GetComponent<AreaDamage>().Setup(15, areaTrigger.radius);
+		Object.Instantiate(Game.Defines.areaOfDamagePrefab, impactPoint + Vector3.down * 0.5f, Quaternion.identity).GetComponent<AreaDamage>().Setup(15, areaTrigger.radius);
 		Object.Destroy(base.gameObject, 2f);
 	}
 
