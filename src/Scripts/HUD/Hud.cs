@@ -611,14 +611,14 @@ public class Hud : MonoBehaviour
 
     public static void RefreshBombs()
     {
-        int num = Level.Player1.Inventory.GetAmmo(AmmoType.magicOrbs);
-        if ( num.ToString() != instance.labelBombs.text )
+        int bombCount = Level.Player1.Inventory.GetAmmo(AmmoType.magicOrbs);
+        if ( bombCount.ToString() != instance.labelBombs.text )
         {
             TransformAnimator.PlayBlinkAnimation(instance.bombIcon, 7, 0.1f);
         }
-        instance.labelBombs.text = num.ToString();
-        instance.labelBombs.color = num == 0 ? Color.red : Color.white;
-        instance.bombIcon.GetComponent<Image>().color = num == 0 ? new Color(1, 1, 1, 0.5f) : Color.white;
+        instance.labelBombs.text = bombCount.ToString();
+        instance.labelBombs.color = bombCount == 0 ? Color.red : Color.white;
+        instance.bombIcon.GetComponent<Image>().color = bombCount == 0 ? new Color(1, 1, 1, 0.5f) : Color.white;
     }
 
     public static void ShowHitDirection( Vector3 dir )
