@@ -103,36 +103,36 @@ public class Cutter : PowerNode, ISaveable
 			damageTimer = 0f;
 			for (int i = 0; i < scanner.objects.Count; i++)
 			{
-				GameObject gameObject = scanner.objects[i];
-				if (gameObject == null)
+				GameObject target = scanner.objects[i];
+				if (target == null)
 				{
 					continue;
 				}
-				Creature component = gameObject.GetComponent<Creature>();
-				if (component != null)
+				Creature creature = target.GetComponent<Creature>();
+				if (creature != null)
 				{
-					if (!component.Alive)
+					if (!creature.Alive)
 					{
-						scanner.RemoveTarget(gameObject);
+						scanner.RemoveTarget(target);
 						i--;
 					}
 					else
 					{
-						component.Damage(damage, base.transform.position);
+						creature.Damage(damage, base.transform.position);
 					}
 					continue;
 				}
-				Destructable component2 = gameObject.GetComponent<Destructable>();
-				if (component2)
+				Destructable destructable = target.GetComponent<Destructable>();
+				if (destructable)
 				{
-					if (component2.IsDestroyed())
+					if (destructable.IsDestroyed())
 					{
-						scanner.RemoveTarget(gameObject);
+						scanner.RemoveTarget(target);
 						i--;
 					}
 					else
 					{
-						component2.Damage(damage);
+						destructable.Damage(damage);
 					}
 				}
 			}
