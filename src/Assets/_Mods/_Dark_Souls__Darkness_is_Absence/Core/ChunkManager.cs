@@ -71,13 +71,13 @@ public class ChunkManager : MonoBehaviour
 		{
 			return null;
 		}
-		int num = (int)(position.x + 64f) / 8;
-		int num2 = (int)(position.z + 64f) / 8;
-		num = Mathf.Clamp(num, 0, 16);
-		num2 = Mathf.Clamp(num2, 0, 16);
-		if (instance.chunksArray[num, num2] != null)
+		int chunkX = (int)(position.x + 64f) / 8;
+		int chunkZ = (int)(position.z + 64f) / 8;
+		chunkX = Mathf.Clamp(chunkX, 0, 16);
+		chunkZ = Mathf.Clamp(chunkZ, 0, 16);
+		if (instance.chunksArray[chunkX, chunkZ] != null)
 		{
-			return instance.chunksArray[num, num2];
+			return instance.chunksArray[chunkX, chunkZ];
 		}
 		return null;
 	}
@@ -88,13 +88,13 @@ public class ChunkManager : MonoBehaviour
 		{
 			return;
 		}
-		int num = (int)(target.transform.position.x + 64f) / 8;
-		int num2 = (int)(target.transform.position.z + 64f) / 8;
-		num = Mathf.Clamp(num, 0, 16);
-		num2 = Mathf.Clamp(num2, 0, 16);
-		if (instance.chunksArray[num, num2] != null)
+		int chunkX = (int)(target.transform.position.x + 64f) / 8;
+		int chunkZ = (int)(target.transform.position.z + 64f) / 8;
+		chunkX = Mathf.Clamp(chunkX, 0, 16);
+		chunkZ = Mathf.Clamp(chunkZ, 0, 16);
+		if (instance.chunksArray[chunkX, chunkZ] != null)
 		{
-			instance.chunksArray[num, num2].AddChild(target);
+			instance.chunksArray[chunkX, chunkZ].AddChild(target);
 		}
 	}
 
@@ -105,13 +105,13 @@ public class ChunkManager : MonoBehaviour
 		{
 			return;
 		}
-		int num = (int)(target.transform.position.x + 64f) / 8;
-		int num2 = (int)(target.transform.position.z + 64f) / 8;
-		num = Mathf.Clamp(num, 0, 16);
-		num2 = Mathf.Clamp(num2, 0, 16);
-		if (instance.chunksArray[num, num2] != null)
+		int chunkX = (int)(target.transform.position.x + 64f) / 8;
+		int chunkZ = (int)(target.transform.position.z + 64f) / 8;
+		chunkX = Mathf.Clamp(chunkX, 0, 16);
+		chunkZ = Mathf.Clamp(chunkZ, 0, 16);
+		if (instance.chunksArray[chunkX, chunkZ] != null)
 		{
-			instance.chunksArray[num, num2].AddTransform(target);
+			instance.chunksArray[chunkX, chunkZ].AddTransform(target);
 		}
 		if (autoHide)
 		{
