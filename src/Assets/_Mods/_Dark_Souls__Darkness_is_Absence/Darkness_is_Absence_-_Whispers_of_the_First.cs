@@ -41,10 +41,10 @@ public class SecretArea : MonoBehaviour, ISaveable
 		}
 		Notification.Show("Secret found!", Notification.Type.bonus, 2.5f);
         SoundPlayer.PlaySound(SoundPlayer.SoundBank.secretArea, 1f);
-		Creature component = other.GetComponent<Creature>();
-		if (component)
+		Creature player = other.GetComponent<Creature>();
+		if (player)
 		{
-			CameraFader fader = component.GetFader();
+			CameraFader fader = player.GetFader();
 			if (fader)
 			{
 				fader.Blink(Color.white, false);
@@ -62,8 +62,8 @@ public class SecretArea : MonoBehaviour, ISaveable
 
 	public void RevealOnMinimap()
 	{
-		Vector3Int vector3Int = Vector3Int.RoundToInt(transform.position);
-		Minimap.PaintTile(vector3Int.x, vector3Int.z, vector3Int.y + 3, Minimap.TileType.secret);
+		Vector3Int tile = Vector3Int.RoundToInt(transform.position);
+		Minimap.PaintTile(tile.x, tile.z, tile.y + 3, Minimap.TileType.secret);
 	}
 
     private void OnDrawGizmos()
