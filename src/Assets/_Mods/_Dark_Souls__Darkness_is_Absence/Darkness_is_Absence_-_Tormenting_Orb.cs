@@ -91,16 +91,16 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 		if (durationTimer >= lifeTime)
 		{
 			Instantiate(prefabExplosion, transform.position, Quaternion.identity);
-			GameObject obj = Instantiate(Game.Defines.areaOfDamagePrefab, transform.position, Quaternion.identity);
+			GameObject areaOfDamage = Instantiate(Game.Defines.areaOfDamagePrefab, transform.position, Quaternion.identity);
 			int damage = (int)Mathf.Clamp(buffer, 20, 70);
-			obj.GetComponent<AreaDamage>().Setup(damage, 2f, -1f);
-			obj.GetComponent<AreaDamage>().IgnoreDamageDistribution();
+			areaOfDamage.GetComponent<AreaDamage>().Setup(damage, 2f, -1f);
+			areaOfDamage.GetComponent<AreaDamage>().IgnoreDamageDistribution();
 			SoundPlayer.PlaySoundOnPosition(soundExplode, transform.position, 0.8f, 1f, 7);
 			SaveGame.UnregisterDynamicSaveable(this);
 			Destroy(gameObject);
 			return;
 		}
-		int num;
+		int targetCount;
 		for (int i = 0; i < 5; i++)
 		{
 			lines[i].gameObject.SetActive(value: false);
@@ -118,21 +118,21 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 			return;
 		}
 
-		num = 0;
+		targetCount = 0;
 		for (int i = 0; i < scanner.ObjectsCount; i++)
 		{
-			Creature component = scanner.objects[i].GetComponent<Creature>();
-			if (component == null || !component.Alive)
+			Creature creature = scanner.objects[i].GetComponent<Creature>();
+			if (creature == null || !creature.Alive)
 			{
 				continue;
 			}
-			Vector3 direction = component.transform.position + Vector3.up * 0.35f - transform.position;
+			Vector3 direction = creature.transform.position + Vector3.up * 0.35f - transform.position;
 			if (!Physics.Raycast(transform.position + direction * 0.05f, direction.normalized, out RaycastHit hitInfo, direction.magnitude, Game.Defines.layers.solidCollision))
 			{
-				creatures[num] = component;
-				lines[num].gameObject.SetActive(value: true);
-				num++;
-				if (num > 4)
+				creatures[targetCount] = creature;
+				lines[targetCount].gameObject.SetActive(value: true);
+				targetCount++;
+				if (targetCount > 4)
 				{
 					break;
 				}
@@ -149,23 +149,23 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 
 				for (int j = 0; j < lines[i].positionCount; j++)
 				{
-					float num2 = (float)j / ((float)lines[i].positionCount - 1f);
-					Vector3 vector = Vector3.Lerp(transform.GetChild(0).position, creatures[i].transform.position + Vector3.up * 0.35f, num2);
-					float num3 = (j != lines[i].positionCount - 1) ? 0.3f : 0.1f;
-					float num4 = num2 - curveAnim;
-					if (num4 < 0f)
+					float progress = (float)j / ((float)lines[i].positionCount - 1f);
+					Vector3 point = Vector3.Lerp(transform.GetChild(0).position, creatures[i].transform.position + Vector3.up * 0.35f, progress);
+					float amplitude = (j != lines[i].positionCount - 1) ? 0.3f : 0.1f;
+					float phase = progress - curveAnim;
+					if (phase < 0f)
 					{
-						num4 += 1f;
+						phase += 1f;
 					}
-					if (num4 > 1f)
+					if (phase > 1f)
 					{
-						num4 -= 1f;
+						phase -= 1f;
 					}
 					if (j > 0 && j < lines[i].positionCount - 1)
 					{
-						vector += perpVector * (GameUtil.FloatValueEvaluate(num4) - 0.5f) * num3;
+						point += perpVector * (GameUtil.FloatValueEvaluate(phase) - 0.5f) * amplitude;
 					}
-					lines[i].SetPosition(j, vector);
+					lines[i].SetPosition(j, point);
 				}
 				lines[i].SetPosition(0, transform.GetChild(0).transform.position);
 			}
@@ -179,13 +179,13 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 			{
 				if (!(creature == null) && creature.Alive)
 				{
-					int num6 = 2;
-					creature.Damage(num6, transform.position, ElementalEffect.burn);
+					int tickDamage = 2;
+					creature.Damage(tickDamage, transform.position, ElementalEffect.burn);
 					if (Random.value > 0.5f)
 					{
 						creature.ApplyBurning();
 					}
-					buffer -= num6;
+					buffer -= tickDamage;
 					if (buffer <= 0)
 					{
 						Instantiate(prefabSmoke, transform.position + Vector3.down * 0.1f, Quaternion.identity);
@@ -195,7 +195,7 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 				}
 			}
 		}
-		audioSource.enabled = ((num > 0) ? true : false);
+		audioSource.enabled = ((targetCount > 0) ? true : false);
 	}
 
 	private void FixedUpdate()
@@ -203,10 +203,10 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
 		if (gravity)
 		{
 			flyDirection.y -= Time.deltaTime * gravityValue;
-			Vector3 vector = flyDirection * flySpeed * Time.deltaTime;
-			Vector3 b = transform.position - vector.normalized;
-			float distance = vector.magnitude + 0.8f;
-			if (Physics.SphereCast(b, 0.2f, vector.normalized, out hit, distance, Game.Defines.layers.solidCollision.value))
+			Vector3 step = flyDirection * flySpeed * Time.deltaTime;
+			Vector3 castOrigin = transform.position - step.normalized;
+			float distance = step.magnitude + 0.8f;
+			if (Physics.SphereCast(castOrigin, 0.2f, step.normalized, out hit, distance, Game.Defines.layers.solidCollision.value))
 			{
 				body.Move(hit.point + hit.normal * 0.2f, Quaternion.identity);
 				gravity = false;
@@ -223,7 +223,7 @@ public class ScorchlashOrb : MonoBehaviour, IDynamicSaveable
                 safetyDestroyTimer -= Time.deltaTime;
                 if (safetyDestroyTimer < 0)
                     OnHit();
-                body.MovePosition(transform.position + vector);
+                body.MovePosition(transform.position + step);
             }
 		}
 	}
