@@ -217,9 +217,9 @@ public class SpikeTrap : PowerNode, ISaveable
                 mf.mesh.uv = uvs;
             }
         }
-		foreach (Creature item in creaturesInRange)
+		foreach (Creature creature in creaturesInRange)
 		{
-			item.Damage(damage, base.transform.position);
+			creature.Damage(damage, base.transform.position);
 		}
 	}
 
