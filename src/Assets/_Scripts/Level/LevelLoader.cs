@@ -957,9 +957,9 @@ public class LevelLoader : MonoBehaviour {
                     r.tids = actorData_.tgs;
                     powerNodes.Add(r);
                     ProcessSaveable(p, actorData_.uid);
+                    MeshFilter m = wall.mesh;
+                    wallMeshes.Remove(m);
                 }
-                MeshFilter m = wall.mesh;
-                wallMeshes.Remove(m);
             }
 
             if (info.type == ActorType.message) {
