@@ -88,20 +88,6 @@ public class LootContainer : Interactable, ISaveable
             }
         }
 
-        if (keyRequirement == KeyType.treasure)
-        {
-            Level.OnGoldenChestUnlocked();
-
-            Minimap.PaintPixel(
-                transform.position.x, 
-                transform.position.z, 
-                Mathf.RoundToInt(transform.position.y) + 3,
-                Minimap.PixelType.white);
-
-            if (Level.AllGoldenChestsOpend)
-                ZENVOTRO.Achievements.AchieveSafe("fortunefinder");
-        }
-
         if(dropItemsOnFloor)
             GenerateDropLocations();
 
@@ -165,6 +151,20 @@ public class LootContainer : Interactable, ISaveable
                         creature.LootItem(item, targetInventory, true);
                 }
             }
+        }
+
+        if (keyRequirement == KeyType.treasure)
+        {
+            Level.OnGoldenChestUnlocked();
+
+            Minimap.PaintPixel(
+                transform.position.x, 
+                transform.position.z, 
+                Mathf.RoundToInt(transform.position.y) + 3,
+                Minimap.PixelType.white);
+
+            if (Level.AllGoldenChestsOpend)
+                ZENVOTRO.Achievements.AchieveSafe("fortunefinder");
         }
 
         if(particles)
