@@ -65,9 +65,9 @@ public class CreatureMeleeExploder : Creature
 
     protected override void OnStart()
     {
+        this.player = Level.GetPlayer(0);
         if (!this.Loaded)
         {
-            this.player = Level.GetPlayer(0);
             this.SetState(State.idle);
         }
         else
