@@ -508,10 +508,10 @@ public class CreaturePuller : Creature
         if (meshAnimator)
             meshAnimator.Stop();
 
-        SetState((State)int.Parse(val[idx + 0]));
-
         if (val[idx + 1] != "x")
             targetCreature = Level.Player1;
+
+        SetState((State)int.Parse(val[idx + 0]));
 
         if (state == State.follow && targetCreature)
             FollowTarget(targetCreature);
