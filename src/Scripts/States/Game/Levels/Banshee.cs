@@ -588,11 +588,12 @@ public class Banshee : Creature
             meshAnimator.Stop();
         }
 
-        SetState((State)int.Parse(val[idx]));
-        if (state != 0 && state != State.Dead)
+        State loadedState = (State)int.Parse(val[idx]);
+        if (loadedState != 0 && loadedState != State.Dead)
         {
             targetCreature = Level.Player1;
         }
+        SetState(loadedState);
 
         vis = (float)int.Parse(val[idx + 1]) / 100f;
         roamTimer = (float)int.Parse(val[idx + 2]) / 100f;
