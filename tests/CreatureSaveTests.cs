@@ -9,12 +9,12 @@ using Xunit;
 // quick load in the middle of a fight.
 public class CreatureSaveTests
 {
-    // A custom adventure of one room (x and z -6..6, walled round), the player at its centre facing +z, then the given records.
-    static void RoomAdventure(string data, string[] records)
+    // A custom adventure of one room (x and z -6..6, or z -6..far-1, walled round), the player at (0, 0) facing +z, then the given records.
+    static void RoomAdventure(string data, string[] records, int far = 7)
     {
         var map = new StringBuilder("w\nRoom|x|Tester|0|1|0|0|0|120|0|0|2|\n");
         for (int x = -7; x <= 7; x++)
-            for (int z = -7; z <= 7; z++) map.Append($"t|3|{(Math.Abs(x) == 7 || Math.Abs(z) == 7 ? 0 : 3)}|0|{x}|0|{z}|0||\n");
+            for (int z = -7; z <= far; z++) map.Append($"t|3|{(Math.Abs(x) == 7 || z == -7 || z == far ? 0 : 3)}|0|{x}|0|{z}|0||\n");
         map.Append("a|1|start|0|0|0|0||0|0|0||0|\n");
         foreach (var r in records) map.Append(r).Append('\n');
         string mod = Path.Combine(data, "modio", "installed", "1");
@@ -58,5 +58,29 @@ public class CreatureSaveTests
         Assert.Contains(saved, r => int.Parse(r[1]) <= 0); // killed before the save, dead after the load
         Assert.Contains(saved, r => int.Parse(r[1]) > 0 && int.Parse(r[1]) < creatures.Single(c => c.UID == r[0]).MaxHealth); // hurt
         Assert.Contains(saved, r => Vector3.Distance(SaveGame.StringToVector3(r[3]), placed[Array.FindIndex(infos, c => "c" + c.uid == r[0])]) > 1f);
+    }
+
+    // The saved state of the creature named (its additional info's first value).
+    static int SavedState(string dir, string name) =>
+        int.Parse(File.ReadAllLines(Path.Combine(dir, "Saves", "quick.sav"))[6].Split(':').Select(r => r.Split('=')).Single(r => r[0] == name)[5]);
+
+    const string SaveAndLoad = "key F5\nwait 1\nkey F6\nwait 2\n";
+
+    // States whose setup needs the target or the player, loaded: an oozeling left idle (1) once the player, drinking invisibility,
+    // is lost to it; a bog beast throwing its root (pull, 6) at the player it waited for out of sight; a banshee in its charge (8).
+    [Fact]
+    public void QuickLoadRestoresAnIdleOozelingABogBeastsPullAndABansheesCharge()
+    {
+        UnityEngine.Random.InitState(1);
+        string idle = HostRun.Run(ToRoom + "wait 4\nhold W 0.4\nkey Q\nwait 0.5\n" + SaveAndLoad, out string idleDir,
+            d => RoomAdventure(d, new[] { "e|12|oz|2|0|0|600|0|0|", "l|21|inv|0|0|100|0|" }));
+        string pull = HostRun.Run(ToRoom + "wait 3.5\nkey BackQuote\ntype /wizgod\nkey BackQuote\nhold W 0.8\nwait 3\n" + SaveAndLoad, out string pullDir,
+            d => RoomAdventure(d, new[] { "e|15|bb|2|0|0|1300|0|0|", "e|21|bn|2|-300|0|900|0|0|" }, 15));
+
+        Assert.DoesNotContain("Exception", idle);
+        Assert.Equal(1, SavedState(idleDir, "oz"));
+        Assert.DoesNotContain("Exception", pull);
+        Assert.Equal(6, SavedState(pullDir, "bb"));
+        Assert.Equal(8, SavedState(pullDir, "bn"));
     }
 }

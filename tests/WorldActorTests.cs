@@ -137,9 +137,10 @@ public class WorldActorTests
         // orb and its field two tiles north of it
         string map = Room("d|1|barrel|0|-300|0|-300|0|", "d|2|crate|0|0|0|200|0|", "c|crate|1*2|", "d|3|chest|0|-200|0|200|0|", "c|chest|2*2*2|",
             "d|4|gchest|0|200|0|200|0|", "c|gchest|1*2|", "d|5|sack|2|-200|0|-200|0|", "c|sack|1*2|", "d|6|well|0|200|0|-200|0|",
-            "a|25|spk|0|0|0|-400||0|0|0||0|", "a|20|orb|0|-400|0|0||0|0|0||0|", "a|21|field|0|-400|0|200||0|0|0||0|");
+            "a|25|spk|0|0|0|-400||0|0|0||0|", "a|20|orb|0|-400|0|0||0|0|0||0|", "a|21|field|0|-400|0|200||0|0|0||0|",
+            "d|4|hchest|0|400|0|200|0|", "c|hchest|1*1|", "a|13|pw|0|400|0|-400||0|0|0||0|"); // a golden chest holding a potion; a push wall on no wall
         string text = Play(map, "hold W 0.3\nkey Mouse0\nwait 1\nkey Mouse0\nwait 1\nkey Mouse0\nwait 1\nhold W 1\nshow\n" + // break the crate, walk over its coin
-            MoveTo(-2, 1) + "key E\nwait 0.5\nshow\n" + MoveTo(2, 1) + "key E\nwait 0.5\nshow\n" + Command("/give key treasure") + "key E\nwait 0.5\nshow\n" +
+            MoveTo(-2, 1) + "key E\nwait 0.5\nshow\n" + MoveTo(2, 1) + "key E\nwait 0.5\nshow\n" + Command("/give key treasure") + "key E\nwait 0.5\nshow\n" + MoveTo(4, 1) + "key E\nwait 0.5\n" +
             MoveTo(-2, -3) + "key E\nwait 1\nhold W 0.3\nshow\n" + MoveTo(0, -4) + "wait 4\n" + MoveTo(2, -3) + "show\nkey E\nwait 0.5\nshow\n" + MoveTo(-4, -1) + "key Mouse0\nwait 1\nshow\n" +
             MoveTo(-4, 1) + "hold W 1\n", out _);
         string[] shows = text.Split("[scene] ");
@@ -150,6 +151,7 @@ public class WorldActorTests
         Assert.Contains("[text] textLabel: You need a Treasure Key", shows[^6]);
         Assert.Contains("[text] labelGold: 30", shows[^6]);
         Assert.Contains("[text] labelGold: 40", shows[^5]); // the golden chest, with the key
+        Assert.False(Level.AllGoldenChestsOpend); // the one holding a potion, refused at full health, is not counted
         Assert.Contains("[text] labelGold: 50", shows[^4]); // searched sack
         int hurt = int.Parse(System.Text.RegularExpressions.Regex.Match(shows[^3], @"labelHealth: (\d+)").Groups[1].Value);
         Assert.Contains("[text] labelHealth: " + (hurt + 3), shows[^2]); // a drink from the fountain
